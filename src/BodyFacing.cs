@@ -1,0 +1,114 @@
+using UnityEngine;
+
+public class BodyFacing : MonoBehaviour
+{
+	public Transform target;
+
+	private float speed;
+
+	public float easeOutDistance = 30f;
+
+	public float maxAcceleration = 30f;
+
+	public float maxSpeed = 30f;
+
+	protected void LateUpdate()
+	{
+		UpdateRotation();
+	}
+
+	public void UpdateRotation()
+	{
+		// A paused frame or a missing target leaves the rotation untouched.
+		if (!(Time.deltaTime <= 0f) && !(target == null))
+		{
+			UpdateRotation(target.position);
+		}
+	}
+
+	public void UpdateRotation(Vector3 destination)
+	{
+		Vector3 vector = destination - base.transform.position;
+		if (!(vector == Vector3.zero))
+		{
+			Quaternion rotation = base.transform.rotation;
+			Quaternion quaternion = Quaternion.LookRotation(vector);
+			// Only yaw is kept, so the body turns about the vertical axis and never tilts toward a
+			// target above or below it.
+			quaternion = Quaternion.Euler(0f, quaternion.eulerAngles.y, 0f);
+			// NaN or infinite quaternions are logged and skipped instead of being written to the
+			// transform.
+			if (CheckRotationValidity(rotation) && CheckRotationValidity(quaternion))
+			{
+				float angleDegrees = Quaternion.Angle(rotation, quaternion);
+				UpdateRotationSpeed(angleDegrees);
+				float num = speed * Time.deltaTime;
+				Quaternion rotation2 = Quaternion.RotateTowards(rotation, quaternion, num);
+				if (CheckRotationValidity(rotation2))
+				{
+					base.transform.rotation = rotation2;
+				}
+			}
+		}
+	}
+
+	private bool CheckRotationValidity(Quaternion rotation)
+	{
+		if (!IsRotationValid(rotation))
+		{
+			Debug.LogError("Invalid rotation: " + rotation);
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Speed ramps toward maxSpeed by maxAcceleration per second, then scales by the remaining
+	/// angle divided by easeOutDistance. For example, 15° left with a 30° ease gives half speed.
+	/// The scaled value is kept, so speed drops as the turn closes.
+	/// </summary>
+	private void UpdateRotationSpeed(float angleDegrees)
+	{
+		float value = 1f;
+		if (easeOutDistance > 0f)
+		{
+			value = Mathf.InverseLerp(0f, easeOutDistance, angleDegrees);
+		}
+		float maxDelta = maxAcceleration * Time.deltaTime;
+		speed = Mathf.MoveTowards(speed, maxSpeed, maxDelta) * value;
+	}
+
+	private bool IsRotationValid(Quaternion rotation)
+	{
+		if (!IsComponentValid(rotation.x))
+		{
+			return false;
+		}
+		if (!IsComponentValid(rotation.y))
+		{
+			return false;
+		}
+		if (!IsComponentValid(rotation.z))
+		{
+			return false;
+		}
+		if (!IsComponentValid(rotation.w))
+		{
+			return false;
+		}
+		return true;
+	}
+
+	private bool IsComponentValid(float component)
+	{
+		if (float.IsNaN(component))
+		{
+			return false;
+		}
+		if (float.IsInfinity(component))
+		{
+			return false;
+		}
+		return true;
+	}
+}

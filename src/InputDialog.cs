@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InputDialog : DialogUI
+{
+	public Text headerLabel;
+	public Text inputDescription;
+	public InputField inputField;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ItemTier : MonoBehaviour
+{
+	public ItemInfo2[] itemInfos;
+}
