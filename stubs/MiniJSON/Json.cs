@@ -33,7 +33,7 @@ namespace MiniJSON {
           foreach (var item in element.EnumerateArray()) list.Add(ToObject(item));
           return list;
         case JsonValueKind.String: return element.GetString();
-        case JsonValueKind.Number: return element.TryGetInt64(out long l) ? l : element.GetDouble();
+        case JsonValueKind.Number: return element.TryGetInt64(out long l) ? (object)l : element.GetDouble();
         case JsonValueKind.True: return true;
         case JsonValueKind.False: return false;
         default: return null;
