@@ -359,7 +359,7 @@ public class AIBehaviour : MonoBehaviour {
 		// restart their current state.
 		if (CanBeAlerted()) {
 			scanning.AssignTarget(target);
-			pathing.SeekTo(target.transform.position);
+			pathing.SeekTo(target.transform.position, true, true);
 			StartRecognizing();
 		}
 	}
@@ -428,7 +428,7 @@ public class AIBehaviour : MonoBehaviour {
 	public void TryInvestigate (Vector3 position) {
 		if (CanInvestigate()) {
 			scanning.AssignDestination(position);
-			pathing.SeekTo(position);
+			pathing.SeekTo(position, true, true);
 			StartRecognizing();
 		}
 	}
@@ -669,7 +669,7 @@ public class AIBehaviour : MonoBehaviour {
 	}
 
 	private void BehaveCalm () {
-		scanning.UpdateScanning();
+		scanning.UpdateScanning(true);
 		TryMoveCursorToTarget();
 		UpdateAiming(false);
 		UpdateWeaponCharging(0f);
@@ -677,7 +677,7 @@ public class AIBehaviour : MonoBehaviour {
 	}
 
 	private void BehaveSuppress () {
-		scanning.UpdateScanning();
+		scanning.UpdateScanning(true);
 		TryMoveCursorToTarget();
 		UpdateAiming(true);
 		UpdateWeaponCharging(1f);
@@ -686,7 +686,7 @@ public class AIBehaviour : MonoBehaviour {
 	}
 
 	private void BehaveAttack () {
-		scanning.UpdateScanning();
+		scanning.UpdateScanning(true);
 		TryMoveCursorToTarget();
 		UpdateAiming(true);
 		UpdateWeaponCharging(1f);
@@ -700,7 +700,7 @@ public class AIBehaviour : MonoBehaviour {
 		// Charging ratio goes from 0 to 1 over the aim duration. Example: aim duration 2 and timer
 		// 0.5 gives 0.25. A NaN duration makes it NaN.
 		float ratio = stateTimer / suppressDuration;
-		scanning.UpdateScanning();
+		scanning.UpdateScanning(true);
 		TryMoveCursorToTarget();
 		UpdateAiming(true);
 		UpdateWeaponCharging(ratio);
@@ -1107,7 +1107,7 @@ public class AIBehaviour : MonoBehaviour {
 	}
 
 	public void StartExploring() {
-		pathing.WanderToNewDestination();
+		pathing.WanderToNewDestination(true);
 		animator.SetTrigger(walkTriggerName);
 		voice.TryEmitExplore();
 		Become(State.Exploring);
@@ -1129,7 +1129,7 @@ public class AIBehaviour : MonoBehaviour {
 
 	private void StartFleeing (Vector3 destination, Transform target) {
 		animator.SetTrigger(walkTriggerName);
-		pathing.SeekTo(destination);
+		pathing.SeekTo(destination, true, true);
 		fleeTarget = target;
 		fleeDestination = destination;
 		fleeingToTarget = fleeTarget != null;
@@ -1258,14 +1258,14 @@ public class AIBehaviour : MonoBehaviour {
 
 	private void UpdateAttackPath() {
 		var attackPosition = player.cursor.position;
-		pathing.UpdatePath(attackPosition);
+		pathing.UpdatePath(attackPosition, false);
 	}
 
 	private void UpdateFleePath() {
 		if (fleeTarget != null) {
 			fleeDestination = fleeTarget.position;
 		}
-		pathing.UpdatePath(fleeDestination);
+		pathing.UpdatePath(fleeDestination, true);
 	}
 
 	private void UpdateVictimPath() {

@@ -710,7 +710,7 @@ public class AIPlayer : Player
 		{
 			return;
 		}
-		List<UserPlayer>.Enumerator enumerator = Level.current.users.GetEnumerator();
+		IEnumerator<UserPlayer> enumerator = ((IEnumerable<UserPlayer>)Level.current.users).GetEnumerator();
 		try
 		{
 			while (enumerator.MoveNext())
@@ -751,7 +751,7 @@ public class AIPlayer : Player
 		{
 			IngameUI.current.nemesesUI.Reveal(this);
 		}
-		behaviour.TryAlert(this, user.damageTarget, silent: false);
+		behaviour.TryAlert(this, user.damageTarget, scare: false);
 		user.voice.TryEmitSeeNemesis();
 	}
 

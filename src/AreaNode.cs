@@ -139,6 +139,7 @@ public class AreaNode {
     /// </summary>
     [System.Flags]
     public enum NodeType {
+        Unmodified = 0,
         Unused    = (1<<0),
         Path      = (1<<1),
         Blocked   = (1<<2),

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Persistency;
+using static Persistency;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using SystemLanguage = UnityEngine.SystemLanguage;

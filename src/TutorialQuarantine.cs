@@ -35,9 +35,9 @@ public class TutorialQuarantine : MonoBehaviour {
 				player.gameObject.SetActive(true);
 				player.placement.enabled = false;
 				
-				level.buildingControl.EnterBuildingNow(spawnBuilding);
-				player.pickups.PickupItem(primaryItem);
-				player.pickups.PickupItem(secondaryItem, false);
+				level.buildingControl.EnterBuildingNow(spawnBuilding, false, true, null);
+				player.pickups.PickupItem(primaryItem, true, false);
+				player.pickups.PickupItem(secondaryItem, false, false);
 
 				IntroAudio.current.PlayArrival();
 			}

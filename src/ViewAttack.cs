@@ -93,7 +93,7 @@ public class ViewAttack : AttackAdapter {
                 sound.EmitAtPoint(source.position);
             }
             if (shakeStrength > 0) {
-                CameraControl cameraControl = Level.current.cameraControl;
+                CameraController cameraControl = Level.current.cameraControl;
                 MultiShake multiShake = cameraControl.multiShake;
                 multiShake.ApplyShake(shakeStrength, shakeDuration);
             }
@@ -480,7 +480,7 @@ public class ViewAttack : AttackAdapter {
 
                 // Apply hit screenshake
                 if (hitShakeStrength > 0) {
-                    CameraControl cameraControl = Level.current.cameraControl;
+                    CameraController cameraControl = Level.current.cameraControl;
                     MultiShake multiShake = cameraControl.multiShake;
                     multiShake.ApplyShake(hitShakeStrength, hitShakeDuration);
                 }
