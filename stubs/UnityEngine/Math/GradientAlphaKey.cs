@@ -2,11 +2,11 @@
 using System;
 
 namespace UnityEngine {
-    [Serializable]
-    public struct GradientAlphaKey {
-        public float alpha;
-        public float time;
+  [Serializable]
+  public struct GradientAlphaKey {
+    public float alpha;
+    public float time;
 
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
+    public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+  }
 }

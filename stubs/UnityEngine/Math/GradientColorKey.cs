@@ -2,11 +2,11 @@
 using System;
 
 namespace UnityEngine {
-    [Serializable]
-    public struct GradientColorKey {
-        public Color color;
-        public float time;
+  [Serializable]
+  public struct GradientColorKey {
+    public Color color;
+    public float time;
 
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
+    public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+  }
 }

@@ -1,4 +1,4 @@
 // Stand-in for UnityEngine.WrapMode (Unity engine, not available here): how a curve behaves outside its keys.
 namespace UnityEngine {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+  public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 }
