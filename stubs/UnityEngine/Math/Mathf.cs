@@ -80,24 +80,5 @@ namespace UnityEngine {
       if (target - current > 0 == result > target) { result = target; currentVelocity = (result - target) / deltaTime; }
       return result;
     }
-
-    /// 2D gradient (Perlin) noise in [0, 1], 0.5 at integer lattice points.
-    public static float PerlinNoise(float x, float y) {
-      int xi = (int)MathF.Floor(x), yi = (int)MathF.Floor(y);
-      float xf = x - xi, yf = y - yi, u = Fade(xf), v = Fade(yf);
-      float a = Lerp1(Grad(xi, yi, xf, yf), Grad(xi + 1, yi, xf - 1, yf), u);
-      float b = Lerp1(Grad(xi, yi + 1, xf, yf - 1), Grad(xi + 1, yi + 1, xf - 1, yf - 1), u);
-      return Clamp01(0.5f + 0.5f * Lerp1(a, b, v));
-    }
-    static float Fade(float t) => t * t * t * (t * (t * 6 - 15) + 10);
-    static float Lerp1(float a, float b, float t) => a + (b - a) * t;
-    static float Grad(int xi, int yi, float dx, float dy) {
-      uint h = (uint)(xi * 73856093 ^ yi * 19349663);
-      h = (h ^ (h >> 13)) * 0x5bd1e995; h ^= h >> 15;
-      switch (h & 7) {
-        case 0: return dx + dy; case 1: return dx - dy; case 2: return -dx + dy; case 3: return -dx - dy;
-        case 4: return dx; case 5: return -dx; case 6: return dy; default: return -dy;
-      }
-    }
   }
 }
