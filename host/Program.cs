@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
+// using UnityEngine.UI; // TODO(ui)
 
 static class Program {
     const string Usage = @"commands:
@@ -58,7 +58,7 @@ static class Program {
         string rest = line.Substring(w[0].Length).Trim();
         switch (w[0]) {
             case "run":
-                for (int n = int.Parse(w[1]); n > 0 && !Application.quitRequested; n--) PlayerLoop.RunFrame();
+                PlayerLoop.RunFrames(int.Parse(w[1]));
                 break;
             case "key":
                 Press(w, b => InputState.SetKey(Enum.Parse<KeyCode>(w[1], true), b));
@@ -122,11 +122,14 @@ static class Program {
             if (b.gameObject.activeInHierarchy && (type.EndsWith("DialogUI") || type.EndsWith("Dialog")))
                 Console.WriteLine("dialog " + b.gameObject.name + " (" + type + ")");
         }
+        // TODO(ui): switch on once the UI stand-in (UnityEngine.UI Text, Toggle, Slider) lands in main (branch ui):
+        /*
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
         foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
             if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
         foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())
             if (s.isActiveAndEnabled) Console.WriteLine("slider " + s.gameObject.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
+        */
     }
 }
