@@ -11,125 +11,125 @@ using UnityEngine.SceneManagement;
 // using UnityEngine.UI; // TODO(ui)
 
 static class Program {
-    const string Usage = @"commands:
-  run N                     run N frames
-  key NAME down|up|tap      press, release or tap a key by KeyCode name (key Space tap)
-  mouse BUTTON down|up|tap  press, release or tap mouse button 0, 1 or 2
-  move X Y                  move the mouse to screen position X Y
-  scroll N                  turn the mouse wheel N notches
-  axis NAME VALUE           set an axis (axis Joystick1 X -1)
-  type TEXT                 type text
-  joystick NAME...          connect joysticks (quote names with spaces); alone: disconnect all
-  click OBJECTNAME          click the active UI object of that name
-  select OBJECTNAME         select the active UI object of that name
-  screen                    print the open dialogs and the active texts, toggles and sliders
-  help                      print this
-  quit                      quit (so does the end of input)";
+  const string Usage = @"commands:
+ run N                     run N frames
+ key NAME down|up|tap      press, release or tap a key by KeyCode name (key Space tap)
+ mouse BUTTON down|up|tap  press, release or tap mouse button 0, 1 or 2
+ move X Y                  move the mouse to screen position X Y
+ scroll N                  turn the mouse wheel N notches
+ axis NAME VALUE           set an axis (axis Joystick1 X -1)
+ type TEXT                 type text
+ joystick NAME...          connect joysticks (quote names with spaces); alone: disconnect all
+ click OBJECTNAME          click the active UI object of that name
+ select OBJECTNAME         select the active UI object of that name
+ screen                    print the open dialogs and the active texts, toggles and sliders
+ help                      print this
+ quit                      quit (so does the end of input)";
 
-    static int Main(string[] args) {
-        if (args.Length < 1 || args[0].StartsWith("-")) {
-            Console.Error.WriteLine("usage: dotnet run --project host -- <data folder> [--scene NAME]");
-            return 2;
-        }
-        int at = Array.IndexOf(args, "--scene");
-        string scene = at > 0 && at + 1 < args.Length ? args[at + 1] : "Menu";
-        Application.persistentDataPath = Directory.CreateDirectory(args[0]).FullName;
-        Screen.SetResolution(1920, 1080, true);
-        Scenes.Register();
-        if (SceneManager.IsRegistered(scene)) SceneManager.LoadScene(scene);
-        else Console.WriteLine("no scene named " + scene + " is registered; type help for the commands");
-
-        string line;
-        while (!Application.quitRequested && (line = Console.ReadLine()) != null) {
-            line = line.Trim();
-            if (line == "" || line.StartsWith("#")) continue;
-            try {
-                Do(line);
-            } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
-                Console.WriteLine("bad command: " + line + " (" + e.Message + "); type help");
-            }
-        }
-        if (!Application.quitRequested) Application.Quit();
-        return 0;
+  static int Main(string[] args) {
+    if (args.Length < 1 || args[0].StartsWith("-")) {
+      Console.Error.WriteLine("usage: dotnet run --project host -- <data folder> [--scene NAME]");
+      return 2;
     }
+    int at = Array.IndexOf(args, "--scene");
+    string scene = at > 0 && at + 1 < args.Length ? args[at + 1] : "Menu";
+    Application.persistentDataPath = Directory.CreateDirectory(args[0]).FullName;
+    Screen.SetResolution(1920, 1080, true);
+    Scenes.Register();
+    if (SceneManager.IsRegistered(scene)) SceneManager.LoadScene(scene);
+    else Console.WriteLine("no scene named " + scene + " is registered; type help for the commands");
 
-    static void Do(string line) {
-        string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        string rest = line.Substring(w[0].Length).Trim();
-        switch (w[0]) {
-            case "run":
-                PlayerLoop.RunFrames(int.Parse(w[1]));
-                break;
-            case "key":
-                Press(w, b => InputState.SetKey(Enum.Parse<KeyCode>(w[1], true), b));
-                break;
-            case "mouse":
-                Press(w, b => InputState.SetMouseButton(int.Parse(w[1]), b));
-                break;
-            case "move":
-                InputState.MoveMouse(new Vector2(Number(w[1]), Number(w[2])));
-                break;
-            case "scroll":
-                InputState.Scroll(Number(w[1]));
-                break;
-            case "axis":
-                InputState.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), Number(w[w.Length - 1]));
-                break;
-            case "type":
-                InputState.TypeText(rest);
-                break;
-            case "joystick":
-                InputState.SetJoysticks(Regex.Matches(rest, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray());
-                break;
-            case "click":
-            case "select":
-                GameObject target = GameObject.Find(rest);
-                if (target == null) { Console.WriteLine("no active object named " + rest); break; }
-                // TODO(ui): switch on once UIInteraction lands in main (branch ui):
-                // if (w[0] == "click") UnityEngine.EventSystems.UIInteraction.Click(target);
-                // else UnityEngine.EventSystems.UIInteraction.Select(target);
-                Console.WriteLine(w[0] + " is not available yet (needs UIInteraction)");
-                break;
-            case "screen":
-                PrintScreen();
-                break;
-            case "help":
-                Console.WriteLine(Usage);
-                break;
-            case "quit":
-                Application.Quit();
-                break;
-            default:
-                Console.WriteLine("unknown command: " + w[0] + "; type help");
-                break;
-        }
+    string line;
+    while (!Application.quitRequested && (line = Console.ReadLine()) != null) {
+      line = line.Trim();
+      if (line == "" || line.StartsWith("#")) continue;
+      try {
+        Do(line);
+      } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
+        Console.WriteLine("bad command: " + line + " (" + e.Message + "); type help");
+      }
     }
+    if (!Application.quitRequested) Application.Quit();
+    return 0;
+  }
 
-    static void Press(string[] w, Action<bool> set) {
-        switch (w[2]) {
-            case "down": set(true); break;
-            case "up": set(false); break;
-            case "tap": set(true); set(false); break;
-            default: throw new FormatException("expected down, up or tap");
-        }
+  static void Do(string line) {
+    string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    string rest = line.Substring(w[0].Length).Trim();
+    switch (w[0]) {
+      case "run":
+        PlayerLoop.RunFrames(int.Parse(w[1]));
+        break;
+      case "key":
+        Press(w, b => InputState.SetKey(Enum.Parse<KeyCode>(w[1], true), b));
+        break;
+      case "mouse":
+        Press(w, b => InputState.SetMouseButton(int.Parse(w[1]), b));
+        break;
+      case "move":
+        InputState.MoveMouse(new Vector2(Number(w[1]), Number(w[2])));
+        break;
+      case "scroll":
+        InputState.Scroll(Number(w[1]));
+        break;
+      case "axis":
+        InputState.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), Number(w[w.Length - 1]));
+        break;
+      case "type":
+        InputState.TypeText(rest);
+        break;
+      case "joystick":
+        InputState.SetJoysticks(Regex.Matches(rest, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray());
+        break;
+      case "click":
+      case "select":
+        GameObject target = GameObject.Find(rest);
+        if (target == null) { Console.WriteLine("no active object named " + rest); break; }
+        // TODO(ui): switch on once UIInteraction lands in main (branch ui):
+        // if (w[0] == "click") UnityEngine.EventSystems.UIInteraction.Click(target);
+        // else UnityEngine.EventSystems.UIInteraction.Select(target);
+        Console.WriteLine(w[0] + " is not available yet (needs UIInteraction)");
+        break;
+      case "screen":
+        PrintScreen();
+        break;
+      case "help":
+        Console.WriteLine(Usage);
+        break;
+      case "quit":
+        Application.Quit();
+        break;
+      default:
+        Console.WriteLine("unknown command: " + w[0] + "; type help");
+        break;
     }
+  }
 
-    static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
-
-    static void PrintScreen() {
-        foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()) {
-            string type = b.GetType().Name;
-            if (b.gameObject.activeInHierarchy && (type.EndsWith("DialogUI") || type.EndsWith("Dialog")))
-                Console.WriteLine("dialog " + b.gameObject.name + " (" + type + ")");
-        }
-        // TODO(ui): switch on once the UI stand-in (UnityEngine.UI Text, Toggle, Slider) lands in main (branch ui):
-        /*
-        foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-            if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
-        foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
-            if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
-        foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())
-            if (s.isActiveAndEnabled) Console.WriteLine("slider " + s.gameObject.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
-        */
+  static void Press(string[] w, Action<bool> set) {
+    switch (w[2]) {
+      case "down": set(true); break;
+      case "up": set(false); break;
+      case "tap": set(true); set(false); break;
+      default: throw new FormatException("expected down, up or tap");
     }
+  }
+
+  static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+  static void PrintScreen() {
+    foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()) {
+      string type = b.GetType().Name;
+      if (b.gameObject.activeInHierarchy && (type.EndsWith("DialogUI") || type.EndsWith("Dialog")))
+        Console.WriteLine("dialog " + b.gameObject.name + " (" + type + ")");
+    }
+    // TODO(ui): switch on once the UI stand-in (UnityEngine.UI Text, Toggle, Slider) lands in main (branch ui):
+    /*
+    foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
+      if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
+    foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
+      if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
+    foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())
+      if (s.isActiveAndEnabled) Console.WriteLine("slider " + s.gameObject.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
+    */
+  }
 }
