@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-// using UnityEngine.UI; // TODO(ui)
+// using UnityEngine.EventSystems; using UnityEngine.UI; // TODO(ui)
 
 static class Program {
   const string Usage = @"commands:
@@ -85,9 +85,8 @@ static class Program {
       case "select":
         GameObject target = GameObject.Find(rest);
         if (target == null) { Console.WriteLine("no active object named " + rest); break; }
-        // TODO(ui): switch on once UIInteraction lands in main (branch ui):
-        // if (w[0] == "click") UnityEngine.EventSystems.UIInteraction.Click(target);
-        // else UnityEngine.EventSystems.UIInteraction.Select(target);
+        // TODO(ui): switch on once UIInteraction lands in main (branch ui), and drop the line after it:
+        // if (!(w[0] == "click" ? UIInteraction.Click(target) : UIInteraction.Select(target))) Console.WriteLine(w[0] + " did nothing on " + rest);
         Console.WriteLine(w[0] + " is not available yet (needs UIInteraction)");
         break;
       case "screen":
