@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.Animation, AnimationState, AnimationClip and WrapMode (Unity's legacy
+// animation, engine not available here): state only. Clips have the length the host's content
+// gives them; playing states advance each frame on scaled time and stop at their end unless their
+// wrap mode keeps them going.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+  public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+
+  public class AnimationClip : Object {
+    // Set by the host's content.
+    public float length { get; set; }
+    public WrapMode wrapMode { get; set; }
+  }
+
+  public class AnimationState {
+    public AnimationClip clip { get; internal set; }
+    public string name { get; set; }
+    public bool enabled { get; set; }
+    public float speed { get; set; } = 1;
+    public float time { get; set; }
+    public WrapMode wrapMode { get; set; }
+    public float length => clip.length;
+
+    public float normalizedTime {
+      get => length > 0 ? time / length : 0;
+      set => time = value * length;
+    }
+  }
+
+  public class Animation : Behaviour, IEngineTicked {
+    List<(AnimationClip clip, string name)> clips = new List<(AnimationClip, string)>();
+    List<AnimationState> states;
+    Animation statesOwner;
+
+    public AnimationClip clip { get; set; }
+    public bool playAutomatically { get; set; } = true;
+    public WrapMode wrapMode { get; set; }
+
+    public Animation() { RenderLoop.Ensure(); }
+
+    // One state per clip: the default clip and the added ones; a copy made by Instantiate builds
+    // its own.
+    List<AnimationState> States {
+      get {
+        if (states != null && statesOwner == this) return states;
+        states = new List<AnimationState>();
+        statesOwner = this;
+        var all = new List<(AnimationClip clip, string name)>(clips);
+        if (clip != null && !all.Exists(c => c.name == clip.name)) all.Insert(0, (clip, clip.name));
+        foreach (var c in all) {
+          states.Add(new AnimationState { clip = c.clip, name = c.name, wrapMode = c.clip.wrapMode == WrapMode.Default ? wrapMode : c.clip.wrapMode });
+        }
+        return states;
+      }
+    }
+
+    public void AddClip(AnimationClip clip, string newName) {
+      clips = new List<(AnimationClip, string)>(clips) { (clip, newName) };
+      states = null;
+    }
+
+    public AnimationState this[string name] => States.Find(s => s.name == name);
+
+    public bool isPlaying => States.Exists(s => s.enabled);
+
+    public bool Play() => clip != null && Play(clip.name);
+
+    // Stops the other states; a state already playing goes on without rewinding.
+    public bool Play(string animation) {
+      var target = this[animation];
+      if (target == null) return false;
+      foreach (var s in States) {
+        if (s != target) Stop(s);
+      }
+      target.enabled = true;
+      return true;
+    }
+
+    public void Stop() {
+      foreach (var s in States) Stop(s);
+    }
+
+    static void Stop(AnimationState s) {
+      s.enabled = false;
+      s.time = 0;
+    }
+
+    public void Rewind() {
+      foreach (var s in States) s.time = 0;
+    }
+
+    void IEngineTicked.Enabled() {
+      if (playAutomatically) Play();
+    }
+
+    void IEngineTicked.Disabled() => Stop();
+
+    void IEngineTicked.Tick() {
+      foreach (var s in States) {
+        if (!s.enabled) continue;
+        s.time += Time.deltaTime * s.speed;
+        if (s.time < s.length) continue;
+        if (s.wrapMode == WrapMode.Loop || s.wrapMode == WrapMode.PingPong) s.time = s.length > 0 ? s.time % s.length : 0;
+        else if (s.wrapMode == WrapMode.ClampForever) s.time = s.length;
+        else Stop(s);
+      }
+    }
+  }
+}

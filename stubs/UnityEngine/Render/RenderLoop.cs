@@ -1,0 +1,53 @@
+// Stand-in for the part of Unity's engine loop (not available here) that advances the built-in
+// animation, audio and particle components: each frame after Update it finds the active ones,
+// tells those newly enabled or disabled since the last frame (as Unity's OnEnable/OnDisable would)
+// and moves them on by the frame's time.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+  internal interface IEngineTicked {
+    void Enabled();
+    void Disabled();
+    void Tick();
+  }
+
+  internal static class RenderLoop {
+    static HashSet<Component> was = new HashSet<Component>(), now = new HashSet<Component>();
+
+    static RenderLoop() {
+      PlayerLoop.updated += Updated;
+      PlayerLoop.fixedStepped += FixedStepped;
+      PlayerLoop.reset += () => { was.Clear(); now.Clear(); Shader.globals.Clear(); AudioListener.volume = 1; AudioListener.pause = false; };
+    }
+
+    // Called by the constructors of the ticked components, so the hooks exist before any of them.
+    internal static void Ensure() { }
+
+    static void Updated() {
+      (was, now) = (now, was);
+      now.Clear();
+      Visit(Object.FindObjectsOfType<Animator>());
+      Visit(Object.FindObjectsOfType<Animation>());
+      Visit(Object.FindObjectsOfType<AudioSource>());
+      Visit(Object.FindObjectsOfType<ParticleSystem>());
+      foreach (var c in was) {
+        if (!now.Contains(c) && c != null) ((IEngineTicked)c).Disabled();
+      }
+    }
+
+    static void Visit<T>(T[] all) where T : Component, IEngineTicked {
+      foreach (var c in all) {
+        if (c == null || (c is Behaviour b && !b.enabled)) continue;
+        now.Add(c);
+        if (!was.Contains(c)) c.Enabled();
+        c.Tick();
+      }
+    }
+
+    static void FixedStepped() {
+      foreach (var a in Object.FindObjectsOfType<Animator>()) {
+        if (a != null && a.enabled && a.updateMode == AnimatorUpdateMode.AnimatePhysics) a.Advance(Time.fixedDeltaTime);
+      }
+    }
+  }
+}
