@@ -1,12 +1,11 @@
-// Stand-in for UnityEngine.Animation, AnimationState, AnimationClip and WrapMode (Unity's legacy
+// Stand-in for UnityEngine.Animation, AnimationState and AnimationClip (Unity's legacy
 // animation, engine not available here): state only. Clips have the length the host's content
 // gives them; playing states advance each frame on scaled time and stop at their end unless their
 // wrap mode keeps them going.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-  public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-
   public class AnimationClip : Object {
     // Set by the host's content.
     public float length { get; set; }
@@ -30,8 +29,7 @@ namespace UnityEngine {
 
   public class Animation : Behaviour, IEngineTicked {
     List<(AnimationClip clip, string name)> clips = new List<(AnimationClip, string)>();
-    List<AnimationState> states;
-    Animation statesOwner;
+    [NonSerialized] List<AnimationState> states;
 
     public AnimationClip clip { get; set; }
     public bool playAutomatically { get; set; } = true;
@@ -39,13 +37,11 @@ namespace UnityEngine {
 
     public Animation() { RenderLoop.Ensure(); }
 
-    // One state per clip: the default clip and the added ones; a copy made by Instantiate builds
-    // its own.
+    // One state per clip: the default clip and the added ones; Instantiate does not copy them.
     List<AnimationState> States {
       get {
-        if (states != null && statesOwner == this) return states;
+        if (states != null) return states;
         states = new List<AnimationState>();
-        statesOwner = this;
         var all = new List<(AnimationClip clip, string name)>(clips);
         if (clip != null && !all.Exists(c => c.name == clip.name)) all.Insert(0, (clip, clip.name));
         foreach (var c in all) {
@@ -56,7 +52,7 @@ namespace UnityEngine {
     }
 
     public void AddClip(AnimationClip clip, string newName) {
-      clips = new List<(AnimationClip, string)>(clips) { (clip, newName) };
+      clips.Add((clip, newName));
       states = null;
     }
 

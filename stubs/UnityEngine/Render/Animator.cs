@@ -84,7 +84,6 @@ namespace UnityEngine {
     public int shortNameHash => state == null ? 0 : Animator.StringToHash(state.name);
     public int fullPathHash => state == null ? 0 : Animator.StringToHash(layerName + "." + state.name);
     public float length => state == null ? 0 : state.length;
-    public bool loop => state != null && state.loop;
     public float normalizedTime => state == null || state.length <= 0 ? 0 : time / state.length;
   }
 
@@ -95,17 +94,16 @@ namespace UnityEngine {
       public bool fresh, nextFresh;
     }
 
-    // Per-Animator state, rebuilt when the controller changes, on Rebind, on disable and for a
-    // copy made by Instantiate (its owner differs).
+    // Per-Animator state, rebuilt when the controller changes, on Rebind and on disable; not
+    // copied by Instantiate.
     class Runtime {
-      public Animator owner;
       public RuntimeAnimatorController controller;
       public readonly Dictionary<string, AnimatorControllerParameterType> types = new Dictionary<string, AnimatorControllerParameterType>();
       public readonly Dictionary<string, float> values = new Dictionary<string, float>();
       public readonly List<Layer> layers = new List<Layer>();
     }
 
-    Runtime rt;
+    [NonSerialized] Runtime rt;
 
     public RuntimeAnimatorController runtimeAnimatorController { get; set; }
     public AnimatorUpdateMode updateMode { get; set; }
@@ -116,8 +114,8 @@ namespace UnityEngine {
     Runtime R {
       get {
         var c = runtimeAnimatorController;
-        if (rt != null && rt.owner == this && rt.controller == c) return rt;
-        rt = new Runtime { owner = this, controller = c };
+        if (rt != null && rt.controller == c) return rt;
+        rt = new Runtime { controller = c };
         if (c == null) {
           rt.layers.Add(new Layer { weight = 1 });
           return rt;
@@ -162,8 +160,6 @@ namespace UnityEngine {
     public bool GetBool(string name) => Get(name) != 0;
     public void SetFloat(string name, float value) => Set(name, AnimatorControllerParameterType.Float, value);
     public float GetFloat(string name) => Get(name);
-    public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
-    public int GetInteger(string name) => (int)Get(name);
     public void SetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, 1);
     public void ResetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, 0);
 

@@ -28,11 +28,8 @@ namespace UnityEngine {
     public float volume { get; set; } = 1;
     public float pitch { get; set; } = 1;
     public bool loop { get; set; }
-    public bool mute { get; set; }
     public bool playOnAwake { get; set; } = true;
     public float spatialBlend { get; set; }
-    public float minDistance { get; set; } = 1;
-    public float maxDistance { get; set; } = 500;
     // Seconds into the clip.
     public float time { get; set; }
 

@@ -10,7 +10,6 @@ namespace UnityEngine {
     public float orthographicSize { get; set; } = 5;
     public float nearClipPlane { get; set; } = 0.3f;
     public float farClipPlane { get; set; } = 1000;
-    public float depth { get; set; }
     public RenderTexture targetTexture { get; set; }
     public TransparencySortMode transparencySortMode { get; set; }
 
@@ -51,7 +50,5 @@ namespace UnityEngine {
       var direction = orthographic ? transform.forward : origin - transform.position;
       return new Ray(origin, direction);
     }
-
-    public void Render() { }
   }
 }

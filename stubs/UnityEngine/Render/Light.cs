@@ -4,6 +4,5 @@ namespace UnityEngine {
   public class Light : Behaviour {
     public float intensity { get; set; } = 1;
     public Color color { get; set; } = Color.white;
-    public float range { get; set; } = 10;
   }
 }

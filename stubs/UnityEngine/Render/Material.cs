@@ -22,9 +22,9 @@ namespace UnityEngine {
   }
 
   public class Material : Object {
-    readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+    Dictionary<string, object> properties = new Dictionary<string, object>();
     // The renderer this material is the own copy of (see Renderer.material).
-    internal Renderer instanceOwner;
+    [System.NonSerialized] internal Renderer instanceOwner;
 
     public Shader shader { get; set; }
 

@@ -9,7 +9,7 @@ namespace UnityEngine {
     Vector2[] uv0 = new Vector2[0];
     Color[] cols = new Color[0];
     int[] tris = new int[0];
-    internal MeshFilter instanceOwner;
+    [System.NonSerialized] internal MeshFilter instanceOwner;
 
     public Bounds bounds { get; set; }
     public int vertexCount => verts.Length;

@@ -24,7 +24,6 @@ namespace UnityEngine {
     public ParticleSystem() { RenderLoop.Ensure(); }
 
     public bool isPlaying => playing && !paused;
-    public bool isPaused => paused;
 
     ParticleSystem[] Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
@@ -44,10 +43,6 @@ namespace UnityEngine {
 
     public void Clear(bool withChildren = true) {
       foreach (var ps in Family(withChildren)) ps.aliveUntil = ps.clock;
-    }
-
-    public void Emit(int count) {
-      if (count > 0) aliveUntil = Mathf.Max(aliveUntil, clock + startLifetime);
     }
 
     // Runs the system t seconds (from its beginning when restart) and leaves it paused.

@@ -12,7 +12,7 @@ namespace UnityEngine {
   }
 
   internal static class RenderLoop {
-    static HashSet<Component> was = new HashSet<Component>(), now = new HashSet<Component>();
+    static HashSet<Component> was = new HashSet<Component>(ReferenceEqualityComparer.Instance), now = new HashSet<Component>(ReferenceEqualityComparer.Instance);
 
     static RenderLoop() {
       PlayerLoop.updated += Updated;

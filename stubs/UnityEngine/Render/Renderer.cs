@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer, LineRenderer and
-// TrailRenderer (Unity engine, not available here): nothing is drawn; they hold their materials
+// Stand-in for UnityEngine.Renderer, MeshRenderer, SkinnedMeshRenderer and LineRenderer (Unity
+// engine, not available here): nothing is drawn; they hold their materials
 // and settings. As in Unity, reading .material or .materials gives this renderer its own copies of
 // its shared materials, while sharedMaterials returns a copy of the array to assign back.
 namespace UnityEngine {
@@ -76,9 +76,6 @@ namespace UnityEngine {
   public class LineRenderer : Renderer {
     Vector3[] positions = new Vector3[2];
 
-    public bool useWorldSpace { get; set; } = true;
-    public float startWidth { get; set; } = 1;
-    public float endWidth { get; set; } = 1;
     public Color startColor { get; set; } = Color.white;
     public Color endColor { get; set; } = Color.white;
 
@@ -87,11 +84,7 @@ namespace UnityEngine {
       set => System.Array.Resize(ref positions, value);
     }
 
-    // Writes go to a new array, so a copy made by Instantiate does not share its points.
-    public void SetPosition(int index, Vector3 position) {
-      positions = (Vector3[])positions.Clone();
-      positions[index] = position;
-    }
+    public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
     public Vector3 GetPosition(int index) => positions[index];
 
@@ -99,11 +92,5 @@ namespace UnityEngine {
       startColor = start;
       endColor = end;
     }
-  }
-
-  public class TrailRenderer : Renderer {
-    public float time { get; set; } = 5;
-    public bool emitting { get; set; } = true;
-    public void Clear() { }
   }
 }

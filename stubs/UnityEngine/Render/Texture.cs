@@ -52,19 +52,14 @@ namespace UnityEngine {
 
     public bool Create() => created = true;
     public bool IsCreated() => created;
-    public void Release() => created = false;
   }
 
   public class Sprite : Object {
     public Texture2D texture { get; private set; }
     public Rect rect { get; private set; }
-    // In pixels from the rect's corner, as Unity gives it.
-    public Vector2 pivot { get; private set; }
-    public float pixelsPerUnit { get; private set; }
 
-    // pivot is relative to the rect (0..1), as in Unity.
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100) {
-      return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+      return new Sprite { texture = texture, rect = rect };
     }
   }
 
