@@ -5,16 +5,16 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
-    public class Button : Selectable, IPointerClickHandler {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent { }
+  public class Button : Selectable, IPointerClickHandler {
+    [Serializable]
+    public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+    [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick => m_OnClick;
+    public ButtonClickedEvent onClick => m_OnClick;
 
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (isActiveAndEnabled && IsInteractable()) m_OnClick.Invoke();
-        }
+    public virtual void OnPointerClick(PointerEventData eventData) {
+      if (isActiveAndEnabled && IsInteractable()) m_OnClick.Invoke();
     }
+  }
 }

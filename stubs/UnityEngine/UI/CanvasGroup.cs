@@ -4,17 +4,17 @@
 using System;
 
 namespace UnityEngine {
-    public sealed class CanvasGroup : Behaviour {
-        [field: SerializeField] public float alpha { get; set; } = 1f;
-        [field: SerializeField] public bool interactable { get; set; } = true;
-        [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
+  public sealed class CanvasGroup : Behaviour {
+    [field: SerializeField] public float alpha { get; set; } = 1f;
+    [field: SerializeField] public bool interactable { get; set; } = true;
+    [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
 
-        // Whether every enabled group on t and above it passes the test.
-        internal static bool Allows(Transform t, Func<CanvasGroup, bool> test) {
-            for (; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                    if (g.enabled && !test(g)) return false;
-            return true;
-        }
+    // Whether every enabled group on t and above it passes the test.
+    internal static bool Allows(Transform t, Func<CanvasGroup, bool> test) {
+      for (; t != null; t = t.parent)
+        foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+          if (g.enabled && !test(g)) return false;
+      return true;
     }
+  }
 }

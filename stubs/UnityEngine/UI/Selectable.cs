@@ -4,27 +4,27 @@
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
-    public class Selectable : MonoBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler {
-        [SerializeField] bool m_Interactable = true;
+  public class Selectable : MonoBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler {
+    [SerializeField] bool m_Interactable = true;
 
-        public bool interactable {
-            get => m_Interactable;
-            set {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                EventSystem es = EventSystem.current;
-                if (!value && es != null && es.currentSelectedGameObject == gameObject) es.SetSelectedGameObject(null);
-            }
-        }
-
-        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allows(transform, g => g.interactable);
-
-        public virtual void OnPointerDown(PointerEventData eventData) {
-            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-        }
-
-        public virtual void OnSelect(BaseEventData eventData) { }
-
-        public virtual void OnDeselect(BaseEventData eventData) { }
+    public bool interactable {
+      get => m_Interactable;
+      set {
+        if (m_Interactable == value) return;
+        m_Interactable = value;
+        EventSystem es = EventSystem.current;
+        if (!value && es != null && es.currentSelectedGameObject == gameObject) es.SetSelectedGameObject(null);
+      }
     }
+
+    public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allows(transform, g => g.interactable);
+
+    public virtual void OnPointerDown(PointerEventData eventData) {
+      if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+    }
+
+    public virtual void OnSelect(BaseEventData eventData) { }
+
+    public virtual void OnDeselect(BaseEventData eventData) { }
+  }
 }

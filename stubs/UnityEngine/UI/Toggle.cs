@@ -5,25 +5,25 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
-    public class Toggle : Selectable, IPointerClickHandler {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
+  public class Toggle : Selectable, IPointerClickHandler {
+    [Serializable]
+    public class ToggleEvent : UnityEvent<bool> { }
 
-        public ToggleEvent onValueChanged = new ToggleEvent();
+    public ToggleEvent onValueChanged = new ToggleEvent();
 
-        [SerializeField] bool m_IsOn;
+    [SerializeField] bool m_IsOn;
 
-        public bool isOn {
-            get => m_IsOn;
-            set {
-                if (m_IsOn == value) return;
-                m_IsOn = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
-        }
+    public bool isOn {
+      get => m_IsOn;
+      set {
+        if (m_IsOn == value) return;
+        m_IsOn = value;
+        onValueChanged.Invoke(value);
+      }
     }
+
+    public virtual void OnPointerClick(PointerEventData eventData) {
+      if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
+    }
+  }
 }

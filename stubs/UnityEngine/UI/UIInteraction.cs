@@ -3,28 +3,28 @@
 // happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup that does not
 // block raycasts.
 namespace UnityEngine.EventSystems {
-    public static class UIInteraction {
-        // Press: the selection moves to the pressed Selectable (or is cleared), PointerDown goes to the first
-        // handler up the hierarchy; release: PointerUp to it, and PointerClick when it is also the click handler
-        // (Button.onClick, Toggle flip, EventTrigger PointerClick). Returns whether a click was delivered.
-        public static bool Click(GameObject go) {
-            EventSystem es = EventSystem.current;
-            if (es == null || go == null || !go.activeInHierarchy || !CanvasGroup.Allows(go.transform, g => g.blocksRaycasts)) return false;
-            var data = new PointerEventData(es);
-            if (ExecuteEvents.GetEventHandler<ISelectHandler>(go) != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
-            GameObject press = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
-            GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
-            if (press == null) press = click;
-            ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
-            return press != null && press == click && ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
-        }
-
-        // Makes go the EventSystem's selected object, which sends Deselect to the old one and Select to go.
-        public static bool Select(GameObject go) {
-            EventSystem es = EventSystem.current;
-            if (es == null || go == null || !go.activeInHierarchy) return false;
-            es.SetSelectedGameObject(go);
-            return true;
-        }
+  public static class UIInteraction {
+    // Press: the selection moves to the pressed Selectable (or is cleared), PointerDown goes to the first
+    // handler up the hierarchy; release: PointerUp to it, and PointerClick when it is also the click handler
+    // (Button.onClick, Toggle flip, EventTrigger PointerClick). Returns whether a click was delivered.
+    public static bool Click(GameObject go) {
+      EventSystem es = EventSystem.current;
+      if (es == null || go == null || !go.activeInHierarchy || !CanvasGroup.Allows(go.transform, g => g.blocksRaycasts)) return false;
+      var data = new PointerEventData(es);
+      if (ExecuteEvents.GetEventHandler<ISelectHandler>(go) != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
+      GameObject press = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+      GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+      if (press == null) press = click;
+      ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
+      return press != null && press == click && ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
     }
+
+    // Makes go the EventSystem's selected object, which sends Deselect to the old one and Select to go.
+    public static bool Select(GameObject go) {
+      EventSystem es = EventSystem.current;
+      if (es == null || go == null || !go.activeInHierarchy) return false;
+      es.SetSelectedGameObject(go);
+      return true;
+    }
+  }
 }
