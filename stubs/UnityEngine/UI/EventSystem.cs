@@ -1,13 +1,14 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem (Unity engine, not available here): current is the earliest enabled
-// EventSystem still enabled; it holds the selected object, sends Deselect and Select when that
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity engine, not available here): current is the earliest
+// enabled EventSystem that is still enabled; it holds the selected object, sends Deselect and Select when that
 // changes, and each Update runs the first active input module on its object.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems {
   public class EventSystem : MonoBehaviour {
     static readonly List<EventSystem> s_Systems = new List<EventSystem>();
-    GameObject m_Selected;
-    bool m_Selecting;
+    [NonSerialized] GameObject m_Selected;
+    [NonSerialized] bool m_Selecting;
 
     static EventSystem() { PlayerLoop.reset += s_Systems.Clear; }
 
@@ -27,13 +28,13 @@ namespace UnityEngine.EventSystems {
         Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
         return;
       }
+      if (selected == m_Selected) return;
       m_Selecting = true;
-      if (selected != m_Selected) {
+      try {
         ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.deselectHandler);
         m_Selected = selected;
         ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
-      }
-      m_Selecting = false;
+      } finally { m_Selecting = false; }
     }
 
     protected virtual void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
