@@ -8,7 +8,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-// using UnityEngine.EventSystems; using UnityEngine.UI; // TODO(ui)
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 static class Program {
   const string Usage = @"commands:
@@ -85,9 +86,7 @@ static class Program {
       case "select":
         GameObject target = GameObject.Find(rest);
         if (target == null) { Console.WriteLine("no active object named " + rest); break; }
-        // TODO(ui): switch on once UIInteraction lands in main (branch ui), and drop the line after it:
-        // if (!(w[0] == "click" ? UIInteraction.Click(target) : UIInteraction.Select(target))) Console.WriteLine(w[0] + " did nothing on " + rest);
-        Console.WriteLine(w[0] + " is not available yet (needs UIInteraction)");
+        if (!(w[0] == "click" ? UIInteraction.Click(target) : UIInteraction.Select(target))) Console.WriteLine(w[0] + " did nothing on " + rest);
         break;
       case "screen":
         PrintScreen();
@@ -121,14 +120,11 @@ static class Program {
       if (b.gameObject.activeInHierarchy && (type.EndsWith("DialogUI") || type.EndsWith("Dialog")))
         Console.WriteLine("dialog " + b.gameObject.name + " (" + type + ")");
     }
-    // TODO(ui): switch on once the UI stand-in (UnityEngine.UI Text, Toggle, Slider) lands in main (branch ui):
-    /*
     foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
       if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
     foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
       if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
     foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())
       if (s.isActiveAndEnabled) Console.WriteLine("slider " + s.gameObject.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
-    */
   }
 }
