@@ -1,0 +1,4 @@
+// Stand-in for UnityEngine.ForceMode (Unity engine, not available here): how Rigidbody.AddForce applies a force.
+namespace UnityEngine {
+    public enum ForceMode { Force = 0, Impulse = 1 }
+}

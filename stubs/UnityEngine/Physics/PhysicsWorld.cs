@@ -1,0 +1,161 @@
+// Stand-in for Unity's physics scene (Unity engine, not available here; internal, no public API): the registry of
+// colliders and bodies, the shared cast and distance helpers, and the fixed step. With no solver the step only moves
+// the bodies, then finds the overlapping pairs where one side has a Rigidbody and sends OnTrigger* / OnCollision*
+// Enter, Stay and Exit to the objects of both colliders and of their rigidbodies. A pair whose collider is destroyed,
+// disabled or deactivated ends without Exit, as in Unity.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+    internal static class PhysicsWorld {
+        internal static readonly List<Collider> colliders = new List<Collider>();
+        internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+        internal static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        // Layer collision matrix (project settings, kept across PlayerLoop.Reset): bit j of entry i ignores i with j.
+        internal static readonly int[] layerIgnores = new int[32];
+
+        sealed class Contact {
+            public Collider a, b;
+            public Rigidbody ra, rb;
+            public bool trigger;
+            public Vector3 point;
+        }
+        static List<Contact> touching = new List<Contact>();
+
+        static PhysicsWorld() {
+            PlayerLoop.fixedStepped += Step;
+            PlayerLoop.reset += () => { colliders.Clear(); bodies.Clear(); ignored.Clear(); touching.Clear(); };
+        }
+
+        internal static void SetLayerBit(int layer, int other, bool ignore) {
+            if (ignore) layerIgnores[layer] |= 1 << other; else layerIgnores[layer] &= ~(1 << other);
+        }
+
+        internal static bool Live(Collider c) => c != null && c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy;
+
+        internal static List<Collider> Query(int layerMask) {
+            colliders.RemoveAll(c => c == null);
+            var live = new List<Collider>();
+            foreach (Collider c in colliders) {
+                if (Live(c) && (layerMask & (1 << c.gameObject.layer)) != 0) live.Add(c);
+            }
+            return live;
+        }
+
+        // Casts against one collider; hit is replaced only on a hit within maxDistance.
+        internal static bool CastOne(Collider c, Vector3 origin, Vector3 dir, float radius, float maxDistance, bool reportInside, ref RaycastHit hit) {
+            if (c.Contains(origin, radius)) {
+                if (!reportInside) return false;
+                hit = new RaycastHit { point = Vector3.zero, normal = -dir, distance = 0f, collider = c };
+                return true;
+            }
+            if (!c.Cast(origin, dir, radius, out float t, out Vector3 normal) || t > maxDistance) return false;
+            hit = new RaycastHit { point = c.ClosestPoint(origin + dir * t), normal = normal, distance = t, collider = c };
+            return true;
+        }
+
+        // Distance between two convex shapes given by their closest-point maps, by alternating projections.
+        internal static float Gap(Func<Vector3, Vector3> a, Func<Vector3, Vector3> b, Vector3 start, out Vector3 pa, out Vector3 pb) {
+            pb = b(start);
+            pa = a(pb);
+            for (int i = 0; i < 32; i++) {
+                Vector3 nb = b(pa), na = a(nb);
+                bool still = (nb - pb).sqrMagnitude < 1e-12f && (na - pa).sqrMagnitude < 1e-12f;
+                pa = na; pb = nb;
+                if (still) break;
+            }
+            return Vector3.Distance(pa, pb);
+        }
+
+        static bool Collides(Collider a, Collider b) =>
+            !ignored.Contains((a, b)) && (layerIgnores[a.gameObject.layer] & (1 << b.gameObject.layer)) == 0;
+
+        internal static bool Sweep(Rigidbody body, Vector3 dir, float maxDistance, out RaycastHit hit) {
+            hit = default;
+            bool found = false;
+            List<Collider> live = Query(Physics.AllLayers);
+            var own = live.FindAll(c => c.attachedRigidbody == body);
+            foreach (Collider c in own) {
+                Bounds box = c.bounds;
+                Vector3 e = box.extents;
+                float r = Mathf.Min(e.x, Mathf.Min(e.y, e.z));
+                foreach (Collider o in live) {
+                    if (own.Contains(o) || !Collides(c, o)) continue;
+                    found |= CastOne(o, box.center, dir, r, found ? hit.distance : maxDistance, false, ref hit);
+                }
+            }
+            return found;
+        }
+
+        static void Step() {
+            float dt = Time.fixedDeltaTime;
+            bodies.RemoveAll(b => b == null);
+            foreach (Rigidbody b in bodies.ToArray()) {
+                if (b == null || b.isKinematic || b.gameObject == null || !b.gameObject.activeInHierarchy) continue;
+                if (b.useGravity) b.velocity += Physics.gravity * dt;
+                b.position += b.velocity * dt;
+                Vector3 w = b.angularVelocity;
+                if (w.sqrMagnitude > 0f) b.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * b.rotation;
+            }
+            FindContacts();
+        }
+
+        static bool Dynamic(Rigidbody r) => r != null && !r.isKinematic;
+
+        static void FindContacts() {
+            List<Collider> live = Query(Physics.AllLayers);
+            int n = live.Count;
+            var rbs = new Rigidbody[n];
+            var boxes = new Bounds[n];
+            var movers = new List<int>();
+            for (int i = 0; i < n; i++) {
+                rbs[i] = live[i].attachedRigidbody;
+                boxes[i] = live[i].bounds;
+                if (rbs[i] != null) movers.Add(i);
+            }
+            var now = new List<Contact>();
+            var nowKeys = new HashSet<(Collider, Collider)>();
+            foreach (int m in movers) {
+                for (int j = 0; j < n; j++) {
+                    if (j == m || (rbs[j] != null && j < m) || rbs[j] == rbs[m]) continue;
+                    int i = Math.Min(m, j), k = Math.Max(m, j);
+                    Collider a = live[i], b = live[k];
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (!trigger && !Dynamic(rbs[i]) && !Dynamic(rbs[k])) continue;
+                    if (!boxes[i].Intersects(boxes[k]) || !Collides(a, b)) continue;
+                    if (Gap(a.ClosestPoint, b.ClosestPoint, boxes[i].center, out Vector3 pa, out Vector3 pb) > 1e-4f) continue;
+                    now.Add(new Contact { a = a, b = b, ra = rbs[i], rb = rbs[k], trigger = trigger, point = (pa + pb) * 0.5f });
+                    nowKeys.Add((a, b));
+                }
+            }
+            var was = touching;
+            var wasKeys = new HashSet<(Collider, Collider)>();
+            foreach (Contact c in was) wasKeys.Add((c.a, c.b));
+            touching = now;
+            foreach (Contact c in was) {
+                if (!nowKeys.Contains((c.a, c.b)) && Live(c.a) && Live(c.b)) Send(c, "Exit");
+            }
+            foreach (Contact c in now) Send(c, wasKeys.Contains((c.a, c.b)) ? "Stay" : "Enter");
+        }
+
+        static void Send(Contact c, string phase) {
+            if (c.trigger) {
+                Deliver(c.a, c.ra, "OnTrigger" + phase, c.b);
+                Deliver(c.b, c.rb, "OnTrigger" + phase, c.a);
+                return;
+            }
+            Vector3 va = c.ra != null ? c.ra.velocity : Vector3.zero, vb = c.rb != null ? c.rb.velocity : Vector3.zero;
+            var contacts = new[] { new ContactPoint { point = c.point } };
+            Deliver(c.a, c.ra, "OnCollision" + phase, new Collision(c.b, c.rb, vb - va, contacts));
+            Deliver(c.b, c.rb, "OnCollision" + phase, new Collision(c.a, c.ra, va - vb, contacts));
+        }
+
+        // To the collider's object, and to its rigidbody's object when that is another one.
+        static void Deliver(Collider c, Rigidbody body, string message, object arg) {
+            if (c == null) return;
+            GameObject go = c.gameObject;
+            go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            if (body != null && body.gameObject != go) body.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}
