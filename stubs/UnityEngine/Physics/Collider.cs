@@ -44,20 +44,19 @@ namespace UnityEngine {
             Quaternion inv = Quaternion.Inverse(rot);
             Vector3 o = inv * (origin - c), d = inv * dir;
             t = float.PositiveInfinity; normal = Vector3.zero;
-            for (int axis = 0; axis < 3; axis++) {
+            for (int axis = 0; axis < (r > 0f ? 3 : 1); axis++) {
                 Vector3 g = h; g[axis] += r;
                 if (SlabCast(o, d, g, out float ti, out Vector3 ni) && ti < t) { t = ti; normal = ni; }
             }
-            if (r > 0f) {
-                for (int axis = 0; axis < 3; axis++) {
-                    for (int s = 0; s < 4; s++) {
-                        Vector3 a = new Vector3((s & 1) == 0 ? -h.x : h.x, (s & 2) == 0 ? -h.y : h.y, 0);
-                        Vector3 p = Vector3.zero;
-                        p[(axis + 1) % 3] = a.x; p[(axis + 2) % 3] = a.y;
-                        Vector3 p0 = p, p1 = p;
-                        p0[axis] = -h[axis]; p1[axis] = h[axis];
-                        if (CapsuleCast(p0, p1, r, o, d, out float ti, out Vector3 ni) && ti < t) { t = ti; normal = ni; }
-                    }
+            for (int axis = 0; r > 0f && axis < 3; axis++) {
+                int u = (axis + 1) % 3, v = (axis + 2) % 3;
+                for (int s = 0; s < 4; s++) {
+                    Vector3 p0 = Vector3.zero;
+                    p0[u] = (s & 1) == 0 ? -h[u] : h[u];
+                    p0[v] = (s & 2) == 0 ? -h[v] : h[v];
+                    Vector3 p1 = p0;
+                    p0[axis] = -h[axis]; p1[axis] = h[axis];
+                    if (CapsuleCast(p0, p1, r, o, d, out float ti, out Vector3 ni) && ti < t) { t = ti; normal = ni; }
                 }
             }
             normal = rot * normal;
