@@ -84,6 +84,11 @@ public class AstarPath : MonoBehaviour {
 
     /// The walkable node nearest to the point (in the given area unless it is 0), or -1.
     int Nearest(Vector3 point, int inArea) {
+        // The node whose square holds the point is the nearest one.
+        Vector3 local = (point - center) / nodeSize;
+        int x = Mathf.FloorToInt(local.x + width * 0.5f), z = Mathf.FloorToInt(local.z + depth * 0.5f);
+        int cell = z * width + x;
+        if (x >= 0 && x < width && z >= 0 && z < depth && walkable[cell] && (inArea == 0 || area[cell] == inArea)) return cell;
         int best = -1;
         float bestDistance = float.MaxValue;
         for (int i = 0; i < walkable.Length; i++) {
