@@ -5,21 +5,21 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace Pathfinding {
-    public delegate void OnPathDelegate(Path p);
+  public delegate void OnPathDelegate(Path p);
 
-    public class Path {
-        public List<Vector3> vectorPath = new List<Vector3>();
-        public bool error { get; private set; }
-        public string errorLog { get; private set; } = "";
+  public class Path {
+    public List<Vector3> vectorPath = new List<Vector3>();
+    public bool error { get; private set; }
+    public string errorLog { get; private set; } = "";
 
-        internal Vector3 start, end;
-        internal OnPathDelegate callback;
-        internal Seeker seeker;
-        internal int frame;
+    internal Vector3 start, end;
+    internal OnPathDelegate callback;
+    internal Seeker seeker;
+    internal int frame;
 
-        internal void Fail(string message) {
-            error = true;
-            errorLog += message;
-        }
+    internal void Fail(string message) {
+      error = true;
+      errorLog += message;
     }
+  }
 }

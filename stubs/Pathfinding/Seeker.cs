@@ -4,23 +4,23 @@
 using UnityEngine;
 
 namespace Pathfinding {
-    public class Seeker : MonoBehaviour {
-        internal Path pending;
+  public class Seeker : MonoBehaviour {
+    internal Path pending;
 
-        public bool IsDone() { return pending == null; }
+    public bool IsDone() { return pending == null; }
 
-        public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback = null) {
-            var path = new Path { start = start, end = end, callback = callback, seeker = this, frame = Time.frameCount };
-            if (pending != null) pending.Fail("Canceled path because a new one was requested");
-            if (AstarPath.active == null) {
-                Debug.LogError("There is no AstarPath object in the scene");
-                path.Fail("There is no AstarPath object in the scene");
-                pending = null;
-                return path;
-            }
-            pending = path;
-            AstarPath.active.queue.Add(path);
-            return path;
-        }
+    public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback = null) {
+      var path = new Path { start = start, end = end, callback = callback, seeker = this, frame = Time.frameCount };
+      if (pending != null) pending.Fail("Canceled path because a new one was requested");
+      if (AstarPath.active == null) {
+        Debug.LogError("There is no AstarPath object in the scene");
+        path.Fail("There is no AstarPath object in the scene");
+        pending = null;
+        return path;
+      }
+      pending = path;
+      AstarPath.active.queue.Add(path);
+      return path;
     }
+  }
 }
