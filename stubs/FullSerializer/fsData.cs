@@ -1,7 +1,10 @@
 // Stand-in for FullSerializer.fsData (FullSerializer library, not available here): the JSON-like tree that
-// converters read and write: null, bool, double, Int64, string, list or dictionary.
+// converters read and write: null, bool, double, Int64, string, list or dictionary. ToString prints it as compact JSON.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json;
 
 namespace FullSerializer {
   public enum fsDataType { Array, Object, Double, Int64, Boolean, String, Null }
@@ -52,6 +55,15 @@ namespace FullSerializer {
       throw new InvalidCastException("Unable to cast <" + this + "> (with type = " + Type + ") to type " + typeof(T));
     }
 
-    public override string ToString() => _value == null ? "null" : _value.ToString();
+    /// <summary>Compact JSON; a whole double keeps a ".0" so that it reads back as a double, not an Int64.</summary>
+    public override string ToString() => _value switch {
+      null => "null",
+      bool b => b ? "true" : "false",
+      double d => d.ToString("R", CultureInfo.InvariantCulture) + (d == Math.Floor(d) && Math.Abs(d) < 1e15 ? ".0" : ""),
+      string str => JsonSerializer.Serialize(str),
+      List<fsData> list => "[" + string.Join(",", list) + "]",
+      Dictionary<string, fsData> dict => "{" + string.Join(",", dict.Select(p => JsonSerializer.Serialize(p.Key) + ":" + p.Value)) + "}",
+      _ => ((Int64)_value).ToString(CultureInfo.InvariantCulture)
+    };
   }
 }
