@@ -6,6 +6,9 @@ using UnityEngine;
 /// </summary>
 public class UserBody : PlayerBody
 {
+	[Header("User Components")]
+	public Animator animator;
+	public Transform infoTarget;
 	public Equipment equipment;
 
 	private bool dead;
