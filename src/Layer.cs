@@ -12,5 +12,6 @@ public struct Layer
 	public int Index
 	{
 		get { return index; }
+		set { index = value; }
 	}
 }
