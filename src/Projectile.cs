@@ -485,7 +485,7 @@ public class Projectile : MonoBehaviour {
         }
 
         foreach (Attack attack in explosionAttacks) {
-            attack.FireAttack();
+            attack.FireAttack(weapon.AdjustedCooldownDuration(), 1f);
         }
     }
 
