@@ -27,7 +27,7 @@ public class CollisionDamage : MonoBehaviour
 	/// </summary>
 	public static float ComputeDamage(float speed)
 	{
-		return Mathf.Max(0f, speed - MinDamageSpeed) * DamagePerSpeed;
+		return Mathf.Max(0f, speed - MIN_DAMAGE_SPEED) * DAMAGE_PER_SPEED;
 	}
 
 	protected void OnCollisionEnter(Collision collision)
