@@ -44,7 +44,7 @@ public class CorpseBody : CharacterBody
 		}
 		
 		// Each spawned item must carry a Pickup component, or the launch call below throws.
-		Transform[] spawned = dropOnDeath.SpawnAll();
+		var spawned = dropOnDeath.SpawnAll();
 		foreach (Transform item in spawned)
 		{
 			// Reparented next to the corpse, so items outlive the corpse object when it is
