@@ -1,0 +1,194 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Damage, pooling and death effects, on objects built here rather than from the host's prefabs.</summary>
+public class WeaponsTests : EngineTest {
+  class TestPlayer : Player {
+    public override Transform GetInfoTarget() => transform;
+    public override PlayerVoice GetVoice() => null;
+    public override CharacterProfile GetCharacterInfo() => null;
+  }
+
+  readonly Level level;
+
+  public WeaponsTests() {
+    Physics.gravity = Vector3.zero;
+    var go = new GameObject("level");
+    go.SetActive(false);
+    level = go.AddComponent<Level>();
+    Level.current = level;
+    level.temporaryRoot = new GameObject("temporary").transform;
+    level.outsideRoot = new GameObject("outside").transform;
+    var camera = new GameObject("camera");
+    camera.SetActive(false);
+    level.cameraControl = camera.AddComponent<CameraController>();
+    level.buildingControl = go.AddComponent<BuildingController>();
+    level.buildingControl.level = level;
+  }
+
+  static Destructible Victim(Vector3 position, float health, Team team = Team.Mutant) {
+    var go = new GameObject("victim");
+    go.transform.position = position;
+    var container = go.AddComponent<HealthContainer>();
+    container.value = container.max = health;
+    var destructible = go.AddComponent<Destructible>();
+    destructible.health = container;
+    destructible.team = team;
+    go.AddComponent<Target>().destructible = destructible;
+    var body = go.AddComponent<Rigidbody>();
+    body.useGravity = false;
+    go.AddComponent<SphereCollider>().radius = 0.5f;
+    destructible.bodies.Add(body);
+    return destructible;
+  }
+
+  static TestPlayer Owner(out Equipment equipment) {
+    var go = new GameObject("owner");
+    go.SetActive(false);
+    go.transform.position = new Vector3(0, 0, -20);
+    var owner = go.AddComponent<TestPlayer>();
+    owner.meleeAttackSource = go.transform;
+    owner.destructible = Victim(go.transform.position, 100, Team.User);
+    equipment = go.AddComponent<Equipment>();
+    return owner;
+  }
+
+  [Fact]
+  public void AreaDamageIsFullWithinHalfTheRadiusThenFallsOff() {
+    var near = Victim(new Vector3(1, 0, 0), 100);
+    var middle = Victim(new Vector3(7.5f, 0, 0), 100);
+    var outside = Victim(new Vector3(12, 0, 0), 100);
+    var damage = new DamageProperties { areaDamage = 40, areaOfEffect = 10, areaForce = 10 };
+
+    DamageUtil.DetectAreaDamageImpacts(damage, Vector3.zero, null, null);
+
+    Assert.Equal(60, near.GetHealthValue(), 3);
+    Assert.Equal(70, middle.GetHealthValue(), 3); // t = 0.5: 1 - 0.25 of 40
+    Assert.Equal(100, outside.GetHealthValue(), 3);
+    Assert.True(near.bodies[0].velocity.x > 0);
+  }
+
+  [Fact]
+  public void ExplosionDamagesWhatIsInsideItsArea() {
+    var owner = Owner(out var equipment);
+    var inside = Victim(new Vector3(2, 0, 0), 30);
+    var beyond = Victim(new Vector3(6, 0, 0), 30);
+    var explosion = new GameObject("explosion").AddComponent<ExplosionAttack>();
+    explosion.burn.supported = explosion.deflect.supported = false;
+    explosion.damageProperties = new DamageProperties { areaDamage = 50, areaOfEffect = 5 };
+    explosion.Initialize(owner, equipment, null, true);
+
+    Assert.False(explosion.IsOutsideAreaOfEffect(inside.transform.position));
+    Assert.True(explosion.IsOutsideAreaOfEffect(beyond.transform.position));
+    Assert.Equal(3.75f, explosion.AttackRange(1f, true), 3);
+    explosion.FireAttack(1f, 1f);
+
+    Assert.Equal(0, inside.GetHealthValue(), 3);
+    Assert.Equal(30, beyond.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void PooledProjectileHitsItsTargetAndIsReused() {
+    var owner = Owner(out var equipment);
+    level.cameraControl.decayShake = level.cameraControl.gameObject.AddComponent<DecayShake>();
+    var prototypeObject = new GameObject("bullet");
+    prototypeObject.SetActive(false);
+    prototypeObject.AddComponent<Rigidbody>().useGravity = false;
+    var collider = prototypeObject.AddComponent<SphereCollider>();
+    collider.radius = 0.1f;
+    collider.isTrigger = true;
+    var prototype = prototypeObject.AddComponent<Projectile>();
+    prototype.minSpeed = prototype.maxSpeed = 20;
+    prototype.minLife = prototype.maxLife = 2;
+    prototype.impactLayers = ~0;
+    prototype.animation.supported = prototype.scale.supported = prototype.burn.supported = prototype.stick.supported = false;
+    prototype.bounce.supported = prototype.seeker.supported = prototype.marker.supported = prototype.penetration.supported = false;
+    var pool = new ProjectileAttack.ProjectilePool { prototype = prototype, root = new GameObject("pool").transform };
+    var target = Victim(new Vector3(0, 0, 5), 25);
+    var muzzle = new GameObject("muzzle").transform;
+
+    Projectile first = null;
+    foreach (float health in new[] { 15f, 5f }) {
+      var projectile = pool.GetObject();
+      first = first ?? projectile;
+      Assert.Same(first, projectile);
+      projectile.onDestroy = p => pool.OfferObject(p);
+      projectile.FireForward(muzzle, 0f);
+      projectile.Initialize(owner, equipment, null, true, new DamageProperties { impactDamage = 10 });
+      for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
+
+      Assert.Equal(health, target.GetHealthValue(), 3);
+      Assert.False(projectile.gameObject.activeSelf);
+      Assert.Single(pool.GetPool());
+    }
+  }
+
+  [Fact]
+  public void PodEventReadsBackWhatItWrote() {
+    var podObject = new GameObject("pod");
+    podObject.SetActive(false);
+    var pod = podObject.AddComponent<CrashPod>();
+    pod.transform.position = new Vector3(1.5f, 2, 3);
+    pod.transform.rotation = Quaternion.Euler(0, 90, 0);
+    var session = new GameObject("session");
+    session.SetActive(false);
+    PlaySession.current = session.AddComponent<PlaySession>();
+
+    var written = new PodEvent(5, pod);
+    var read = new PodEvent((Dictionary<string, object>)MiniJSON.Json.Deserialize(written.ToString()));
+
+    Assert.Equal(5, read.eventId);
+    Assert.Equal(written.sessionIndex, read.sessionIndex);
+    Assert.Equal(pod.transform.position, read.position);
+    Assert.Equal(90f, read.rotation.eulerAngles.y, 2);
+  }
+
+  [Fact]
+  public void PropShowsItsDamageAndIsRemovedWhenDestroyed() {
+    var holder = new GameObject("holder");
+    holder.SetActive(false);
+    var destructible = Victim(Vector3.zero, 10);
+    destructible.transform.SetParent(holder.transform, true);
+    var model = destructible.gameObject.AddComponent<DestructibleModel>();
+    model.models = new[] { new GameObject("intact"), new GameObject("damaged"), new GameObject("wrecked") };
+    var prop = destructible.gameObject.AddComponent<DestructibleProp>();
+    prop.destructible = destructible;
+    prop.model = model;
+    holder.SetActive(true);
+    PlayerLoop.RunFrame();
+
+    destructible.DealDamage(new DamageInfo(6, 0, 0, Vector3.zero, Vector3.forward, null, null));
+    Assert.True(model.models[1].activeSelf);
+    destructible.DealDamage(new DamageInfo(6, 0, 0, Vector3.zero, Vector3.forward, null, null));
+    PlayerLoop.RunFrame();
+
+    Assert.True(model.models[2].activeSelf);
+    Assert.True(prop == null);
+  }
+
+  [Fact]
+  public void DecalCoversOnlyTheFacingSurfaceInsideItsBox() {
+    var ground = new GameObject("ground");
+    var mesh = new Mesh();
+    mesh.vertices = new[] { new Vector3(-2, 0, -2), new Vector3(-2, 0, 2), new Vector3(2, 0, 2), new Vector3(2, 0, -2) };
+    mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+    ground.AddComponent<MeshFilter>().sharedMesh = mesh;
+    var renderer = ground.AddComponent<MeshRenderer>();
+    var decalObject = new GameObject("decal");
+    decalObject.AddComponent<MeshFilter>();
+    decalObject.AddComponent<MeshRenderer>();
+    var decal = decalObject.AddComponent<Decal>();
+    decalObject.transform.position = new Vector3(1.8f, 0, 0);
+    decalObject.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
+
+    decal.SetAffectedObjectsFiltered(new List<Renderer> { renderer }, true);
+    decal.Render();
+
+    var covered = decalObject.GetComponent<MeshFilter>().sharedMesh.vertices;
+    Assert.NotEmpty(covered);
+    // The box reaches x 2.3 but the ground ends at 2.
+    Assert.All(covered, v => Assert.InRange(decalObject.transform.TransformPoint(v).x, 1.3f - 1e-4f, 2f + 1e-4f));
+    Assert.Equal(2, decal.affectedMeshInfo[0].triangles);
+  }
+}
