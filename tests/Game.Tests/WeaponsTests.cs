@@ -191,4 +191,78 @@ public class WeaponsTests : EngineTest {
     Assert.All(covered, v => Assert.InRange(decalObject.transform.TransformPoint(v).x, 1.3f - 1e-4f, 2f + 1e-4f));
     Assert.Equal(2, decal.affectedMeshInfo[0].triangles);
   }
+
+  [Fact]
+  public void MeleeViewHitsOnlyTheNearestTargetInView() {
+    var owner = Owner(out var equipment);
+    owner.meleeAttackSource.position = Vector3.zero;
+    var nearer = Victim(new Vector3(0, 0, 1.5f), 20);
+    var farther = Victim(new Vector3(0, 0, 2.5f), 20);
+    var outOfReach = Victim(new Vector3(0, 0, 8), 20);
+    var melee = new GameObject("melee").AddComponent<ViewAttack>();
+    melee.completion.supported = melee.deflect.supported = melee.burn.supported = false;
+    melee.range = melee.gameObject.AddComponent<View>();
+    melee.range.maxViewDistance = 3;
+    melee.aiHitLayers = ~0;
+    melee.maxHits = 1;
+    melee.damageProperties = new DamageProperties { impactDamage = 5 };
+    melee.Initialize(owner, equipment, null, true);
+
+    melee.FireAttack(1f, 1f);
+
+    Assert.Equal(15, nearer.GetHealthValue(), 3);
+    Assert.Equal(20, farther.GetHealthValue(), 3);
+    Assert.Equal(20, outOfReach.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void BeamDamagesTheVictimOnItsLineAndReturnsToThePool() {
+    var owner = Owner(out var equipment);
+    var session = new GameObject("session");
+    session.SetActive(false);
+    PlaySession.current = session.AddComponent<PlaySession>();
+    var flashObject = new GameObject("flash");
+    flashObject.SetActive(false);
+    var beamObject = new GameObject("beam");
+    beamObject.SetActive(false);
+    var beamPrototype = beamObject.AddComponent<Beam>();
+    beamPrototype.lifespan = 0.2f;
+    var line = new GameObject("line").AddComponent<AdvancedLine>();
+    line.transform.SetParent(beamObject.transform, false);
+    line.lineRenderer = line.gameObject.AddComponent<LineRenderer>();
+    line.target = new GameObject("end").transform;
+    line.target.SetParent(line.transform, false);
+    beamPrototype.lines = new[] { line };
+    beamPrototype.slackOverDistance = beamPrototype.slackOverLifeAlpha = beamPrototype.twistOverLength = AnimationCurve.Linear(0, 1, 1, 1);
+
+    var gun = new GameObject("gun");
+    gun.SetActive(false);
+    gun.transform.position = new Vector3(0, 0, -3);
+    var weapon = gun.AddComponent<Weapon>();
+    var beam = gun.AddComponent<BeamAttack>();
+    weapon.attack = beam;
+    beam.bounce.supported = beam.homing.supported = beam.marker.supported = false;
+    beam.muzzleFlashes = new EffectPool { prototype = flashObject.AddComponent<Effect>(), root = gun.transform };
+    beam.beams = new BeamAttack.BeamPool { prototype = beamPrototype, root = gun.transform };
+    beam.victimLayersAi = ~0;
+    beam.victimRayRadius = 0.2f;
+    beam.maxDistance = 10;
+    beam.damageProperties = new DamageProperties { impactDamage = 7 };
+    var item = new GameObject("item");
+    item.SetActive(false);
+    weapon.Initialize(owner, equipment, item.AddComponent<WeaponItem>(), null, true, true);
+    gun.SetActive(true);
+    var victim = Victim(new Vector3(0, 0, 3), 20);
+
+    beam.FireAttack(1f, 1f);
+    PlayerLoop.RunFrame();
+
+    Assert.Equal(13, victim.GetHealthValue(), 3);
+    var fired = level.temporaryRoot.GetComponentInChildren<Beam>();
+    Assert.Equal(new Vector3(0, 0, 7), fired.lines[0].GetEndPosition());
+    Assert.Equal(11, fired.lines[0].lineRenderer.positionCount);
+    for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
+    Assert.False(fired.gameObject.activeSelf);
+    Assert.Single(beam.beams.GetPool());
+  }
 }
