@@ -27,10 +27,15 @@ public class AdvancedLine : MonoBehaviour {
     /// </summary>
     public float stiffness = 20f;
 
+    /// <summary>
+    /// Nodes the line starts with; a Beam regenerates them to fit each shot.
+    /// </summary>
+    public int initialNodeCount = 8;
+
     public LineRenderer lineRenderer;
     public ParticleSystem[] particles;
 
-    public Node[] nodes = new Node[0];
+    public Node[] nodes { get; private set; }
     bool snap = true;
 
     public int nodeCount {
@@ -44,6 +49,10 @@ public class AdvancedLine : MonoBehaviour {
         Vector3 line = destination - origin;
         Quaternion inverse = Quaternion.Inverse(Quaternion.LookRotation(line));
         return inverse * (point - origin) / line.magnitude;
+    }
+
+    protected void Awake() {
+        RegenerateNodes(initialNodeCount);
     }
 
     public Vector3 GetStartPosition() {
