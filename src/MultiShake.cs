@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Shakes this transform with any number of shakes at once, each fading out linearly over its own
+/// duration; their strengths add up.
+/// </summary>
+public class MultiShake : MonoBehaviour
+{
+	private class Shake
+	{
+		public float strength;
+		public float duration;
+		public float remaining;
+	}
+
+	private List<Shake> shakes = new List<Shake>();
+
+	public void ApplyShake(float strength, float duration)
+	{
+		shakes.Add(new Shake { strength = strength, duration = duration, remaining = duration });
+	}
+
+	private float GetStrength()
+	{
+		float strength = 0f;
+		foreach (Shake shake in shakes)
+		{
+			strength += shake.strength * shake.remaining / shake.duration;
+		}
+		return strength;
+	}
+
+	protected void LateUpdate()
+	{
+		foreach (Shake shake in shakes)
+		{
+			shake.remaining -= Time.deltaTime;
+		}
+		shakes.RemoveAll(shake => shake.remaining <= 0f);
+		transform.localPosition = Random.insideUnitSphere * GetStrength();
+	}
+}
