@@ -145,7 +145,7 @@ public class PlaySession : MonoBehaviour
 
 	/// <summary>
 	/// The new game is drawn here rather than in Awake, so a LoadSession right after spawning
-	/// counts no extra play and uses no new session index.
+	/// uses no new session index.
 	/// </summary>
 	protected void Start()
 	{
@@ -175,9 +175,8 @@ public class PlaySession : MonoBehaviour
 	#region Game
 
 	/// <summary>
-	/// Starts at area 0 with the users the menu selected: a new session index, one more play for
-	/// each character, the difficulty chosen in the menu, and a fresh draw of every area's
-	/// resource and generic crates.
+	/// Starts at area 0 with the local user count and the difficulty chosen in the menu, a new
+	/// session index, and a fresh draw of every area's resource and generic crates.
 	/// </summary>
 	private void NewGame()
 	{
@@ -194,13 +193,6 @@ public class PlaySession : MonoBehaviour
 		ApplyDifficulty();
 		localUserCount = Persistency.LocalUserCount.value;
 		sessionIndex = ++Persistency.PlaySessionIndex.value;
-
-		Persistency persistency = GameSession.current.persistency;
-		for (int i = 0; i < localUserCount; i++)
-		{
-			int characterIndex = CharacterSelectionUI.GetSelectedCharacterIndex(i);
-			persistency.IncrementCharacterPlays(CharacterSelectionUI.GetCharacterClassByIndex(characterIndex));
-		}
 
 		DrawAreas();
 		DrawCharacterInfos();
