@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Shakes this transform with any number of shakes at once, each fading out linearly over its own
-/// duration; their strengths add up.
+/// Shakes this transform about its rest position with any number of shakes at once, each fading
+/// out linearly over its own duration; their strengths add up.
 /// </summary>
 public class MultiShake : MonoBehaviour
 {
@@ -15,6 +15,12 @@ public class MultiShake : MonoBehaviour
 	}
 
 	private List<Shake> shakes = new List<Shake>();
+	private Vector3 restPosition;
+
+	protected void Awake()
+	{
+		restPosition = transform.localPosition;
+	}
 
 	public void ApplyShake(float strength, float duration)
 	{
@@ -38,6 +44,6 @@ public class MultiShake : MonoBehaviour
 			shake.remaining -= Time.deltaTime;
 		}
 		shakes.RemoveAll(shake => shake.remaining <= 0f);
-		transform.localPosition = Random.insideUnitSphere * GetStrength();
+		transform.localPosition = restPosition + Random.insideUnitSphere * GetStrength();
 	}
 }
