@@ -665,30 +665,43 @@ public class PlaySession : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes a profile no one in the run uses yet; once all are taken they are drawn again.
+	/// Takes a profile no one in the run uses yet; once the set ones are taken, a random one is
+	/// made.
 	/// </summary>
 	public CharacterProfile AcquireCharacterInfo()
 	{
 		if (availableCharacterInfos.Count == 0)
 		{
-			DrawCharacterInfos();
-			if (availableCharacterInfos.Count == 0)
-			{
-				availableCharacterInfos.AddRange(GetCharacterInfos());
-			}
+			return GenerateCharacterInfo();
 		}
 		CharacterProfile profile = availableCharacterInfos[availableCharacterInfos.Count - 1];
 		availableCharacterInfos.RemoveAt(availableCharacterInfos.Count - 1);
 		return profile;
 	}
 
+	/// <summary>
+	/// A name no profile has, such as a made one saved by an earlier run, gets a made profile
+	/// under that name.
+	/// </summary>
 	public CharacterProfile FindCharacterInfo(string fullname)
 	{
 		CharacterProfile profile = GetCharacterInfos().Find(info => info.fullname == fullname);
 		if (profile == null)
 		{
-			Debug.LogWarning("Unknown character: " + fullname);
+			profile = GenerateCharacterInfo();
+			profile.fullname = fullname;
 		}
+		return profile;
+	}
+
+	/// <summary>
+	/// Made profiles join the others, so their names are found again.
+	/// </summary>
+	private static CharacterProfile GenerateCharacterInfo()
+	{
+		ProfileGenerator[] generators = settings.characterGenerators;
+		CharacterProfile profile = generators[UnityEngine.Random.Range(0, generators.Length)].CreateProfile();
+		GetCharacterInfos().Add(profile);
 		return profile;
 	}
 
