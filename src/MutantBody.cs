@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The model of a mutant enemy, spawned by its AIPlayer: animator, view and voice anchors,
-/// emoticons, ragdoll and, for bosses, the overload forcefield. When a mutant kills the last user
+/// The model of a mutant enemy, spawned by its AIPlayer: it carries the mutant's equipment, the
+/// animator, view and voice anchors, emoticons, ragdoll and, for bosses, the overload forcefield. When a mutant kills the last user
 /// it plans which of the user's items it takes, takes them when it steals or evolves, and grows
 /// into a nemesis.
 /// </summary>
@@ -24,6 +24,7 @@ public class MutantBody : PlayerBody
 
 	[Header("Mutant Components")]
 	public Animator animator;
+	public Equipment equipment;
 	public Transform infoTarget;
 	public Transform voiceAnchor;
 	public Transform characterView;
@@ -35,12 +36,14 @@ public class MutantBody : PlayerBody
 	private EvolvedEvent evolvedEvent;
 
 	/// <summary>
-	/// The ragdoll stays off until Kill, and never collides with the living mutant's colliders.
+	/// The body's equipment becomes the mutant's. The ragdoll stays off until Kill, and never
+	/// collides with the living mutant's colliders.
 	/// </summary>
-	public void Initialize(AIPlayer player, Destructible destructible, IEnumerable<Collider> aliveColliders, Transform anchor)
+	public void Initialize(AIPlayer player, Destructible destructible, List<Collider> aliveColliders, Transform anchor)
 	{
 		base.Initialize(anchor);
 		this.player = player;
+		player.equipment = equipment;
 		foreach (Collider aliveCollider in aliveColliders)
 		{
 			foreach (Collider ragdollCollider in ragdoll.colliders)
@@ -50,7 +53,7 @@ public class MutantBody : PlayerBody
 		}
 		if (overload.forcefield != null)
 		{
-			overload.forcefield.Initialize(player.equipment, destructible);
+			overload.forcefield.Initialize(equipment, destructible);
 		}
 	}
 
@@ -101,6 +104,7 @@ public class MutantBody : PlayerBody
 			Destroy(go);
 		}
 		emoticons.DisableAllEmoticons();
+		StopElectrified();
 		ragdoll.SetRagdollActive(true);
 		ragdoll.InheritVelocity(velocity);
 	}
@@ -139,7 +143,6 @@ public class MutantBody : PlayerBody
 	/// </summary>
 	public void PrepareToPickupUserItems(UserPlayer user)
 	{
-		Equipment equipment = player.equipment;
 		ItemSocket ownPrimary = equipment.GetActiveItemSocket(true);
 		ItemSocket ownSecondary = equipment.GetActiveItemSocket(false);
 
@@ -226,7 +229,6 @@ public class MutantBody : PlayerBody
 	/// </summary>
 	public void OnPickupUserItems()
 	{
-		Equipment equipment = player.equipment;
 		foreach (KeyValuePair<ItemSocket, ItemSocket> pair in itemsPickedupFromUser)
 		{
 			ItemPickup pickup = pair.Value.equipment.DropSetupItem(pair.Value, Equipment.DropType.Detach);
