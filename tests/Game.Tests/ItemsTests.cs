@@ -1,0 +1,392 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Items, equipment, pickups, ammo and mutations, driven on a level that is never woken (its Awake
+/// would generate a whole area): only the roots, the floating texts and the users the items reach
+/// are wired. Characters are built on inactive roots and called directly.
+/// </summary>
+public class ItemsTests : EngineTest {
+  class TestPlayer : Player {
+    public int armorUpdates;
+    public void SetBody(PlayerBody body) { playerBody = body; }
+    public override Transform GetInfoTarget() { return transform; }
+    public override PlayerVoice GetVoice() { return null; }
+    public override CharacterProfile GetCharacterInfo() { return null; }
+    public override void OnArmorItemUpdated() { armorUpdates++; }
+  }
+
+  readonly Level level;
+  readonly GameSettings settings;
+  readonly PlaySession session;
+  readonly List<Text> floatingTexts = new List<Text>();
+
+  public ItemsTests() {
+    var levelObject = new GameObject("Level");
+    levelObject.SetActive(false);
+    level = levelObject.AddComponent<Level>();
+    level.temporaryRoot = new GameObject("Temporary").transform;
+    level.outsideRoot = new GameObject("Outside").transform;
+    level.buildingControl = levelObject.AddComponent<BuildingController>();
+    level.buildingControl.level = level;
+    level.floatingText = new GameObject("Floating").AddComponent<FloatingMessagesUI>();
+    level.floatingText.texts = new AnimatedTextUI[8];
+    for (int i = 0; i < 8; i++) {
+      var textObject = new GameObject("Text" + i);
+      textObject.AddComponent<Animation>();
+      AnimatedTextUI animated = textObject.AddComponent<AnimatedTextUI>();
+      animated.text = textObject.AddComponent<Text>();
+      level.floatingText.texts[i] = animated;
+      floatingTexts.Add(animated.text);
+    }
+    level.users = new UserPlayer[0];
+    Level.current = level;
+
+    var sessionObject = new GameObject("Sessions");
+    sessionObject.SetActive(false);
+    GameSession gameSession = sessionObject.AddComponent<GameSession>();
+    settings = gameSession.settings = sessionObject.AddComponent<GameSettings>();
+    GameSession.current = gameSession;
+    session = sessionObject.AddComponent<PlaySession>();
+    PlaySession.current = session;
+  }
+
+  // ---- builders ----
+
+  T BuildCharacter<T>(string name, bool userOwned) where T : Player {
+    var root = new GameObject(name);
+    root.SetActive(false);
+    T player = root.AddComponent<T>();
+    player.destructible = root.AddComponent<Destructible>();
+    player.destructible.health = root.AddComponent<HealthContainer>();
+    var model = new GameObject(name + " Model");
+    model.transform.parent = root.transform;
+    CharacterAnimation animation = model.AddComponent<CharacterAnimation>();
+    animation.animator = model.AddComponent<Animator>();
+    animation.animator.updateMode = AnimatorUpdateMode.AnimatePhysics;
+    Equipment equipment = root.AddComponent<Equipment>();
+    equipment.characterAnimation = animation;
+    equipment.userOwned = userOwned;
+    equipment.setups = new[] { new ItemSetup(), new ItemSetup() };
+    equipment.aimLeft = model.AddComponent<LookAt>();
+    equipment.aimRight = model.AddComponent<LookAt>();
+    equipment.dressform = model.AddComponent<Dressform>();
+    player.equipment = equipment;
+    equipment.Initialize(player, player.destructible, animation.animator, 0);
+    return player;
+  }
+
+  UserPlayer BuildUser(string name) {
+    UserPlayer user = BuildCharacter<UserPlayer>(name, true);
+    GameObject root = user.gameObject;
+    user.pickups = root.AddComponent<UserPickups>();
+    user.pickups.user = user;
+    user.pickups.gainHealthEffects.prototype = Assets.Prefab<Effect>("Health Sparkle");
+    user.pickups.gainAmmoEffects.prototype = Assets.Prefab<Effect>("Ammo Sparkle");
+    user.pickups.gainExperienceEffects.prototype = Assets.Prefab<Effect>("Experience Sparkle");
+    user.mutations = root.AddComponent<MutationManager>();
+    user.characterClass = root.AddComponent<CharacterClassSetup>();
+    user.voice = root.AddComponent<UserVoice>();
+    return user;
+  }
+
+  static EmptyItem MakeHeld(string name, bool twoHanded) {
+    EmptyItem item = new GameObject(name).AddComponent<EmptyItem>();
+    item.twoHanded = twoHanded;
+    item.modelTransform = new GameObject(name + " Model").transform;
+    item.modelTransform.parent = item.transform;
+    return item;
+  }
+
+  static T MakePickup<T>(string name) where T : Pickup {
+    T pickup = new GameObject(name).AddComponent<T>();
+    pickup.gameObject.tag = "Pickup";
+    pickup.body = pickup.gameObject.AddComponent<Rigidbody>();
+    return pickup;
+  }
+
+  List<string> ShownTexts() {
+    PlayerLoop.RunFrames(10);
+    return floatingTexts.Select(text => text.text).ToList();
+  }
+
+  // ---- equipment ----
+
+  [Fact]
+  public void TwoHandedItemIntoAFullSetupStashesBothHandsInTheOtherSetup() {
+    UserPlayer user = BuildUser("User");
+    Equipment equipment = user.equipment;
+    EmptyItem pistol = MakeHeld("Pistol", false);
+    EmptyItem knife = MakeHeld("Knife", false);
+    EmptyItem rifle = MakeHeld("Rifle", true);
+
+    equipment.PickupHeldItem(pistol, true);
+    equipment.PickupHeldItem(knife, false);
+    equipment.PickupHeldItem(rifle, true);
+
+    Assert.True(equipment.GetSetup(0).IsTwoHanded());
+    Assert.Same(rifle, equipment.GetSetup(0).GetTwoHandedItem());
+    Assert.Null(equipment.GetItem(0, false));
+    Assert.Same(pistol, equipment.GetItem(1, true));
+    Assert.Same(knife, equipment.GetItem(1, false));
+    Assert.False(pistol.modelTransform.gameObject.activeSelf);
+    Assert.True(rifle.modelTransform.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void AMutantTakingATwoHandedItemLosesBothItemsItHeld() {
+    TestPlayer mutant = BuildCharacter<TestPlayer>("Mutant", false);
+    EmptyItem club = MakeHeld("Club", false);
+    EmptyItem shield = MakeHeld("Shield", false);
+    mutant.equipment.PickupHeldItem(club, true);
+    mutant.equipment.PickupHeldItem(shield, false);
+
+    mutant.equipment.PickupHeldItem(MakeHeld("Hammer", true), false);
+    PlayerLoop.RunFrame();
+
+    Assert.True(club == null);
+    Assert.True(shield == null);
+    Assert.True(mutant.equipment.GetSetup(0).IsTwoHanded());
+  }
+
+  [Fact]
+  public void AThrownItemLiesInItsPickupUntilTakenBack() {
+    UserPlayer user = BuildUser("User");
+    level.users = new[] { user };
+    EmptyItem pistol = MakeHeld("Pistol", false);
+    pistol.pickupPrefab = Assets.Prefab<ItemPickup>("Pistol Pickup", p => {
+      p.body = p.gameObject.AddComponent<Rigidbody>();
+      p.popupName = "Pistol";
+    });
+    user.equipment.PickupHeldItem(pistol, true);
+
+    ItemPickup pickup = user.equipment.ThrowAwayActiveItem(true);
+
+    Assert.Null(user.equipment.GetItem(0, true));
+    Assert.True(pickup.gameObject.activeInHierarchy);
+    Assert.Same(level.outsideRoot, pickup.transform.parent);
+    Assert.Same(pickup.transform, pistol.transform.parent);
+    Assert.False(pistol.gameObject.activeSelf);
+    Assert.True(pickup.body.velocity.y > 0f);
+    Assert.False(pickup.CanUse(user));
+
+    PlayerLoop.RunFrames(60);
+    Assert.True(pickup.CanUse(user));
+    user.pickups.PickupItem(pickup, false, false);
+
+    Assert.Same(pistol, user.equipment.GetItem(0, false));
+    Assert.True(pistol.gameObject.activeSelf);
+    Assert.False(pickup.gameObject.activeSelf);
+    Assert.Same(pistol.transform, pickup.transform.parent);
+  }
+
+  [Fact]
+  public void ArmorAbsorbsItsShareUntilItExpires() {
+    TestPlayer owner = BuildCharacter<TestPlayer>("Owner", false);
+    GameObject model = owner.equipment.characterAnimation.gameObject;
+    owner.SetBody(model.AddComponent<PlayerBody>());
+    Dressform dressform = owner.equipment.dressform;
+    dressform.aliveBodyRenderer = new GameObject("Alive").AddComponent<SkinnedMeshRenderer>();
+    dressform.aliveBodyRenderer.sharedMaterials = new Material[1];
+    dressform.deadBodyRenderer = new GameObject("Dead").AddComponent<SkinnedMeshRenderer>();
+    dressform.deadBodyRenderer.sharedMaterials = new Material[1];
+
+    ArmorItem vest = new GameObject("Vest").AddComponent<ArmorItem>();
+    vest.effectiveness = 0.5f;
+    vest.appearances = new[] { new ArmorItem.Appearance { attachments = new PlayerAttachment[0] } };
+    vest.destructible = vest.gameObject.AddComponent<Destructible>();
+    vest.destructible.health = vest.gameObject.AddComponent<HealthContainer>();
+    vest.destructible.health.value = vest.destructible.health.max = 10f;
+    owner.equipment.PickupArmorItem(vest);
+
+    owner.destructible.DealDamage(new DamageInfo(30f, 0f, 0f, Vector3.zero, Vector3.forward, null, null));
+    Assert.Equal(80f, owner.destructible.GetHealthValue());
+    Assert.Equal(0f, vest.GetDurabilityRatio());
+
+    int updates = owner.armorUpdates;
+    owner.equipment.CheckItemExpire();
+    Assert.Equal(updates + 1, owner.armorUpdates);
+
+    owner.destructible.DealDamage(new DamageInfo(30f, 0f, 0f, Vector3.zero, Vector3.forward, null, null));
+    Assert.Equal(50f, owner.destructible.GetHealthValue());
+  }
+
+  // ---- pickups ----
+
+  [Fact]
+  public void HealthIsSharedAndRefusedAtFullHealth() {
+    UserPlayer full = BuildUser("Full");
+    UserPlayer hurt = BuildUser("Hurt");
+    hurt.destructible.health.value = 50f;
+    level.users = new[] { full, hurt };
+    HealthPickup medkit = MakePickup<HealthPickup>("Medkit");
+    medkit.amount = 40;
+
+    full.pickups.Touch(medkit.gameObject);
+    PlayerLoop.RunFrame();
+    Assert.True(medkit != null);
+    Assert.Equal(50f, hurt.destructible.GetHealthValue());
+
+    hurt.pickups.Touch(medkit.gameObject);
+    Assert.Equal(70f, hurt.destructible.GetHealthValue());
+    Assert.Equal(100f, full.destructible.GetHealthValue());
+    Assert.Contains("+20 health", ShownTexts());
+    Assert.True(medkit == null);
+  }
+
+  [Fact]
+  public void AmmoIsSharedByTheUsersAndReportsFull() {
+    UserPlayer empty = BuildUser("Empty");
+    UserPlayer stocked = BuildUser("Stocked");
+    level.users = new[] { empty, stocked };
+    AmmoContainer emptyBullets = GiveGun(empty);
+    AmmoContainer fullBullets = GiveGun(stocked);
+    fullBullets.FillAmmo();
+    AmmoPickup box = MakePickup<AmmoPickup>("Bullets");
+    box.value = 20f;
+
+    empty.pickups.Touch(box.gameObject);
+
+    Assert.Equal(10, emptyBullets.GetCount());
+    Assert.Equal(100, fullBullets.GetCount());
+    List<string> shown = ShownTexts();
+    Assert.Contains("+10 bullets", shown);
+    Assert.Contains("Ammo full!", shown);
+    Assert.True(box == null);
+  }
+
+  AmmoContainer GiveGun(UserPlayer user) {
+    var gunObject = new GameObject("Gun");
+    gunObject.SetActive(false);
+    WeaponItem gun = gunObject.AddComponent<WeaponItem>();
+    AmmoContainer bullets = gunObject.AddComponent<AmmoContainer>();
+    bullets.ammoType = AmmoType.Bullet;
+    bullets.nameSingular = "bullet";
+    bullets.namePlural = "bullets";
+    gun.ammoContainers = new List<AmmoContainer> { bullets };
+    user.equipment.GetSetup(0).SetItem(gun, true, false);
+    return bullets;
+  }
+
+  [Fact]
+  public void ALaunchedPickupWaitsItsDelayAndServesOnlyItsBoundUser() {
+    UserPlayer owner = BuildUser("Owner");
+    UserPlayer other = BuildUser("Other");
+    HealthPickup liquor = MakePickup<HealthPickup>("Liquor");
+    owner.destructible.health.value = other.destructible.health.value = 10f;
+
+    liquor.SetUserBound(owner);
+    liquor.LaunchAtRandom();
+    Assert.False(liquor.CanUse(owner));
+    Assert.True(liquor.body.velocity.y > 0f);
+
+    PlayerLoop.RunFrames(60);
+    Assert.True(liquor.CanUse(owner));
+    Assert.False(liquor.CanUse(other));
+  }
+
+  [Fact]
+  public void ExperienceCounts() {
+    settings.xpRequirementFactor = 30;
+    UserPlayer user = BuildUser("User");
+    level.users = new[] { user };
+    ExperiencePickup orb = MakePickup<ExperiencePickup>("Orb");
+    orb.amount = 5;
+
+    user.pickups.Touch(orb.gameObject);
+    user.pickups.Touch(orb.gameObject);
+
+    Assert.Equal(5, session.progression.experience);
+  }
+
+  // ---- mutations ----
+
+  [Fact]
+  public void AMutationPickedInTheDialogIsOnCooldownAfterUse() {
+    MutationSetup setup = new GameObject("More Ammo").AddComponent<MutationSetup>();
+    setup.type = MutationType.MoreAmmo;
+    setup.title = "More Ammo";
+    setup.delay = 1f;
+    settings.mutationSetups = new[] { setup };
+    UserPlayer user = BuildUser("User");
+    MutationManager mutations = new GameObject("Mutations").AddComponent<MutationManager>();
+    user.mutations = mutations;
+    mutations.Initialize();
+    mutations.IncreaseMutationsRemaining();
+
+    MutateDialog2UI dialog = BuildMutateDialog();
+    dialog.SetUser(user);
+    dialog.dialogController.OpenDialog(dialog);
+    Assert.Equal("More Ammo", dialog.optionTitles[0].text);
+    Assert.False(dialog.optionButtons[1].gameObject.activeSelf);
+    dialog.optionButtons[0].onClick.Invoke();
+
+    Assert.True(mutations.HasMutation(MutationType.MoreAmmo));
+    Assert.False(dialog.IsShowing());
+    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
+    Assert.False(mutations.TryUseMutation(MutationType.MoreAmmo));
+    Assert.False(mutations.TryUseMutation(MutationType.KillHeal));
+    PlayerLoop.RunFrames(70);
+    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
+  }
+
+  MutateDialog2UI BuildMutateDialog() {
+    var controllerObject = new GameObject("Dialogs");
+    controllerObject.SetActive(false);
+    DialogController controller = controllerObject.AddComponent<DialogController>();
+    // Out of game the controller neither pauses time nor touches the level's users.
+    controller.ingame = false;
+    MutateDialog2UI dialog = new GameObject("Mutate").AddComponent<MutateDialog2UI>();
+    dialog.dialogController = controller;
+    dialog.optionButtons = new Button[2];
+    dialog.optionIcons = new Image[2];
+    dialog.optionTitles = new Text[2];
+    dialog.optionDescriptions = new Text[2];
+    for (int i = 0; i < 2; i++) {
+      var option = new GameObject("Option" + i);
+      option.transform.parent = dialog.transform;
+      dialog.optionButtons[i] = option.AddComponent<Button>();
+      dialog.optionIcons[i] = option.AddComponent<Image>();
+      dialog.optionTitles[i] = new GameObject("Title").AddComponent<Text>();
+      dialog.optionDescriptions[i] = new GameObject("Description").AddComponent<Text>();
+    }
+    dialog.remainingText = new GameObject("Remaining").AddComponent<Text>();
+    dialog.InitializeUI();
+    dialog.gameObject.SetActive(false);
+    return dialog;
+  }
+
+  // ---- mutants ----
+
+  [Fact]
+  public void RandomizedBagDrawsByWeightAndEmpties() {
+    int heavy = 0;
+    for (int i = 0; i < 400; i++) {
+      var bag = new RandomizedBag<string>(new Dictionary<string, float> { { "light", 1f }, { "heavy", 3f }, { "never", 0f } }, false);
+      if (bag.Extract() == "heavy") heavy++;
+    }
+    Assert.InRange(heavy, 260, 340);
+
+    var zeros = new RandomizedBag<string>(new Dictionary<string, float> { { "a", 0f }, { "b", 0f } }, false);
+    var drawn = new HashSet<string> { zeros.Extract(), zeros.Extract() };
+    Assert.Equal(new HashSet<string> { "a", "b" }, drawn);
+    Assert.Throws<UnityException>(() => zeros.Extract());
+  }
+
+  [Fact]
+  public void ItemsWorthCountsATwoHandedItemAlone() {
+    EmptyItem one = MakeHeld("One", false);
+    one.level = 1;
+    EmptyItem two = MakeHeld("Two", false);
+    two.level = 1;
+    EmptyItem big = MakeHeld("Big", true);
+    big.level = 2;
+
+    Assert.Equal(400f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, two }));
+    Assert.Equal(300f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, big }));
+    Assert.Equal(200f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, null }));
+  }
+}
