@@ -377,6 +377,44 @@ public class ItemsTests : EngineTest {
   }
 
   [Fact]
+  public void AKillerPlansToTakeTheUsersBetterItemAndTakesIt() {
+    UserPlayer user = BuildUser("User");
+    EmptyItem gun = MakeHeld("Gun", false);
+    gun.level = 2;
+    gun.pickupPrefab = Assets.Prefab<ItemPickup>("Gun Pickup", p => p.body = p.gameObject.AddComponent<Rigidbody>());
+    user.equipment.PickupHeldItem(gun, true);
+
+    AIPlayer mutant = BuildCharacter<AIPlayer>("Mutant", false);
+    var bodyObject = new GameObject("Mutant Body");
+    bodyObject.SetActive(false);
+    MutantBody body = bodyObject.AddComponent<MutantBody>();
+    body.equipment = mutant.equipment;
+    body.ragdoll = bodyObject.AddComponent<CharacterRagdoll>();
+    body.defaultSkin = bodyObject.AddComponent<SkinnedMeshRenderer>();
+    body.Initialize(mutant, mutant.destructible, mutant.aliveColliders, bodyObject.transform);
+    EmptyItem club = MakeHeld("Club", false);
+    EmptyItem plank = MakeHeld("Plank", false);
+    mutant.equipment.PickupHeldItem(club, true);
+    mutant.equipment.PickupHeldItem(plank, false);
+
+    body.PrepareToPickupUserItems(user);
+
+    KeyValuePair<ItemSocket, ItemSocket> planned = Assert.Single(body.GetItemsPickedupFromUser());
+    Assert.False(planned.Key.primaryItem);
+    Assert.Same(gun, planned.Value.GetItem());
+    Assert.True(body.NeedsRoomForItem(0, false));
+    Assert.False(body.NeedsRoomForItem(0, true));
+
+    body.OnPickupUserItems();
+    PlayerLoop.RunFrame();
+
+    Assert.Same(gun, mutant.equipment.GetItem(0, false));
+    Assert.Same(club, mutant.equipment.GetItem(0, true));
+    Assert.Null(user.equipment.GetItem(0, true));
+    Assert.True(plank == null);
+  }
+
+  [Fact]
   public void ItemsWorthCountsATwoHandedItemAlone() {
     EmptyItem one = MakeHeld("One", false);
     one.level = 1;
