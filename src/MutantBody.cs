@@ -249,4 +249,13 @@ public class MutantBody : PlayerBody
 			player.StartEvolveGrowth();
 		}
 	}
+
+	/// <summary>
+	/// Animation event of the steal animation (the animator is on the body): the moment the killer
+	/// grabs the fallen user's items.
+	/// </summary>
+	public void OnStealItems()
+	{
+		OnPickupUserItems();
+	}
 }
