@@ -22,8 +22,16 @@ public class CratePickup : Pickup
 		Pickup contentPrefab = resource
 			? PlaySession.current.GetDifficultySetup().GetResourcePickupPrefab(resourceType, true)
 			: Level.current.ExtractGenericPickup();
-		Pickup content = Spawner.Spawn(contentPrefab, contentAnchor.position, contentAnchor.rotation, transform.parent);
-		content.LaunchAtRandom();
+		if (contentPrefab == null)
+		{
+			// The difficulty may hold no item of this resource; the crate then opens empty.
+			Debug.LogWarning("Crate has no content for resource: " + resourceType, this);
+		}
+		else
+		{
+			Pickup content = Spawner.Spawn(contentPrefab, contentAnchor.position, contentAnchor.rotation, transform.parent);
+			content.LaunchAtRandom();
+		}
 		if (animator != null)
 		{
 			animator.SetBool(openedParameter, true);

@@ -258,6 +258,35 @@ public class ItemsTests : EngineTest {
     Assert.True(box == null);
   }
 
+  [Fact]
+  public void AResourceCrateOpensOnceIntoAnItemOfItsResource() {
+    EmptyItem gun = Assets.Prefab<EmptyItem>("Gun", item => item.level = 1);
+    gun.pickupPrefab = Assets.Prefab<ItemPickup>("Gun Pickup", p => {
+      p.body = p.gameObject.AddComponent<Rigidbody>();
+      p.prefab = gun;
+      p.resourceType = ResourceType.WeaponsBullet;
+    });
+    settings.heldItems = new List<HeldItem> { gun };
+    DifficultySetup difficulty = new GameObject("Difficulty").AddComponent<DifficultySetup>();
+    difficulty.userItemLevelWeights = new[] { 0f, 1f };
+    settings.difficulties = new[] { difficulty };
+    settings.areaSetups = new[] { new GameSettings.AreaSetup() };
+    UserPlayer user = BuildUser("User");
+    CratePickup crate = MakePickup<CratePickup>("Crate");
+    crate.transform.parent = level.outsideRoot;
+    crate.contentAnchor = crate.transform;
+    crate.resource = true;
+    crate.resourceType = ResourceType.WeaponsBullet;
+
+    Assert.True(crate.CanUse(user));
+    crate.Use(user);
+
+    ItemPickup content = level.outsideRoot.GetComponentsInChildren<ItemPickup>().Single();
+    Assert.Same(gun, content.prefab);
+    Assert.True(content.body.velocity.y > 0f);
+    Assert.False(crate.CanUse(user));
+  }
+
   AmmoContainer GiveGun(UserPlayer user) {
     var gunObject = new GameObject("Gun");
     gunObject.SetActive(false);
