@@ -4,7 +4,6 @@ using UnityEngine;
 /// A looping AudioSource whose volume can be set or moved at a velocity (volume per second),
 /// always kept within volumeLimits.
 /// </summary>
-[RequireComponent(typeof(AudioSource))]
 public class AudioLoop : MonoBehaviour
 {
 	[MinMaxSlider(0, 1)]

@@ -4,7 +4,6 @@ using UnityEngine;
 /// Plays one clip and expires when it ends, or earlier through TryExpire; onExpired then decides
 /// what happens to it (an AudioEmitter returns it to its pool).
 /// </summary>
-[RequireComponent(typeof(AudioSource))]
 public class OneshotAudioSource : MonoBehaviour
 {
 	public delegate void ExpireHandler(OneshotAudioSource source);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Debug (Unity engine, not available here): each log call writes a line to
+// Stand-in for UnityEngine.Debug and UnityException (Unity engine, not available here): each log call writes a line to
 // standard output.
 using System;
 
@@ -24,5 +24,12 @@ namespace UnityEngine {
     public static void LogError(object message, Object context) { errorCount++; Write("Error: ", message, context); }
     public static void LogException(Exception exception) => LogException(exception, null);
     public static void LogException(Exception exception, Object context) { errorCount++; Write("Exception: ", exception, context); }
+  }
+}
+
+namespace UnityEngine {
+  public class UnityException : Exception {
+    public UnityException() { }
+    public UnityException(string message) : base(message) { }
   }
 }
