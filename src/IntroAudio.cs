@@ -31,6 +31,10 @@ public class IntroAudio : MonoBehaviour
 		}
 		current = this;
 		DontDestroyOnLoad(gameObject);
+	}
+
+	protected void Start()
+	{
 		UpdateVolume();
 	}
 
