@@ -12,7 +12,7 @@ public class SteamLeaderboard
 	/// <summary>
 	/// Rows shown around the user, and from the top when the user is not asked for.
 	/// </summary>
-	public static readonly int EntryCount = 10;
+	private static readonly int EntryCount = 10;
 
 	public string leaderboardName;
 	public Formatter leaderboardFormatter;
