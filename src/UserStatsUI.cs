@@ -22,12 +22,17 @@ public class UserStatsUI : MonoBehaviour
 	public void SetupUserStats(bool alive)
 	{
 		var stats = new List<KeyValuePair<string, string>>();
-		PlaySession session = PlaySession.current;
+		var progression = PlaySession.current.progression;
+		var statistics = PlaySession.current.statistics;
 
-		TimeSpan ts = TimeSpan.FromSeconds(session.progression.playtime);
+		TimeSpan ts = TimeSpan.FromSeconds(progression.playtime);
 		stats.Add(new KeyValuePair<string, string>("Time", string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds)));
-		stats.Add(new KeyValuePair<string, string>("Areas", session.GetAreaRoute().Count.ToString()));
-		stats.Add(new KeyValuePair<string, string>("Kills", session.statistics.enemyKills.ToString()));
+		stats.Add(new KeyValuePair<string, string>("Areas", progression.areasPlayed.ToString()));
+		stats.Add(new KeyValuePair<string, string>("Level", progression.level.ToString()));
+		stats.Add(new KeyValuePair<string, string>("Kills", statistics.enemyKills.ToString()));
+		stats.Add(new KeyValuePair<string, string>("Damage", Mathf.RoundToInt(statistics.damageInflicted).ToString()));
+		stats.Add(new KeyValuePair<string, string>("Weapon uses", statistics.weaponUses.ToString()));
+		stats.Add(new KeyValuePair<string, string>("Mutations", statistics.mutations.ToString()));
 
 		lineCount = Mathf.Min(stats.Count, lines.Length);
 		for (int i = 0; i < lines.Length; i++)
