@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 public static class Scenes {
   public static void Register() {
+    Content.Reset();
     SceneManager.RegisterScene("Demo", DemoScene.Build);
   }
 }
