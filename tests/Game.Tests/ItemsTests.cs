@@ -444,6 +444,44 @@ public class ItemsTests : EngineTest {
   }
 
   [Fact]
+  public void LiquorDropsOnlyForAUserWithAReadyKillHeal() {
+    MutationSetup killHeal = new GameObject("Kill Heal").AddComponent<MutationSetup>();
+    killHeal.type = MutationType.KillHeal;
+    killHeal.delay = 5f;
+    settings.mutationSetups = new[] { killHeal };
+    var cameraObject = new GameObject("Camera");
+    cameraObject.SetActive(false);
+    level.cameraControl = cameraObject.AddComponent<CameraController>();
+    level.cameraControl.bossIntro = cameraObject.AddComponent<BossIntroduction>();
+    UserPlayer drinker = BuildUser("Drinker");
+    UserPlayer sober = BuildUser("Sober");
+    level.users = new[] { drinker, sober };
+    foreach (UserPlayer user in level.users) {
+      user.mutations.Initialize();
+      user.liquorPrefab = Assets.Prefab<HealthPickup>("Liquor", p => p.body = p.gameObject.AddComponent<Rigidbody>());
+    }
+    drinker.mutations.IncreaseMutationsRemaining();
+    drinker.mutations.SelectMutation(MutationType.KillHeal);
+
+    var mutant = new GameObject("Mutant");
+    mutant.transform.parent = level.outsideRoot;
+    AIDrops drops = mutant.AddComponent<AIDrops>();
+    drops.root = mutant.transform;
+    drops.ammoDropChance = 0f;
+    drops.liquourDropChance = 1f;
+    drops.experienceSpawner = mutant.AddComponent<PickupSpawner>();
+
+    drops.SpawnDrops();
+    drops.SpawnDrops();
+
+    HealthPickup liquor = level.outsideRoot.GetComponentsInChildren<HealthPickup>().Single();
+    drinker.destructible.health.value = sober.destructible.health.value = 10f;
+    PlayerLoop.RunFrames(60);
+    Assert.True(liquor.CanUse(drinker));
+    Assert.False(liquor.CanUse(sober));
+  }
+
+  [Fact]
   public void ItemsWorthCountsATwoHandedItemAlone() {
     EmptyItem one = MakeHeld("One", false);
     one.level = 1;
