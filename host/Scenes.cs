@@ -6,5 +6,6 @@ public static class Scenes {
   public static void Register() {
     Content.Reset();
     SceneManager.RegisterScene("Demo", DemoScene.Build);
+    SceneManager.RegisterScene("Menu", MenuScene.Build);
   }
 }
