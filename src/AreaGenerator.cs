@@ -38,6 +38,7 @@ public class AreaGenerator : MonoBehaviour
 		{
 			random.SetSeed(seed);
 		}
+		Random.InitState(seed);
 
 		// Grid, then paths, then population; each step works on the nodes the previous one
 		// produced.

@@ -1,0 +1,208 @@
+// The area scenes ([session]): "Area0".."Area3", one for each area of the route (Content.Route), with the plainest
+// content that lets a level run: the Level and its roots; the generator (a 7 by 7 grid of 10-unit cells: a path from
+// the bottom middle to the top middle, a side path from the left, fixed cells, path tiles by connection mask, blocks
+// with crates, rocks and tall grass, resource caches, walls on the corners, a gate, and the mutant spawner on the
+// distributors of the path and the open cells); the start and end pieces with the props spawners; the world, the
+// terrains, the ground, the pathing grid, the camera rig, the map camera, the audio loops and the users' slots.
+// Placeholders are blank boxes with colliders; walls and blocks are on the Obstacles layer, which the pathing avoids.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Content;
+
+public static class AreaScenes {
+  public const float Cell = 10;
+  public const int Size = 7, Obstacles = 8;
+
+  public static void Register() {
+    for (int i = 0; i < Route.Length; i++) {
+      int area = i;
+      SceneManager.RegisterScene(Areas[area].sceneName, () => Build(area));
+    }
+  }
+
+  static void Build(int area) {
+    var root = new GameObject("Level");
+    var level = root.AddComponent<Level>();
+    level.tension = root.AddComponent<TensionMeter>();
+    level.maxOpenEntrances = 2;
+    level.temporaryRoot = Child(root, "Temporary").transform;
+    level.outsideRoot = Child(root, "Outside").transform;
+    level.playerRoot = Child(root, "Users").transform;
+    level.start = Child(root, "Start", Node(3, 0)).transform;
+    level.corpseDistributor = Child<AdvancedDistributor>(root, "Corpses");
+    level.itemDistributor = Child<AdvancedDistributor>(root, "Items");
+    level.decalManager = Child<DecalManager>(root, "Decals");
+    level.decalManager.affectedLayers = 1;
+    level.buildingControl = Child<BuildingController>(root, "Buildings");
+    level.buildingControl.level = level;
+    level.podPrefabs = new[] { CrashedPod };
+    level.floatingText = Child<FloatingMessagesUI>(root, "Floating text");
+    level.floatingText.texts = new AnimatedTextUI[0];
+
+    level.areaGenerator = Generator(area);
+    level.city = City();
+    level.world = Child<World>(root, "World");
+    level.world.insideObjects.Add(Child(level.world.gameObject, "Interior light"));
+    level.world.outsideObjects.Add(Child(level.world.gameObject, "Sun"));
+    level.exteriorTerrain = Terrain(root, "Exterior terrain", Vector3.zero);
+    level.interiorTerrain = Terrain(root, "Interior terrain", level.buildingControl.InteriorOffset);
+    var ground = Child<BoxCollider>(root, "Ground", Vector3.down * 0.5f);
+    ground.size = new Vector3(Size * Cell, 1, Size * Cell);
+
+    level.pathing = Child<AstarPath>(root, "Pathing");
+    level.pathing.width = level.pathing.depth = (int)(Size * Cell / 5);
+    level.pathing.nodeSize = 5;
+    level.pathing.collisionDiameter = 0.5f;
+    level.pathing.obstacleMask = 1 << Obstacles;
+
+    level.cameraControl = CameraRig(root);
+    level.mapController = Child<MapController>(root, "Map");
+    level.mapController.cameraRotation = Child(level.mapController.gameObject, "Map rotation").transform;
+    level.mapController.mapCamera = Child<Camera>(level.mapController.cameraRotation.gameObject, "Map camera", Vector3.up * 100);
+    level.mapController.mapCamera.transform.localRotation = Quaternion.Euler(90, 0, 0);
+    level.mapController.mapCamera.orthographic = true;
+    level.mapController.mapCamera.orthographicSize = Size * Cell / 2;
+
+    level.audioLoops = Child<IngameAudioLoops>(root, "Audio loops");
+    var loops = new[] { "Day", "Night", "Tension", "Interior" }.Select(n => {
+      var source = Child<AudioSource>(level.audioLoops.gameObject, n + " loop");
+      source.clip = Clip(n + " loop", 30);
+      return source.gameObject.AddComponent<AudioLoop>();
+    }).ToArray();
+    (level.audioLoops.dayLoop, level.audioLoops.nightLoop, level.audioLoops.tensionLoop, level.audioLoops.interiorLoop) = (loops[0], loops[1], loops[2], loops[3]);
+
+    // Slot 0 for a single user; slots 1 and 2 for local coop.
+    level.users = UserPrefab == null ? new UserPlayer[0] : Enumerable.Range(0, 3)
+      .Select(i => Object.Instantiate(UserPrefab, level.start.position + Vector3.right * 2 * i, Quaternion.identity, level.playerRoot)).ToArray();
+  }
+
+  /// <summary>The world position of a grid cell (the grid is centred on the origin).</summary>
+  public static Vector3 Node(int x, int y) => new Vector3(x - (Size - 1) / 2f, 0, y - (Size - 1) / 2f) * Cell;
+
+  static AreaGenerator Generator(int area) {
+    var go = new GameObject("Generator");
+    var generator = go.AddComponent<AreaGenerator>();
+    generator.grid = Child<AreaGrid>(go, "Grid");
+    generator.grid.width = generator.grid.depth = Size;
+    generator.grid.transform.localScale = Vector3.one * Cell;
+    T Part<T>(string name) where T : Component {
+      var part = Child<T>(go, name);
+      typeof(T).GetField("generator").SetValue(part, generator);
+      return part;
+    }
+
+    var connector = generator.pathConnector = Part<AreaPathConnector>("Path");
+    connector.pathStart = new AreaNode.Coordinate(3, 0);
+    connector.pathEnd = new AreaNode.Coordinate(3, Size - 1);
+    connector.minimumLength = Size;
+    connector.maximumLength = 15;
+    connector.padding = new AreaGrid.Padding { left = 1, right = 1, top = 1, bottom = 1 };
+    var joiner = Part<AreaPathJoiner>("Side path");
+    joiner.initialNodeY = 3;
+    joiner.fromLeft = area % 2 == 0;
+    var fixedCells = Part<AreaGridSetup>("Fixed cells");
+    fixedCells.modifications = new[] { (0, 0), (Size - 1, 0) }.Select(c => new AreaNode.Modification {
+      offset = new AreaNode.Coordinate(c.Item1, c.Item2), type = AreaNode.NodeType.Blocked, height = 1 }).ToArray();
+    generator.gridGenerators = new AreaGridGenerator[] { joiner, fixedCells };
+
+    var tiles = Part<AreaPathPopulator>("Path tiles");
+    tiles.nodePrefabs = Enumerable.Range(0, 16).Select(mask => AreaPiece("Path tile " + mask, new Vector3(Cell, 0.1f, Cell), 0)).ToArray();
+    var blocks = Part<AreaBlockPopulator>("Blocks");
+    blocks.maxSpawns = 4;
+    blocks.blocks = new[] {
+      Block(go, "Crate yard", CrateSpots(false)), Block(go, "Rock pile", RockPile), Block(go, "Tall grass", TallGrass),
+    };
+    var caches = Part<ResourcePopulator>("Resource caches");
+    caches.resourceTypes = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Where(t => t != ResourceType.Undefined).ToList();
+    caches.blocks = new[] { Block(go, "Resource cache", CrateSpots(true)) };
+    var walls = Part<AreaCornerPopulator>("Walls");
+    walls.edgeOffset = 0;
+    walls.rotation = Vector3.zero;
+    walls.occupiedTypes = new[] { AreaNode.NodeType.Blocked, AreaNode.NodeType.Unused }.ToList();
+    walls.prefabs = Enumerable.Range(0, 16).Select(t => t == 0 || t == 15 ? null : AreaPiece("Wall " + t, new Vector3(2, 4, 2), Obstacles)).ToArray();
+    var gate = Part<AreaNodePopulator>("Gate");
+    gate.coordinate = connector.pathEnd;
+    gate.rotation = Vector3.zero;
+    gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1), Obstacles);
+    generator.populators = new AreaPopulator[] { tiles, blocks, caches, walls, gate };
+
+    var mutants = Child<MutantSpawner>(go, "Mutants");
+    mutants.gameObject.tag = "Props";
+    mutants.generator = generator;
+    mutants.spawnsMin = 2;
+    mutants.spawnsMax = 8;
+    var distributor = Assets.Prefab<AdvancedDistributor>("Mutant spot", d => d.offsetCartesianMax = new Vector3(3, 0, 3));
+    distributor.offsetMode = AdvancedDistributor.OffsetMode.Cartesian;
+    var onPath = Part<PathDistributorSetup>("Path spots");
+    onPath.pathConnector = connector;
+    onPath.minPathIndex = 2;
+    var onOpen = Part<AreaDistributorSetup>("Open spots");
+    onOpen.edgeOffset = 2;
+    onOpen.requirement = new AreaNode.Requirement { allowUnused = true, maxHeight = 0 };
+    generator.distributors = new DistributorSetup[] { onPath, onOpen };
+    foreach (var setup in generator.distributors) {
+      setup.spawner = mutants;
+      setup.distributorPrefab = distributor;
+    }
+    return generator;
+  }
+
+  /// <summary>A block placed on an unused cell beside the path, which it blocks.</summary>
+  static AreaBlock Block(GameObject parent, string name, Transform prefab) {
+    var block = Child<AreaBlock>(parent, name);
+    block.prefab = prefab;
+    block.requirements = new[] {
+      new AreaNode.Requirement { offset = new AreaNode.Coordinate(0, 0), allowUnused = true, maxHeight = 0, requireValid = true },
+      new AreaNode.Requirement { offset = new AreaNode.Coordinate(1, 0), allowPath = true, maxHeight = -1, requireValid = true },
+    };
+    block.modifications = new[] { new AreaNode.Modification { offset = new AreaNode.Coordinate(0, 0), type = AreaNode.NodeType.Blocked, height = 1 } };
+    return block;
+  }
+
+  static Area City() {
+    var city = new GameObject("City").AddComponent<Area>();
+    city.propsRoot = Child(city.gameObject, "Props").transform;
+    city.startPieceAnchor = Child(city.gameObject, "Start piece", Node(3, 0)).transform;
+    city.endPieceAnchor = Child(city.gameObject, "End piece", Node(3, Size - 1)).transform;
+    var exit = AreaPiece("Exit beacon", new Vector3(1, 3, 1), Obstacles);
+    // One piece for each area played so far: the route is at most as long as the areas.
+    city.startPiecePrefabs = Route.Select(r => LandingPad).ToArray();
+    city.endPiecePrefabs = Route.Select(r => exit).ToArray();
+
+    var scrap = Child<LegacySpawner>(city.propsRoot.gameObject, "Scrap");
+    scrap.anchors = new[] { Node(1, 1), Node(5, 1), Node(1, 5), Node(5, 5) }.Select(p => Child(scrap.gameObject, "Scrap spot", p).transform).ToArray();
+    scrap.prefabs = new[] { AreaPiece("Barrel", Vector3.one, Obstacles), AreaPiece("Tyre", Vector3.one, Obstacles) };
+    scrap.spawnsMin = 1;
+    scrap.spawnsMax = 2;
+    return city;
+  }
+
+  static TerrainGenerator Terrain(GameObject parent, string name, Vector3 offset) {
+    var terrain = Child<TerrainGenerator>(parent, name, offset - new Vector3(1, 0, 1) * Size * Cell / 2);
+    terrain.size = 35;
+    terrain.scale = 2;
+    terrain.amplitude = 0.25f;
+    return terrain;
+  }
+
+  /// <summary>The camera rig: the level turns Rotation to the world rotation; the camera looks down at 50 degrees
+  /// from the zoom distance, through the shakes. The focus follows the users.</summary>
+  static CameraController CameraRig(GameObject parent) {
+    var rig = Child<CameraController>(parent, "Camera rig");
+    rig.focus = Child<CameraFocus>(parent, "Camera focus");
+    rig.focus.zoomOutBySeperation = AnimationCurve.Linear(0, 0, 20, 10);
+    rig.rotationTransform = Child(rig.gameObject, "Rotation").transform;
+    var pitch = Child(rig.rotationTransform.gameObject, "Pitch");
+    pitch.transform.localRotation = Quaternion.Euler(50, 0, 0);
+    rig.zoomTransform = Child(pitch, "Zoom").transform;
+    rig.multiShake = Child<MultiShake>(rig.zoomTransform.gameObject, "Shake");
+    rig.decayShake = Child<DecayShake>(rig.multiShake.gameObject, "Decay shake");
+    var camera = Child<Camera>(rig.decayShake.gameObject, "Main Camera");
+    camera.tag = "MainCamera";
+    camera.gameObject.AddComponent<MainCamera>();
+    rig.bossIntro = rig.gameObject.AddComponent<BossIntroduction>();
+    rig.bossIntro.cutsceneAnimator = rig.gameObject.AddComponent<Animator>();
+    return rig;
+  }
+}
