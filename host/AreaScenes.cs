@@ -4,7 +4,8 @@
 // with crates, rocks and tall grass, resource caches, walls on the corners, a gate, and the mutant spawner on the
 // distributors of the path and the open cells); the start and end pieces with the props spawners; the world, the
 // terrains, the ground, the pathing grid, the camera rig, the map camera, the audio loops and the users' slots.
-// Placeholders are blank boxes with colliders; walls and blocks are on the Obstacles layer, which the pathing avoids.
+// Placeholders are blank boxes with colliders on the Default layer, as walls are; the pathing grid avoids those
+// that stand above the ground.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,7 +13,7 @@ using static Content;
 
 public static class AreaScenes {
   public const float Cell = 10;
-  public const int Size = 7, Obstacles = 8;
+  public const int Size = 7;
 
   public static void Register() {
     for (int i = 0; i < Route.Length; i++) {
@@ -37,6 +38,8 @@ public static class AreaScenes {
     level.buildingControl = Child<BuildingController>(root, "Buildings");
     level.buildingControl.level = level;
     level.podPrefabs = new[] { CrashedPod };
+    level.respawnPods = true;
+    level.corpsePrefabs = new[] { Corpse };
     level.floatingText = Child<FloatingMessagesUI>(root, "Floating text");
     level.floatingText.texts = new AnimatedTextUI[0];
 
@@ -49,12 +52,16 @@ public static class AreaScenes {
     level.interiorTerrain = Terrain(root, "Interior terrain", level.buildingControl.InteriorOffset);
     var ground = Child<BoxCollider>(root, "Ground", Vector3.down * 0.5f);
     ground.size = new Vector3(Size * Cell, 1, Size * Cell);
+    var reach = Child<BoxVolume>(root, "Reachable");
+    reach.size = new Vector3(Size * Cell, 20, Size * Cell);
+    reach.gameObject.AddComponent<ReachableVolume>().volume = reach;
 
     level.pathing = Child<AstarPath>(root, "Pathing");
     level.pathing.width = level.pathing.depth = (int)(Size * Cell / 5);
     level.pathing.nodeSize = 5;
-    level.pathing.collisionDiameter = 0.5f;
-    level.pathing.obstacleMask = 1 << Obstacles;
+    level.pathing.center = Vector3.up;
+    level.pathing.collisionDiameter = 0.3f;
+    level.pathing.obstacleMask = 1;
 
     level.cameraControl = CameraRig(root);
     level.mapController = Child<MapController>(root, "Map");
@@ -72,9 +79,12 @@ public static class AreaScenes {
     }).ToArray();
     (level.audioLoops.dayLoop, level.audioLoops.nightLoop, level.audioLoops.tensionLoop, level.audioLoops.interiorLoop) = (loops[0], loops[1], loops[2], loops[3]);
 
-    // Slot 0 for a single user; slots 1 and 2 for local coop.
-    level.users = UserPrefab == null ? new UserPlayer[0] : Enumerable.Range(0, 3)
-      .Select(i => Object.Instantiate(UserPrefab, level.start.position + Vector3.right * 2 * i, Quaternion.identity, level.playerRoot)).ToArray();
+    // Slot 0 for a single user; slots 1 and 2 for local coop. They wait inactive until the level takes them.
+    level.users = UserPrefab == null ? new UserPlayer[0] : Enumerable.Range(0, 3).Select(i => {
+      var user = Object.Instantiate(UserPrefab, level.start.position + Vector3.right * 2 * i, Quaternion.identity, level.playerRoot);
+      user.gameObject.SetActive(false);
+      return user;
+    }).ToArray();
   }
 
   /// <summary>The world position of a grid cell (the grid is centred on the origin).</summary>
@@ -107,7 +117,7 @@ public static class AreaScenes {
     generator.gridGenerators = new AreaGridGenerator[] { joiner, fixedCells };
 
     var tiles = Part<AreaPathPopulator>("Path tiles");
-    tiles.nodePrefabs = Enumerable.Range(0, 16).Select(mask => AreaPiece("Path tile " + mask, new Vector3(Cell, 0.1f, Cell), 0)).ToArray();
+    tiles.nodePrefabs = Enumerable.Range(0, 16).Select(mask => mask == 0 ? null : AreaPiece("Path tile " + mask, new Vector3(Cell, 0.1f, Cell))).ToArray();
     var blocks = Part<AreaBlockPopulator>("Blocks");
     blocks.maxSpawns = 4;
     blocks.blocks = new[] {
@@ -120,11 +130,11 @@ public static class AreaScenes {
     walls.edgeOffset = 0;
     walls.rotation = Vector3.zero;
     walls.occupiedTypes = new[] { AreaNode.NodeType.Blocked, AreaNode.NodeType.Unused }.ToList();
-    walls.prefabs = Enumerable.Range(0, 16).Select(t => t == 0 || t == 15 ? null : AreaPiece("Wall " + t, new Vector3(2, 4, 2), Obstacles)).ToArray();
+    walls.prefabs = Enumerable.Range(0, 16).Select(t => t == 0 || t == 15 ? null : AreaPiece("Wall " + t, new Vector3(2, 4, 2))).ToArray();
     var gate = Part<AreaNodePopulator>("Gate");
     gate.coordinate = connector.pathEnd;
     gate.rotation = Vector3.zero;
-    gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1), Obstacles);
+    gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1));
     generator.populators = new AreaPopulator[] { tiles, blocks, caches, walls, gate };
 
     var mutants = Child<MutantSpawner>(go, "Mutants");
@@ -165,14 +175,14 @@ public static class AreaScenes {
     city.propsRoot = Child(city.gameObject, "Props").transform;
     city.startPieceAnchor = Child(city.gameObject, "Start piece", Node(3, 0)).transform;
     city.endPieceAnchor = Child(city.gameObject, "End piece", Node(3, Size - 1)).transform;
-    var exit = AreaPiece("Exit beacon", new Vector3(1, 3, 1), Obstacles);
+    var exit = AreaPiece("Exit beacon", new Vector3(1, 3, 1));
     // One piece for each area played so far: the route is at most as long as the areas.
     city.startPiecePrefabs = Route.Select(r => LandingPad).ToArray();
     city.endPiecePrefabs = Route.Select(r => exit).ToArray();
 
     var scrap = Child<LegacySpawner>(city.propsRoot.gameObject, "Scrap");
     scrap.anchors = new[] { Node(1, 1), Node(5, 1), Node(1, 5), Node(5, 5) }.Select(p => Child(scrap.gameObject, "Scrap spot", p).transform).ToArray();
-    scrap.prefabs = new[] { AreaPiece("Barrel", Vector3.one, Obstacles), AreaPiece("Tyre", Vector3.one, Obstacles) };
+    scrap.prefabs = new[] { AreaPiece("Barrel", Vector3.one), AreaPiece("Tyre", Vector3.one) };
     scrap.spawnsMin = 1;
     scrap.spawnsMax = 2;
     return city;

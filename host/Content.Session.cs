@@ -1,6 +1,6 @@
 // Content of [session]: the PlaySession prefab with its easy and normal difficulties, the areas of the route (their
 // scenes are built by AreaScenes), and the session's part of the game settings (SessionSettings): the route's area
-// setups, the generic crate types, the resources, the profile generators and the levelling.
+// setups, the generic crate types, the resources, the profile generators, the loading hints and the levelling.
 using System.Linq;
 using UnityEngine;
 
@@ -38,6 +38,7 @@ public static partial class Content {
     }).ToArray();
     s.characterGenerators = new[] { MutantNames };
     s.difficulties = PlaySessionPrefab.normalDifficulties;
+    s.hints = new[] { "Crates of an area's resource hold its weapons.", "A mutant that kills you remembers it." };
     s.xpRequirementFactor = 30;
     s.xpRequirementPower = 2;
   }
@@ -50,12 +51,12 @@ public static partial class Content {
     g.faceSprites = g.eyesSprites = g.mouthSprites = new[] { new PortraitSprite { aliveSprite = BlankSprite("Part"), deadSprite = BlankSprite("Part dead") } };
   }));
 
-  /// <summary>A difficulty step: every mutant alike, item levels weighted toward higher ones as it rises, a crate per
+  /// <summary>A difficulty step: every mutant alike, item levels weighted toward the depth's own, a crate per
   /// resource.</summary>
   static DifficultySetup Difficulty(string level, int depth, float shield) => Assets.Prefab<DifficultySetup>(level + " difficulty " + depth, d => {
     d.mutantPrefabs = Mutants.Select(m => new TransformWeight { prefab = m.transform, weight = 1 }).ToList();
     d.smallMutantItemLevelWeights = d.mediumMutantItemLevelWeights = d.userItemLevelWeights =
-      Enumerable.Range(0, 4).Select(l => l <= depth + 1 ? 1f + (l == depth ? 2 : 0) : 0).ToArray();
+      Enumerable.Range(0, 4).Select(l => l == depth ? 3f : 1f).ToArray();
     d.smallMutantShieldChance = shield;
     d.smallMutantArmors = d.mediumMutantArmors = Armors;
     d.crateGeneric = Crate("Generic crate", false);
@@ -85,7 +86,7 @@ public static partial class Content {
     spawner.spawnsMax = 3;
     spawner.spendPrefabs = false;
     spawner.supplier = go.AddComponent<SpawnerSupplier>();
-    spawner.supplier.prefabs = new[] { "Rock", "Boulder" }.Select(n => new TransformWeight { prefab = AreaPiece(n, Vector3.one * 2, AreaScenes.Obstacles) }).ToList();
+    spawner.supplier.prefabs = new[] { "Rock", "Boulder" }.Select(n => new TransformWeight { prefab = AreaPiece(n, Vector3.one * 2) }).ToList();
     spawner.distributors = Enumerable.Range(0, 3).Select(i => (SpawnerDistributor)Child<AdvancedDistributor>(go, "Rock spot", new Vector3(i - 1, 0, i % 2))).ToList();
   }).transform);
 
@@ -107,13 +108,22 @@ public static partial class Content {
     pod.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 3);
   }));
 
-  /// <summary>A blank box with a collider standing on the ground, on the given layer.</summary>
-  public static Transform AreaPiece(string name, Vector3 size, int layer) => Once("Placeholder " + name, () => Assets.Prefab(name, go => {
-    go.layer = layer;
+  /// <summary>A blank box with a collider standing on the ground.</summary>
+  public static Transform AreaPiece(string name, Vector3 size) => Once("Piece " + name, () => Assets.Prefab(name, go => {
     var box = go.AddComponent<BoxCollider>();
     box.size = size;
     box.center = Vector3.up * size.y / 2;
     go.AddComponent<MeshFilter>();
     go.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial(name);
   }).transform);
+
+  /// <summary>A fallen user as a later run finds it: the name over it, the ragdoll at rest, gibbed as a whole.</summary>
+  public static CorpseBody Corpse => Once("Corpse", () => Assets.Prefab<CorpseBody>("Corpse", c => {
+    c.defaultSkin = Child<SkinnedMeshRenderer>(c.gameObject, "Skin");
+    c.ragdoll = Child<CharacterRagdoll>(c.gameObject, "Ragdoll");
+    c.ragdoll.spine = c.ragdoll.transform;
+    c.gibManager = c.gameObject.AddComponent<GibManager>();
+    c.gibManager.ragdoll = c.ragdoll;
+    c.nameText = Ui.Text(c.gameObject, "Name");
+  }));
 }

@@ -37,8 +37,8 @@ public class AreaGenerator : MonoBehaviour
 		else
 		{
 			random.SetSeed(seed);
+			Random.InitState(seed);
 		}
-		Random.InitState(seed);
 
 		// Grid, then paths, then population; each step works on the nodes the previous one
 		// produced.

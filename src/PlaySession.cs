@@ -196,6 +196,7 @@ public class PlaySession : MonoBehaviour
 
 		DrawAreas();
 		DrawCharacterInfos();
+		GameSession.current.persistency.SaturateEvolvedEvents();
 	}
 
 	/// <summary>
