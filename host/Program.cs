@@ -29,7 +29,7 @@ static class Program {
 
   static int Main(string[] args) {
     if (args.Length < 1 || args[0].StartsWith("-")) {
-      Console.Error.WriteLine("usage: dotnet run --project host -- <data folder> [--scene NAME]");
+      Console.Error.WriteLine("usage: dotnet run --project host -- <data folder> [--scene NAME] [+DeleteData]");
       return 2;
     }
     int at = Array.IndexOf(args, "--scene");
