@@ -1,19 +1,19 @@
 // Content of [menus]: the playable characters (CharacterClassSetup), the named and the generated profiles
 // (CharacterProfileSetup, ProfileGenerator) and the portrait parts they draw from, with blank sprites. The characters'
-// items come from Weapons and Armors by index: null until [weapons] and [items] fill those lists.
+// items are Weapons and Armors found by name: null until [weapons] and [items] fill those lists.
 using System.Linq;
 using UnityEngine;
 public static partial class Content {
   /// <summary>Two characters free from the start, the third unlocked by points earned over all games.</summary>
   public static CharacterClassSetup[] Characters => Once("Characters", () => new[] {
-    Character(1, "Scavenger", "Picks through the wreckage for anything that still shoots.", 0, 0, 1, 0,
+    Character(1, "Scavenger", "Picks through the wreckage for anything that still shoots.", 0, "Pistol", "Machete", "Vest",
       new[] { "Steady aim" }, new string[0], c => { c.baseOnehandedDeviation = 2; c.baseTwohandedDeviation = 4; }),
-    Character(2, "Brute", "Too big for the pod, too stubborn to die.", 0, 2, 3, 1,
+    Character(2, "Brute", "Too big for the pod, too stubborn to die.", 0, "Shotgun", "Shield", "Plate",
       new[] { "Heals twice as much", "Holds two-handed weapons in one hand" }, new[] { "Shaky aim" },
       c => { c.healMultiplier = 2; c.ignoreTwoHandedness = true; c.baseOnehandedDeviation = 6; c.baseTwohandedDeviation = 10; }),
-    Character(3, "Veteran", "Has seen every outpost fall once already.", 1000, 4, 0, 2,
+    Character(3, "Veteran", "Has seen every outpost fall once already.", 1000, "Burst Rifle", "Laser", null,
       new[] { "Carries three weapon setups" }, new[] { "Starts without armor" },
-      c => { c.itemSetupCount = 3; c.armorItem = null; c.baseOnehandedDeviation = 1; c.baseTwohandedDeviation = 2; }),
+      c => { c.itemSetupCount = 3; c.baseOnehandedDeviation = 1; c.baseTwohandedDeviation = 2; }),
   });
 
   /// <summary>The named mutants that nemeses and corpses are given first.</summary>
@@ -45,8 +45,8 @@ public static partial class Content {
     aliveSprite = BlankSprite(part + " " + i), deadSprite = BlankSprite(part + " " + i + " dead"),
   }).ToArray();
 
-  static CharacterClassSetup Character(int number, string title, string flavor, int requiredPoints, int weapon1, int weapon2,
-      int armor, string[] benefits, string[] drawbacks, System.Action<CharacterClassSetup> init) =>
+  static CharacterClassSetup Character(int number, string title, string flavor, int requiredPoints, string weapon1, string weapon2,
+      string armor, string[] benefits, string[] drawbacks, System.Action<CharacterClassSetup> init) =>
     Assets.Prefab<CharacterClassSetup>(title, c => {
       c.characterId = "PlayableCharacter" + number;
       c.title = title;
@@ -56,9 +56,10 @@ public static partial class Content {
       c.faceSprites = Faces;
       c.eyesSprites = Eyes;
       c.mouthSprites = Mouths;
-      c.heldItem1 = Weapons.ElementAtOrDefault(weapon1);
-      c.heldItem2 = Weapons.ElementAtOrDefault(weapon2);
-      c.armorItem = Armors.ElementAtOrDefault(armor);
+      c.heldItem1 = Weapons.FirstOrDefault(w => w.name == weapon1);
+      c.heldItem2 = Weapons.FirstOrDefault(w => w.name == weapon2);
+      c.armorItem = Armors.FirstOrDefault(a => a.name == armor);
+      c.fallbackHeldItem = Weapons.FirstOrDefault(w => w.name == "Fists");
       c.requiredPoints = requiredPoints;
       c.benefits = benefits;
       c.drawbacks = drawbacks;

@@ -1,7 +1,6 @@
 // The main menu of the "Menu" scene ([menus]): its camera, the pod and logo, the canvas with the menu buttons, the
 // co-op toggle, both users' character selection and the dialogs, wired as the scene would wire them. One Animator
-// plays the intro (its events reach MainMenu), then Idle, and the outro that loads the first area. The dialogs that
-// the in-game UI has too (options with the dialogs it opens, stats, confirm) are built by public builders.
+// plays the intro (its events reach MainMenu), then Idle, and the outro that loads the first area.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,9 +25,14 @@ public static partial class MenuScene {
     menu.idleTrigger = "Idle";
     menu.outroTrigger = "Outro";
     menu.gameObject.AddComponent<MenuPose>().menu = menu;
+    menu.completedIntroSound = Emitter(menu.gameObject, "Intro Done Sound", 1);
 
     var controller = menu.dialogController = root.AddComponent<DialogController>();
     controller.ingame = false;
+    controller.clickSound = Emitter(root, "Click Sound", 1);
+    controller.toggleSound = Emitter(root, "Toggle Sound", 1);
+    controller.openDialogSound = Emitter(root, "Open Dialog Sound", 1);
+    controller.closeDialogSound = Emitter(root, "Close Dialog Sound", 1);
     controller.backgroundUI = Ui.Image(root, "Dialog Background").gameObject;
 
     var ui = menu.uiRoot = Ui.Node(root, "Menu UI");
@@ -67,13 +71,6 @@ public static partial class MenuScene {
     controller.fallbackDialog = menu.optionsDialog;
     controller.dialogs = root.GetComponentsInChildren<DialogUI>(true).Where(d => d != menu.confirmDialog).ToArray();
   }
-
-  /// <summary>The achievements the stats list (ids as the Steam app defines them); a hidden one shows once achieved.</summary>
-  static readonly (string id, string title, string description, bool hidden)[] AchievementList = {
-    ("ReachArea2", "Outbound", "Reach the second area.", false),
-    ("UnlockShotgun", "Buckshot", "Unlock the shotgun.", false),
-    ("ReachLastArea", "The Last Outpost", "Reach the last area.", true),
-  };
 
   /// <summary>Intro (its events: music, logo, UI, done), Idle once the intro is done, Outro that loads the area.</summary>
   static RuntimeAnimatorController IntroController() {
@@ -135,7 +132,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>An item's icon with its tooltip (moved under the tooltip anchor when initialized).</summary>
-  public static ItemIcon ItemIcon(GameObject parent, string name) {
+  static ItemIcon ItemIcon(GameObject parent, string name) {
     var icon = Ui.Node<ItemIcon>(parent, name);
     icon.icon = Ui.Image(icon.gameObject, name + " Icon");
     icon.icon.gameObject.AddComponent<LayoutElement>();
@@ -168,7 +165,7 @@ public static partial class MenuScene {
 
   static Button Button(Component parent, string name, UnityEngine.Events.UnityAction onClick) => Ui.Button(parent.gameObject, name, onClick);
 
-  public static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
+  static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
     var confirm = Dialog<ConfirmDialogUI>(parent, "Confirm", controller, "Decline");
     confirm.declineLabel = Ui.Text(confirm.defaultButton.gameObject, "Decline Label");
     confirm.confirmLabel = Ui.Text(Button(confirm, "Confirm", confirm.OnClickedConfirm).gameObject, "Confirm Label");
@@ -178,7 +175,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Options and the dialogs its buttons open on top of it.</summary>
-  public static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
+  static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
       OptionsDialog(GameObject parent, DialogController controller) {
     var options = Dialog<OptionsDialogUI>(parent, "Options", controller);
 
@@ -231,7 +228,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Stats: the achievements, the codex of items by resource type and tier, the leaderboards.</summary>
-  public static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
+  static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
     var stats = Dialog<StatsDialog>(parent, "Stats", controller);
 
     var achievements = stats.achievementsPanel = Ui.Node<AchievementsPanel>(stats.gameObject, "Achievements");
@@ -239,12 +236,12 @@ public static partial class MenuScene {
     achievements.achievementInfoAnchor = Ui.Node(achievements.gameObject, "Achievement List").transform;
     var achieved = Content.BlankSprite("Achieved");
     var unachieved = Content.BlankSprite("Unachieved");
-    foreach (var (id, title, description, hidden) in AchievementList) {
+    foreach (var (id, title, description, _, _) in Achievements) {
       var info = Ui.Node<AchievementInfo>(achievements.achievementInfoAnchor.gameObject, "Achievement " + id);
       info.achievementId = id;
       info.placeholderDisplayName = title;
       info.placeholderDescription = description;
-      info.hidden = hidden;
+      info.hidden = id == Achievements.Last().id; // shown once achieved
       info.titleLabel = Ui.Text(info.gameObject, "Achievement Title " + id);
       info.descriptionLabel = Ui.Text(info.gameObject, "Achievement Text " + id);
       info.icon = Ui.Image(info.gameObject, "Achievement Icon " + id);

@@ -92,7 +92,10 @@ public class BootTests : EngineTest {
     Persistency.CharactersPresented.TryAddUnique("PlayableCharacter2");
     Persistency.LocalUserCount.value = 2;
     Persistency.SavedGame.value = "two users";
-    Restart();
+    Application.Quit();
+    PlayerLoop.Reset();
+    InputState.SetJoysticks(new[] { "Xbox 360 Controller" }); // without one the main menu sets one user back
+    Start();
 
     Assert.Equal(PlaySession.DifficultyLevel.Easy, Persistency.Difficulty.value);
     Assert.Equal(0.25f, Persistency.musicVolume.value);

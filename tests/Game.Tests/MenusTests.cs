@@ -1,0 +1,208 @@
+using Steamworks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The main menu, character selection, dialogs, options and stats, through the Menu scene that host/ builds: the
+/// intro plays through (or is skipped), then the menu's buttons are clicked as the host's click command does.
+/// </summary>
+public class MenusTests : EngineTest {
+  MainMenu menu;
+
+  void LoadMenu(int frames = 100) {
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(frames);
+    menu = Object.FindObjectOfType<MainMenu>();
+  }
+
+  static void Click(string name) {
+    Assert.True(UIInteraction.Click(GameObject.Find(name)), "click " + name);
+    PlayerLoop.RunFrames(3);
+  }
+
+  static void Tap(KeyCode key) {
+    InputState.SetKey(key, true);
+    PlayerLoop.RunFrame();
+    InputState.SetKey(key, false);
+    PlayerLoop.RunFrame();
+  }
+
+  static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
+
+  bool InDialog(DialogUI dialog) => menu.dialogController.IsInDialog(dialog) && dialog.IsShowing();
+
+  [Fact]
+  public void IntroIsSkippedByAnyKeyThenTheCheatWordAllowsTheDebugDialog() {
+    LoadMenu(10);
+    Assert.Null(GameObject.Find("Start"));
+    Tap(KeyCode.Escape);
+    Assert.NotNull(GameObject.Find("Start"));
+    Assert.False(menu.canSkip);
+    Assert.False(menu.dialogController.IsInDialog());
+
+    Tap(KeyCode.U);
+    Assert.False(menu.dialogController.IsInDialog());
+    InputState.TypeText("astierslank");
+    PlayerLoop.RunFrame();
+    Tap(KeyCode.U);
+    Assert.True(InDialog(menu.debugDialog));
+    Assert.Equal("Steam user: Player", Text("Steam Status"));
+    Click("Hide Intro Pod");
+    Assert.True(Persistency.IntroHidePod.value);
+    Click("Debug Return");
+
+    Assert.NotNull(GameObject.Find("Changes Highlight"));
+    Click("Changes");
+    Assert.Equal(3, Persistency.ChangeLogsRead.value);
+    Assert.Null(GameObject.Find("Changes Highlight"));
+  }
+
+  [Fact]
+  public void AnUnknownJoystickIsPromptedForAndAllowsLocalCoop() {
+    InputState.SetJoysticks(new[] { "Odd Pad" });
+    LoadMenu();
+    Assert.True(InDialog(menu.confirmDialog));
+    Assert.Equal("Unknown joystick(s) registered: \nOdd Pad.\n\nSet up joystick controls?", Text("Confirm Text"));
+    Click("Decline");
+    Assert.True(Persistency.JoystickRequested.value);
+    Click("Local Coop");
+    Assert.Equal(2, Persistency.LocalUserCount.value);
+    Assert.Equal("Scavenger #2", Text("Character Header 2"));
+    Click("Next Character 2");
+    Assert.Equal("Brute", Text("Character Title 2"));
+  }
+
+  [Fact]
+  public void DecliningTheNewGameConfirmationKeepsTheSavedGame() {
+    Persistency.SavedGame.value = "saved";
+    LoadMenu();
+    Assert.NotNull(GameObject.Find("Continue"));
+    Click("Start");
+    Assert.True(InDialog(menu.confirmDialog));
+    Assert.Equal("Start new game deleting saved session?", Text("Confirm Text"));
+    Click("Decline");
+    Assert.False(menu.dialogController.IsInDialog());
+    Assert.Equal("saved", Persistency.SavedGame.value);
+    Assert.Null(Object.FindObjectOfType<PlaySession>());
+  }
+
+  [Fact]
+  public void EscapeOpensTheFallbackThenClosesDialogsBackDownTheStack() {
+    LoadMenu();
+    Tap(KeyCode.Escape);
+    Assert.True(InDialog(menu.optionsDialog));
+    Click("Graphics");
+    Assert.False(menu.optionsDialog.IsShowing());
+    Tap(KeyCode.Escape);
+    Assert.True(InDialog(menu.optionsDialog));
+    Tap(KeyCode.Escape);
+    Assert.False(menu.dialogController.IsInDialog());
+  }
+
+  [Fact]
+  public void OptionsChangeQualityVolumeAndDifficulty() {
+    LoadMenu();
+    Click("Options");
+    Click("Graphics");
+    int quality = QualitySettings.GetQualityLevel();
+    Click("Previous Quality");
+    Assert.Equal(quality - 1, QualitySettings.GetQualityLevel());
+    Assert.Equal(QualitySettings.names[quality - 1] + " ( " + quality + " / 6 )", Text("Quality Name"));
+    Click("Graphics Return");
+    Click("Audio");
+    GameObject.Find("Master Volume").GetComponent<Slider>().value = 0.25f;
+    Assert.Equal(0.25f, Persistency.masterVolume.value);
+    Assert.Equal(0.25f, AudioListener.volume);
+    Click("Audio Return");
+    Click("Difficulty");
+    Click("Easy");
+    Assert.Equal(PlaySession.DifficultyLevel.Normal, Persistency.Difficulty.value);
+    Click("Difficulty Return");
+    Assert.Equal(PlaySession.DifficultyLevel.Easy, Persistency.Difficulty.value);
+    Assert.True(InDialog(menu.optionsDialog));
+  }
+
+  [Fact]
+  public void CharacterSelectionCyclesTheUsersCharacterAndShowsItsInfo() {
+    LoadMenu();
+    Assert.Equal("Scavenger #1", Text("Character Header 1"));
+    Click("Next Character 1");
+    Assert.Equal(1, Persistency.characterIndices[0].value);
+    Assert.Equal("Brute", Text("Character Title 1"));
+    Assert.Equal("Brute #1", Text("Character Header 1"));
+    Assert.Equal("Shaky aim", Text("Modifier Text 3 1"));
+    Assert.Null(GameObject.Find("Modifier 4 1"));
+    Assert.Equal("Player 2 unavailable", Text("Character Header 2"));
+    Assert.True(menu.startButton.interactable);
+
+    UIInteraction.Select(GameObject.Find("Item 1 1"));
+    Assert.NotNull(GameObject.Find("Item 1 1 Tooltip"));
+    UIInteraction.Select(GameObject.Find("Start"));
+    Assert.Null(GameObject.Find("Item 1 1 Tooltip"));
+  }
+
+  [Fact]
+  public void ALockedCharacterCannotStartUntilUnlocked() {
+    LoadMenu();
+    Click("Previous Character 1");
+    Assert.Equal("Veteran (locked)", Text("Character Header 1"));
+    Assert.Equal("Earn 1000 points over all games to unlock. 1000 points to go.", Text("Character Body 1"));
+    Assert.NotNull(GameObject.Find("Locked Portrait 1"));
+    Assert.False(menu.startButton.interactable);
+    Persistency.TotalPoints.value = 1000;
+    Click("Next Character 1");
+    Click("Previous Character 1");
+    Assert.Equal("Veteran #1", Text("Character Header 1"));
+    Assert.True(menu.startButton.interactable);
+  }
+
+  [Fact]
+  public void StatsCountAchievementsAndShowAHiddenOneOnceAchieved() {
+    LoadMenu();
+    Click("Stats");
+    Assert.Equal("Achievements 0 / 3", Text("Achievements Header"));
+    Assert.Null(GameObject.Find("Achievement ACH_AREA_5"));
+    Click("Stats Return");
+    GameSession.current.achievements.OnReachedArea(5);
+    Click("Stats");
+    Assert.Equal("Achievements 1 / 3", Text("Achievements Header"));
+    Assert.Equal("Survivor", Text("Achievement Title ACH_AREA_5"));
+    Assert.Equal("Boomstick", Text("Achievement Title ACH_SHOTGUN"));
+  }
+
+  [Fact]
+  public void TheCodexTabIsKeptAcrossARestart() {
+    LoadMenu();
+    Click("Stats");
+    Assert.Equal("Generic Items", Text("Codex Tab"));
+    Click("Previous Codex Tab");
+    Assert.Equal("Shell Weapons", Text("Codex Tab"));
+    Application.Quit();
+    PlayerLoop.Reset();
+    Application.persistentDataPath = dataFolder;
+    LoadMenu();
+    Click("Stats");
+    Assert.Equal("Shell Weapons", Text("Codex Tab"));
+  }
+
+  [Fact]
+  public void LeaderboardsPageBothWaysAndFillTheRows() {
+    SteamStandIn.AddEntry("Kills", "Ann", 40, true);
+    LoadMenu();
+    Click("Stats");
+    Assert.Equal("Points", Text("Leaderboard Name"));
+    Assert.Null(GameObject.Find("Score 1"));
+    Click("Next Leaderboard");
+    Assert.Equal("Kills", Text("Leaderboard Name"));
+    Assert.Equal("Ann", Text("Score Name 1"));
+    Assert.Equal("40", Text("Score Value 1"));
+    Click("Previous Leaderboard");
+    Click("Previous Leaderboard");
+    Assert.Equal("Fastest Win", Text("Leaderboard Name"));
+    Assert.Equal(2, ScoresPanel.leaderboardIndex.value);
+  }
+}
