@@ -201,7 +201,7 @@ public static partial class MenuScene {
     difficulty.toggleEasy.onValueChanged.AddListener(on => difficulty.toggleNormal.isOn = !on);
     difficulty.toggleNormal.onValueChanged.AddListener(on => difficulty.toggleEasy.isOn = !on);
 
-    var controls = Dialog<ControlsDialog>(parent, "Controls", controller);
+    var controls = ControlsDialogContent.Build(parent, controller);
 
     var debug = Dialog<DebugDialogUI>(parent, "Debug", controller);
     debug.hudToggle = Toggle(debug, "Show HUD", debug.ToggleHUD);

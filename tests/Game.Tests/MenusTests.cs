@@ -67,8 +67,10 @@ public class MenusTests : EngineTest {
     LoadMenu();
     Assert.True(InDialog(menu.confirmDialog));
     Assert.Equal("Unknown joystick(s) registered: \nOdd Pad.\n\nSet up joystick controls?", Text("Confirm Text"));
-    Click("Decline");
+    Click("Confirm");
     Assert.True(Persistency.JoystickRequested.value);
+    Assert.True(InDialog(menu.controlsDialog));
+    Click("Controls Back");
     Click("Local Coop");
     Assert.Equal(2, Persistency.LocalUserCount.value);
     Assert.Equal("Scavenger #2", Text("Character Header 2"));
