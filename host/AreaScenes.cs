@@ -200,6 +200,7 @@ public static class AreaScenes {
   /// from the zoom distance, through the shakes. The focus follows the users.</summary>
   static CameraController CameraRig(GameObject parent) {
     var rig = Child<CameraController>(parent, "Camera rig");
+    (rig.inspectDelay, rig.stealingWindow, rig.killCamDuration) = (1, 1.5f, 4);
     rig.focus = Child<CameraFocus>(parent, "Camera focus");
     rig.focus.zoomOutBySeperation = AnimationCurve.Linear(0, 0, 20, 10);
     rig.rotationTransform = Child(rig.gameObject, "Rotation").transform;

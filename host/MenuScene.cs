@@ -34,6 +34,7 @@ public static partial class MenuScene {
     settings.heldItems = Content.Weapons.ToList();
     settings.armorItems = Content.Armors.ToList();
     settings.mutationSetups = Content.Mutations;
+    Content.SessionSettings(settings);
 
     session.persistency = go.AddComponent<Persistency>();
     session.persistency.eventLog = go.AddComponent<EventLog>();
