@@ -7,5 +7,6 @@ public static class Scenes {
     Content.Reset();
     SceneManager.RegisterScene("Demo", DemoScene.Build);
     SceneManager.RegisterScene("Menu", MenuScene.Build);
+    SceneManager.RegisterScene("IngameUI", IngameUIScene.Build);
   }
 }

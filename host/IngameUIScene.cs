@@ -1,0 +1,575 @@
+// The "IngameUI" scene that Level loads additively ([hud]): under one root (IngameUI keeps it across area loads) the UI
+// camera, the EventSystem with the AdvancedInputModule, the canvas with a HUD per user slot (slot 0 alone, slots 1
+// and 2 in local coop), the nemeses, minimap, user and killer panels, the stats lines, cutscene borders, the fade and
+// damage overlays, the summary screen with the world map, and IngameDialogs with every dialog in game. FloatingText
+// builds the world-space floating messages and cursor text that an area scene gives its Level.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class IngameUIScene {
+  const float CanvasHeight = 1080;
+
+  public static void Build() {
+    var root = new GameObject("IngameUI");
+    var ui = root.AddComponent<IngameUI>();
+    ui.canvasHeight = CanvasHeight;
+    var uiCamera = Content.Child<Camera>(root, "UICamera", new Vector3(0, 0, -100));
+    uiCamera.orthographic = true;
+    uiCamera.orthographicSize = CanvasHeight / 2;
+    uiCamera.gameObject.AddComponent<MainCamera>();
+    ui.debugCamera = Content.Child<Camera>(root, "DebugCamera", new Vector3(0, 30, -30));
+    ui.debugCamera.gameObject.tag = "MainCamera";
+    ui.debugCamera.gameObject.SetActive(false);
+    var events = Content.Child<EventSystem>(root, "EventSystem");
+    ui.inputModule = events.gameObject.AddComponent<AdvancedInputModule>();
+
+    ui.canvas = Ui.Node<Canvas>(root, "Canvas");
+    ui.canvas.worldCamera = uiCamera;
+    GameObject c = ui.canvas.gameObject;
+    ui.damageOverlay = DamageOverlay(c);
+    ui.deathBackground = Ui.Image(c, "DeathBackground").gameObject;
+    ui.lowFpsWarning = Ui.Text(c, "LowFpsWarning", "Low FPS!");
+    ui.ammoIconSmallBullet = Content.BlankSprite("AmmoBullet");
+    ui.ammoIconSmallShell = Content.BlankSprite("AmmoShell");
+    ui.ammoIconSmallEnergy = Content.BlankSprite("AmmoEnergy");
+    ui.ammoIconSmallExplosive = Content.BlankSprite("AmmoExplosive");
+    ui.huds = Enumerable.Range(0, 3).Select(i => Hud(c, "Hud" + i, ui)).ToArray();
+    ui.nemesesUiSingleUser = Nemeses(c, "NemesesSingleUser");
+    ui.nemesesUiMultiUser = Nemeses(c, "NemesesMultiUser");
+    ui.miniMapUiSingleUser = MiniMap(c, "MiniMapSingleUser");
+    ui.miniMapUiMultiUser = MiniMap(c, "MiniMapMultiUser");
+    ui.userInfoUiSingleUser = UserInfo(c, "UserInfoSingleUser", ui.canvas, "{0}");
+    ui.userInfoUiMultiUser = UserInfo(c, "UserInfoMultiUser", ui.canvas, "P1: {0}", "P2: {0}");
+    ui.killerInfoUi = Info<KillerInfoUI>(c, "KillerInfo", ui.canvas);
+    ui.killerInfoUi.headerTextAlive = "Your killer";
+    ui.killerInfoUi.headerTextDead = "Killed here by";
+    ui.killerInfoUi.itemImages = Enumerable.Range(0, 3).Select(i => {
+      var icon = Ui.Image(ui.killerInfoUi.gameObject, "Item" + i);
+      icon.gameObject.AddComponent<LayoutElement>().minHeight = 30;
+      return icon;
+    }).ToArray();
+    ui.killerInfoUi.itemTintDefault = Color.white;
+    ui.killerInfoUi.itemTintRusty = new Color(0.7f, 0.4f, 0.2f);
+    ui.userStats = Ui.Node<UserStatsUI>(c, "UserStats");
+    ui.userStats.lines = Enumerable.Range(0, 7).Select(i => Value(ui.userStats.gameObject, "Stat" + i)).ToArray();
+    foreach (Component panel in new Component[] { ui.userInfoUiSingleUser, ui.userInfoUiMultiUser, ui.killerInfoUi, ui.userStats })
+      panel.gameObject.SetActive(false); // shown at the end of a run
+    ui.cutsceneAnimator = Ui.Node<Animator>(c, "CutsceneBorders");
+    Ui.Image(ui.cutsceneAnimator.gameObject, "BorderTop");
+    Ui.Image(ui.cutsceneAnimator.gameObject, "BorderBottom");
+
+    var dialogs = Ui.Node<IngameDialogs>(c, "Dialogs");
+    ui.dialogs = dialogs;
+    ui.summaryScreen = Dialogs(dialogs, ui);
+    ui.fadeOverlay = Ui.Node<FadeOverlay>(c, "FadeOverlay");
+    ui.fadeOverlay.image = ui.fadeOverlay.gameObject.AddComponent<Image>();
+    ui.fadeOverlay.SetColor(Color.black);
+    ui.tooltipAnchor = Ui.Node(c, "Tooltips").transform;
+  }
+
+  /// <summary>The world-space floating messages of an area's Level: a ring of texts, each carried by a one-second
+  /// animation, and the text naming the pickup under the mouse.</summary>
+  public static FloatingMessagesUI FloatingText(GameObject parent) {
+    var floating = Ui.Node<FloatingMessagesUI>(parent, "FloatingText");
+    floating.delay = 0.2f;
+    floating.texts = Enumerable.Range(0, 8).Select(i => {
+      var text = Ui.Node<AnimatedTextUI>(floating.gameObject, "FloatingMessage" + i);
+      var animation = text.gameObject.AddComponent<Animation>();
+      animation.playAutomatically = false;
+      animation.clip = new AnimationClip { name = "FloatUp", length = 1 };
+      text.text = text.gameObject.AddComponent<Text>();
+      return text;
+    }).ToArray();
+    floating.cursorText = Ui.Node<CursorTextUI>(floating.gameObject, "CursorText");
+    floating.cursorText.pickupTag = "Pickup";
+    floating.cursorText.pickupLayers = LayerMask.GetMask("Pickup");
+    floating.cursorText.text = Ui.Text(floating.cursorText.gameObject, "CursorLabel");
+    return floating;
+  }
+
+  static Gradient Gradient(Color from, Color to) {
+    var gradient = new Gradient();
+    gradient.SetKeys(new[] { new GradientColorKey(from, 0), new GradientColorKey(to, 1) },
+      new[] { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) });
+    return gradient;
+  }
+
+  static DamageOverlay DamageOverlay(GameObject parent) {
+    var overlay = Ui.Node<DamageOverlay>(parent, "DamageOverlay");
+    overlay.image = overlay.gameObject.AddComponent<Image>();
+    overlay.animatedMultiplier = AnimationCurve.Linear(0, 1, 1, 1);
+    overlay.intensityFromDamageValue = AnimationCurve.Linear(0, 0, 100, 1);
+    overlay.intensityFromDamageRatio = AnimationCurve.Linear(0, 0, 1, 1);
+    overlay.decayFromHealthRatio = AnimationCurve.Linear(0, 0.2f, 1, 1);
+    return overlay;
+  }
+
+  // ---- dialogs ----
+
+  static T Dialog<T>(GameObject parent, string name, DialogController controller, string header = null, bool returns = true) where T : DialogUI {
+    var dialog = Ui.Node<T>(parent, name);
+    dialog.dialogController = controller;
+    if (header != null) Ui.Text(dialog.gameObject, name + "Header", header);
+    if (returns) dialog.defaultButton = Ui.Button(dialog.gameObject, name + "Return", dialog.Return);
+    return dialog;
+  }
+
+  static Text Label(Component parent, string name, string text = "") => Ui.Text(parent.gameObject, name, text);
+
+  static Button Button(Component parent, string name, UnityAction onClick) => Ui.Button(parent.gameObject, name, onClick);
+
+  static Toggle Toggle(Component parent, string name, UnityAction<Toggle> onChanged) {
+    var toggle = Ui.Toggle(parent.gameObject, name);
+    toggle.onValueChanged.AddListener(on => onChanged(toggle));
+    return toggle;
+  }
+
+  /// <summary>Every dialog in game under one DialogController (Escape opens the pause dialog); returns the summary
+  /// screen, which sits in the summary dialog with the world map it shares with the travel dialog.</summary>
+  static SummaryScreen Dialogs(IngameDialogs dialogs, IngameUI ui) {
+    GameObject d = dialogs.gameObject;
+    var controller = dialogs.controller = d.AddComponent<DialogController>();
+    controller.backgroundUI = Ui.Image(d, "DialogBackground").gameObject;
+
+    var confirm = controller.confirmDialog = Dialog<ConfirmDialogUI>(d, "Confirm", controller);
+    confirm.headerLabel = Label(confirm, "ConfirmHeader");
+    confirm.descriptionLabel = Label(confirm, "ConfirmDescription");
+    confirm.confirmLabel = Label(Button(confirm, "ConfirmYes", confirm.OnClickedConfirm), "ConfirmYesLabel");
+    confirm.declineLabel = Label(confirm.defaultButton, "ConfirmNoLabel");
+
+    var pause = dialogs.pauseDialog = Dialog<PauseDialogUI>(d, "Pause", controller, "Paused");
+    controller.fallbackDialog = pause;
+    var options = dialogs.optionsDialog = Dialog<OptionsDialogUI>(d, "Options", controller, "Options");
+    var debug = dialogs.debugDialog = Dialog<DebugDialogUI>(d, "Debug", controller, "Debug");
+    var cheat = dialogs.cheatDialog = Dialog<CheatDialogUI>(d, "Cheat", controller, "Cheats");
+    Button(pause, "PauseOptions", options.OpenDialog);
+    Button(pause, "PauseMenu", pause.OnClickedMenu);
+    Button(pause, "PauseQuit", pause.OnClickedQuit);
+    pause.cheatButton = Button(pause, "PauseCheat", cheat.OpenDialog).gameObject;
+    options.debugButton = Button(options, "OptionsDebug", debug.OpenDialog).gameObject;
+
+    var difficulty = dialogs.difficultyDialog = Dialog<DifficultyDialogUI>(d, "Difficulty", controller, "Difficulty");
+    difficulty.toggleEasy = Ui.Toggle(difficulty.gameObject, "DifficultyEasy");
+    difficulty.toggleNormal = Ui.Toggle(difficulty.gameObject, "DifficultyNormal");
+    Button(options, "OptionsDifficulty", difficulty.OpenDialog);
+    var controls = dialogs.controlsDialog = Dialog<ControlsDialog>(d, "Controls", controller, "Controls");
+    controls.group = controls.gameObject.AddComponent<CanvasGroup>();
+    controls.lookAheadDistance = Ui.Slider(controls.gameObject, "ControlsLookAhead", 0, 1, 0.5f);
+    controls.lookAheadDistance.onValueChanged.AddListener(v => controls.OnChangedLookAheadSlider());
+    controls.inputDialog = Dialog<InputDialog>(d, "Input", controller, "Press a key");
+    controls.inputDialog.inputDescription = Label(controls.inputDialog, "InputDescription");
+    controls.tooltipAnchor = ui.tooltipAnchor;
+    Button(options, "OptionsControls", controls.OpenDialog);
+
+    debug.steamStatus = Label(debug, "DebugSteam", "Steam unavailable");
+    debug.hudToggle = Toggle(debug, "DebugHud", debug.ToggleHUD);
+    debug.crosshairToggle = Toggle(debug, "DebugCrosshair", debug.ToggleCrosshair);
+    debug.controlsToggle = Toggle(debug, "DebugControls", debug.ToggleControls);
+    debug.vignetteToggle = Toggle(debug, "DebugVignette", debug.ToggleVignette);
+    debug.introLogoToggle = Toggle(debug, "DebugIntroLogo", debug.ToggleIntroLogo);
+    debug.introUIToggle = Toggle(debug, "DebugIntroUI", debug.ToggleIntroUI);
+    debug.introPodToggle = Toggle(debug, "DebugIntroPod", debug.ToggleIntroPod);
+    debug.tutorialSignsToggle = Toggle(debug, "DebugTutorialSigns", debug.ToggleTutorialSigns);
+    debug.obstacleFadeToggle = Toggle(debug, "DebugObstacleFade", debug.ToggleObstacleFade);
+    debug.persistentPodsToggle = Toggle(debug, "DebugPersistentPods", debug.TogglePersistentPods);
+    debug.overlaysToggle = Toggle(debug, "DebugOverlays", debug.ToggleCameraOverlays);
+    debug.unlockAllToggle = Toggle(debug, "DebugUnlockAll", t => debug.OnToggledUnlockAll());
+    debug.lowFpsToggle = Toggle(debug, "DebugLowFps", t => debug.OnToggledLowFps());
+
+    cheat.itemIcon = Ui.Image(cheat.gameObject, "CheatItemIcon");
+    cheat.itemIdName = Label(cheat, "CheatItemName");
+    cheat.itemLevelName = Label(cheat, "CheatItemLevel");
+    cheat.nextItemLevelButton = Button(cheat, "CheatNextLevel", cheat.NextItemLevel);
+    cheat.previousItemLevelButton = Button(cheat, "CheatPreviousLevel", cheat.PreviousItemLevel);
+    cheat.nextItemButton = Button(cheat, "CheatNextItem", cheat.NextItem);
+    cheat.previousItemButton = Button(cheat, "CheatPreviousItem", cheat.PreviousItem);
+    Button(cheat, "CheatSpawn", cheat.SpawnItem);
+    Button(cheat, "CheatLevelUp", cheat.IncreaseLevel);
+    cheat.ammoToggle = Toggle(cheat, "CheatAmmo", cheat.ToggleAmmo);
+    cheat.mutationToggle = Toggle(cheat, "CheatMutations", cheat.ToggleMutations);
+    cheat.spectatorToggle = Toggle(cheat, "CheatSpectator", cheat.ToggleSpectator);
+    cheat.rustyToggle = Toggle(cheat, "CheatRusty", cheat.ToggleRusty);
+
+    dialogs.statsDialog = Stats(d, controller);
+    var rate = dialogs.rateDialog = Dialog<RateDialogUI>(d, "Rate", controller, "Rate the game");
+    Button(rate, "RateRate", rate.OnClickedRate);
+    dialogs.sampleUnlockDialog = Dialog<SampleUnlockDialog>(d, "SampleUnlock", controller, "Sample unlocked");
+    dialogs.characterUnlockDialog = CharacterUnlock(d, controller);
+    dialogs.objectivesDialog = Dialog<DialogUI>(d, "Objectives", controller, "Clear the area and find the exit.");
+    dialogs.tutorialDialog = Dialog<DialogUI>(d, "Tutorial", controller, "Move, aim and shoot.");
+
+    var death = Dialog<DeathDialogUI>(d, "Death", controller, "You died");
+    dialogs.deathDialog = death;
+    death.bodyText = Label(death, "DeathBody");
+    death.statsText = Label(death, "DeathStats", "Kills: {0}");
+    death.lines = new[] { "The outpost claims another.", "Nobody will remember your name." };
+    var win = dialogs.winDialog = Dialog<WinDialogUI>(d, "Win", controller, "You made it");
+    win.killsText = Label(win, "WinKills", "Kills: {0}");
+    win.timeText = Label(win, "WinTime", "Time: {0}");
+    win.congratulatoryTextArea = Label(win, "WinCongratulations", "Congratulations, you escaped the outposts.");
+    win.gratitudeTextArea = Label(win, "WinGratitude", "Thank you for playing.");
+    Button(win, "WinMenu", win.Menu);
+    var complaint = Dialog<ComplaintDialogUI>(d, "Complaint", controller, "Something went wrong; the run restarts.");
+
+    var mutate = dialogs.mutateDialog = Dialog<MutateDialog2UI>(d, "Mutate", controller, "Mutate");
+    mutate.remainingText = Label(mutate, "MutateRemaining");
+    mutate.optionButtons = Enumerable.Range(0, 4).Select(i => Button(mutate, "MutateOption" + i, null)).ToArray();
+    mutate.optionIcons = mutate.optionButtons.Select((b, i) => Ui.Image(b.gameObject, "MutateIcon" + i)).ToArray();
+    mutate.optionTitles = mutate.optionButtons.Select((b, i) => Label(b, "MutateTitle" + i)).ToArray();
+    mutate.optionDescriptions = mutate.optionButtons.Select((b, i) => Label(b, "MutateDescription" + i)).ToArray();
+
+    var loading = dialogs.loadingDialog = Dialog<LoadingDialogUI>(d, "Loading", controller);
+    loading.canBeCancelled = false;
+    loading.headerLabel = Label(loading, "LoadingHeader", "Loading");
+    loading.descriptionText = Label(loading, "LoadingDescription", "{0}");
+    loading.hintText = Label(loading, "LoadingHint");
+    loading.returnButton = loading.defaultButton;
+    loading.saveButton = Button(loading, "LoadingSave", loading.OnClickedSave);
+
+    WorldMap map = WorldMap(d);
+    dialogs.worldMapUI = map.gameObject;
+    var travel = dialogs.travelDialog = Dialog<TravelDialogUI>(d, "Travel", controller, "Choose your next area");
+    travel.map = map;
+    travel.mapAnchor = Ui.Node(travel.gameObject, "TravelMapAnchor").transform;
+    travel.outOfReachPanel = InfoPanel(travel, "OutOfReach", "That area is out of reach.");
+    travel.youAreHerePanel = InfoPanel(travel, "YouAreHere", "You are here.");
+
+    var summary = dialogs.summaryDialog = Dialog<DialogUI>(d, "Summary", controller, returns: false);
+    summary.canBeCancelled = false;
+    var screen = Ui.Node<SummaryScreen>(summary.gameObject, "SummaryScreen");
+    screen.map = map;
+    screen.dialogController = controller;
+    screen.mapAnchor = Ui.Node(screen.gameObject, "SummaryMapAnchor").transform;
+    screen.winRoot = Label(screen, "SummaryWon", "You won!").gameObject;
+    screen.buttonRoot = Ui.Node(screen.gameObject, "SummaryButtons");
+    Ui.Button(screen.buttonRoot, "SummaryRestart", screen.OnClickedRestart);
+    Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);
+    Ui.Button(screen.buttonRoot, "SummaryStats", screen.OnClickedStats);
+
+    controller.dialogs = new DialogUI[] { pause, options, debug, cheat, difficulty, controls, controls.inputDialog, dialogs.statsDialog,
+      rate, dialogs.sampleUnlockDialog, dialogs.characterUnlockDialog, dialogs.objectivesDialog, dialogs.tutorialDialog, death,
+      win, complaint, mutate, loading, travel, summary };
+    return screen;
+  }
+
+  static InfoPanelUI InfoPanel(Component parent, string name, string text) {
+    var panel = Ui.Node<InfoPanelUI>(parent.gameObject, name);
+    Label(panel, name + "Text", text);
+    Button(panel, name + "Ok", panel.OkClicked);
+    return panel;
+  }
+
+  static StatsDialog Stats(GameObject parent, DialogController controller) {
+    var stats = Dialog<StatsDialog>(parent, "Stats", controller, "Stats");
+    var achievements = stats.achievementsPanel = Ui.Node<AchievementsPanel>(stats.gameObject, "Achievements");
+    achievements.headerLabel = Label(achievements, "AchievementsHeader", "Achievements {0}/{1}");
+    achievements.achievementInfoAnchor = Ui.Node(achievements.gameObject, "AchievementList").transform;
+
+    var scores = stats.scoresPanel = Ui.Node<ScoresPanel>(stats.gameObject, "Scores");
+    scores.dialog = stats;
+    scores.leaderboardNameLabel = Label(scores, "LeaderboardName");
+    scores.friendOnlyToggle = Toggle(scores, "LeaderboardFriends", t => scores.OnToggledFriends());
+    scores.showMeToggle = Toggle(scores, "LeaderboardShowMe", t => scores.OnToggledShowMe());
+    scores.nextLeaderboard = Button(scores, "LeaderboardNext", scores.OnClickedNextLeaderboard);
+    scores.previousLeaderboard = Button(scores, "LeaderboardPrevious", scores.OnClickedPreviousLeaderboard);
+    GameObject rows = Ui.Node(scores.gameObject, "ScoreList");
+    scores.scoreInfoAnchor = rows.transform;
+    for (int i = 0; i < 5; i++) {
+      var row = Ui.Node<ScoreInfo>(rows, "Score" + i);
+      row.rankLabel = Label(row, "ScoreRank" + i);
+      row.titleLabel = Label(row, "ScoreName" + i);
+      row.scoreLabel = Label(row, "ScoreValue" + i);
+      row.defaultColor = Color.white;
+      row.userColor = Color.yellow;
+    }
+
+    var items = stats.itemsPanel = Ui.Node<ItemsPanel>(stats.gameObject, "Items");
+    GameObject it = items.gameObject;
+    items.dialog = stats;
+    items.resourceTypeColors = items.resourceTypes.Select(r => Color.white).ToArray();
+    items.resourceTypeNameLabel = Label(items, "ItemsResourceType");
+    items.resourceTypeIconImage = Ui.Image(it, "ItemsResourceIcon");
+    items.nextResourceTypeButton = Button(items, "ItemsNextType", items.OnClickedNextResourceType);
+    items.previousResourceTypeButton = Button(items, "ItemsPreviousType", items.OnClickedPreviousResourceType);
+    items.itemTitle = Label(items, "ItemTitle");
+    items.itemClassification = Label(items, "ItemClassification");
+    items.itemFlavor = Label(items, "ItemFlavor");
+    items.itemImage = Ui.Image(it, "ItemImage");
+    items.itemBackground = Ui.Image(it, "ItemBackground");
+    items.itemTitleFallback = "Select an item";
+    items.itemTitleLocked = "Locked";
+    items.lockedRoot = Ui.Node(it, "ItemLocked");
+    items.unlockedRoot = Ui.Node(it, "ItemUnlocked");
+    GameObject descriptions = Ui.Node(it, "ItemDescription");
+    items.itemDescriptionRowAnchor = descriptions.transform;
+    for (int i = 0; i < 6; i++) {
+      var row = Ui.Node<DescriptionRow>(descriptions, "ItemDescription" + i);
+      row.labelLeft = Label(row, "ItemDescriptionLeft" + i);
+      row.labelCenter = Label(row, "ItemDescriptionCenter" + i);
+      row.labelRight = Label(row, "ItemDescriptionRight" + i);
+    }
+    items.itemTiers = Enumerable.Range(0, 6).Select(t => {
+      var tier = Ui.Node<ItemTier>(it, "ItemTier" + t);
+      tier.itemInfos = Enumerable.Range(0, 6).Select(i => {
+        var info = Ui.Node<ItemInfo2>(tier.gameObject, "ItemInfo" + t + "_" + i);
+        info.itemsPanel = items;
+        info.border = info.gameObject.AddComponent<Image>();
+        info.itemIcon = Ui.Image(info.gameObject, "ItemIcon" + t + "_" + i);
+        info.selectable = info.gameObject.AddComponent<Selectable>();
+        return info;
+      }).ToArray();
+      return tier;
+    }).ToList();
+    return stats;
+  }
+
+  /// <summary>The unlocked character: its title in the header, one body text, portrait, items and modifiers.</summary>
+  static CharacterUnlockDialog CharacterUnlock(GameObject parent, DialogController controller) {
+    var unlock = Dialog<CharacterUnlockDialog>(parent, "CharacterUnlock", controller);
+    GameObject u = unlock.gameObject;
+    unlock.headerText = Label(unlock, "CharacterUnlockHeader", "Unlocked: {0}");
+    unlock.bodyTexts = new[] { Label(unlock, "CharacterUnlockBody") };
+    unlock.portrait = Portrait(u, "CharacterUnlockPortrait");
+    unlock.portraitPlaceholder = Ui.Image(u, "CharacterUnlockPlaceholder");
+    unlock.itemSpritePlaceholder = Content.BlankSprite("ItemPlaceholder");
+    unlock.itemPanel = (RectTransform)Ui.Node(u, "CharacterUnlockItems").transform;
+    unlock.totalItemHeight = 120;
+    unlock.itemIcons = Enumerable.Range(0, 3).Select(i => {
+      var icon = Ui.Node<ItemIcon>(unlock.itemPanel.gameObject, "CharacterUnlockItem" + i);
+      icon.icon = Ui.Image(icon.gameObject, "CharacterUnlockItemIcon" + i);
+      icon.icon.gameObject.AddComponent<LayoutElement>();
+      icon.tooltip = Ui.Node<TooltipUI>(icon.gameObject, "CharacterUnlockItemTooltip" + i);
+      icon.tooltipLabel = Label(icon.tooltip, "CharacterUnlockItemTooltipLabel" + i);
+      return icon;
+    }).ToArray();
+    unlock.modifierLines = Enumerable.Range(0, 6).Select(i => {
+      var line = Ui.Node<CharacterModifierLine>(u, "CharacterUnlockModifier" + i);
+      line.benefitMarker = Ui.Image(line.gameObject, "CharacterUnlockBenefit" + i).gameObject;
+      line.drawbackMarker = Ui.Image(line.gameObject, "CharacterUnlockDrawback" + i).gameObject;
+      line.descriptionLabel = Label(line, "CharacterUnlockModifierText" + i);
+      return line;
+    }).ToArray();
+    return unlock;
+  }
+
+  /// <summary>The world map: a button per area of the settings, placed by depth (left to right) and by its place
+  /// among the areas of that depth, each joined to every area one depth further; the paths between them are made
+  /// as the map's editor step would (WorldMap.CreateConnections).</summary>
+  static WorldMap WorldMap(GameObject parent) {
+    var map = Ui.Node<WorldMap>(parent, "WorldMap");
+    GameObject m = map.gameObject;
+    map.lineAnchor = Ui.Node(m, "MapLines").transform;
+    map.nodeAnchor = Ui.Node(m, "MapNodes").transform;
+    map.pathAnchor = Ui.Node(m, "MapPaths").transform;
+    map.linePrefab = Assets.Prefab<UILine>("MapLine", l => { l.gameObject.AddComponent<RectTransform>(); l.image = l.gameObject.AddComponent<Image>(); });
+    map.nodePrefab = Assets.Prefab<TravelNode>("MapNode", n => {
+      n.gameObject.AddComponent<RectTransform>();
+      n.image = n.gameObject.AddComponent<Image>();
+      n.gridPoint = Grid(n.gameObject, 0, 0);
+    });
+    map.pathPrefab = Assets.Prefab<TravelPath>("MapPath");
+    map.tooltipGroup = Ui.Node<CanvasGroup>(m, "MapTooltips");
+    map.tooltips = map.tooltipGroup.transform;
+    map.userIcon = Ui.Node<UserIcon>(m, "MapUserIcon");
+    map.userIcon.map = map;
+    map.userIcon.iconAnimator = map.userIcon.gameObject.AddComponent<Animator>();
+    map.userIcon.nemesisIcon = NemesisIcon(map.userIcon.gameObject, "MapUserNemesis");
+
+    GameSettings.AreaSetup[] setups = GameSession.current.settings.areaSetups;
+    int maxDepth = setups.Length == 0 ? 0 : setups.Max(a => a.depth);
+    GameObject buttons = Ui.Node(m, "MapAreas");
+    map.buttons = setups.Select((setup, id) => {
+      var area = Ui.Node<AreaButton>(buttons, "Area" + id);
+      GameObject a = area.gameObject;
+      int row = setups.Take(id).Count(other => other.depth == setup.depth);
+      area.gridPoint = Grid(a, setup.depth * 2, row);
+      area.canBeEntered = setup.depth > 0;
+      area.canBeExited = setup.depth < maxDepth;
+      area.button = a.AddComponent<Button>();
+      area.button.onClick.AddListener(() => map.AreaClicked(area));
+      area.nodeIcon = a.AddComponent<Image>();
+      area.headerText = Label(area, "Area" + id + "Name", setup.area != null ? setup.area.mapName : setup.referenceName);
+      area.nemesisIcon = NemesisIcon(a, "Area" + id + "Nemesis");
+      area.corpseRoot = Ui.Image(a, "Area" + id + "Corpse").gameObject;
+      area.resourceIcon = Ui.Image(a, "Area" + id + "Resource");
+      area.genericIcons = Enumerable.Range(0, 3).Select(i => Ui.Image(a, "Area" + id + "Generic" + i)).ToArray();
+      area.reachableRoot = Ui.Image(a, "Area" + id + "Reachable").gameObject;
+      area.animators = new[] { a.AddComponent<Animator>() };
+      area.containsPrefix = "Contains ";
+      area.containsSuffix = ".";
+      area.tooltip = Ui.Node<TooltipUI>(a, "Area" + id + "Tooltip");
+      area.tooltipText = Label(area.tooltip, "Area" + id + "TooltipText");
+      area.tooltip.gameObject.SetActive(false);
+      return area;
+    }).ToArray();
+    for (int id = 0; id < setups.Length; id++)
+      map.buttons[id].destinations = map.buttons.Where((b, to) => setups[to].depth == setups[id].depth + 1).ToArray();
+    map.CreateConnections();
+    return map;
+  }
+
+  static GridPoint Grid(GameObject go, int i, int j) {
+    var grid = go.AddComponent<GridPoint>();
+    grid.iDirection = Vector3.right;
+    grid.jDirection = Vector3.down;
+    grid.mapScale = 80;
+    grid.i = i;
+    grid.j = j;
+    return grid;
+  }
+
+  static NemesisIcon NemesisIcon(GameObject parent, string name) {
+    var icon = Ui.Node<NemesisIcon>(parent, name);
+    icon.heldItem1Icon = Ui.Image(icon.gameObject, name + "Item1");
+    icon.heldItem2Icon = Ui.Image(icon.gameObject, name + "Item2");
+    icon.armorItemIcon = Ui.Image(icon.gameObject, name + "Armor");
+    icon.gameObject.SetActive(false);
+    return icon;
+  }
+
+  // ---- HUD ----
+
+  static HeadsUpDisplay Hud(GameObject parent, string name, IngameUI ui) {
+    var hud = Ui.Node<HeadsUpDisplay>(parent, name);
+    GameObject h = hud.gameObject;
+    hud.warningUI = Ui.Node<WarningUI>(h, "Warnings");
+    GameObject w = hud.warningUI.gameObject;
+    hud.warningUI.lowAmmoUI = Ui.Text(w, "LowAmmo", "Low Ammo!");
+    hud.warningUI.outOfAmmoUI = Ui.Text(w, "OutOfAmmo", "Out of Ammo!");
+    hud.warningUI.reloadingUI = Ui.Text(w, "Reloading", "Reloading");
+    hud.warningUI.coopWaitingUI = Ui.Text(w, "CoopWaiting", "Waiting for the other user");
+    hud.setupUIs = Enumerable.Range(0, 3).Select(i => Equipment(h, "Setup" + i, ui)).ToArray();
+    hud.armorUI = Ui.Node<ArmorUI>(h, "Armor");
+    GameObject a = hud.armorUI.gameObject;
+    hud.armorUI.background = ItemBackground(a, "ArmorBackground");
+    hud.armorUI.icon = Ui.Image(a, "ArmorIcon");
+    hud.armorUI.durabilityBar = Ui.Image(a, "ArmorDurability");
+    hud.armorUI.effectiveness = Ui.Text(a, "ArmorEffectiveness");
+    hud.armorUI.health = Ui.Text(a, "ArmorHealth");
+    hud.armorUI.durabilityGradient = Gradient(Color.red, Color.green);
+    hud.comboUI = Ui.Node<ComboUI>(h, "Combo");
+    hud.comboUI.headerText = Ui.Text(hud.comboUI.gameObject, "Killstreak");
+    hud.comboUI.fillImage = Ui.Image(hud.comboUI.gameObject, "KillstreakBar");
+    hud.comboUI.barGradient = Gradient(Color.yellow, Color.red);
+    h.SetActive(false);
+    return hud;
+  }
+
+  static EquipmentUI Equipment(GameObject parent, string name, IngameUI ui) {
+    var setup = Ui.Node<EquipmentUI>(parent, name);
+    GameObject s = setup.gameObject;
+    setup.backgroundLeft = ItemBackground(s, name + "Left");
+    setup.backgroundRight = ItemBackground(s, name + "Right");
+    setup.backgroundBoth = ItemBackground(s, name + "Both");
+    setup.itemUILeft = Hand(s, name + "HandLeft", ui);
+    setup.itemUIRight = Hand(s, name + "HandRight", ui);
+    setup.hasAmmoActive = Color.white;
+    setup.hasAmmoInactive = Color.gray;
+    setup.noAmmoActive = Color.red;
+    setup.noAmmoInactive = new Color(0.5f, 0, 0);
+    setup.backgroundActive = setup.itemActive = setup.itemEmptyActive = Color.white;
+    setup.backgroundInactive = setup.itemInactive = setup.itemEmptyInactive = Color.gray;
+    setup.reloadGradient = Gradient(Color.yellow, Color.white);
+    setup.clipGradient = setup.durabilityGradient = Gradient(Color.red, Color.green);
+    return setup;
+  }
+
+  static ItemBackgroundUI ItemBackground(GameObject parent, string name) {
+    var background = Ui.Node<ItemBackgroundUI>(parent, name);
+    background.background = background.gameObject.AddComponent<Image>();
+    background.icon = Ui.Image(background.gameObject, name + "Icon");
+    background.emptySprite = Content.BlankSprite("Empty");
+    background.tooltip = Ui.Node<TooltipUI>(background.gameObject, name + "Tooltip");
+    background.tooltipLabel = Ui.Text(background.tooltip.gameObject, name + "TooltipLabel");
+    return background;
+  }
+
+  static HandUI Hand(GameObject parent, string name, IngameUI ui) {
+    var hand = Ui.Node<HandUI>(parent, name);
+    GameObject h = hand.gameObject;
+    hand.nameText = Ui.Text(h, name + "Name");
+    hand.ammoUI = Ui.Node<AmmoUI>(h, name + "Ammo");
+    hand.ammoUI.hud = ui;
+    hand.ammoUI.iconImage = Ui.Image(hand.ammoUI.gameObject, name + "AmmoIcon");
+    hand.ammoUI.countText = Ui.Text(hand.ammoUI.gameObject, name + "AmmoCount");
+    hand.ammoUI.backgroundImage = hand.ammoUI.gameObject.AddComponent<Image>();
+    hand.clipBar = Ui.Image(h, name + "Clip");
+    hand.durabilityBar = Ui.Image(h, name + "Durability");
+    return hand;
+  }
+
+  // ---- panels ----
+
+  static PortraitRenderer Portrait(GameObject parent, string name) {
+    var portrait = Ui.Node<PortraitRenderer>(parent, name);
+    portrait.layers = new[] { "Face", "Eyes", "Mouth" }.Select(l => Ui.Image(portrait.gameObject, name + l)).ToArray();
+    return portrait;
+  }
+
+  static NemesesUI Nemeses(GameObject parent, string name) {
+    var nemeses = Ui.Node<NemesesUI>(parent, name);
+    nemeses.infoUis = Enumerable.Range(0, 6).Select(i => {
+      var info = Ui.Node<NemesisInfoUI>(nemeses.gameObject, name + "Nemesis" + i);
+      info.nameText = Ui.Text(info.gameObject, name + "NemesisName" + i);
+      info.portrait = Portrait(info.gameObject, name + "NemesisPortrait" + i);
+      info.healthBar = Ui.Image(info.gameObject, name + "NemesisHealth" + i);
+      info.gameObject.SetActive(false);
+      return info;
+    }).ToArray();
+    return nemeses;
+  }
+
+  static MiniMapUI MiniMap(GameObject parent, string name) {
+    var map = Ui.Node<MiniMapUI>(parent, name);
+    map.mapImage = Ui.Node<RawImage>(map.gameObject, name + "Image");
+    return map;
+  }
+
+  /// <summary>A character's panel with its callout line (two legs and a dot) from the nearest corner node.</summary>
+  static T Info<T>(GameObject parent, string name, Canvas canvas) where T : WorldInfoUI {
+    var info = Ui.Node<T>(parent, name);
+    GameObject i = info.gameObject;
+    info.canvas = canvas;
+    info.headerText = Ui.Text(i, name + "Header");
+    info.bodyText = Ui.Text(i, name + "Body");
+    info.portrait = Portrait(i, name + "Portrait");
+    info.nodes = new[] { new Vector2(-100, 0), new Vector2(100, 0) }.Select((p, n) => {
+      var node = (RectTransform)Ui.Node(i, name + "Node" + n).transform;
+      node.anchoredPosition = p;
+      return node;
+    }).ToArray();
+    info.line1 = Line(i, name + "Line1");
+    info.line2 = Line(i, name + "Line2");
+    info.dot = Ui.Image(i, name + "Dot");
+    info.SetRenderLines(true);
+    return info;
+  }
+
+  static UILine Line(GameObject parent, string name) {
+    var line = Ui.Node<UILine>(parent, name);
+    line.image = line.gameObject.AddComponent<Image>();
+    return line;
+  }
+
+  static UserInfoUI UserInfo(GameObject parent, string name, Canvas canvas, params string[] nameFormats) {
+    var info = Ui.Node<UserInfoUI>(parent, name);
+    info.headerLabel = Ui.Text(info.gameObject, name + "Header");
+    info.bodyLabel = Ui.Text(info.gameObject, name + "Body");
+    info.headerTextAlive = "Survived";
+    info.headerTextDead = "Deceased";
+    info.nameFormats = nameFormats;
+    info.portraits = nameFormats.Select((f, i) => Info<PlayerInfoUI>(info.gameObject, name + "User" + i, canvas)).ToArray();
+    return info;
+  }
+
+  static ValueUI Value(GameObject parent, string name) {
+    var value = Ui.Node<ValueUI>(parent, name);
+    value.headerText = Ui.Text(value.gameObject, name + "Header");
+    value.countText = Ui.Text(value.gameObject, name + "Count");
+    value.backgroundImage = value.gameObject.AddComponent<Image>();
+    return value;
+  }
+}
