@@ -76,10 +76,10 @@ public static class IngameUIScene {
     var floating = Ui.Node<FloatingMessagesUI>(parent, "FloatingText");
     floating.delay = 0.2f;
     floating.texts = Enumerable.Range(0, 8).Select(i => {
-      var text = Ui.Node<AnimatedTextUI>(floating.gameObject, "FloatingMessage" + i);
-      var animation = text.gameObject.AddComponent<Animation>();
+      var animation = Ui.Node<Animation>(floating.gameObject, "FloatingMessage" + i);
       animation.playAutomatically = false;
       animation.clip = new AnimationClip { name = "FloatUp", length = 1 };
+      var text = animation.gameObject.AddComponent<AnimatedTextUI>();
       text.text = text.gameObject.AddComponent<Text>();
       return text;
     }).ToArray();

@@ -27,9 +27,19 @@ public class MutateDialog2UI : DialogUI
 		}
 	}
 
+	/// <summary>
+	/// In local coop only the user's own devices answer the dialog until it hides again.
+	/// </summary>
 	public void SetUser(UserPlayer user)
 	{
 		this.user = user;
+		IngameUI.current.AssignInputModeToUser(user);
+	}
+
+	public override void HideUI()
+	{
+		base.HideUI();
+		IngameUI.current.ResetInputMode();
 	}
 
 	public override void ShowUI()

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -24,12 +25,20 @@ public class HudTests : EngineTest {
     settings.areaSetups = new[] { 0, 1, 1, 2 }.Select((depth, i) => new GameSettings.AreaSetup {
       depth = depth, referenceName = "Area" + i, area = new GameObject("AreaInfo" + i).AddComponent<AreaInfo>() }).ToArray();
     settings.resourceTypeInfos = new[] { new GameSettings.ResourceTypeInfo { resourceType = ResourceType.Undefined } };
-    var portrait = new[] { new PortraitSprite { aliveSprite = Blank, deadSprite = Blank } };
-    var character = boot.AddComponent<CharacterClassSetup>();
-    character.characterId = character.title = "Runner";
-    character.presentationTexts = new[] { "Fast." };
-    character.faceSprites = character.eyesSprites = character.mouthSprites = portrait;
-    settings.playableCharacters = new[] { character };
+    settings.playableCharacters = new[] { ("PlayableCharacter1", 0), ("Runner", 0), ("Veteran", 1000) }.Select(c => {
+      var character = boot.AddComponent<CharacterClassSetup>();
+      character.characterId = character.title = c.Item1;
+      character.requiredPoints = c.Item2;
+      character.presentationTexts = new[] { "Fast." };
+      character.faceSprites = character.eyesSprites = character.mouthSprites = new[] { new PortraitSprite { aliveSprite = Blank, deadSprite = Blank } };
+      if (c.Item1 != "PlayableCharacter1") character.armorItem = Assets.Prefab<ArmorItem>(c.Item1 + "Vest", a => {
+        a.shortName = a.unlockId = c.Item1 + "Vest";
+        a.icon = Blank;
+        a.destructible = a.gameObject.AddComponent<Destructible>();
+        a.destructible.health = a.gameObject.AddComponent<HealthContainer>();
+      });
+      return character;
+    }).ToArray();
     var game = boot.AddComponent<GameSession>();
     game.settings = settings;
     game.persistency = boot.AddComponent<Persistency>();
@@ -52,6 +61,7 @@ public class HudTests : EngineTest {
     level.mapController = levelObject.AddComponent<MapController>();
     level.mapController.mapCamera = levelObject.AddComponent<Camera>();
     level.users = Enumerable.Range(0, userCount).Select(User).ToArray();
+    level.floatingText = IngameUIScene.FloatingText(null);
     Level.current = level;
     SceneManager.LoadScene("IngameUI", LoadSceneMode.Additive);
     PlayerLoop.RunFrame();
@@ -90,5 +100,82 @@ public class HudTests : EngineTest {
     Assert.True(ui.fadeOverlay.image.color.a > 0.5f);
     PlayerLoop.RunFrames(40);
     Assert.Equal(0, ui.fadeOverlay.image.color.a, 3);
+  }
+
+  [Fact]
+  public void LoadingAnAreaShowsTheLoadingDialogUntilTheUserReturns() {
+    Stage(1);
+    SceneManager.RegisterScene("Outpost", () => new GameObject("Outpost"));
+    LoadingDialogUI loading = IngameUI.current.dialogs.loadingDialog;
+
+    IngameUI.current.LoadArea("Outpost", 1);
+    Assert.True(loading.IsShowing());
+    Assert.Equal("Loading", loading.headerLabel.text);
+    Assert.StartsWith(loading.hintPrefix, loading.hintText.text);
+    PlayerLoop.RunFrames(2);
+    Assert.NotNull(GameObject.Find("Outpost"));
+    Assert.Equal("Loaded", loading.headerLabel.text);
+    Assert.Equal(0, Time.timeScale);
+    Assert.True(UIInteraction.Click(loading.returnButton.gameObject));
+    Assert.False(loading.IsShowing());
+    Assert.Equal(1, Time.timeScale);
+  }
+
+  [Fact]
+  public void DeathEndsInTheSummaryWhoseMenuButtonLoadsTheMenu() {
+    Level level = Stage(1);
+    IngameUI ui = IngameUI.current;
+    ui.InitializeUserInfo(level.users, false);
+    ui.userStats.SetupUserStats(false);
+
+    ui.OnDeathCamEnded();
+    PlayerLoop.RunFrame();
+    Assert.True(ui.summaryScreen.isActiveAndEnabled);
+    Assert.Equal("<i>You died here.</i>", ui.summaryScreen.map.buttons[0].tooltipText.text);
+    Assert.False(ui.userStats.gameObject.activeSelf);
+    PlayerLoop.RunFrames(150); // 1.5 s before the stats, then a line each half second
+    Assert.Equal(new[] { "Time", "Areas" }, ui.userStats.lines.Where(l => l.gameObject.activeSelf).Select(l => l.headerText.text));
+    Assert.Equal("Deceased", ui.userInfoUi.headerLabel.text);
+    PlayerLoop.RunFrames(180);
+    Assert.All(ui.userStats.lines, l => Assert.True(l.gameObject.activeSelf));
+    UIInteraction.Click(GameObject.Find("CharacterUnlockReturn"));
+    Assert.True(ui.summaryScreen.buttonRoot.activeInHierarchy);
+
+    UIInteraction.Click(GameObject.Find("SummaryMenu"));
+    Assert.True(ui.dialogs.loadingDialog.IsShowing());
+    PlayerLoop.RunFrames(2);
+    Assert.Null(IngameUI.current);
+  }
+
+  [Fact]
+  public void TheSummaryPresentsEachUnlockedCharacterOnceAndUnlocksItsItems() {
+    Stage(1);
+    IngameUI ui = IngameUI.current;
+    ui.OnWinCamEnded();
+    PlayerLoop.RunFrames(300);
+
+    Assert.True(ui.summaryScreen.winRoot.activeSelf);
+    Assert.True(ui.dialogs.characterUnlockDialog.IsShowing());
+    Assert.Equal("Unlocked: Runner", ui.dialogs.characterUnlockDialog.headerText.text);
+    Assert.Equal(new[] { "PlayableCharacter1", "Runner" }, Persistency.CharactersPresented.value);
+    Assert.True(Persistency.IsItemUnlocked("RunnerVest"));
+    Assert.False(Persistency.IsItemUnlocked("VeteranVest"));
+  }
+
+  [Fact]
+  public void AFloatingMessageWaitsForTheOneBeforeIt() {
+    Level level = Stage(1);
+    level.DisplayFloatingText("12", Vector3.zero);
+    level.DisplayEvadedText(Vector3.right);
+    AnimatedTextUI[] texts = level.floatingText.texts;
+
+    PlayerLoop.RunFrame();
+    Assert.Equal("12", texts[0].text.text);
+    Assert.False(texts[1].gameObject.activeSelf);
+    PlayerLoop.RunFrames(13); // the 0.2 s delay
+    Assert.Equal("Dodged!", texts[1].text.text);
+    Assert.Equal(Vector3.right + Vector3.up, texts[1].transform.position);
+    PlayerLoop.RunFrames(60);
+    Assert.False(texts[0].gameObject.activeSelf);
   }
 }
