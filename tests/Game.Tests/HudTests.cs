@@ -44,6 +44,17 @@ public class HudTests : EngineTest {
     game.persistency = boot.AddComponent<Persistency>();
     game.persistency.eventLog = boot.AddComponent<EventLog>();
     game.inputSetup = boot.AddComponent<InputSetup>();
+    game.inputSetup.fallbackJoystickSetup = boot.AddComponent<JoystickSetup>();
+    game.inputSetup.fallbackJoystickSetup.assignments = System.Enum.GetValues<InputType>().Select(type => new InputSetup.InputAssignment {
+      type = type, isKey = type < InputType.JoystickAimLeft, keyCode = KeyCode.JoystickButton0 + (int)type,
+      axis = type == InputType.JoystickAimLeft ? "+Joystick X" : "-Joystick Y" }).ToArray();
+    var mutation = boot.AddComponent<MutationSetup>();
+    mutation.type = MutationType.MoreAmmo;
+    mutation.title = "More Ammo";
+    mutation.delay = 1;
+    mutation.iconSingleUser = Blank;
+    mutation.iconsMultiUser = new[] { Blank, Blank };
+    settings.mutationSetups = new[] { mutation };
     game.analytics = boot.AddComponent<UnityAnalyticsIntegration>();
     game.achievements = boot.AddComponent<Achievements>();
     game.characterSeeds = new int[2];
@@ -84,6 +95,8 @@ public class HudTests : EngineTest {
     var equipment = user.equipment = root.AddComponent<Equipment>();
     equipment.aimLeft = root.AddComponent<LookAt>();
     equipment.aimRight = root.AddComponent<LookAt>();
+    user.mutations = new GameObject("Mutations" + index).AddComponent<MutationManager>();
+    user.mutations.Initialize();
     user.InitializeNewUser(index);
     return user;
   }
@@ -177,5 +190,35 @@ public class HudTests : EngineTest {
     Assert.Equal(Vector3.right + Vector3.up, texts[1].transform.position);
     PlayerLoop.RunFrames(60);
     Assert.False(texts[0].gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void TheSecondUsersMutationIsPickedWithTheirJoystickAlone() {
+    InputState.SetJoysticks(new[] { "Pad" });
+    Level level = Stage(2);
+    MutationManager mutations = level.users[1].mutations;
+    mutations.IncreaseMutationsRemaining();
+    MutateDialog2UI dialog = IngameUI.current.dialogs.mutateDialog;
+    var input = (AdvancedInputModule)IngameUI.current.inputModule;
+
+    dialog.SetUser(level.users[1]);
+    dialog.OpenDialog();
+    Assert.Equal("More Ammo", dialog.optionTitles[0].text);
+    Assert.False(dialog.optionButtons[1].gameObject.activeSelf);
+    Assert.Equal(new[] { false, false, true, false }, new[] { input.mouseActive }.Concat(input.inputsActive.Take(3)));
+    UIInteraction.Select(dialog.optionButtons[0].gameObject);
+    InputState.SetKey(KeyCode.Return, true);
+    PlayerLoop.RunFrame();
+    Assert.True(dialog.IsShowing());
+    InputState.SetKey(KeyCode.Joystick1Button0, true);
+    PlayerLoop.RunFrame();
+
+    Assert.True(mutations.HasMutation(MutationType.MoreAmmo));
+    Assert.False(dialog.IsShowing());
+    Assert.True(input.mouseActive && input.inputsActive.All(on => on));
+    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
+    Assert.False(mutations.TryUseMutation(MutationType.MoreAmmo));
+    PlayerLoop.RunFrames(70);
+    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
   }
 }

@@ -333,61 +333,6 @@ public class ItemsTests : EngineTest {
 
   // ---- mutations ----
 
-  [Fact]
-  public void AMutationPickedInTheDialogIsOnCooldownAfterUse() {
-    MutationSetup setup = new GameObject("More Ammo").AddComponent<MutationSetup>();
-    setup.type = MutationType.MoreAmmo;
-    setup.title = "More Ammo";
-    setup.delay = 1f;
-    settings.mutationSetups = new[] { setup };
-    UserPlayer user = BuildUser("User");
-    MutationManager mutations = new GameObject("Mutations").AddComponent<MutationManager>();
-    user.mutations = mutations;
-    mutations.Initialize();
-    mutations.IncreaseMutationsRemaining();
-
-    MutateDialog2UI dialog = BuildMutateDialog();
-    dialog.SetUser(user);
-    dialog.dialogController.OpenDialog(dialog);
-    Assert.Equal("More Ammo", dialog.optionTitles[0].text);
-    Assert.False(dialog.optionButtons[1].gameObject.activeSelf);
-    dialog.optionButtons[0].onClick.Invoke();
-
-    Assert.True(mutations.HasMutation(MutationType.MoreAmmo));
-    Assert.False(dialog.IsShowing());
-    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
-    Assert.False(mutations.TryUseMutation(MutationType.MoreAmmo));
-    Assert.False(mutations.TryUseMutation(MutationType.KillHeal));
-    PlayerLoop.RunFrames(70);
-    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
-  }
-
-  MutateDialog2UI BuildMutateDialog() {
-    var controllerObject = new GameObject("Dialogs");
-    controllerObject.SetActive(false);
-    DialogController controller = controllerObject.AddComponent<DialogController>();
-    // Out of game the controller neither pauses time nor touches the level's users.
-    controller.ingame = false;
-    MutateDialog2UI dialog = new GameObject("Mutate").AddComponent<MutateDialog2UI>();
-    dialog.dialogController = controller;
-    dialog.optionButtons = new Button[2];
-    dialog.optionIcons = new Image[2];
-    dialog.optionTitles = new Text[2];
-    dialog.optionDescriptions = new Text[2];
-    for (int i = 0; i < 2; i++) {
-      var option = new GameObject("Option" + i);
-      option.transform.parent = dialog.transform;
-      dialog.optionButtons[i] = option.AddComponent<Button>();
-      dialog.optionIcons[i] = option.AddComponent<Image>();
-      dialog.optionTitles[i] = new GameObject("Title").AddComponent<Text>();
-      dialog.optionDescriptions[i] = new GameObject("Description").AddComponent<Text>();
-    }
-    dialog.remainingText = new GameObject("Remaining").AddComponent<Text>();
-    dialog.InitializeUI();
-    dialog.gameObject.SetActive(false);
-    return dialog;
-  }
-
   // ---- mutants ----
 
   [Fact]
