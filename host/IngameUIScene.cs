@@ -85,7 +85,7 @@ public static class IngameUIScene {
     }).ToArray();
     floating.cursorText = Ui.Node<CursorTextUI>(floating.gameObject, "CursorText");
     floating.cursorText.pickupTag = "Pickup";
-    floating.cursorText.pickupLayers = LayerMask.GetMask("Pickup");
+    floating.cursorText.pickupLayers = ~0; // pickups are told by their tag
     floating.cursorText.text = Ui.Text(floating.cursorText.gameObject, "CursorLabel");
     return floating;
   }
