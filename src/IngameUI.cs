@@ -298,6 +298,7 @@ public class IngameUI : MonoBehaviour
 		nemesesUiMultiUser.gameObject.SetActive (nemesesUiMultiUser == nemesesUI);
 		miniMapUiSingleUser.gameObject.SetActive (miniMapUiSingleUser == miniMapUi);
 		miniMapUiMultiUser.gameObject.SetActive (miniMapUiMultiUser == miniMapUi);
+		RevealGameInfoUIs ();
 
 		dialogs.InitializeUI ();
 
