@@ -1,5 +1,6 @@
 // Builds the uGUI objects of the scenes in code, as Unity's scene files would hold them: each with a RectTransform,
 // blank placeholder art, and the listeners the scene would wire.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,12 +15,14 @@ public static class Ui {
 
   public static T Node<T>(GameObject parent, string name) where T : Component => Node(parent, name).AddComponent<T>();
 
-  /// <summary>A screen canvas with its camera and an EventSystem beside it when none exists yet.</summary>
+  /// <summary>A screen canvas with its camera and an EventSystem beside it when its scene has none yet (one kept
+  /// from another scene, such as the in-game UI's while the menu loads, goes with that scene).</summary>
   public static Canvas Canvas(string name, Camera camera = null) {
     var canvas = Node<Canvas>(null, name);
     canvas.worldCamera = camera;
     ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-    if (Object.FindObjectOfType<EventSystem>() == null) new GameObject("EventSystem").AddComponent<EventSystem>();
+    if (!Object.FindObjectsOfType<EventSystem>().Any(e => e.gameObject.scene == canvas.gameObject.scene))
+      new GameObject("EventSystem").AddComponent<EventSystem>();
     return canvas;
   }
 
