@@ -221,4 +221,18 @@ public class HudTests : EngineTest {
     PlayerLoop.RunFrames(70);
     Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
   }
+
+  [Fact]
+  public void TheTravelDialogsMapTakesTheUserToAReachableArea() {
+    Stage(1);
+    SceneManager.RegisterScene("Outpost", () => new GameObject("Outpost"));
+    foreach (var setup in GameSession.current.settings.areaSetups) setup.area.sceneName = "Outpost";
+    TravelDialogUI travel = IngameUI.current.dialogs.travelDialog;
+    travel.OpenDialog();
+    Assert.Equal(new[] { false, true, true, false }, travel.map.buttons.Select(b => b.reachableRoot.activeSelf));
+    Assert.True(UIInteraction.Click(travel.map.buttons[2].gameObject));
+    PlayerLoop.RunFrames(200);
+    Assert.Equal(new[] { 0, 2 }, PlaySession.current.progression.route);
+    Assert.True(IngameUI.current.dialogs.loadingDialog.IsShowing());
+  }
 }
