@@ -134,50 +134,16 @@ public static class IngameUIScene {
     var controller = dialogs.controller = d.AddComponent<DialogController>();
     controller.backgroundUI = Ui.Image(d, "DialogBackground").gameObject;
 
-    var confirm = controller.confirmDialog = Dialog<ConfirmDialogUI>(d, "Confirm", controller);
-    confirm.headerLabel = Label(confirm, "ConfirmHeader");
-    confirm.descriptionLabel = Label(confirm, "ConfirmDescription");
-    confirm.confirmLabel = Label(Button(confirm, "ConfirmYes", confirm.OnClickedConfirm), "ConfirmYesLabel");
-    confirm.declineLabel = Label(confirm.defaultButton, "ConfirmNoLabel");
-
+    controller.confirmDialog = MenuScene.ConfirmDialog(d, controller);
     var pause = dialogs.pauseDialog = Dialog<PauseDialogUI>(d, "Pause", controller, "Paused");
     controller.fallbackDialog = pause;
-    var options = dialogs.optionsDialog = Dialog<OptionsDialogUI>(d, "Options", controller, "Options");
-    var debug = dialogs.debugDialog = Dialog<DebugDialogUI>(d, "Debug", controller, "Debug");
+    var options = MenuScene.OptionsDialog(d, controller);
+    (dialogs.optionsDialog, dialogs.difficultyDialog, dialogs.controlsDialog, dialogs.debugDialog) = options;
     var cheat = dialogs.cheatDialog = Dialog<CheatDialogUI>(d, "Cheat", controller, "Cheats");
-    Button(pause, "PauseOptions", options.OpenDialog);
+    Button(pause, "PauseOptions", options.options.OpenDialog);
     Button(pause, "PauseMenu", pause.OnClickedMenu);
     Button(pause, "PauseQuit", pause.OnClickedQuit);
     pause.cheatButton = Button(pause, "PauseCheat", cheat.OpenDialog).gameObject;
-    options.debugButton = Button(options, "OptionsDebug", debug.OpenDialog).gameObject;
-
-    var difficulty = dialogs.difficultyDialog = Dialog<DifficultyDialogUI>(d, "Difficulty", controller, "Difficulty");
-    difficulty.toggleEasy = Ui.Toggle(difficulty.gameObject, "DifficultyEasy");
-    difficulty.toggleNormal = Ui.Toggle(difficulty.gameObject, "DifficultyNormal");
-    Button(options, "OptionsDifficulty", difficulty.OpenDialog);
-    var controls = dialogs.controlsDialog = Dialog<ControlsDialog>(d, "Controls", controller, "Controls");
-    controls.group = controls.gameObject.AddComponent<CanvasGroup>();
-    controls.lookAheadDistance = Ui.Slider(controls.gameObject, "ControlsLookAhead", 0, 1, 0.5f);
-    controls.lookAheadDistance.onValueChanged.AddListener(v => controls.OnChangedLookAheadSlider());
-    controls.inputDialog = Dialog<InputDialog>(d, "Input", controller, "Press a key");
-    controls.inputDialog.inputDescription = Label(controls.inputDialog, "InputDescription");
-    controls.tooltipAnchor = ui.tooltipAnchor;
-    Button(options, "OptionsControls", controls.OpenDialog);
-
-    debug.steamStatus = Label(debug, "DebugSteam", "Steam unavailable");
-    debug.hudToggle = Toggle(debug, "DebugHud", debug.ToggleHUD);
-    debug.crosshairToggle = Toggle(debug, "DebugCrosshair", debug.ToggleCrosshair);
-    debug.controlsToggle = Toggle(debug, "DebugControls", debug.ToggleControls);
-    debug.vignetteToggle = Toggle(debug, "DebugVignette", debug.ToggleVignette);
-    debug.introLogoToggle = Toggle(debug, "DebugIntroLogo", debug.ToggleIntroLogo);
-    debug.introUIToggle = Toggle(debug, "DebugIntroUI", debug.ToggleIntroUI);
-    debug.introPodToggle = Toggle(debug, "DebugIntroPod", debug.ToggleIntroPod);
-    debug.tutorialSignsToggle = Toggle(debug, "DebugTutorialSigns", debug.ToggleTutorialSigns);
-    debug.obstacleFadeToggle = Toggle(debug, "DebugObstacleFade", debug.ToggleObstacleFade);
-    debug.persistentPodsToggle = Toggle(debug, "DebugPersistentPods", debug.TogglePersistentPods);
-    debug.overlaysToggle = Toggle(debug, "DebugOverlays", debug.ToggleCameraOverlays);
-    debug.unlockAllToggle = Toggle(debug, "DebugUnlockAll", t => debug.OnToggledUnlockAll());
-    debug.lowFpsToggle = Toggle(debug, "DebugLowFps", t => debug.OnToggledLowFps());
 
     cheat.itemIcon = Ui.Image(cheat.gameObject, "CheatItemIcon");
     cheat.itemIdName = Label(cheat, "CheatItemName");
@@ -193,7 +159,7 @@ public static class IngameUIScene {
     cheat.spectatorToggle = Toggle(cheat, "CheatSpectator", cheat.ToggleSpectator);
     cheat.rustyToggle = Toggle(cheat, "CheatRusty", cheat.ToggleRusty);
 
-    dialogs.statsDialog = Stats(d, controller);
+    dialogs.statsDialog = MenuScene.StatsDialog(d, controller);
     var rate = dialogs.rateDialog = Dialog<RateDialogUI>(d, "Rate", controller, "Rate the game");
     Button(rate, "RateRate", rate.OnClickedRate);
     dialogs.sampleUnlockDialog = Dialog<SampleUnlockDialog>(d, "SampleUnlock", controller, "Sample unlocked");
@@ -212,7 +178,7 @@ public static class IngameUIScene {
     win.congratulatoryTextArea = Label(win, "WinCongratulations", "Congratulations, you escaped the outposts.");
     win.gratitudeTextArea = Label(win, "WinGratitude", "Thank you for playing.");
     Button(win, "WinMenu", win.Menu);
-    var complaint = Dialog<ComplaintDialogUI>(d, "Complaint", controller, "Something went wrong; the run restarts.");
+    Dialog<ComplaintDialogUI>(d, "Complaint", controller, "Something went wrong; the run restarts.");
 
     var mutate = dialogs.mutateDialog = Dialog<MutateDialog2UI>(d, "Mutate", controller, "Mutate");
     mutate.remainingText = Label(mutate, "MutateRemaining");
@@ -249,9 +215,7 @@ public static class IngameUIScene {
     Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);
     Ui.Button(screen.buttonRoot, "SummaryStats", screen.OnClickedStats);
 
-    controller.dialogs = new DialogUI[] { pause, options, debug, cheat, difficulty, controls, controls.inputDialog, dialogs.statsDialog,
-      rate, dialogs.sampleUnlockDialog, dialogs.characterUnlockDialog, dialogs.objectivesDialog, dialogs.tutorialDialog, death,
-      win, complaint, mutate, loading, travel, summary };
+    controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog).ToArray();
     return screen;
   }
 
@@ -262,76 +226,12 @@ public static class IngameUIScene {
     return panel;
   }
 
-  static StatsDialog Stats(GameObject parent, DialogController controller) {
-    var stats = Dialog<StatsDialog>(parent, "Stats", controller, "Stats");
-    var achievements = stats.achievementsPanel = Ui.Node<AchievementsPanel>(stats.gameObject, "Achievements");
-    achievements.headerLabel = Label(achievements, "AchievementsHeader", "Achievements {0}/{1}");
-    achievements.achievementInfoAnchor = Ui.Node(achievements.gameObject, "AchievementList").transform;
-
-    var scores = stats.scoresPanel = Ui.Node<ScoresPanel>(stats.gameObject, "Scores");
-    scores.dialog = stats;
-    scores.leaderboardNameLabel = Label(scores, "LeaderboardName");
-    scores.friendOnlyToggle = Toggle(scores, "LeaderboardFriends", t => scores.OnToggledFriends());
-    scores.showMeToggle = Toggle(scores, "LeaderboardShowMe", t => scores.OnToggledShowMe());
-    scores.nextLeaderboard = Button(scores, "LeaderboardNext", scores.OnClickedNextLeaderboard);
-    scores.previousLeaderboard = Button(scores, "LeaderboardPrevious", scores.OnClickedPreviousLeaderboard);
-    GameObject rows = Ui.Node(scores.gameObject, "ScoreList");
-    scores.scoreInfoAnchor = rows.transform;
-    for (int i = 0; i < 5; i++) {
-      var row = Ui.Node<ScoreInfo>(rows, "Score" + i);
-      row.rankLabel = Label(row, "ScoreRank" + i);
-      row.titleLabel = Label(row, "ScoreName" + i);
-      row.scoreLabel = Label(row, "ScoreValue" + i);
-      row.defaultColor = Color.white;
-      row.userColor = Color.yellow;
-    }
-
-    var items = stats.itemsPanel = Ui.Node<ItemsPanel>(stats.gameObject, "Items");
-    GameObject it = items.gameObject;
-    items.dialog = stats;
-    items.resourceTypeColors = items.resourceTypes.Select(r => Color.white).ToArray();
-    items.resourceTypeNameLabel = Label(items, "ItemsResourceType");
-    items.resourceTypeIconImage = Ui.Image(it, "ItemsResourceIcon");
-    items.nextResourceTypeButton = Button(items, "ItemsNextType", items.OnClickedNextResourceType);
-    items.previousResourceTypeButton = Button(items, "ItemsPreviousType", items.OnClickedPreviousResourceType);
-    items.itemTitle = Label(items, "ItemTitle");
-    items.itemClassification = Label(items, "ItemClassification");
-    items.itemFlavor = Label(items, "ItemFlavor");
-    items.itemImage = Ui.Image(it, "ItemImage");
-    items.itemBackground = Ui.Image(it, "ItemBackground");
-    items.itemTitleFallback = "Select an item";
-    items.itemTitleLocked = "Locked";
-    items.lockedRoot = Ui.Node(it, "ItemLocked");
-    items.unlockedRoot = Ui.Node(it, "ItemUnlocked");
-    GameObject descriptions = Ui.Node(it, "ItemDescription");
-    items.itemDescriptionRowAnchor = descriptions.transform;
-    for (int i = 0; i < 6; i++) {
-      var row = Ui.Node<DescriptionRow>(descriptions, "ItemDescription" + i);
-      row.labelLeft = Label(row, "ItemDescriptionLeft" + i);
-      row.labelCenter = Label(row, "ItemDescriptionCenter" + i);
-      row.labelRight = Label(row, "ItemDescriptionRight" + i);
-    }
-    items.itemTiers = Enumerable.Range(0, 6).Select(t => {
-      var tier = Ui.Node<ItemTier>(it, "ItemTier" + t);
-      tier.itemInfos = Enumerable.Range(0, 6).Select(i => {
-        var info = Ui.Node<ItemInfo2>(tier.gameObject, "ItemInfo" + t + "_" + i);
-        info.itemsPanel = items;
-        info.border = info.gameObject.AddComponent<Image>();
-        info.itemIcon = Ui.Image(info.gameObject, "ItemIcon" + t + "_" + i);
-        info.selectable = info.gameObject.AddComponent<Selectable>();
-        return info;
-      }).ToArray();
-      return tier;
-    }).ToList();
-    return stats;
-  }
-
-  /// <summary>The unlocked character: its title in the header, one body text, portrait, items and modifiers.</summary>
+  /// <summary>The unlocked character: its title in the header, two body texts, portrait, items and modifiers.</summary>
   static CharacterUnlockDialog CharacterUnlock(GameObject parent, DialogController controller) {
     var unlock = Dialog<CharacterUnlockDialog>(parent, "CharacterUnlock", controller);
     GameObject u = unlock.gameObject;
     unlock.headerText = Label(unlock, "CharacterUnlockHeader", "Unlocked: {0}");
-    unlock.bodyTexts = new[] { Label(unlock, "CharacterUnlockBody") };
+    unlock.bodyTexts = new[] { Label(unlock, "CharacterUnlockBody1"), Label(unlock, "CharacterUnlockBody2") };
     unlock.portrait = Portrait(u, "CharacterUnlockPortrait");
     unlock.portraitPlaceholder = Ui.Image(u, "CharacterUnlockPlaceholder");
     unlock.itemSpritePlaceholder = Content.BlankSprite("ItemPlaceholder");

@@ -165,7 +165,7 @@ public static partial class MenuScene {
 
   static Button Button(Component parent, string name, UnityEngine.Events.UnityAction onClick) => Ui.Button(parent.gameObject, name, onClick);
 
-  static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
+  internal static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
     var confirm = Dialog<ConfirmDialogUI>(parent, "Confirm", controller, "Decline");
     confirm.declineLabel = Ui.Text(confirm.defaultButton.gameObject, "Decline Label");
     confirm.confirmLabel = Ui.Text(Button(confirm, "Confirm", confirm.OnClickedConfirm).gameObject, "Confirm Label");
@@ -175,7 +175,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Options and the dialogs its buttons open on top of it.</summary>
-  static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
+  internal static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
       OptionsDialog(GameObject parent, DialogController controller) {
     var options = Dialog<OptionsDialogUI>(parent, "Options", controller);
 
@@ -228,7 +228,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Stats: the achievements, the codex of items by resource type and tier, the leaderboards.</summary>
-  static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
+  internal static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
     var stats = Dialog<StatsDialog>(parent, "Stats", controller);
 
     var achievements = stats.achievementsPanel = Ui.Node<AchievementsPanel>(stats.gameObject, "Achievements");

@@ -29,7 +29,7 @@ public class HudTests : EngineTest {
       var character = boot.AddComponent<CharacterClassSetup>();
       character.characterId = character.title = c.Item1;
       character.requiredPoints = c.Item2;
-      character.presentationTexts = new[] { "Fast." };
+      character.presentationTexts = new[] { "Fast.", "Free." };
       character.faceSprites = character.eyesSprites = character.mouthSprites = new[] { new PortraitSprite { aliveSprite = Blank, deadSprite = Blank } };
       if (c.Item1 != "PlayableCharacter1") character.armorItem = Assets.Prefab<ArmorItem>(c.Item1 + "Vest", a => {
         a.shortName = a.unlockId = c.Item1 + "Vest";
