@@ -113,6 +113,7 @@ public static partial class MenuScene {
     info.line1 = Line(at, "Line A" + n);
     info.line2 = Line(at, "Line B" + n);
     info.dot = Ui.Image(at, "Dot" + n);
+    info.SetRenderLines(true);
     info.itemPanel = (RectTransform)Ui.Node(at, "Items" + n).transform;
     info.itemIcons = Enumerable.Range(1, 3).Select(i => ItemIcon(info.itemPanel.gameObject, "Item " + i + n)).ToArray();
     info.modifierLines = Enumerable.Range(1, 4).Select(i => {

@@ -235,4 +235,17 @@ public class HudTests : EngineTest {
     Assert.Equal(new[] { 0, 2 }, PlaySession.current.progression.route);
     Assert.True(IngameUI.current.dialogs.loadingDialog.IsShowing());
   }
+
+  [Fact]
+  public void TheMenusCharacterPanelDrawsItsCalloutToThePod() {
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(5);
+    InputState.SetKey(KeyCode.Escape, true);
+    PlayerLoop.RunFrames(2);
+    CharacterInfoUI info = Object.FindObjectsOfType<CharacterInfoUI>().First(i => i.userIndex == 0);
+
+    Assert.True(info.line1.isActiveAndEnabled && info.line2.isActiveAndEnabled);
+    Assert.Equal(0, Vector3.Distance(info.target.position, info.dot.rectTransform.position), 3);
+  }
 }
