@@ -113,6 +113,7 @@ public static partial class MenuScene {
     info.line1 = Line(at, "Line A" + n);
     info.line2 = Line(at, "Line B" + n);
     info.dot = Ui.Image(at, "Dot" + n);
+    info.SetRenderLines(true);
     info.itemPanel = (RectTransform)Ui.Node(at, "Items" + n).transform;
     info.itemIcons = Enumerable.Range(1, 3).Select(i => ItemIcon(info.itemPanel.gameObject, "Item " + i + n)).ToArray();
     info.modifierLines = Enumerable.Range(1, 4).Select(i => {
@@ -165,7 +166,7 @@ public static partial class MenuScene {
 
   static Button Button(Component parent, string name, UnityEngine.Events.UnityAction onClick) => Ui.Button(parent.gameObject, name, onClick);
 
-  static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
+  internal static ConfirmDialogUI ConfirmDialog(GameObject parent, DialogController controller) {
     var confirm = Dialog<ConfirmDialogUI>(parent, "Confirm", controller, "Decline");
     confirm.declineLabel = Ui.Text(confirm.defaultButton.gameObject, "Decline Label");
     confirm.confirmLabel = Ui.Text(Button(confirm, "Confirm", confirm.OnClickedConfirm).gameObject, "Confirm Label");
@@ -175,7 +176,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Options and the dialogs its buttons open on top of it.</summary>
-  static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
+  internal static (OptionsDialogUI options, DifficultyDialogUI difficulty, ControlsDialog controls, DebugDialogUI debug)
       OptionsDialog(GameObject parent, DialogController controller) {
     var options = Dialog<OptionsDialogUI>(parent, "Options", controller);
 
@@ -228,7 +229,7 @@ public static partial class MenuScene {
   }
 
   /// <summary>Stats: the achievements, the codex of items by resource type and tier, the leaderboards.</summary>
-  static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
+  internal static StatsDialog StatsDialog(GameObject parent, DialogController controller) {
     var stats = Dialog<StatsDialog>(parent, "Stats", controller);
 
     var achievements = stats.achievementsPanel = Ui.Node<AchievementsPanel>(stats.gameObject, "Achievements");

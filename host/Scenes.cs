@@ -8,5 +8,6 @@ public static class Scenes {
     SceneManager.RegisterScene("Demo", DemoScene.Build);
     SceneManager.RegisterScene("Menu", MenuScene.Build);
     AreaScenes.Register();
+    SceneManager.RegisterScene("IngameUI", IngameUIScene.Build);
   }
 }
