@@ -3,7 +3,8 @@
 // the bottom middle to the top middle, a side path from the left, fixed cells, path tiles by connection mask, blocks
 // with crates, rocks and tall grass, resource caches, walls on the corners, a gate, and the mutant spawner on the
 // distributors of the path and the open cells); the start and end pieces with the props spawners; the world, the
-// terrains, the ground, the pathing grid, the camera rig, the map camera, the audio loops and the users' slots.
+// terrains, the ground with its reachable volume, the pathing grid, the camera rig, the map camera, the audio loops,
+// the prefabs of past runs' pods and corpses, and the users' slots.
 // Placeholders are blank boxes with colliders on the Default layer, as walls are; the pathing grid avoids those
 // that stand above the ground.
 using System.Linq;
