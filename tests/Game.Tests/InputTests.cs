@@ -74,6 +74,7 @@ public class InputTests : EngineTest {
     IngameUI.current.dialogs.controller = dialogs;
     PlaySession.current = ui.AddComponent<PlaySession>();
     var go = new GameObject("User");
+    go.SetActive(false);
     go.transform.SetParent(new GameObject("Root").transform);
     var user = go.AddComponent<UserPlayer>();
     user.enabled = false;
@@ -81,7 +82,20 @@ public class InputTests : EngineTest {
     user.movement = go.AddComponent<PlayerMovement>();
     user.inputController = go.AddComponent<InputController>();
     user.inputController.user = user;
+    var animation = go.AddComponent<CharacterAnimation>();
+    animation.animator = go.AddComponent<Animator>();
+    animation.animator.runtimeAnimatorController = new RuntimeAnimatorController();
+    animation.animator.runtimeAnimatorController.AddLayer("Arm Left");
+    animation.animator.runtimeAnimatorController.AddLayer("Arm Right");
+    var equipment = user.equipment = go.AddComponent<Equipment>();
+    equipment.characterAnimation = animation;
+    equipment.setups = new[] { new ItemSetup(), new ItemSetup() };
+    equipment.aimLeft = go.AddComponent<LookAt>();
+    equipment.aimRight = go.AddComponent<LookAt>();
+    equipment.dressform = go.AddComponent<Dressform>();
+    equipment.Initialize(user, user.destructible, animation.animator, 0);
     go.AddComponent<UserControls>().user = user;
+    go.SetActive(true);
     return user;
   }
 
@@ -107,6 +121,18 @@ public class InputTests : EngineTest {
     Assert.False(input.IsUsingJoystickAiming());
     Assert.Equal(new Vector2(1900, 540), input.GetScreenPosition(user));
     Assert.Equal(new Vector2(1, 0), input.GetLookAheadOffset());
+  }
+
+  [Fact]
+  public void TabAndTheMouseWheelCycleTheUsersItemSetups() {
+    UserPlayer user = User();
+    user.GetComponent<UserControls>().equipmentScrolling = true;
+    Tap(KeyCode.Tab);
+    PlayerLoop.RunFrame();
+    Assert.Equal(1, user.equipment.GetActiveSetupIndex());
+    InputState.Scroll(1);
+    PlayerLoop.RunFrames(2);
+    Assert.Equal(0, user.equipment.GetActiveSetupIndex());
   }
 
   [Fact]
