@@ -31,6 +31,8 @@ public static partial class MenuScene {
     var settings = session.settings = go.AddComponent<GameSettings>();
     settings.menuSceneName = "Menu";
     settings.playableCharacters = Content.Characters;
+    settings.characterSetups = Content.CharacterSetups;
+    settings.characterGenerators = Content.ProfileGenerators;
     settings.heldItems = Content.Weapons.ToList();
     settings.armorItems = Content.Armors.ToList();
     settings.mutationSetups = Content.Mutations;

@@ -61,30 +61,42 @@ public class BootTests : EngineTest {
     Assert.Equal(new[] { "GameStarted" }, Analytics.events.Skip(events).Select(e => e.name));
   }
 
-  [Fact]
-  public void DeleteDataOnTheHostsCommandLineWipesTheSavedData() {
-    Start();
-    Persistency.ItemsUnlocked.value += "Shotgun-Item,";
-    Restart();
-    Assert.Equal(1, Persistency.GameSessionIndex.value);
-    Application.Quit();
-    PlayerLoop.Reset();
-
-    var host = Process.Start(new ProcessStartInfo(Path.Combine(System.AppContext.BaseDirectory, "Host"), new[] { dataFolder, "+DeleteData" }) {
+  /// <summary>Runs the host program on the test's data folder with the given commands; its output and exit code.</summary>
+  (string output, int exit) Host(string commands, params string[] args) {
+    var host = Process.Start(new ProcessStartInfo(Path.Combine(System.AppContext.BaseDirectory, "Host"), args.Prepend(dataFolder)) {
       RedirectStandardInput = true, RedirectStandardOutput = true });
-    host.StandardInput.WriteLine("run 1\nquit");
+    host.StandardInput.Write(commands);
+    host.StandardInput.Close();
     string output = host.StandardOutput.ReadToEnd();
     host.WaitForExit();
+    return (output, host.ExitCode);
+  }
 
-    Assert.Contains("Deleting all data!", output);
+  [Fact]
+  public void QuittingFromTheMenuSavesAndEndsTheHostAndDeleteDataWipesTheData() {
+    var (output, exit) = Host("run 100\nclick Quit\nscreen\n");
+    Assert.Equal(137, exit); // killed by QuitGame, before the screen command
+    Assert.DoesNotContain("text ", output);
+    Application.persistentDataPath = dataFolder;
+    Assert.Equal(0, Persistency.GameSessionIndex.value);
+
+    Start();
+    Persistency.ItemsUnlocked.value += "Shotgun-Item,";
+    Application.Quit();
+    PlayerLoop.Reset();
+    Assert.Contains("Deleting all data!", Host("run 1\n", "+DeleteData").output);
     Application.persistentDataPath = dataFolder;
     Assert.Equal(0, Persistency.GameSessionIndex.value);
     Assert.False(Persistency.IsItemUnlocked("Shotgun-Item"));
   }
 
   [Fact]
-  public void SettingsOfEachTypeSurviveARestart() {
-    Start();
+  public void SettingsAndCharacterRecordsSurviveARestart() {
+    Persistency persistency = Start().persistency;
+    CharacterClassSetup brute = GameSession.current.settings.playableCharacters[1];
+    Assert.Equal(1, persistency.IncrementCharacterPlays(brute));
+    persistency.AddCharacterPoints(brute, 40);
+    persistency.IncrementCharacterWins(brute);
     Persistency.Difficulty.value = PlaySession.DifficultyLevel.Easy;
     Persistency.musicVolume.value = 0.25f;
     Persistency.HudVisible.value = false;
@@ -97,6 +109,10 @@ public class BootTests : EngineTest {
     InputState.SetJoysticks(new[] { "Xbox 360 Controller" }); // without one the main menu sets one user back
     Start();
 
+    persistency = GameSession.current.persistency;
+    brute = GameSession.current.settings.playableCharacters[1];
+    Assert.Equal((1, 40, 1), (persistency.GetCharacterPlays(brute), persistency.GetCharacterPoints(brute), persistency.GetCharacterWins(brute)));
+    Assert.Equal(0, persistency.GetCharacterPlays(GameSession.current.settings.playableCharacters[0]));
     Assert.Equal(PlaySession.DifficultyLevel.Easy, Persistency.Difficulty.value);
     Assert.Equal(0.25f, Persistency.musicVolume.value);
     Assert.False(Persistency.HudVisible.value);
