@@ -318,7 +318,7 @@ public class PlaySession : MonoBehaviour
 			if (!gameOver)
 			{
 				gameOver = true;
-				RecordResults(Level.current.users);
+				RecordResults(Level.current.users, true);
 			}
 			return;
 		}
@@ -354,14 +354,14 @@ public class PlaySession : MonoBehaviour
 			return;
 		}
 		gameOver = true;
-		RecordResults(users);
+		RecordResults(users, false);
 	}
 
 	/// <summary>
 	/// Points are the experience of the run; they go to the totals and to each user's character,
 	/// and the bests keep the higher values.
 	/// </summary>
-	private void RecordResults(UserPlayer[] users)
+	private void RecordResults(UserPlayer[] users, bool won)
 	{
 		Persistency persistency = GameSession.current.persistency;
 		int points = progression.experience;
@@ -379,6 +379,8 @@ public class PlaySession : MonoBehaviour
 		KeepBest(Persistency.BestExperience, progression.experience);
 		KeepBest(Persistency.BestPoints, points);
 		PlayerPrefs.Save();
+		if (SteamManager.Initialized)
+			SteamManager.current.UploadScores(points, statistics.enemyKills, progression.playtime, won);
 	}
 
 	private static void KeepBest(Persistency.PersistentInt best, int value)

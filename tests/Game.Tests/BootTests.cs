@@ -166,10 +166,15 @@ public class BootTests : EngineTest {
   static int Sounds() => Object.FindObjectsOfType<OneshotAudioSource>().Count(s => s.GetComponent<AudioSource>().isPlaying);
 
   [Fact]
-  public void LeaderboardsDownloadFriendsOnlyOrTheRowsAroundTheUser() {
+  public void AGamesEndUploadsItsPointsAndLeaderboardsDownloadFriendsOrAroundTheUser() {
     for (int i = 1; i <= 15; i++) SteamStandIn.AddEntry("Points", "Player " + i, i * 100, i % 5 == 0);
     Start();
-    SteamManager.current.UploadScores(750, 3, 100, false);
+    var sessionObject = new GameObject("Session");
+    sessionObject.SetActive(false);
+    PlaySession session = sessionObject.AddComponent<PlaySession>();
+    session.progression.experience = 750;
+    session.OnGameOver(null, new UserPlayer[0]);
+    PlayerLoop.RunFrames(2);
     SteamLeaderboard points = SteamManager.current.leaderboards[0];
 
     points.DownloadScores(false, true);
