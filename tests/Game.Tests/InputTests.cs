@@ -121,6 +121,12 @@ public class InputTests : EngineTest {
     Assert.False(input.IsUsingJoystickAiming());
     Assert.Equal(new Vector2(1900, 540), input.GetScreenPosition(user));
     Assert.Equal(new Vector2(1, 0), input.GetLookAheadOffset());
+
+    GameSession.current.settings.useVirtualCrosshair = true;
+    Vector2 cursor = input.GetScreenPosition(user);
+    InputState.SetAxis("Mouse X", 100);
+    PlayerLoop.RunFrame();
+    Assert.Equal(cursor + new Vector2(100, 0), input.GetScreenPosition(user));
   }
 
   [Fact]
