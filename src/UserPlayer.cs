@@ -93,7 +93,9 @@ public class UserPlayer : Player
 
 		equipment.SetupForCharacter(characterClass);
 		equipment.Initialize(this, destructible, userBody.animator, appearanceIndex);
+		equipment.TryEquipFallbackItems();
 		equipment.EquipStartingItems(characterClass);
+		mutations.Initialize();
 	}
 
 	/// <summary>
@@ -256,6 +258,7 @@ public class UserPlayer : Player
 	protected void Update()
 	{
 		dodgeRemaining -= Time.deltaTime;
+		destructible.evading = IsDodging();
 		equipment.CheckItemExpire();
 		bool canAct = CanAct();
 		bodyFacing.enabled = canAct;

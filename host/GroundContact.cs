@@ -1,0 +1,25 @@
+// Stands in for the contact of Unity's physics solver that the characters stand on: the engine stand-in moves a body by
+// its velocity and gravity with nothing to stop it, so a body with this component that would fall onto a collider below
+// it within the next physics step stops on it and loses its downward velocity, as the solver's contact would do.
+using UnityEngine;
+
+public class GroundContact : MonoBehaviour {
+  const float Lift = 0.5f;
+  Rigidbody body;
+
+  void Awake() { body = GetComponent<Rigidbody>(); }
+
+  void FixedUpdate() {
+    Vector3 v = body.velocity;
+    if (body.isKinematic || v.y > 0) return;
+    float dt = Time.fixedDeltaTime, reach = Lift + (-v.y - (body.useGravity ? Physics.gravity.y * dt : 0)) * dt;
+    float? ground = null;
+    foreach (var hit in Physics.RaycastAll(new Ray(transform.position + Vector3.up * Lift, Vector3.down), reach)) {
+      if (hit.collider.isTrigger || hit.collider.attachedRigidbody == body || hit.point.y < ground) continue;
+      ground = hit.point.y;
+    }
+    if (ground == null) return;
+    body.position = new Vector3(transform.position.x, ground.Value, transform.position.z);
+    body.velocity = new Vector3(v.x, 0, v.z);
+  }
+}
