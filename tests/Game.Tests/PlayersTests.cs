@@ -8,6 +8,7 @@ public class PlayersTests : EngineTest {
 
   public PlayersTests() {
     Scenes.Register();
+    Physics.gravity = new Vector3(0, -9.81f, 0);
     // What the menu scene keeps (GameSession) and the area scene holds (Level, held back from its Awake), as plain as
     // the user needs them.
     var session = Held<GameSession>("GameSession");
@@ -126,5 +127,109 @@ public class PlayersTests : EngineTest {
     user.destructible.RemoveDamageModifier(absorbAll);
     Assert.Equal(10, user.destructible.DealDamage(Hit(20, Team.User)));
     Assert.Equal(90, user.destructible.GetHealthValue());
+  }
+
+  void Mutate(MutationType type) {
+    user.mutations.IncreaseMutationsRemaining();
+    user.mutations.SelectMutation(type);
+  }
+
+  void Press(KeyCode key) {
+    InputState.SetKey(key, true);
+    PlayerLoop.RunFrame();
+    InputState.SetKey(key, false);
+  }
+
+  [Fact]
+  public void TheBodyAimsPlaysAttacksWithTheirImpactAndWearsAttachments() {
+    var animation = user.equipment.characterAnimation;
+    Assert.True(user.animator.GetBool("WalkLeft"), "empty hands walk");
+    bool impact = false;
+    animation.ScheduleMeleeImpact(() => impact = true, true);
+    animation.TriggerAttack(CharacterAnimation.AttackAnimationType.Swing, 0.25f, true);
+    Assert.Equal(2, user.animator.GetFloat("Attack Speed Left"));
+    PlayerLoop.RunFrames(2);
+    Assert.True(InState(user.animator, 2, "SwingLeft") && !impact);
+    PlayerLoop.RunFrames(8);
+    Assert.True(impact);
+    PlayerLoop.RunFrames(10);
+    Assert.True(InState(user.animator, 2, "Idle Left"));
+
+    var owner = new GameObject("Armor");
+    var attachment = new GameObject("Helmet").AddComponent<PlayerAttachment>();
+    attachment.anchor = PlayerAttachment.Anchor.Helm;
+    attachment.AttachTo(user.destructible, owner.transform, user.equipment.dressform);
+    Assert.Same(user.equipment.dressform.anchorHelm, attachment.transform.parent);
+    Object.Destroy(owner);
+    PlayerLoop.RunFrames(2);
+    Assert.True(attachment == null && user.equipment.dressform.GetAttachments().Count == 0);
+  }
+
+  [Fact]
+  public void TheForcefieldBlocksHitsForItsDuration() {
+    var field = user.equipment.forcefield;
+    field.StartForcefield();
+    Assert.True(field.forcefieldCollider.enabled && field.forcefieldLoop.activeSelf && Played(field.startSound));
+    Assert.Equal(0, user.destructible.DealDamage(Hit(40, Team.Mutant, stun: 1)));
+    Assert.False(user.IsStunned());
+    Assert.True(Played(field.hitSound));
+    PlayerLoop.RunFrames(200);
+    Assert.False(field.forcefieldCollider.enabled || field.forcefieldLoop.activeSelf);
+    Assert.Equal(40, user.destructible.DealDamage(Hit(40, Team.Mutant)));
+  }
+
+  [Fact]
+  public void TheForcefieldStartsItselfByTheHitsShareOfHealthWhenItsMutationIsReady() {
+    var field = user.equipment.forcefield;
+    field.probabilityDangerHigh = 1;
+    Assert.Equal(50, user.destructible.DealDamage(Hit(50, Team.Mutant)));
+    Mutate(MutationType.ArmorForcefield);
+    Assert.Equal(0.01f, user.destructible.DealDamage(Hit(0.01f, Team.Mutant)));
+    Assert.False(field.forcefieldCollider.enabled);
+    Assert.Equal(0, user.destructible.DealDamage(Hit(50, Team.Mutant)));
+    Assert.True(field.forcefieldCollider.enabled);
+    PlayerLoop.RunFrames(200);
+    // The mutation cools down for 5 s.
+    Assert.Equal(20, user.destructible.DealDamage(Hit(20, Team.Mutant)));
+  }
+
+  [Fact]
+  public void SpaceJumpsAfterTheAnticipationLandsWithTheGroundsSoundAndDodgesWithTheMutation() {
+    Press(KeyCode.Space);
+    PlayerLoop.RunFrame();
+    Assert.True(user.IsDodging() && user.destructible.evading);
+    Assert.True(Played(user.voice.jumpSound));
+    PlayerLoop.RunFrames(2);
+    Assert.Equal(0, user.transform.position.y, 2);
+    PlayerLoop.RunFrames(15);
+    Assert.True(user.transform.position.y > 0.5f, "in the air: " + user.transform.position);
+    PlayerLoop.RunFrames(60);
+    Assert.Equal(0, user.transform.position.y, 2);
+    Assert.False(user.destructible.evading);
+    Assert.True(Played(user.GetComponent<UserJumping>().landSoundGround));
+
+    Mutate(MutationType.Dodging);
+    InputState.SetKey(KeyCode.D, true);
+    PlayerLoop.RunFrames(30);
+    Press(KeyCode.Space);
+    Assert.True(user.body.velocity.x > 10 && user.body.velocity.y > 2, "dodged: " + user.body.velocity);
+  }
+
+  [Fact]
+  public void AUserInTheAirCannotJump() {
+    user.body.position = Vector3.up * 3;
+    Press(KeyCode.Space);
+    Assert.False(user.IsDodging() || Played(user.voice.jumpSound));
+  }
+
+  [Fact]
+  public void TheCameraFocusFollowsTheUserAndLooksAheadAtTheCursor() {
+    var focus = new GameObject("Focus").AddComponent<CameraFocus>();
+    InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
+    user.body.position = new Vector3(4, 0, 2);
+    PlayerLoop.RunFrames(3);
+    Assert.Equal(user.GetCameraFocusPoint(), focus.transform.position);
+    Assert.Equal(new Vector2(1, 0), focus.GetLookAheadOffset());
+    Assert.Equal(0, focus.GetZoomOutDistance());
   }
 }
