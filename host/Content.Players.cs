@@ -227,17 +227,5 @@ public static partial class Content {
 
   static Effect UserEffect => Once("UserEffect", () => Assets.Prefab<Effect>("Effect", e => e.minDuration = 0.5f));
 
-  static OneshotAudioSource UserOneshot => Once("UserOneshot", () => {
-    OneshotAudioSource source = null;
-    Assets.Prefab("One shot audio", go => { go.AddComponent<AudioSource>(); source = go.AddComponent<OneshotAudioSource>(); });
-    return source;
-  });
-
-  /// <summary>An emitter of one silent clip named after the sound.</summary>
-  static AudioEmitter UserSound(GameObject parent, string name) {
-    var emitter = Child<AudioEmitter>(parent, name);
-    emitter.prototype = UserOneshot;
-    emitter.clips = new[] { Clip(name, 0.5f) };
-    return emitter;
-  }
+  static AudioEmitter UserSound(GameObject parent, string name) => MenuScene.Emitter(parent, name, 1);
 }

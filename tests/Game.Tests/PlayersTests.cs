@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>The user's character from the host's prefab (Content.UserPrefab), set up as Level sets up its users.</summary>
@@ -9,25 +11,26 @@ public class PlayersTests : EngineTest {
   public PlayersTests() {
     Scenes.Register();
     Physics.gravity = new Vector3(0, -9.81f, 0);
-    // What the menu scene keeps (GameSession) and the area scene holds (Level, held back from its Awake), as plain as
-    // the user needs them.
-    var session = Held<GameSession>("GameSession");
-    GameSession.current = session;
-    session.settings = session.gameObject.AddComponent<GameSettings>();
-    session.persistency = session.gameObject.AddComponent<Persistency>();
-    session.persistency.eventLog = session.gameObject.AddComponent<EventLog>();
-    session.inputSetup = session.gameObject.AddComponent<InputSetup>();
-    session.characterSeeds = new[] { 7 };
-    session.settings.playableCharacters = new[] { Character() };
-    session.settings.mutationSetups = new[] { Mutation(MutationType.Dodging), Mutation(MutationType.ArmorForcefield) };
-    session.persistency.Initialize();
-    session.inputSetup.Initialize();
+    SceneManager.RegisterScene("Players Stage", Stage);
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrame();
+    GameSession.current.settings.mutationSetups = new[] { Mutation(MutationType.Dodging), Mutation(MutationType.ArmorForcefield) };
+    SceneManager.LoadScene("Players Stage");
+    PlayerLoop.RunFrame();
+    level = Level.current;
+    user = level.users[0];
+    user.InitializeNewUser(0);
+    PlayerLoop.RunFrames(2);
+  }
+
+  /// <summary>After the menu (GameSession), the plainest area the user needs: ground, camera, what it asks of the level,
+  /// held back from its own Awake, the play session, and the user from the host's prefab.</summary>
+  static void Stage() {
     new GameObject("PlaySession").AddComponent<PlaySession>();
     IngameUI.current = Held<IngameUI>("IngameUI");
     IngameUI.current.dialogs = IngameUI.current.gameObject.AddComponent<IngameDialogs>();
     IngameUI.current.dialogs.controller = IngameUI.current.gameObject.AddComponent<DialogController>();
-
-    level = Level.current = Held<Level>("Level");
+    var level = Level.current = Held<Level>("Level");
     level.temporaryRoot = new GameObject("Temporary").transform;
     level.playerRoot = new GameObject("Players").transform;
     level.cameraControl = Held<CameraController>("Camera Rig");
@@ -38,30 +41,16 @@ public class PlayersTests : EngineTest {
     var ground = new GameObject("Ground").AddComponent<BoxCollider>();
     ground.size = new Vector3(100, 1, 100);
     ground.transform.position = Vector3.down * 0.5f;
-    var reachable = Held<ReachableVolume>("Reachable");
+    var reachable = new GameObject("Reachable").AddComponent<ReachableVolume>();
     reachable.volume = reachable.gameObject.AddComponent<BoxVolume>();
-    reachable.volume.GetComponent<BoxVolume>().size = new Vector3(100, 10, 100);
-    reachable.gameObject.SetActive(true);
-
-    user = Object.Instantiate(Content.UserPrefab, level.playerRoot);
-    level.users = new[] { user };
-    user.InitializeNewUser(0);
-    PlayerLoop.RunFrames(2);
+    ((BoxVolume)reachable.volume).size = new Vector3(100, 10, 100);
+    level.users = new[] { Object.Instantiate(Content.UserPrefab, level.playerRoot) };
   }
 
   static T Held<T>(string name) where T : Component {
     var go = new GameObject(name);
     go.SetActive(false);
     return go.AddComponent<T>();
-  }
-
-  static CharacterClassSetup Character() {
-    var face = new[] { new PortraitSprite() };
-    return Assets.Prefab<CharacterClassSetup>("Scout", c => {
-      c.characterId = "scout";
-      c.title = "Scout";
-      c.faceSprites = c.eyesSprites = c.mouthSprites = face;
-    });
   }
 
   static MutationSetup Mutation(MutationType type) => Assets.Prefab<MutationSetup>(type.ToString(), m => {
@@ -81,7 +70,7 @@ public class PlayersTests : EngineTest {
   DamageInfo Hit(float amount, Team team, float stun = 0, float electrify = 0) =>
     new DamageInfo(amount, stun, electrify, user.transform.position + new Vector3(1, 1, 0), Vector3.left, Attacker(team), null);
 
-  static bool Played(AudioEmitter sound) => sound.GetComponentInChildren<AudioSource>(true) != null;
+  static bool Played(AudioEmitter sound) => Object.FindObjectsOfType<AudioSource>().Any(source => source.clip == sound.clips[0]);
 
   static bool InState(Animator animator, int layer, string state) => animator.GetCurrentAnimatorStateInfo(layer).IsName(state);
 
