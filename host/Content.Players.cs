@@ -166,6 +166,7 @@ public static partial class Content {
     dressform.aliveBodyRenderer = body.defaultSkin;
     dressform.deadBodyRenderer = Child<SkinnedMeshRenderer>(go, "Dead Skin");
     dressform.deadBodyRenderer.enabled = false;
+    foreach (var skin in new[] { body.defaultSkin, body.electricSkin, dressform.deadBodyRenderer }) skin.sharedMaterial = BlankMaterial(skin.name);
     dressform.anchorLegLeft = Child<Transform>(go, "Leg Left", new Vector3(-0.15f, 0.5f, 0));
     dressform.anchorLegRight = Child<Transform>(go, "Leg Right", new Vector3(0.15f, 0.5f, 0));
     dressform.anchorArmLeft = Child<Transform>(go, "Arm Left", new Vector3(-0.35f, 1.3f, 0));
