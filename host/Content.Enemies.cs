@@ -1,4 +1,263 @@
-// Content of [enemies]: the mutant prefabs, by size.
+// Content of [enemies]: the mutant prefabs of the two sizes DifficultySetup names (gear group 0, small: any weapon and
+// maybe a shield; 1, medium: the area's resource), each with its nemesis variant (AIPlayer.nemesisPrefab, which
+// ReplaceWithNemesis swaps in), the body each spawns (MutantBody: the animator, the equipment with its hands, aims and
+// dressform, the emoticons, the ragdoll), their voices and drops, and the cover spot the scared ones run to.
+using System;
+using System.Linq;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.UI;
+
 public static partial class Content {
-  public static AIPlayer[] Mutants => Once("Mutants", () => new AIPlayer[0]);
+  public static AIPlayer[] Mutants => Once("Mutants", () => new[] { Mutant("Small Mutant", 0, 1f, 60), Mutant("Medium Mutant", 1, 1.3f, 120) });
+
+  static AIPlayer Mutant(string name, int gearGroup, float scale, float health, bool nemesis = false) => Assets.Prefab<AIPlayer>(name, ai => {
+    var go = ai.gameObject;
+    ai.mutantType = name;
+    ai.gearGroupIndex = gearGroup;
+    ai.characterScale = scale;
+    ai.scaleHealthByPlayers = ai.scaleArmorByPlayers = true;
+    ai.trackReachDistance = 1f;
+    ai.alwaysShowMarker = nemesis;
+    if (!nemesis) ai.nemesisPrefab = Mutant(name + " Nemesis", gearGroup, scale * 1.2f, health * 2, true);
+    ai.body = go.AddComponent<Rigidbody>();
+    ai.body.mass = 5;
+    ai.body.useGravity = false;
+    ai.destructible = go.AddComponent<Destructible>();
+    ai.destructible.health = go.AddComponent<HealthContainer>();
+    ai.destructible.health.value = ai.destructible.health.max = health;
+    ai.destructible.team = Team.Mutant;
+    ai.destructible.reportDamageByUser = true;
+    ai.damageTarget = go.AddComponent<Target>();
+    ai.damageTarget.destructible = ai.destructible;
+
+    ai.bodyFacing = Child<BodyFacing>(go, "Facing");
+    ai.bodyFacing.maxSpeed = 360;
+    ai.bodyFacing.maxAcceleration = 1800;
+    ai.bodyAnchor = Child<Transform>(ai.bodyFacing.gameObject, "Body Anchor");
+    ai.bodyPrefab = MutantBodyPrefab;
+    ai.meleeAttackSource = Child<Transform>(ai.bodyFacing.gameObject, "Melee Source", new Vector3(0, 1, 0.5f));
+    ai.colliderRoot = Child<Transform>(go, "Colliders");
+    var capsule = Child<CapsuleCollider>(ai.colliderRoot.gameObject, "Capsule");
+    capsule.center = Vector3.up;
+    capsule.radius = 0.4f;
+    ai.aliveColliders.Add(capsule);
+    ai.cursor = Child<Transform>(go, "Cursor", Vector3.forward);
+    ai.feet = Child<PlayerFeet>(go, "Feet");
+    ai.feet.groundLayers = Physics.DefaultRaycastLayers;
+    ai.tubeSampler = Child<PositionSampler>(go, "Tube Sampler", Vector3.up);
+    ai.movement = go.AddComponent<PlayerMovement>();
+    ai.movement.body = ai.body;
+    ai.movement.feet = ai.feet;
+    ai.movement.facing = ai.bodyFacing.transform;
+    ai.movement.maxSpeed = 3;
+    go.AddComponent<AIDrag>().body = ai.body;
+
+    // Sight (alert and calm) and hearing all look from the body's eyes (set in Start); walls block them.
+    View Sense(string sense, float range) {
+      var view = Child<View>(go, sense, Vector3.up * 1.5f);
+      view.maxViewDistance = range;
+      view.viewMask = 1;
+      return view;
+    }
+    ai.visionAlert = Sense("Vision Alert", 20);
+    ai.visionCalm = Sense("Vision Calm", 12);
+    ai.hearing = Sense("Hearing", 15);
+
+    ai.nameText = Ui.Text(Child<Canvas>(go, "Name", Vector3.up * 2.5f).gameObject, "Name Text", "");
+    ai.mapMarkerRoot = Child(go, "Map Marker", Vector3.up * 50);
+    ai.mapMarkerDefault = Child(ai.mapMarkerRoot, "Mutant Marker");
+    ai.mapMarkerNemesis = Child(ai.mapMarkerRoot, "Nemesis Marker");
+    ai.mapMarkerRoot.SetActive(false);
+
+    ai.behaviour = go.AddComponent<AIBehaviour>();
+    ai.behaviour.player = ai;
+    ai.behaviour.alertDistance = 12;
+    ai.behaviour.alertMask = 1 << MutantLayerIndex;
+    ai.behaviour.coverOcclusionLayers = 1;
+    ai.behaviour.recognizeDuration = 0.5f;
+    ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1.5f;
+    ai.behaviour.aimDuringCooldown = AnimationCurve.Linear(0, 1, 1, 1);
+    ai.behaviour.interruptTriggerNames = new[] { "Interrupt" };
+    ai.scanning = go.AddComponent<AITargetScanning>();
+    ai.scanning.player = ai;
+    ai.pathing = go.AddComponent<AIPathing>();
+    ai.pathing.player = ai;
+    ai.pathing.seeker = go.AddComponent<Seeker>();
+    ai.pathing.cursor = ai.cursor;
+    ai.pathing.distanceModifier = AnimationCurve.Linear(0, 0.2f, 2, 1);
+    ai.pathing.wanderRayHitMask = 1;
+
+    ai.drops = go.AddComponent<AIDrops>();
+    ai.drops.root = go.transform;
+    ai.drops.ammoDropChance = 0.5f;
+    ai.drops.liquourDropChance = 0.5f;
+    ai.drops.healthDropChance = 0.2f;
+    ai.drops.xpDropAmount = 1 + gearGroup;
+    var drops = Child(go, "Drops", Vector3.up);
+    LegacySpawner Drop(Component prefab) {
+      var spawner = Child<LegacySpawner>(drops, prefab.name + " Drop");
+      spawner.anchors = new[] { drops.transform };
+      spawner.prefabs = new[] { prefab.transform };
+      spawner.spendAnchors = spawner.spendPrefabs = spawner.attachToAnchors = false;
+      return spawner;
+    }
+    ai.drops.smallAmmoSpawner = Drop(MutantDrop<AmmoPickup>("Ammo Drop", p => p.value = 10));
+    ai.drops.healthSpawner = Drop(MutantDrop<HealthPickup>("Health Drop", p => p.amount = 15));
+    ai.drops.experienceSpawner = Drop(MutantDrop<ExperiencePickup>("Experience Drop", p => p.amount = 1));
+
+    ai.voice = Child<MutantVoice>(go, "Voice");
+    var v = ai.voice;
+    (v.alertSoundPrefab, v.alertedSoundPrefab, v.idleSoundPrefab, v.exploreSoundPrefab, v.recognizeSoundPrefab, v.aimSoundPrefab) =
+      (MutantCry("Alert"), MutantCry("Alerted"), MutantCry("Idle"), MutantCry("Explore"), MutantCry("Recognize"), MutantCry("Aim"));
+    (v.attackSoundPrefab, v.roarSoundPrefab, v.damagedSoundPrefab, v.deathSoundPrefab) = (MutantCry("Attack"), MutantCry("Roar"), MutantCry("Damaged"), MutantCry("Death"));
+    v.meleeAttackSound = MutantCry("Melee");
+    v.painLoopSoundPrefabs = new[] { PainLoop("Pain Loop 1"), PainLoop("Pain Loop 2") };
+  });
+
+  // Layer of the mutants' colliders, which the users' shots hit.
+  const int MutantLayerIndex = 25;
+
+  /// <summary>The mutant's body: the animator (and the CharacterAnimation that hears its events), the equipment with
+  /// its hands, aims and dressform, the eyes, voice and info anchors, the emoticons and a one-bone ragdoll.</summary>
+  static MutantBody MutantBodyPrefab => Once("MutantBody", () => Assets.Prefab<MutantBody>("Mutant Body", body => {
+    var go = body.gameObject;
+    body.animator = go.AddComponent<Animator>();
+    body.animator.runtimeAnimatorController = MutantAnimator;
+    body.infoTarget = Child<Transform>(go, "Info Target", Vector3.up * 2.4f);
+    body.voiceAnchor = Child<Transform>(go, "Voice Anchor", Vector3.up * 1.6f);
+    body.characterView = Child<Transform>(go, "Eyes", Vector3.up * 1.5f);
+    body.defaultSkin = Child<SkinnedMeshRenderer>(go, "Skin");
+    body.defaultSkin.sharedMaterial = BlankMaterial("Mutant Skin");
+    body.electricSkin = Child<SkinnedMeshRenderer>(go, "Electric Skin");
+    body.electrifiedParticles = new[] { Child<ParticleSystem>(go, "Sparks", Vector3.up) };
+    body.destroyOnDeath = new[] { Child(go, "Shadow") };
+
+    body.ragdoll = go.AddComponent<CharacterRagdoll>();
+    var spine = Child<Rigidbody>(go, "Spine", Vector3.up * 1.2f);
+    spine.isKinematic = true;
+    spine.useGravity = false;
+    var spineCollider = spine.gameObject.AddComponent<SphereCollider>();
+    spineCollider.radius = 0.3f;
+    spineCollider.enabled = false;
+    body.ragdoll.spine = spine.transform;
+    body.ragdoll.bodies.Add(spine);
+    body.ragdoll.colliders = new Collider[] { spineCollider };
+
+    var emoticons = body.emoticons = Child<Emoticons>(go, "Emoticons", Vector3.up * 2.8f);
+    (emoticons.emoticonAttention, emoticons.emoticonThinking, emoticons.emoticonConfused, emoticons.emoticonAiming, emoticons.emoticonStunned) =
+      (Emoticon(emoticons, "Attention"), Emoticon(emoticons, "Thinking"), Emoticon(emoticons, "Confused"), Emoticon(emoticons, "Aiming"), Emoticon(emoticons, "Stunned"));
+    emoticons.emoticonAlarming.prototype = Assets.Prefab<Effect>("Alarm", e => e.minDuration = 1);
+
+    var dressform = go.AddComponent<Dressform>();
+    dressform.aliveBodyRenderer = body.defaultSkin;
+    dressform.deadBodyRenderer = Child<SkinnedMeshRenderer>(go, "Dead Skin");
+    dressform.deadBodyRenderer.enabled = false;
+    (dressform.anchorLegLeft, dressform.anchorLegRight) = (Child<Transform>(go, "Leg Left", new Vector3(-0.15f, 0.5f, 0)), Child<Transform>(go, "Leg Right", new Vector3(0.15f, 0.5f, 0)));
+    (dressform.anchorArmLeft, dressform.anchorArmRight) = (Child<Transform>(go, "Arm Left", new Vector3(-0.35f, 1.3f, 0)), Child<Transform>(go, "Arm Right", new Vector3(0.35f, 1.3f, 0)));
+    dressform.anchorNeck = Child<Transform>(go, "Neck", Vector3.up * 1.5f);
+    dressform.anchorHelm = dressform.anchorCap = dressform.anchorHat = Child<Transform>(go, "Head", Vector3.up * 1.8f);
+
+    var equipment = body.equipment = go.AddComponent<Equipment>();
+    equipment.dressform = dressform;
+    equipment.setups = new[] { new ItemSetup() };
+    equipment.meleeAttackRangeBonus = 0.3f;
+    equipment.bodyAimByDistance = AnimationCurve.Linear(1, 1, 3, 0);
+    equipment.handFixedLeft = Child<Transform>(go, "Hand Fixed Left", new Vector3(-0.4f, 1.2f, 0.2f));
+    equipment.handFixedRight = Child<Transform>(go, "Hand Fixed Right", new Vector3(0.4f, 1.2f, 0.2f));
+    equipment.aimLeft = Child<LookAt>(go, "Hand Aimed Left", new Vector3(-0.4f, 1.2f, 0.2f));
+    equipment.aimRight = Child<LookAt>(go, "Hand Aimed Right", new Vector3(0.4f, 1.2f, 0.2f));
+    (equipment.handAimedLeft, equipment.handAimedRight) = (equipment.aimLeft.transform, equipment.aimRight.transform);
+    (equipment.handBackLeft, equipment.handBackRight) = (Child<Transform>(go, "Hand Back Left", new Vector3(-0.4f, 1, -0.1f)), Child<Transform>(go, "Hand Back Right", new Vector3(0.4f, 1, -0.1f)));
+    (equipment.backpackLeft, equipment.backpackRight) = (Child<Transform>(go, "Backpack Left", new Vector3(-0.2f, 1.3f, -0.3f)), Child<Transform>(go, "Backpack Right", new Vector3(0.2f, 1.3f, -0.3f)));
+
+    var animation = equipment.characterAnimation = go.AddComponent<CharacterAnimation>();
+    animation.animator = body.animator;
+    animation.equipment = equipment;
+    animation.aims = Enum.GetValues(typeof(HeldItem.AimType)).Cast<HeldItem.AimType>().Select(t => new CharacterAnimation.Aim { aimType = t, prefix = t.ToString() }).ToArray();
+    animation.attackAnimations = MutantAttacks.Select(a => new CharacterAnimation.AttackAnimation {
+      type = a.type, triggerNamePrefix = a.type.ToString(), AttackAnimationLength = a.length, fallback = a.melee ? MeleeAttack : ShootAttack,
+    }).ToArray();
+  }));
+
+  const CharacterAnimation.AttackAnimationType ShootAttack = CharacterAnimation.AttackAnimationType.Shoot, MeleeAttack = CharacterAnimation.AttackAnimationType.Swing;
+
+  static readonly (CharacterAnimation.AttackAnimationType type, float length, bool melee)[] MutantAttacks =
+    Enum.GetValues(typeof(CharacterAnimation.AttackAnimationType)).Cast<CharacterAnimation.AttackAnimationType>().Skip(1)
+      .Select(t => (t, 0.5f, !t.ToString().StartsWith("Shoot"))).ToArray();
+
+  /// <summary>The mutant's Animator content: moving, idling and the other states AIBehaviour triggers (the steal sends
+  /// its grab to the body halfway, and a forget or a stun plays out), and for each arm the attack states, the melee ones
+  /// sending their impact halfway.</summary>
+  static RuntimeAnimatorController MutantAnimator => Once("MutantAnimator", () => {
+    var c = new RuntimeAnimatorController();
+    c.AddParameter("Speed", AnimatorControllerParameterType.Float);
+    c.AddState("Moving", 1).loop = true;
+    foreach (var (state, length) in new[] { ("Idle", 3f), ("Recognize", 0.5f), ("Forget", 1f), ("Stun", 0.5f), ("Posing", 2f), ("Roaring", 2f), ("Steal", 2f) }) {
+      c.AddState(state, length, state == "Steal" ? new[] { (length / 2, "OnStealItems") } : new (float, string)[0]);
+      c.AddParameter(state, AnimatorControllerParameterType.Trigger);
+      c.AddTransition(null, state, state);
+      c.AddTransition(state, null, "Moving", 0.2f);
+    }
+    c.AddState("Evolve", 1).loop = true;
+    c.AddTransition(null, "Evolve", "Evolve");
+    c.AddTransition(null, "Walk", "Moving", 0.2f);
+    foreach (var arm in new[] { "Left", "Right" }) {
+      int layer = c.AddLayer("Arm " + arm);
+      c.AddState(layer, "Idle " + arm, 1);
+      c.AddParameter("Attack Speed " + arm, AnimatorControllerParameterType.Float, 1);
+      foreach (var (type, length, melee) in MutantAttacks.Append((CharacterAnimation.AttackAnimationType.None, 0.5f, false))) {
+        string name = (type == CharacterAnimation.AttackAnimationType.None ? "Throw" : type.ToString()) + arm;
+        var state = c.AddState(layer, name, length);
+        if (melee) state.events = new[] { (length / 2, "OnMeleeImpact" + (arm == "Left" ? "Primary" : "Secondary")) };
+        state.speedParameter = "Attack Speed " + arm;
+        c.AddParameter(name, AnimatorControllerParameterType.Trigger);
+        c.AddTransition(null, name, name);
+        c.AddTransition(name, null, "Idle " + arm);
+      }
+    }
+    return c;
+  });
+
+  static GameObject Emoticon(Emoticons emoticons, string name) {
+    var emoticon = Child(emoticons.gameObject, name);
+    emoticon.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial(name);
+    emoticon.SetActive(false);
+    return emoticon;
+  }
+
+  static OneshotAudioSource MutantOneshot => Once("MutantOneshot", () => {
+    OneshotAudioSource source = null;
+    Assets.Prefab("Mutant cry", go => { go.AddComponent<AudioSource>(); source = go.AddComponent<OneshotAudioSource>(); });
+    return source;
+  });
+
+  /// <summary>A cry: an emitter prefab of one silent clip, spawned at the body's voice anchor.</summary>
+  static AudioEmitter MutantCry(string name) => Once("Cry " + name, () => Assets.Prefab<AudioEmitter>("Mutant " + name, e => {
+    e.prototype = MutantOneshot;
+    e.clips = new[] { Clip("Mutant " + name, 0.8f) };
+  }));
+
+  static AudioLoop PainLoop(string name) => Once(name, () => Assets.Prefab(name, go => go.AddComponent<AudioSource>().clip = Clip(name, 2)).AddComponent<AudioLoop>());
+
+  static T MutantDrop<T>(string name, Action<T> build) where T : Pickup => Once(name, () => Assets.Prefab<T>(name, p => {
+    p.popupName = name;
+    p.gameObject.tag = "Pickup";
+    var trigger = p.gameObject.AddComponent<SphereCollider>();
+    trigger.isTrigger = true;
+    trigger.radius = 0.75f;
+    p.body = p.gameObject.AddComponent<Rigidbody>();
+    p.body.useGravity = false;
+    p.body.isKinematic = true;
+    p.launchSpeed = p.launchHeight = 0;
+    build(p);
+  }));
+
+  /// <summary>A cover spot: a low wall with an AICover behind it, hidden from whoever stands on the wall's far side.</summary>
+  public static AICover CoverSpot => Once("CoverSpot", () => Assets.Prefab<AICover>("Cover", cover => {
+    var wall = Child<BoxCollider>(cover.gameObject, "Cover Wall", Vector3.forward);
+    wall.size = new Vector3(3, 1.5f, 0.5f);
+    wall.center = Vector3.up * 0.75f;
+    cover.occluders.Add(wall);
+  }));
 }
