@@ -19,6 +19,9 @@ public static partial class Content {
     ai.scaleHealthByPlayers = ai.scaleArmorByPlayers = true;
     ai.trackReachDistance = 1f;
     ai.alwaysShowMarker = nemesis;
+    // Only a nemesis reveals itself (its name, the user's cry) to a user who comes near.
+    typeof(AIPlayer).GetField("canReveal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, nemesis);
+    typeof(AIPlayer).GetField("revealRange", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, 15f);
     if (!nemesis) ai.nemesisPrefab = Mutant(name + " Nemesis", gearGroup, scale * 1.2f, health * 2, true);
     ai.body = go.AddComponent<Rigidbody>();
     ai.body.mass = 5;
@@ -57,7 +60,7 @@ public static partial class Content {
     View Sense(string sense, float range) {
       var view = Child<View>(go, sense, Vector3.up * 1.5f);
       view.maxViewDistance = range;
-      view.viewMask = 1;
+      view.viewMask = 1 << ObstacleLayerIndex;
       return view;
     }
     ai.visionAlert = Sense("Vision Alert", 20);
@@ -74,7 +77,7 @@ public static partial class Content {
     ai.behaviour.player = ai;
     ai.behaviour.alertDistance = 12;
     ai.behaviour.alertMask = 1 << MutantLayerIndex;
-    ai.behaviour.coverOcclusionLayers = 1;
+    ai.behaviour.coverOcclusionLayers = 1 << ObstacleLayerIndex;
     ai.behaviour.recognizeDuration = 0.5f;
     ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1.5f;
     ai.behaviour.aimDuringCooldown = AnimationCurve.Linear(0, 1, 1, 1);
@@ -86,7 +89,7 @@ public static partial class Content {
     ai.pathing.seeker = go.AddComponent<Seeker>();
     ai.pathing.cursor = ai.cursor;
     ai.pathing.distanceModifier = AnimationCurve.Linear(0, 0.2f, 2, 1);
-    ai.pathing.wanderRayHitMask = 1;
+    ai.pathing.wanderRayHitMask = 1 << ObstacleLayerIndex;
 
     ai.drops = go.AddComponent<AIDrops>();
     ai.drops.root = go.transform;
@@ -115,8 +118,9 @@ public static partial class Content {
     v.painLoopSoundPrefabs = new[] { PainLoop("Pain Loop 1"), PainLoop("Pain Loop 2") };
   });
 
-  // Layer of the mutants' colliders, which the users' shots hit.
-  const int MutantLayerIndex = 25;
+  // Layers: the mutants' colliders (which the users' shots hit), and the walls and blocks of the areas, which block
+  // sight, wandering and cover (the ground does not).
+  const int MutantLayerIndex = 25, ObstacleLayerIndex = 8;
 
   /// <summary>The mutant's body: the animator (and the CharacterAnimation that hears its events), the equipment with
   /// its hands, aims and dressform, the eyes, voice and info anchors, the emoticons and a one-bone ragdoll.</summary>
@@ -152,6 +156,7 @@ public static partial class Content {
     var dressform = go.AddComponent<Dressform>();
     dressform.aliveBodyRenderer = body.defaultSkin;
     dressform.deadBodyRenderer = Child<SkinnedMeshRenderer>(go, "Dead Skin");
+    dressform.deadBodyRenderer.sharedMaterial = BlankMaterial("Mutant Corpse");
     dressform.deadBodyRenderer.enabled = false;
     (dressform.anchorLegLeft, dressform.anchorLegRight) = (Child<Transform>(go, "Leg Left", new Vector3(-0.15f, 0.5f, 0)), Child<Transform>(go, "Leg Right", new Vector3(0.15f, 0.5f, 0)));
     (dressform.anchorArmLeft, dressform.anchorArmRight) = (Child<Transform>(go, "Arm Left", new Vector3(-0.35f, 1.3f, 0)), Child<Transform>(go, "Arm Right", new Vector3(0.35f, 1.3f, 0)));

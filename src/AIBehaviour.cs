@@ -596,6 +596,7 @@ public class AIBehaviour : MonoBehaviour {
 		// calling Become, because the exit check may read it at once.
 		stateTimer = 0f;
 		currentState = state;
+		player.GetCharacterBody().emoticons.EnableSingleEmoticons(GetStateEmoticon());
 		if (debugStates) {
 			Debug.Log(Time.time + " Became: " + state , this);
 		}

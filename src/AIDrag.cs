@@ -6,6 +6,11 @@ public class AIDrag : MonoBehaviour
     public float dragFactor = 1.0f;
     public float dragExponent = 1.0f;
 
+    protected void FixedUpdate()
+    {
+        ApplyDrag();
+    }
+
     public void ApplyDrag()
     {
         // With a zero factor or a paused frame (deltaTime 0) velocity is left untouched.

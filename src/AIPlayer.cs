@@ -628,7 +628,7 @@ public class AIPlayer : Player
 	protected void Update()
 	{
 		equipment.CheckItemExpire();
-		SetSimulationState(true);
+		UpdateSimulationState();
 		if (simulate && !IsStunned() && !IsFrozen() && behaviour.AllowRotation())
 		{
 			bodyFacing.UpdateRotation();
