@@ -18,6 +18,7 @@ public static partial class Content {
     ai.characterScale = scale;
     ai.scaleHealthByPlayers = ai.scaleArmorByPlayers = true;
     ai.trackReachDistance = 1f;
+    ai.evolveGrowthRate = 0.1f;
     ai.alwaysShowMarker = nemesis;
     // Only a nemesis reveals itself (its name, the user's cry) to a user who comes near.
     typeof(AIPlayer).GetField("canReveal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, nemesis);
@@ -79,7 +80,7 @@ public static partial class Content {
     ai.behaviour.alertMask = 1 << MutantLayerIndex;
     ai.behaviour.coverOcclusionLayers = 1 << ObstacleLayerIndex;
     ai.behaviour.recognizeDuration = 0.5f;
-    ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1.5f;
+    ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1;
     ai.behaviour.aimDuringCooldown = AnimationCurve.Linear(0, 1, 1, 1);
     ai.behaviour.interruptTriggerNames = new[] { "Interrupt" };
     ai.scanning = go.AddComponent<AITargetScanning>();
@@ -243,7 +244,11 @@ public static partial class Content {
     e.clips = new[] { Clip("Mutant " + name, 0.8f) };
   }));
 
-  static AudioLoop PainLoop(string name) => Once(name, () => Assets.Prefab(name, go => go.AddComponent<AudioSource>().clip = Clip(name, 2)).AddComponent<AudioLoop>());
+  static AudioLoop PainLoop(string name) => Once(name, () => Assets.Prefab<AudioLoop>(name, loop => {
+    var source = loop.gameObject.AddComponent<AudioSource>();
+    source.clip = Clip(name, 2);
+    source.playOnAwake = false;
+  }));
 
   static T MutantDrop<T>(string name, Action<T> build) where T : Pickup => Once(name, () => Assets.Prefab<T>(name, p => {
     p.popupName = name;
@@ -260,9 +265,10 @@ public static partial class Content {
 
   /// <summary>A cover spot: a low wall with an AICover behind it, hidden from whoever stands on the wall's far side.</summary>
   public static AICover CoverSpot => Once("CoverSpot", () => Assets.Prefab<AICover>("Cover", cover => {
-    var wall = Child<BoxCollider>(cover.gameObject, "Cover Wall", Vector3.forward);
-    wall.size = new Vector3(3, 1.5f, 0.5f);
-    wall.center = Vector3.up * 0.75f;
+    var wall = Child<BoxCollider>(cover.gameObject, "Cover Wall", Vector3.forward * 2);
+    wall.gameObject.layer = ObstacleLayerIndex;
+    wall.size = new Vector3(3, 2.5f, 0.5f);
+    wall.center = Vector3.up * 1.25f;
     cover.occluders.Add(wall);
   }));
 }
