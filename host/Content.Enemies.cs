@@ -11,7 +11,11 @@ using UnityEngine.UI;
 public static partial class Content {
   public static AIPlayer[] Mutants => Once("Mutants", () => new[] { Mutant("Small Mutant", 0, 1f, 60), Mutant("Medium Mutant", 1, 1.3f, 120) });
 
-  static AIPlayer Mutant(string name, int gearGroup, float scale, float health, bool nemesis = false) => Assets.Prefab<AIPlayer>(name, ai => {
+  /// <summary>The boss of a boss area (BossArea.bossPrefab): a big medium mutant that introduces itself to the first user
+  /// who comes near and raises its forcefield each time it has taken a fifth of its health.</summary>
+  public static AIPlayer Boss => Once("Boss", () => Mutant("Boss Mutant", 1, 2f, 1000, boss: true));
+
+  static AIPlayer Mutant(string name, int gearGroup, float scale, float health, bool nemesis = false, bool boss = false) => Assets.Prefab<AIPlayer>(name, ai => {
     var go = ai.gameObject;
     ai.mutantType = name;
     ai.gearGroupIndex = gearGroup;
@@ -19,11 +23,12 @@ public static partial class Content {
     ai.scaleHealthByPlayers = ai.scaleArmorByPlayers = true;
     ai.trackReachDistance = 1f;
     ai.evolveGrowthRate = 0.1f;
-    ai.alwaysShowMarker = nemesis;
-    // Only a nemesis reveals itself (its name, the user's cry) to a user who comes near.
-    typeof(AIPlayer).GetField("canReveal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, nemesis);
+    ai.boss = boss;
+    ai.alwaysShowMarker = nemesis || boss;
+    // Only a nemesis or a boss reveals itself (its name, the boss intro, the user's cry) to a user who comes near.
+    typeof(AIPlayer).GetField("canReveal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, nemesis || boss);
     typeof(AIPlayer).GetField("revealRange", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ai, 15f);
-    if (!nemesis) ai.nemesisPrefab = Mutant(name + " Nemesis", gearGroup, scale * 1.2f, health * 2, true);
+    if (!nemesis && !boss) ai.nemesisPrefab = Mutant(name + " Nemesis", gearGroup, scale * 1.2f, health * 2, true);
     ai.body = go.AddComponent<Rigidbody>();
     ai.body.mass = 5;
     ai.body.useGravity = false;
@@ -39,7 +44,7 @@ public static partial class Content {
     ai.bodyFacing.maxSpeed = 360;
     ai.bodyFacing.maxAcceleration = 1800;
     ai.bodyAnchor = Child<Transform>(ai.bodyFacing.gameObject, "Body Anchor");
-    ai.bodyPrefab = MutantBodyPrefab;
+    ai.bodyPrefab = MutantBodyPrefab(boss ? health / 5 : 0);
     ai.meleeAttackSource = Child<Transform>(ai.bodyFacing.gameObject, "Melee Source", new Vector3(0, 1, 0.5f));
     ai.colliderRoot = Child<Transform>(go, "Colliders");
     var capsule = Child<CapsuleCollider>(ai.colliderRoot.gameObject, "Capsule");
@@ -57,18 +62,18 @@ public static partial class Content {
     ai.movement.maxSpeed = 3;
     go.AddComponent<AIDrag>().body = ai.body;
 
-    // Sight (alert and calm) and hearing all look from the body's eyes (set in Start); walls block them.
-    View Sense(string sense, float range) {
+    // Sight (alert and calm) and hearing all sense from the body's eyes (set in Start); walls block sight, not sound.
+    View Sense(string sense, float range, LayerMask blocking) {
       var view = Child<View>(go, sense, Vector3.up * 1.5f);
       view.maxViewDistance = range;
-      view.viewMask = 1 << ObstacleLayerIndex;
+      view.viewMask = blocking;
       return view;
     }
-    ai.visionAlert = Sense("Vision Alert", 20);
-    ai.visionCalm = Sense("Vision Calm", 12);
-    ai.hearing = Sense("Hearing", 15);
+    ai.visionAlert = Sense("Vision Alert", 20, 1 << ObstacleLayerIndex);
+    ai.visionCalm = Sense("Vision Calm", 12, 1 << ObstacleLayerIndex);
+    ai.hearing = Sense("Hearing", 15, 0);
 
-    ai.nameText = Ui.Text(Child<Canvas>(go, "Name", Vector3.up * 2.5f).gameObject, "Name Text", "");
+    ai.nameText = Ui.Text(Child<Canvas>(go, "Name", Vector3.up * 2.5f).gameObject, "Name Text", boss ? name : "");
     ai.mapMarkerRoot = Child(go, "Map Marker", Vector3.up * 50);
     ai.mapMarkerDefault = Child(ai.mapMarkerRoot, "Mutant Marker");
     ai.mapMarkerNemesis = Child(ai.mapMarkerRoot, "Nemesis Marker");
@@ -125,8 +130,18 @@ public static partial class Content {
 
   /// <summary>The mutant's body: the animator (and the CharacterAnimation that hears its events), the equipment with
   /// its hands, aims and dressform, the eyes, voice and info anchors, the emoticons and a one-bone ragdoll.</summary>
-  static MutantBody MutantBodyPrefab => Once("MutantBody", () => Assets.Prefab<MutantBody>("Mutant Body", body => {
+  static MutantBody MutantBodyPrefab(float overload) => Once("MutantBody" + overload, () => Assets.Prefab<MutantBody>("Mutant Body", body => {
     var go = body.gameObject;
+    if (overload > 0) {
+      var field = body.overload.forcefield = Child<CharacterForcefield>(go, "Forcefield", Vector3.up);
+      body.overload.damageThreshold = overload;
+      field.duration = 3;
+      field.forcefieldLoop = Child(field.gameObject, "Loop");
+      var sphere = field.gameObject.AddComponent<SphereCollider>();
+      (sphere.radius, sphere.isTrigger) = (1.5f, true);
+      field.forcefieldCollider = sphere;
+      foreach (var pool in new[] { field.startEffects, field.hitEffects, field.stopEffects }) (pool.prototype, pool.root) = (MutantEffect, field.transform);
+    }
     body.animator = go.AddComponent<Animator>();
     body.animator.runtimeAnimatorController = MutantAnimator;
     body.infoTarget = Child<Transform>(go, "Info Target", Vector3.up * 2.4f);
@@ -152,7 +167,7 @@ public static partial class Content {
     var emoticons = body.emoticons = Child<Emoticons>(go, "Emoticons", Vector3.up * 2.8f);
     (emoticons.emoticonAttention, emoticons.emoticonThinking, emoticons.emoticonConfused, emoticons.emoticonAiming, emoticons.emoticonStunned) =
       (Emoticon(emoticons, "Attention"), Emoticon(emoticons, "Thinking"), Emoticon(emoticons, "Confused"), Emoticon(emoticons, "Aiming"), Emoticon(emoticons, "Stunned"));
-    emoticons.emoticonAlarming.prototype = Assets.Prefab<Effect>("Alarm", e => e.minDuration = 1);
+    emoticons.emoticonAlarming.prototype = MutantEffect;
 
     var dressform = go.AddComponent<Dressform>();
     dressform.aliveBodyRenderer = body.defaultSkin;
@@ -224,6 +239,8 @@ public static partial class Content {
     }
     return c;
   });
+
+  static Effect MutantEffect => Once("MutantEffect", () => Assets.Prefab<Effect>("Mutant Effect", e => e.minDuration = 1));
 
   static GameObject Emoticon(Emoticons emoticons, string name) {
     var emoticon = Child(emoticons.gameObject, name);
