@@ -54,6 +54,53 @@ public class WeaponsTests : EngineTest {
     return owner;
   }
 
+  /// <summary>A mutant's stand-in brain: each physics step it updates its equipment and, while firing, uses its
+  /// primary item, as AIPlayer and AIBehaviour do.</summary>
+  class Gunner : TestPlayer {
+    public bool firing;
+    protected override void FixedUpdate() {
+      base.FixedUpdate();
+      equipment.UpdateEquipment();
+      if (firing) equipment.GetItem(0, true).TryUseItem(true);
+    }
+  }
+
+  /// <summary>A mutant at the origin facing +z, aiming at aim, holding a copy of the host's weapon.</summary>
+  static Gunner Armed(string weapon, Vector3 aim) {
+    var session = new GameObject("session");
+    session.SetActive(false);
+    PlaySession.current = session.AddComponent<PlaySession>();
+    var go = new GameObject("gunner");
+    go.SetActive(false);
+    go.layer = Content.MutantLayer;
+    var gunner = go.AddComponent<Gunner>();
+    gunner.body = go.AddComponent<Rigidbody>();
+    gunner.body.isKinematic = true;
+    gunner.aliveColliders.Add(go.AddComponent<SphereCollider>());
+    gunner.meleeAttackSource = gunner.cursor = go.transform;
+    gunner.destructible = go.AddComponent<Destructible>();
+    gunner.destructible.health = go.AddComponent<HealthContainer>();
+    gunner.destructible.team = Team.Mutant;
+    var model = Content.Child(go, "model");
+    var animation = model.AddComponent<CharacterAnimation>();
+    animation.animator = model.AddComponent<Animator>();
+    animation.animator.updateMode = AnimatorUpdateMode.AnimatePhysics;
+    animation.animator.runtimeAnimatorController = new RuntimeAnimatorController();
+    animation.animator.runtimeAnimatorController.AddLayer("Arm Left");
+    animation.animator.runtimeAnimatorController.AddLayer("Arm Right");
+    var equipment = gunner.equipment = animation.equipment = go.AddComponent<Equipment>();
+    equipment.characterAnimation = animation;
+    equipment.setups = new[] { new ItemSetup() };
+    equipment.handAimedLeft = equipment.handFixedLeft = equipment.backpackLeft = Content.Child(go, "hand", Vector3.up).transform;
+    equipment.aimLeft = model.AddComponent<LookAt>();
+    equipment.aimRight = model.AddComponent<LookAt>();
+    go.SetActive(true);
+    equipment.Initialize(gunner, gunner.destructible, animation.animator, 0);
+    equipment.PickupHeldItem(equipment.TryCopyItem(Content.Weapon(weapon)), true);
+    equipment.SetAimInformation(aim, Vector3.zero);
+    return gunner;
+  }
+
   [Fact]
   public void AreaDamageIsFullWithinHalfTheRadiusThenFallsOff() {
     var near = Victim(new Vector3(1, 0, 0), 100);
@@ -264,5 +311,21 @@ public class WeaponsTests : EngineTest {
     for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
     Assert.False(fired.gameObject.activeSelf);
     Assert.Single(beam.beams.GetPool());
+  }
+
+  [Fact]
+  public void HeldPistolFiresOnItsCooldownAndItsBulletsKillTheUser() {
+    Scenes.Register();
+    level.cameraControl.decayShake = level.cameraControl.gameObject.AddComponent<DecayShake>();
+    var user = Victim(new Vector3(0, 1, 6), 35, Team.User);
+    user.gameObject.layer = Content.UserLayer;
+    var gunner = Armed("Pistol", user.transform.position);
+
+    gunner.firing = true;
+    PlayerLoop.RunFrames(30); // half a second: shots at 0, 0.3
+
+    Assert.Equal(15, user.GetHealthValue(), 3);
+    PlayerLoop.RunFrames(40);
+    Assert.Equal(0, user.GetHealthValue(), 3);
   }
 }
