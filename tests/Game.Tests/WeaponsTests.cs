@@ -313,12 +313,16 @@ public class WeaponsTests : EngineTest {
     Assert.Single(beam.beams.GetPool());
   }
 
+  Destructible User(float x, float z, float health) {
+    level.cameraControl.decayShake = level.cameraControl.gameObject.AddComponent<DecayShake>();
+    var user = Victim(new Vector3(x, 1, z), health, Team.User);
+    user.gameObject.layer = Content.UserLayer;
+    return user;
+  }
+
   [Fact]
   public void HeldPistolFiresOnItsCooldownAndItsBulletsKillTheUser() {
-    Scenes.Register();
-    level.cameraControl.decayShake = level.cameraControl.gameObject.AddComponent<DecayShake>();
-    var user = Victim(new Vector3(0, 1, 6), 35, Team.User);
-    user.gameObject.layer = Content.UserLayer;
+    var user = User(0, 6, 35);
     var gunner = Armed("Pistol", user.transform.position);
 
     gunner.firing = true;
@@ -327,5 +331,54 @@ public class WeaponsTests : EngineTest {
     Assert.Equal(15, user.GetHealthValue(), 3);
     PlayerLoop.RunFrames(40);
     Assert.Equal(0, user.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void ZapperArcsToTheUserNearestTheCursor() {
+    var aimed = User(1, 5, 20);
+    var other = User(-1, 5, 20);
+    var gunner = Armed("Zapper", aimed.transform.position);
+
+    gunner.firing = true;
+    PlayerLoop.RunFrames(3); // within one cooldown: a single use
+
+    Assert.Equal(15, aimed.GetHealthValue(), 3);
+    Assert.Equal(20, other.GetHealthValue(), 3);
+    var arc = gunner.GetComponentInChildren<ElectricalBeam>();
+    Assert.Same(aimed.transform, arc.line.target);
+    gunner.firing = false;
+    PlayerLoop.RunFrames(30);
+    Assert.False(arc.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void RocketHitsAndItsChainedBlastReachesTheNeighbours() {
+    var hit = User(0, 6, 100);
+    var near = User(1, 6, 100);
+    var far = User(0, 12, 100);
+    var gunner = Armed("Launcher", hit.transform.position);
+
+    gunner.firing = true;
+    PlayerLoop.RunFrames(3); // within one cooldown: a single use
+    gunner.firing = false;
+    PlayerLoop.RunFrames(40);
+
+    Assert.Equal(50, hit.GetHealthValue(), 3); // 20 on impact, 30 from the blast
+    Assert.Equal(70, near.GetHealthValue(), 3);
+    Assert.Equal(100, far.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void BurstRifleFiresThreeShotsAPartFromOneUse() {
+    var user = User(0, 5, 100);
+    var gunner = Armed("Burst Rifle", user.transform.position);
+
+    gunner.firing = true;
+    PlayerLoop.RunFrames(3); // within one cooldown: a single use
+    gunner.firing = false;
+    PlayerLoop.RunFrames(7); // the first bullet has come the 5 m, the second left at 0.1 s
+    Assert.Equal(91, user.GetHealthValue(), 3);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(73, user.GetHealthValue(), 3);
   }
 }
