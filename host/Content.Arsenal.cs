@@ -47,8 +47,18 @@ public static partial class Content {
 
   public static HealthPickup[] HealthPickups => Once("HealthPickups", () => new[] { PickupPrefab<HealthPickup>("Medkit", p => p.amount = 25) });
 
-  /// <summary>The drink a mutant drops for a user with KillHeal (UserPlayer.liquorPrefab).</summary>
-  public static HealthPickup Liquor => Once("Liquor", () => PickupPrefab<HealthPickup>("Liquor", p => p.amount = 10));
+  /// <summary>The drink a mutant drops for a user with KillHeal (UserPlayer.liquorPrefab); it vanishes unless taken.</summary>
+  public static HealthPickup Liquor => Once("Liquor", () => PickupPrefab<HealthPickup>("Liquor", p => { p.amount = 10; Timed(p); }));
+
+  /// <summary>The few rounds a mutant drops; they flicker and vanish unless taken.</summary>
+  public static AmmoPickup AmmoDrop => Once("AmmoDrop", () => PickupPrefab<AmmoPickup>("Ammo Drop", p => { p.value = 10f; Timed(p); }));
+
+  static void Timed(Pickup pickup) {
+    var timed = pickup.gameObject.AddComponent<TimedPickup>();
+    timed.delayDuration = 8f;
+    timed.flickerDuration = 2f;
+    timed.renderSearchRoots = new[] { Child<MeshRenderer>(pickup.gameObject, "Model").gameObject };
+  }
 
   public static ExperiencePickup ExperienceOrb => Once("ExperienceOrb", () => PickupPrefab<ExperiencePickup>("Experience", p => p.amount = 1));
 

@@ -93,6 +93,13 @@ public class ItemsTests : EngineTest {
     return user;
   }
 
+  static void Dress(Dressform dressform) {
+    dressform.aliveBodyRenderer = new GameObject("Alive").AddComponent<SkinnedMeshRenderer>();
+    dressform.aliveBodyRenderer.sharedMaterials = new Material[1];
+    dressform.deadBodyRenderer = new GameObject("Dead").AddComponent<SkinnedMeshRenderer>();
+    dressform.deadBodyRenderer.sharedMaterials = new Material[1];
+  }
+
   static EmptyItem MakeHeld(string name, bool twoHanded) {
     EmptyItem item = new GameObject(name).AddComponent<EmptyItem>();
     item.twoHanded = twoHanded;
@@ -188,11 +195,7 @@ public class ItemsTests : EngineTest {
     TestPlayer owner = BuildCharacter<TestPlayer>("Owner", false);
     GameObject model = owner.equipment.characterAnimation.gameObject;
     owner.SetBody(model.AddComponent<PlayerBody>());
-    Dressform dressform = owner.equipment.dressform;
-    dressform.aliveBodyRenderer = new GameObject("Alive").AddComponent<SkinnedMeshRenderer>();
-    dressform.aliveBodyRenderer.sharedMaterials = new Material[1];
-    dressform.deadBodyRenderer = new GameObject("Dead").AddComponent<SkinnedMeshRenderer>();
-    dressform.deadBodyRenderer.sharedMaterials = new Material[1];
+    Dress(owner.equipment.dressform);
 
     ArmorItem vest = new GameObject("Vest").AddComponent<ArmorItem>();
     vest.effectiveness = 0.5f;
@@ -493,5 +496,66 @@ public class ItemsTests : EngineTest {
     Assert.Equal(400f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, two }));
     Assert.Equal(300f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, big }));
     Assert.Equal(200f, MutantBody.ComputeItemsWorth(new HeldItem[] { one, null }));
+  }
+
+  // ---- the host's items ----
+
+  [Fact]
+  public void TooltipsListTheWeaponsAndTheDurability() {
+    Scenes.Register();
+    HeldItem shotgun = Object.Instantiate(Content.Weapon("Shotgun"));
+    string tooltip = shotgun.BuildItemTooltip();
+
+    Assert.StartsWith("<b>Shotgun</b>\n\n<i>A plain shotgun.</i>\n\n<color=#FFC28C>Primary:</color>\nCooldown: 0.8s\nProjectile Damage: 6", tooltip);
+    Assert.EndsWith("Projectile Count: 5", tooltip);
+    Assert.Equal("Two-Handed Weapon", shotgun.GetClassification());
+    Assert.EndsWith("\n\nDurability: 100", Object.Instantiate(Content.Armors[1]).BuildItemTooltip());
+  }
+
+  [Fact]
+  public void AShieldTakesWhatItCanPassesTheRestAndBlocksAgainOnceHealed() {
+    Scenes.Register();
+    TestPlayer holder = BuildCharacter<TestPlayer>("Holder", false);
+    holder.body = holder.gameObject.AddComponent<Rigidbody>();
+    var shield = holder.equipment.TryCopyItem((ShieldItem)Content.Weapon("Shield"));
+    holder.equipment.PickupHeldItem(shield, false);
+    holder.gameObject.SetActive(true);
+    PlayerLoop.RunFrame();
+
+    shield.damageTarget.destructible.DealDamage(new DamageInfo(80f, 0f, 0f, Vector3.zero, Vector3.forward, null, null));
+    holder.equipment.CheckItemExpire();
+
+    Assert.Equal(80f, holder.destructible.GetHealthValue());
+    Assert.False(shield.blocker.enabled);
+    Assert.Same(shield, holder.equipment.GetItem(0, false));
+    shield.damageTarget.destructible.Heal(10f);
+    Assert.True(shield.blocker.enabled);
+  }
+
+  [Fact]
+  public void EquipmentIsSavedAndRestoredWithItsAmmoAndArmor() {
+    Scenes.Register();
+    settings.heldItems = Content.Weapons.ToList();
+    settings.armorItems = Content.Armors.ToList();
+    UserPlayer saved = BuildUser("Saved");
+    var pistol = saved.equipment.TryCopyItem((WeaponItem)Content.Weapon("Pistol"));
+    saved.equipment.PickupHeldItem(pistol, true);
+    pistol.ammoContainers[0].Use(25);
+    Dress(saved.equipment.dressform);
+    saved.equipment.PickupArmorItem(saved.equipment.TryCopyItem(Content.Armors[0]));
+    saved.equipment.GetActiveArmor().destructible.health.value = 20f;
+    var stream = new System.IO.MemoryStream();
+    saved.equipment.WriteEquipmentState(stream);
+
+    UserPlayer restored = BuildUser("Restored");
+    Dress(restored.equipment.dressform);
+    stream.Position = 0;
+    restored.equipment.ReadEquipmentState(stream);
+
+    var item = (WeaponItem)restored.equipment.GetItem(0, true);
+    Assert.Equal("Pistol", item.name);
+    Assert.Equal(35, item.ammoContainers[0].GetCount());
+    Assert.Null(restored.equipment.GetItem(0, false));
+    Assert.Equal(0.4f, restored.equipment.GetActiveArmor().GetDurabilityRatio(), 3);
   }
 }
