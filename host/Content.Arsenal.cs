@@ -209,17 +209,27 @@ public static partial class Content {
       p.penetration.mutation = MutationType.Penetrating;
       p.penetration.layers = UserHits | AiHits;
     }), 10f), item => {
-      // Out of ammo or face to face with a mutant, the pistol whips.
+      // Out of ammo or face to face with a mutant, the pistol whips; with Spinup it fires faster the longer it fires.
       item.fallbackWeapon = Weapon(item.gameObject, "Whip", 0.5f, null, muzzle => Swing(muzzle, 8f, 1.5f));
+      item.weaponPrimary.spin.supported = true;
+      item.weaponPrimary.spin.mutation = MutationType.Spinup;
     });
 
-  static HeldItem Shotgun() => Gun("Shotgun", 1, ResourceType.WeaponsShell, AmmoType.Shell, true, 0.8f, muzzle => {
-    var attack = Shooter(muzzle, Bullet("Pellet", 25f, 0.4f), 6f);
-    attack.count = 5;
+  /// <summary>With Charging, a held trigger loads a double charge of pellets.</summary>
+  static HeldItem Shotgun() => Gun("Shotgun", 1, ResourceType.WeaponsShell, AmmoType.Shell, true, 0.8f, muzzle => Scatter(muzzle, 5), item => {
+    var weapon = item.weaponPrimary;
+    weapon.charge.supported = true;
+    weapon.charge.mutation = MutationType.Charging;
+    weapon.charge.attacks = new Attack[] { Scatter(weapon.gameObject, 10, "Charged") };
+  });
+
+  static ProjectileAttack Scatter(GameObject muzzle, int pellets, string name = null) {
+    var attack = Shooter(muzzle, Once("Pellet", () => Bullet("Pellet", 25f, 0.4f)), 6f, name);
+    attack.count = pellets;
     attack.deviation = 15f;
     attack.descriptionType = ProjectileAttack.ItemDescriptionType.Scatter;
     return attack;
-  });
+  }
 
   /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone, with Seeking they seek
   /// the mark the launcher left.</summary>
@@ -315,8 +325,23 @@ public static partial class Content {
     return attack;
   }
 
-  static HeldItem Machete() => Gun("Machete", 0, ResourceType.WeaponsMelee, AmmoType.None, false, 0.6f, muzzle => Swing(muzzle, 25f, 2f),
-    item => item.attachedToToggledOn = HeldItem.Anchor.HandFixed);
+  /// <summary>With Deflecting the swing turns shots back; with SpecialAttack it sweeps wide.</summary>
+  static HeldItem Machete() => Gun("Machete", 0, ResourceType.WeaponsMelee, AmmoType.None, false, 0.6f, muzzle => {
+    var swing = Swing(muzzle, 25f, 2f);
+    swing.deflect.supported = true;
+    swing.deflect.mutation = MutationType.Deflecting;
+    swing.deflect.layersUser = 1 << MutantShotLayer;
+    swing.deflect.layersAi = 1 << UserShotLayer;
+    swing.deflect.duration = 0.2f;
+    return swing;
+  }, item => {
+    item.attachedToToggledOn = HeldItem.Anchor.HandFixed;
+    var sweep = Swing(item.weaponPrimary.gameObject, 25f, 3f, "Sweep");
+    sweep.maxHits = 3;
+    item.weaponPrimary.specialAttack.supported = true;
+    item.weaponPrimary.specialAttack.mutation = MutationType.SpecialAttack;
+    item.weaponPrimary.specialAttack.attack = sweep;
+  });
 
   /// <summary>Three shots of one projectile attack, a tenth of a second apart.</summary>
   static HeldItem BurstRifle() => Gun("Burst Rifle", 2, ResourceType.WeaponsBullet, AmmoType.Bullet, true, 0.9f, muzzle => {
