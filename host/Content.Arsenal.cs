@@ -104,7 +104,10 @@ public static partial class Content {
   static T ItemPrefab<T>(string name, int level, ResourceType resource, Action<T> build) where T : Item {
     T item = Assets.Prefab<T>(name, it => {
       it.shortName = name;
+      it.unlockId = name + "-Item";
       it.level = level;
+      it.codexSpriteRevealed = BlankSprite(name + " Codex");
+      it.codexSpriteConcealed = BlankSprite(name + " Codex Concealed");
       it.flavor = "A plain " + name.ToLower() + ".";
       it.modelTransform = Child(it.gameObject, "Model").transform;
       if (it is HeldItem held) {
