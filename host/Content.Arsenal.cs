@@ -9,9 +9,10 @@ using UnityEngine;
 
 public static partial class Content {
   // Layers (Unity's tag manager and collision matrix): a shot does not touch its own side. Characters go on User or
-  // Mutant, props on Prop, pickups on Pickup, held items' colliders on Item; walls and floors stay on Default.
-  public const int UserLayer = 8, UserShotLayer = 9, MutantShotLayer = 10, ItemLayer = 12, PickupLayer = 13, MutantLayer = 25, PropLayer = 29;
-  const int Walls = 1 << 0, UserHits = 1 << MutantLayer | 1 << PropLayer, AiHits = 1 << UserLayer | 1 << PropLayer;
+  // Mutant, props on Prop, pickups on Pickup, held items' colliders on Item; walls and floors on Default, cover walls
+  // on 8 ([enemies]). The mutants' attacks also reach Default, where a user left there stands.
+  public const int UserLayer = 10, UserShotLayer = 14, MutantShotLayer = 15, ItemLayer = 12, PickupLayer = 13, MutantLayer = 25, PropLayer = 29;
+  const int Walls = 1 << 0 | 1 << 8, UserHits = 1 << MutantLayer | 1 << PropLayer, AiHits = 1 << 0 | 1 << UserLayer | 1 << PropLayer;
 
   static void Layers() => Once("Layers", () => {
     foreach (var (layer, name) in new[] { (UserLayer, "User"), (UserShotLayer, "UserShot"), (MutantShotLayer, "MutantShot"),
