@@ -21,6 +21,7 @@ public static class AreaScenes {
       int area = i;
       SceneManager.RegisterScene(Areas[area].sceneName, () => Build(area));
     }
+    RegisterWorldScenes(Build);
   }
 
   static void Build(int area) {
@@ -86,6 +87,7 @@ public static class AreaScenes {
       user.gameObject.SetActive(false);
       return user;
     }).ToArray();
+    Furnish(level, area);
   }
 
   /// <summary>The world position of a grid cell (the grid is centred on the origin).</summary>

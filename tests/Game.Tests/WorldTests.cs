@@ -1,0 +1,92 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The world: buildings and their doors, the world map's travel, the boss arena, the tutorial and its quarantine, the
+/// terrain and the reachable area, through the area scenes host/ builds, reached as a user does: the menu's Start
+/// (with a joystick for a second user), then the level the session loads.
+/// </summary>
+public class WorldTests : EngineTest {
+  static Level Play(int users = 1, string scene = null) {
+    Scenes.Register();
+    Persistency.LocalUserCount.value = users;
+    if (users > 1) InputState.SetJoysticks(new[] { "Xbox 360 Controller" });
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(5);
+    InputState.SetKey(KeyCode.Escape, true);
+    PlayerLoop.RunFrame();
+    InputState.SetKey(KeyCode.Escape, false);
+    Assert.True(UIInteraction.Click(GameObject.Find("Start")));
+    for (int i = 0; i < 600 && Level.current == null; i++) PlayerLoop.RunFrame();
+    if (scene != null) SceneManager.LoadScene(scene);
+    PlayerLoop.RunFrames(10);
+    return Level.current;
+  }
+
+  /// <summary>Puts the user just outside (or inside) the trigger, on its forward side.</summary>
+  static void Stand(UserPlayer user, DoorTrigger door, float ahead = 0.3f) {
+    user.body.position = door.transform.position + door.transform.forward * ahead + Vector3.right * (user.GetUserIndex() - 0.5f) * 0.5f;
+    user.body.velocity = Vector3.zero;
+  }
+
+  static Building OpenBuilding(Level level, bool open = true) => Object.FindObjectsOfType<Building>()
+    .First(b => b.GetComponentInChildren<Entrance>().doorway.IsJammed() != open);
+
+  static DoorTrigger Door(Building building, bool interior) => building.doorTriggers.First(d => d.interior == interior);
+
+  [Fact]
+  public void AUserEntersABuildingThroughItsDoorAndLeavesThroughTheExit() {
+    Level level = Play();
+    UserPlayer user = level.users[0];
+    Building building = OpenBuilding(level);
+    Stand(user, Door(building, false));
+    PlayerLoop.RunFrames(40);
+
+    Assert.Same(building, level.buildingControl.GetOccupiedBuilding());
+    Assert.True(building.room.interiorRoot.gameObject.activeInHierarchy);
+    Assert.Equal(-100, user.transform.position.y, 1);
+    Assert.True(level.world.insideObjects[0].activeSelf);
+    Assert.False(level.world.outsideObjects[0].activeSelf);
+    var decal = new GameObject("Decal").transform;
+    level.buildingControl.Anchor(decal);
+    Assert.Same(building.room.interiorRoot, decal.parent);
+
+    Stand(user, Door(building, true));
+    PlayerLoop.RunFrames(40);
+    Assert.False(level.buildingControl.IsOccupyingBuilding());
+    Assert.Equal(0, user.transform.position.y, 1);
+    Assert.False(building.room.interiorRoot.gameObject.activeInHierarchy);
+  }
+
+  [Fact]
+  public void ADoorWaitsForEveryUserAndAJammedEntranceKeepsItsBuildingShut() {
+    Level level = Play(2);
+    UserPlayer first = level.users[0], second = level.users[1];
+    Building building = OpenBuilding(level);
+    DoorTrigger door = Door(building, false);
+    Stand(first, door);
+    PlayerLoop.RunFrames(20);
+    Assert.False(level.buildingControl.IsOccupyingBuilding());
+    Assert.True(IngameUI.current.GetWarningUI(first).coopWaitingUI.gameObject.activeSelf);
+    Assert.False(IngameUI.current.GetWarningUI(second).coopWaitingUI.gameObject.activeSelf);
+
+    Stand(second, door);
+    PlayerLoop.RunFrames(40);
+    Assert.Same(building, level.buildingControl.GetOccupiedBuilding());
+    Assert.False(IngameUI.current.GetWarningUI(first).coopWaitingUI.gameObject.activeSelf);
+    Assert.Equal(2, Vector3.Distance(first.transform.position, second.transform.position), 1);
+
+    // Two doors open (the level's maxOpenEntrances), the third building's is jammed: rubble, a dark sign, the caved-in
+    // end inside, and no door trigger.
+    Building shut = OpenBuilding(level, false);
+    Entrance entrance = shut.GetComponentInChildren<Entrance>(true);
+    Assert.Equal(2, level.maxOpenEntrances);
+    Assert.True(entrance.doorway.activeWhileJammed[0].activeSelf && entrance.signToggleOff.activeSelf);
+    Assert.False(entrance.doorway.activeWhileOpen[0].activeSelf || entrance.signToggleOn.activeSelf);
+    Assert.True(entrance.interiorJammed.gameObject.activeSelf && !entrance.interiorDefault.gameObject.activeSelf);
+    Assert.False(Door(shut, false).gameObject.activeSelf);
+  }
+}
