@@ -215,7 +215,8 @@ public static class IngameUIScene {
     Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);
     Ui.Button(screen.buttonRoot, "SummaryStats", screen.OnClickedStats);
 
-    controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog).ToArray();
+    // The loading dialog stays out: a level that starts behind it hides the others, not the one waiting for return.
+    controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog && dialog != loading).ToArray();
     return screen;
   }
 

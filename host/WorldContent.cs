@@ -207,13 +207,14 @@ public static partial class Content {
     boss.bossPrefab = Boss;
     (boss.spawnActivationDelay, boss.aiEnableDelay) = (0.5f, 0.5f);
     (boss.mutantSpawnDelay, boss.mutantSpawnInterval, boss.ammoSpawnDelay, boss.ammoSpawnInterval) = (5, 20, 3, 15);
-    AdvancedSpawner Wave(string name, Component[] prefabs, int count) {
+    // Balls must not stand at equal distances from their nearest nodes (BossArea sorts the links by distance).
+    AdvancedSpawner Wave(string name, Component[] prefabs, int count, float height = 0) {
       var spawner = Child<AdvancedSpawner>(arena, name);
       (spawner.spawnsMin, spawner.spawnsMax) = (count, count);
       spawner.supplier = spawner.gameObject.AddComponent<SpawnerSupplier>();
       spawner.supplier.prefabs = prefabs.Select(p => new TransformWeight { prefab = p.transform, weight = 1 }).ToList();
       spawner.spendPrefabs = false;
-      spawner.distributors = Spots(spawner.gameObject, name + " spot", new Vector3(-8, 0, 0), new Vector3(8, 0, 0), new Vector3(0, 0, 8))
+      spawner.distributors = Spots(spawner.gameObject, name + " spot", new Vector3(-8, height, 0), new Vector3(7, height * 1.5f, 1), new Vector3(1, height * 2, 8))
         .Select(t => (SpawnerDistributor)t.gameObject.AddComponent<AdvancedDistributor>()).ToList();
       return spawner;
     }
@@ -232,11 +233,11 @@ public static partial class Content {
       var pillar = Box(arena, x < 0 ? "West pillar" : "East pillar", new Vector3(x, 0, -4), new Vector3(1, 5, 1)).AddComponent<PowerPillar>();
       pillar.colliders = pillar.GetComponents<Collider>().ToList();
       pillar.targets = new[] { Child(pillar.gameObject, "Pillar top", Vector3.up * 5).transform };
-      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", Vector3.up * 5));
+      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, 4)));
       return (PowerNode)pillar;
     }).ToList();
     foreach (PowerPillar pillar in boss.pillarNodes) pillar.powerBall.zapNodes = boss.pillarNodes.Where(p => p != pillar).ToList();
-    boss.ballSpawners = new Spawner[] { Wave("Power balls", new Component[] { BallPrefab }, 2) };
+    boss.ballSpawners = new Spawner[] { Wave("Power balls", new Component[] { BallPrefab }, 2, 2) };
   }
 
   // ---- the tutorial ----

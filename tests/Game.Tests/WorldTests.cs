@@ -89,4 +89,39 @@ public class WorldTests : EngineTest {
     Assert.True(entrance.interiorJammed.gameObject.activeSelf && !entrance.interiorDefault.gameObject.activeSelf);
     Assert.False(Door(shut, false).gameObject.activeSelf);
   }
+
+  /// <summary>Leaves the level for an area as its exit and the travel dialog do, and returns from the loading dialog.</summary>
+  static Level Travel(int area) {
+    Level.current.OnCompletedLevel();
+    PlaySession.current.TravelToArea(area);
+    for (int i = 0; i < 30 && !IngameUI.current.dialogs.loadingDialog.ready; i++) PlayerLoop.RunFrame();
+    Assert.True(UIInteraction.Click(IngameUI.current.dialogs.loadingDialog.returnButton.gameObject));
+    return Level.current;
+  }
+
+  [Fact]
+  public void TheBossIntroducesItselfSendsWavesAndItsDeathOpensTheArena() {
+    Play();
+    Level level = Travel(3);
+    BossArea arena = Object.FindObjectOfType<BossArea>();
+    AIPlayer boss = arena.bossAnchor.GetComponentInChildren<AIPlayer>();
+    UserPlayer user = level.users[0];
+    int enemies = level.GetEnemies().Count;
+    user.body.position = boss.transform.position + Vector3.back * 10;
+    PlayerLoop.RunFrames(30);
+    Assert.False(user.canMove);
+    Assert.True(level.cameraControl.IsInCutscene());
+    PlayerLoop.RunFrames(200);
+    Assert.True(user.canMove && level.cameraControl.bossIntro.HasBossRoared());
+    Assert.False(level.cameraControl.IsInCutscene());
+
+    PlayerLoop.RunFrames(120);
+    Assert.Equal(enemies + 2, level.GetEnemies().Count);
+    Assert.NotEmpty(arena.ammoSpawner.GetSpawned());
+    Assert.Contains(arena.pillarNodes.Cast<PowerPillar>(), p => p.powerBall.beams[0].gameObject.activeSelf);
+
+    boss.destructible.DealImpactDamage(boss.transform.position, Vector3.forward, new DamageProperties { impactDamage = 1e6f }, user, null);
+    PlayerLoop.RunFrames(5);
+    Assert.True(arena.completionAnimation.isPlaying);
+  }
 }
