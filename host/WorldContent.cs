@@ -48,7 +48,8 @@ public static partial class Content {
     rig.bossIntro.cutsceneAnimator.runtimeAnimatorController = CutsceneAnimator;
     rig.gameObject.AddComponent<NemesisIntroduction>().cutsceneAnimator = rig.bossIntro.cutsceneAnimator;
     if (tutorialScene) {
-      level.tutorial = true;
+      // The tutorial's mutants are its own: none spread over the area.
+      (level.tutorial, generator.distributors) = (true, new DistributorSetup[0]);
       // The arrival sends the level its objectives (the tutorial's) once the users are down.
       var arrival = level.gameObject.AddComponent<Animator>();
       arrival.runtimeAnimatorController = Once("Arrival", () => {
@@ -249,8 +250,8 @@ public static partial class Content {
   static Transform TutorialGrounds => Once("TutorialGrounds", () => Assets.Prefab("Tutorial grounds", go => {
     Animator Sign(GameObject parent, string name) => Child<Animator>(parent, name, Vector3.up * 3);
     AIPlayer[] Mutants(GameObject parent, params Vector3[] spots) => spots.Select((p, i) => {
-      var mutant = UnityEngine.Object.Instantiate(Content.Mutants[0], p, Quaternion.identity, parent.transform);
-      mutant.name = parent.name + " mutant " + i;
+      var mutant = UnityEngine.Object.Instantiate(Content.Mutants[0], parent.transform);
+      (mutant.name, mutant.transform.localPosition) = (parent.name + " mutant " + i, p);
       return mutant;
     }).ToArray();
 

@@ -21,7 +21,10 @@ public class WorldTests : EngineTest {
     InputState.SetKey(KeyCode.Escape, false);
     Assert.True(UIInteraction.Click(GameObject.Find("Start")));
     for (int i = 0; i < 600 && Level.current == null; i++) PlayerLoop.RunFrame();
-    if (scene != null) SceneManager.LoadScene(scene);
+    PlayerLoop.RunFrames(10);
+    if (scene == null) return Level.current;
+    Level.current.OnCompletedLevel();
+    SceneManager.LoadScene(scene);
     PlayerLoop.RunFrames(10);
     return Level.current;
   }
@@ -123,5 +126,61 @@ public class WorldTests : EngineTest {
     boss.destructible.DealImpactDamage(boss.transform.position, Vector3.forward, new DamageProperties { impactDamage = 1e6f }, user, null);
     PlayerLoop.RunFrames(5);
     Assert.True(arena.completionAnimation.isPlaying);
+  }
+
+  static void Kill(Component target, UserPlayer by) => target.GetComponent<Destructible>().DealImpactDamage(target.transform.position,
+    Vector3.forward, new DamageProperties { impactDamage = 1e6f }, by, null);
+
+  static bool On(Animator sign) => sign.GetBool("State");
+
+  [Fact]
+  public void TheTutorialWakesTheUserInItsBuildingArmedAndEachPartCompletesWhenDone() {
+    Persistency.CompletedTutorial1.value = true;
+    Level level = Play(1, "Tutorial");
+    UserPlayer user = level.users[0];
+    var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
+    Assert.Same(tutorial.spawnBuilding, level.buildingControl.GetOccupiedBuilding());
+    Assert.Equal(-100, user.transform.position.y, 0);
+    Assert.False(tutorial.primaryItem.gameObject.activeSelf || tutorial.secondaryItem.gameObject.activeSelf);
+    Assert.Contains(user.equipment.IterateHeldItems(), i => i != null && i.name == "Machete");
+    Assert.False(tutorial.pod.activeSelf);
+    PlayerLoop.RunFrames(180);
+    Assert.True(IngameUI.current.dialogs.tutorialDialog.IsShowing());
+    Assert.True(UIInteraction.Click(GameObject.Find("TutorialReturn")));
+
+    var plant = Object.FindObjectOfType<TutorialPlantDestruction>();
+    Kill(plant.plant, user);
+    PlayerLoop.RunFrames(2);
+    Assert.True(On(plant.animatorsTurnedOn[0]));
+
+    var fields = Object.FindObjectOfType<TutorialForcefields>();
+    Assert.True(fields.forcefields.All(f => f.GetBool("Active")));
+    var source = Object.FindObjectsOfType<ItemPickup>().Single(p => Vector3.Distance(p.transform.position, fields.sockets[0].position) < 0.1f);
+    Assert.True(source.body.isKinematic);
+    foreach (var enemy in fields.enemies) Kill(enemy, user);
+    PlayerLoop.RunFrames(2);
+    Assert.True(Persistency.CompletedTutorial2.value);
+    Assert.False(fields.enabled);
+  }
+
+  [Fact]
+  public void TheQuarantineHoldsWhileOneEnemyIsLeftInItsYard() {
+    Level level = Play(1, "Tutorial");
+    var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
+    var zone = Object.FindObjectOfType<QuarantineZone>();
+    Assert.True(tutorial.pod.activeSelf);
+    Assert.False(level.users[0].gameObject.activeSelf);
+
+    Kill(tutorial.enemies[0], level.users[0]);
+    Object.Destroy(zone.quarentinedObjects[0]);
+    PlayerLoop.RunFrames(2);
+    Assert.True(zone.enabled && tutorial.enabled);
+    Assert.False(On(zone.animatorsTurnedOn[0]));
+    Kill(tutorial.enemies[1], level.users[0]);
+    PlayerLoop.RunFrames(2);
+    Assert.False(zone.enabled || tutorial.enabled);
+    Assert.True(On(zone.animatorsTurnedOn[0]) && !On(zone.animatorsTurnedOff[0]) && On(tutorial.animatorsTurnedOn[0]));
+    Assert.True(zone.completionAnimation.isPlaying);
+    Assert.True(Persistency.CompletedTutorial1.value);
   }
 }

@@ -69,6 +69,8 @@ namespace UnityEngine {
 
     public void SetParent(Transform newParent, bool worldPositionStays) {
       if (newParent == (object)parentTransform) return;
+      // As Unity does, a transform is never put under itself or under one of its own children.
+      if (newParent != null && newParent.IsChildOf(this)) { Debug.LogError("Can't set the parent of " + name + " to itself or to its child"); return; }
       Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
       bool wasActive = gameObject.activeInHierarchy;
       parentTransform?.children.Remove(this);
