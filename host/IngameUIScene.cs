@@ -319,6 +319,7 @@ public static class IngameUIScene {
     grid.mapScale = 80;
     grid.i = i;
     grid.j = j;
+    go.transform.localPosition = new Vector3(i, -j) * grid.mapScale; // where the editor snapped it
     return grid;
   }
 

@@ -37,7 +37,7 @@ public static partial class Content {
     })).ToArray();
 
     var raycast = level.exteriorTerrain.gameObject.AddComponent<TerrainRaycast>();
-    (raycast.terrain, raycast.iterations) = (level.exteriorTerrain, 8);
+    (raycast.terrain, raycast.iterations, raycast.useAllIterations) = (level.exteriorTerrain, 16, true);
     foreach (var terrain in new[] { level.exteriorTerrain, level.interiorTerrain }) {
       terrain.blender = terrain.gameObject.AddComponent<TerrainBlender>();
       (terrain.blender.terrain, terrain.blender.displacementMap) = (terrain, Texture2D.whiteTexture);

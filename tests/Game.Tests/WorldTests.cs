@@ -183,4 +183,74 @@ public class WorldTests : EngineTest {
     Assert.True(zone.completionAnimation.isPlaying);
     Assert.True(Persistency.CompletedTutorial1.value);
   }
+
+  [Fact]
+  public void TheMapsUserIconTravelsToAReachableAreaWhichLoadsWithTheUser() {
+    Level level = Play();
+    UserPlayer user = level.users[0];
+    TravelDialogUI travel = IngameUI.current.dialogs.travelDialog;
+    level.OnCompletedLevel(); // as the area's exit does
+    travel.OpenDialog();
+    PlayerLoop.RunFrame();
+    AreaButton next = travel.map.buttons[1];
+    Assert.True(next.reachableRoot.activeSelf);
+    Assert.StartsWith("<i>Click to travel.</i>", next.tooltipText.text);
+    Vector3 icon = travel.map.userIcon.transform.position;
+    Assert.Equal(travel.map.buttons[0].transform.position, icon);
+
+    Assert.True(UIInteraction.Click(next.gameObject));
+    PlayerLoop.RunFrame();
+    Assert.Null(EventSystem.current); // no other area is clicked mid-trip
+    Assert.NotEqual(icon, travel.map.userIcon.transform.position);
+    for (int i = 0; i < 300 && !IngameUI.current.dialogs.loadingDialog.ready; i++) PlayerLoop.RunFrame();
+    Assert.True(UIInteraction.Click(IngameUI.current.dialogs.loadingDialog.returnButton.gameObject));
+    Assert.Equal("Area1", SceneManager.GetActiveScene().name);
+    Assert.Equal(new[] { 0, 1 }, PlaySession.current.progression.route);
+    Assert.Same(user, Level.current.users[0]);
+    Assert.Equal(1, Time.timeScale);
+  }
+
+  [Fact]
+  public void AnAreaOutOfReachOnTheMapSaysSoAndTakesNoOne() {
+    Play();
+    TravelDialogUI travel = IngameUI.current.dialogs.travelDialog;
+    travel.OpenDialog();
+    AreaButton last = travel.map.buttons[3];
+    Assert.Equal(new[] { false, true, true, false }, travel.map.buttons.Select(b => b.reachableRoot.activeSelf));
+    Assert.StartsWith("<i>Unreachable.</i>", last.tooltipText.text);
+    Assert.False(travel.map.HasPath(travel.map.buttons[0], last));
+    Assert.True(UIInteraction.Click(last.gameObject));
+    PlayerLoop.RunFrames(60);
+    Assert.True(travel.IsShowing() && EventSystem.current.enabled);
+    Assert.Equal(new[] { 0 }, PlaySession.current.progression.route);
+  }
+
+  [Fact]
+  public void TheAimFindsTheGroundAndAUserOffTheAreaIsBroughtBackToTheOther() {
+    Level level = Play(2);
+    UserPlayer first = level.users[0], second = level.users[1];
+    Camera camera = Camera.main;
+    InputState.MoveMouse(new Vector2(700, 300));
+    PlayerLoop.RunFrames(120); // the camera settles over the users
+    Vector3 aim = first.terrainAim.target.position;
+    Assert.Equal(0, aim.y, 3);
+    Assert.Equal(0, Vector2.Distance(new Vector2(700, 300), camera.WorldToScreenPoint(aim)), 0);
+    Vector3 hit = first.terrainAim.aim.EstimateTerrainIntersection(new Vector3(3, 5, 3), new Vector3(3, -5, 3));
+    Assert.InRange(level.exteriorTerrain.CurveHeight(3, 3) - hit.y, 0, 0.2f);
+    Assert.Equal(level.exteriorTerrain.transform.position.y - 0.5f, Shader.GetGlobalFloat("_TerrainHeightMin"), 3);
+
+    Building building = OpenBuilding(level);
+    Assert.Equal(1, building.room.interiorRoot.GetComponentInChildren<MeshRenderer>(true).lightmapIndex);
+    Assert.True(Object.FindObjectOfType<TerrainBlocker>().blockers[0].activeSelf);
+    var lamp = building.GetComponentInChildren<LineIntersection>();
+    Assert.Equal(0, Vector3.Distance(lamp.target.position, lamp.reference.position), 2);
+    first.body.position = building.transform.TransformPoint(0, 0, 6.5f);
+    PlayerLoop.RunFrames(2);
+    Assert.True(lamp.IsIntersected());
+
+    second.body.position = new Vector3(60, 0, 0);
+    PlayerLoop.RunFrames(300);
+    Assert.True(level.IsInReachableVolume(second.transform.position));
+    Assert.Equal(0, Vector2.Distance(new Vector2(first.transform.position.x, first.transform.position.z), new Vector2(second.transform.position.x, second.transform.position.z)), 0);
+  }
 }

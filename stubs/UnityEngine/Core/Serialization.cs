@@ -147,8 +147,10 @@ namespace UnityEngine {
         return copy;
       }
       if (type.IsValueType && type.Assembly == typeof(object).Assembly) return value;
-      if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return value;
-      var result = Activator.CreateInstance(type, true);
+      // Unity builds a [Serializable] class without calling a constructor, so one without a parameterless one is copied too.
+      bool constructed = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+      if (!constructed && !(type.IsClass && type.IsSerializable)) return value;
+      var result = constructed ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
       foreach (var f in SerializedFields.CopiedFields(type)) f.SetValue(result, CopyValue(f.GetValue(value), map, depth + 1));
       return result;
     }
