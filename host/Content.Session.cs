@@ -1,6 +1,6 @@
 // Content of [session]: the PlaySession prefab with its easy and normal difficulties, the areas of the route (their
 // scenes are built by AreaScenes), and the session's part of the game settings (SessionSettings): the route's area
-// setups, the generic crate types, the resources, the mutants' profiles, the loading hints and the levelling.
+// setups, the generic crate types, the resources, the loading hints and the levelling.
 using System.Linq;
 using UnityEngine;
 
@@ -36,8 +36,6 @@ public static partial class Content {
     s.resourceTypeInfos = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Select(t => new GameSettings.ResourceTypeInfo {
       resourceType = t, color = Color.white, iconDefault = BlankSprite(t + " icon"), iconDisabled = BlankSprite(t + " icon off"), areaHint = t + " cache",
     }).ToArray();
-    s.characterSetups = CharacterSetups;
-    s.characterGenerators = ProfileGenerators;
     s.difficulties = PlaySessionPrefab.normalDifficulties;
     s.hints = new[] { "Crates of an area's resource hold its weapons.", "A mutant that kills you remembers it." };
     s.xpRequirementFactor = 30;
