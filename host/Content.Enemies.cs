@@ -48,6 +48,7 @@ public static partial class Content {
     ai.meleeAttackSource = Child<Transform>(ai.bodyFacing.gameObject, "Melee Source", new Vector3(0, 1, 0.5f));
     ai.colliderRoot = Child<Transform>(go, "Colliders");
     var capsule = Child<CapsuleCollider>(ai.colliderRoot.gameObject, "Capsule");
+    capsule.gameObject.layer = MutantLayerIndex;
     capsule.center = Vector3.up;
     capsule.radius = 0.4f;
     ai.aliveColliders.Add(capsule);
@@ -82,7 +83,6 @@ public static partial class Content {
     ai.behaviour = go.AddComponent<AIBehaviour>();
     ai.behaviour.player = ai;
     ai.behaviour.alertDistance = 12;
-    ai.behaviour.alertMask = 1 << MutantLayerIndex;
     ai.behaviour.coverOcclusionLayers = 1 << ObstacleLayerIndex;
     ai.behaviour.recognizeDuration = 0.5f;
     ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1;
