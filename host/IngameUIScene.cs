@@ -55,6 +55,7 @@ public static class IngameUIScene {
     ui.killerInfoUi.itemTintRusty = new Color(0.7f, 0.4f, 0.2f);
     ui.userStats = Ui.Node<UserStatsUI>(c, "UserStats");
     ui.userStats.lines = Enumerable.Range(0, 7).Select(i => Value(ui.userStats.gameObject, "Stat" + i)).ToArray();
+    ui.userStats.revealLineDelay = 0.25f;
     foreach (Component panel in new Component[] { ui.userInfoUiSingleUser, ui.userInfoUiMultiUser, ui.killerInfoUi, ui.userStats })
       panel.gameObject.SetActive(false); // shown at the end of a run
     ui.cutsceneAnimator = Ui.Node<Animator>(c, "CutsceneBorders");

@@ -146,10 +146,10 @@ public class HudTests : EngineTest {
     Assert.True(ui.summaryScreen.isActiveAndEnabled);
     Assert.Equal("<i>You died here.</i>", ui.summaryScreen.map.buttons[0].tooltipText.text);
     Assert.False(ui.userStats.gameObject.activeSelf);
-    PlayerLoop.RunFrames(150); // 1.5 s before the stats, then a line each half second
+    PlayerLoop.RunFrames(100); // 1.25 s before the stats, then a line each quarter second
     Assert.Equal(new[] { "Time", "Areas" }, ui.userStats.lines.Where(l => l.gameObject.activeSelf).Select(l => l.headerText.text));
     Assert.Equal("Deceased", ui.userInfoUi.headerLabel.text);
-    PlayerLoop.RunFrames(180);
+    PlayerLoop.RunFrames(90);
     Assert.All(ui.userStats.lines, l => Assert.True(l.gameObject.activeSelf));
     UIInteraction.Click(GameObject.Find("CharacterUnlockReturn"));
     Assert.True(ui.summaryScreen.buttonRoot.activeInHierarchy);
@@ -165,7 +165,7 @@ public class HudTests : EngineTest {
     Stage(1);
     IngameUI ui = IngameUI.current;
     ui.OnWinCamEnded();
-    PlayerLoop.RunFrames(300);
+    PlayerLoop.RunFrames(190);
 
     Assert.True(ui.summaryScreen.winRoot.activeSelf);
     Assert.True(ui.dialogs.characterUnlockDialog.IsShowing());
