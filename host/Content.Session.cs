@@ -1,6 +1,6 @@
 // Content of [session]: the PlaySession prefab with its easy and normal difficulties, the areas of the route (their
 // scenes are built by AreaScenes), and the session's part of the game settings (SessionSettings): the route's area
-// setups, the generic crate types, the resources, the loading hints and the levelling.
+// setups, the generic crate types and their pickups, the resources, the loading hints and the levelling.
 using System.Linq;
 using UnityEngine;
 
@@ -36,6 +36,8 @@ public static partial class Content {
     s.resourceTypeInfos = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Select(t => new GameSettings.ResourceTypeInfo {
       resourceType = t, color = Color.white, iconDefault = BlankSprite(t + " icon"), iconDisabled = BlankSprite(t + " icon off"), areaHint = t + " cache",
     }).ToArray();
+    s.healthPickups = HealthPickups.ToList();
+    s.ammoPickups = AmmoPickups.ToList();
     s.difficulties = PlaySessionPrefab.normalDifficulties;
     s.hints = new[] { "Crates of an area's resource hold its weapons.", "A mutant that kills you remembers it." };
     s.xpRequirementFactor = 30;
@@ -50,16 +52,13 @@ public static partial class Content {
       Enumerable.Range(0, 4).Select(l => l == depth ? 3f : 1f).ToArray();
     d.smallMutantShieldChance = shield;
     d.smallMutantArmors = d.mediumMutantArmors = Armors;
-    d.crateGeneric = Crate("Generic crate", false);
-    d.crateWeaponsBullet = d.crateWeaponsEnergy = d.crateWeaponsExplosive = d.crateWeaponsMelee = d.crateWeaponsShell = Crate("Resource crate", true);
+    d.crateGeneric = Crate(ResourceType.Undefined);
+    d.crateWeaponsBullet = Crate(ResourceType.WeaponsBullet);
+    d.crateWeaponsEnergy = Crate(ResourceType.WeaponsEnergy);
+    d.crateWeaponsExplosive = Crate(ResourceType.WeaponsExplosive);
+    d.crateWeaponsMelee = Crate(ResourceType.WeaponsMelee);
+    d.crateWeaponsShell = Crate(ResourceType.WeaponsShell);
   });
-
-  static CratePickup Crate(string name, bool resource) => Once(name, () => Assets.Prefab<CratePickup>(name, c => {
-    c.resource = resource;
-    c.popupName = name;
-    Child<BoxCollider>(c.gameObject, "Trigger").isTrigger = true;
-    c.contentAnchor = Child(c.gameObject, "Content", Vector3.up).transform;
-  }));
 
   // The pieces of the area scenes (AreaScenes).
   /// <summary>Two crate spots: resource crates (of the area's resource) or generic ones.</summary>
@@ -116,5 +115,6 @@ public static partial class Content {
     c.gibManager = c.gameObject.AddComponent<GibManager>();
     c.gibManager.ragdoll = c.ragdoll;
     c.nameText = Ui.Text(c.gameObject, "Name");
+    AddCorpsePickup(c);
   }));
 }
