@@ -96,7 +96,6 @@ public class HudTests : EngineTest {
     equipment.aimLeft = root.AddComponent<LookAt>();
     equipment.aimRight = root.AddComponent<LookAt>();
     user.mutations = new GameObject("Mutations" + index).AddComponent<MutationManager>();
-    user.mutations.Initialize();
     user.InitializeNewUser(index);
     return user;
   }
