@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 public static partial class Content {
   /// <summary>BuildingController's default interior offset: interiors lie this far below their buildings.</summary>
   static readonly Vector3 Interior = Vector3.down * 100;
-  public static readonly (int x, int y)[] BuildingCells = { (0, 0), (6, 0), (0, 6) };
+  static readonly (int x, int y)[] BuildingCells = { (0, 0), (6, 0), (0, 6) };
   static bool tutorialScene;
 
   /// <summary>Registers the "Tutorial" scene: area 0's scene with the tutorial grounds at its start.</summary>

@@ -50,6 +50,7 @@ public class WorldTests : EngineTest {
 
     Assert.Same(building, level.buildingControl.GetOccupiedBuilding());
     Assert.True(building.room.interiorRoot.gameObject.activeInHierarchy);
+    Assert.Equal(3, building.room.interiorRoot.GetComponentInChildren<Light>().intensity); // baked, tripled
     Assert.Equal(-100, user.transform.position.y, 1);
     Assert.True(level.world.insideObjects[0].activeSelf);
     Assert.False(level.world.outsideObjects[0].activeSelf);
@@ -249,7 +250,8 @@ public class WorldTests : EngineTest {
     Assert.True(lamp.IsIntersected());
 
     second.body.position = new Vector3(60, 0, 0);
-    PlayerLoop.RunFrames(300);
+    // Each reset takes the body to an active user drawn at random, which may be itself.
+    for (int i = 0; i < 900 && !level.IsInReachableVolume(second.transform.position); i++) PlayerLoop.RunFrame();
     Assert.True(level.IsInReachableVolume(second.transform.position));
     Assert.Equal(0, Vector2.Distance(new Vector2(first.transform.position.x, first.transform.position.z), new Vector2(second.transform.position.x, second.transform.position.z)), 0);
   }
