@@ -51,6 +51,8 @@ public static partial class Content {
 
   static void BuildUser(UserPlayer user) {
     var go = user.gameObject;
+    go.layer = UserLayer;
+    user.liquorPrefab = Liquor;
     user.body = go.AddComponent<Rigidbody>();
     user.body.mass = 5;
     var capsule = go.AddComponent<CapsuleCollider>();
@@ -143,6 +145,7 @@ public static partial class Content {
     user.bodyAnchor = body.transform;
     body.animator = go.AddComponent<Animator>();
     body.animator.runtimeAnimatorController = UserAnimator;
+    body.animator.updateMode = AnimatorUpdateMode.AnimatePhysics;
     body.infoTarget = Child<Transform>(go, "Info Target", Vector3.up * 2.4f);
     body.defaultSkin = Child<SkinnedMeshRenderer>(go, "Skin");
     body.electricSkin = Child<SkinnedMeshRenderer>(go, "Electric Skin");
@@ -178,6 +181,7 @@ public static partial class Content {
 
     var equipment = user.equipment = body.equipment = go.AddComponent<Equipment>();
     equipment.userOwned = true;
+    equipment.itemLayer.Index = ItemLayer;
     equipment.dressform = dressform;
     equipment.droppedSound = UserSound(go, "Item dropped");
     equipment.itemSwapSound = UserSound(go, "Item swapped");
@@ -208,6 +212,7 @@ public static partial class Content {
 
     // Kept apart from the body's colliders: a projectile finds the field only through the field's own collider.
     var field = equipment.forcefield = Child<UserForcefield>(user.gameObject, "Forcefield", Vector3.up);
+    field.gameObject.layer = UserLayer;
     field.forcefieldLoop = Child(field.gameObject, "Loop");
     var sphere = field.gameObject.AddComponent<SphereCollider>();
     sphere.radius = 1.2f;

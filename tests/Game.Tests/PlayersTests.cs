@@ -20,6 +20,7 @@ public class PlayersTests : EngineTest {
     level = Level.current;
     user = level.users[0];
     user.InitializeNewUser(0);
+    user.equipment.GetActiveArmor().Expire(); // what armor takes off a hit is [items]' rule
     PlayerLoop.RunFrames(2);
   }
 
@@ -132,7 +133,7 @@ public class PlayersTests : EngineTest {
   [Fact]
   public void TheBodyAimsPlaysAttacksWithTheirImpactAndWearsAttachments() {
     var animation = user.equipment.characterAnimation;
-    Assert.True(user.animator.GetBool("WalkLeft"), "empty hands walk");
+    Assert.True(user.animator.GetBool(user.equipment.GetActiveSetup().GetItem(true).GetAimType() + "Left"), "aims the held item");
     bool impact = false;
     animation.ScheduleMeleeImpact(() => impact = true, true);
     animation.TriggerAttack(CharacterAnimation.AttackAnimationType.Swing, 0.25f, true);
