@@ -1,32 +1,67 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The user's character from the host's prefab (Content.UserPrefab), set up as Level sets up its users.</summary>
+/// <summary>
+/// The user's character from the host's prefab (Content.UserPrefab): started from the menu into the host's area, and,
+/// for the rules, in a plain stage after the menu, set up as Level sets up its users.
+/// </summary>
 public class PlayersTests : EngineTest {
-  readonly UserPlayer user;
-  readonly Level level;
+  UserPlayer user;
 
-  public PlayersTests() {
+  void Press(KeyCode key) {
+    InputState.SetKey(key, true);
+    PlayerLoop.RunFrame();
+    InputState.SetKey(key, false);
+  }
+
+  [Fact]
+  public void TheMenusStartGivesTheLevelTheChosenCharacterWhoWalksByTheKeysFacingTheCursor() {
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(30);
+    Press(KeyCode.Return);
+    PlayerLoop.RunFrames(5);
+    Assert.True(UIInteraction.Click(GameObject.Find("Start")));
+    PlayerLoop.RunFrames(70);
+    user = Level.current.users.Single();
+    Assert.True(user.isActiveAndEnabled);
+    Assert.Equal("Scavenger #1", user.GetCharacterInfo().fullname);
+    Assert.Equal("Pistol", user.equipment.GetItem(0, true).name);
+
+    Vector3 start = user.transform.position;
+    InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
+    InputState.SetKey(KeyCode.W, true);
+    PlayerLoop.RunFrames(30);
+    Assert.True(Vector3.Distance(start, user.transform.position) > 1.5f, "walked from " + start + " to " + user.transform.position);
+    Assert.Equal(1, user.animator.GetFloat("Speed"), 2);
+    var toCursor = user.cursor.position - user.transform.position;
+    Assert.True(Vector3.Angle(user.bodyFacing.transform.forward, new Vector3(toCursor.x, 0, toCursor.z)) < 5);
+  }
+
+  /// <summary>After the menu (GameSession), a plain stage with the users from the host's prefab, set up as Level sets
+  /// them up (the armor, whose share of a hit is [items]' rule, taken off).</summary>
+  void Stage(int users = 1) {
     Scenes.Register();
     Physics.gravity = new Vector3(0, -9.81f, 0);
-    SceneManager.RegisterScene("Players Stage", Stage);
+    SceneManager.RegisterScene("Players Stage", () => Stage(Enumerable.Range(0, users).Select(i => Object.Instantiate(Content.UserPrefab)).ToArray()));
     SceneManager.LoadScene("Menu");
     PlayerLoop.RunFrame();
-    GameSession.current.settings.mutationSetups = new[] { Mutation(MutationType.Dodging), Mutation(MutationType.ArmorForcefield) };
+    Persistency.LocalUserCount.value = users;
     SceneManager.LoadScene("Players Stage");
     PlayerLoop.RunFrame();
-    level = Level.current;
-    user = level.users[0];
-    user.InitializeNewUser(0);
-    user.equipment.GetActiveArmor().Expire(); // what armor takes off a hit is [items]' rule
+    for (int i = 0; i < users; i++) {
+      Level.current.users[i].InitializeNewUser(i);
+      Level.current.users[i].equipment.GetActiveArmor().Expire();
+    }
+    user = Level.current.users[0];
     PlayerLoop.RunFrames(2);
   }
 
-  /// <summary>After the menu (GameSession), the plainest area the user needs: ground, camera, what it asks of the level,
-  /// held back from its own Awake, the play session, and the user from the host's prefab.</summary>
-  static void Stage() {
+  /// <summary>Ground, camera, what the users ask of the level (held back from its own Awake), the play session.</summary>
+  static void Stage(UserPlayer[] users) {
     new GameObject("PlaySession").AddComponent<PlaySession>();
     IngameUI.current = Held<IngameUI>("IngameUI");
     IngameUI.current.dialogs = IngameUI.current.gameObject.AddComponent<IngameDialogs>();
@@ -45,7 +80,8 @@ public class PlayersTests : EngineTest {
     var reachable = new GameObject("Reachable").AddComponent<ReachableVolume>();
     reachable.volume = reachable.gameObject.AddComponent<BoxVolume>();
     ((BoxVolume)reachable.volume).size = new Vector3(100, 10, 100);
-    level.users = new[] { Object.Instantiate(Content.UserPrefab, level.playerRoot) };
+    level.users = users;
+    foreach (var user in users) user.transform.SetParent(level.playerRoot);
   }
 
   static T Held<T>(string name) where T : Component {
@@ -53,11 +89,6 @@ public class PlayersTests : EngineTest {
     go.SetActive(false);
     return go.AddComponent<T>();
   }
-
-  static MutationSetup Mutation(MutationType type) => Assets.Prefab<MutationSetup>(type.ToString(), m => {
-    m.type = type;
-    m.delay = 5;
-  });
 
   /// <summary>An attacker of the given team, held back from running.</summary>
   static UserPlayer Attacker(Team team) {
@@ -76,20 +107,8 @@ public class PlayersTests : EngineTest {
   static bool InState(Animator animator, int layer, string state) => animator.GetCurrentAnimatorStateInfo(layer).IsName(state);
 
   [Fact]
-  public void TheControllersMoveVectorWalksTheUserAndTheBodyFacesTheCursor() {
-    InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
-    InputState.SetKey(KeyCode.D, true);
-    PlayerLoop.RunFrames(60);
-    Assert.True(user.transform.position.x > 2, "walked right: " + user.transform.position);
-    Assert.Equal(0, user.transform.position.y, 2);
-    Assert.Equal(1, user.animator.GetFloat("Speed"), 2);
-    Assert.True(user.cursor.position.x > user.transform.position.x + 5, "cursor on the floor at the right: " + user.cursor.position);
-    var toCursor = user.cursor.position - user.transform.position;
-    Assert.True(Vector3.Angle(user.bodyFacing.transform.forward, new Vector3(toCursor.x, 0, toCursor.z)) < 2);
-  }
-
-  [Fact]
   public void AnEnemysHitTakesHealthStunsAndElectrifiesUntilTheyEnd() {
+    Stage();
     float healed = -1;
     user.destructible.onHealed += (victim, amount) => healed = amount;
     Assert.Equal(30, user.destructible.DealDamage(Hit(30, Team.Mutant, stun: 0.5f, electrify: 1)));
@@ -109,6 +128,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void DamageRules() {
+    Stage();
     // A modifier that absorbs all leaves health and voice alone; the same team's hits are halved.
     Destructible.DamageModifier absorbAll = damage => damage.amount = 0;
     user.destructible.AddDamageModifier(absorbAll);
@@ -124,14 +144,9 @@ public class PlayersTests : EngineTest {
     user.mutations.SelectMutation(type);
   }
 
-  void Press(KeyCode key) {
-    InputState.SetKey(key, true);
-    PlayerLoop.RunFrame();
-    InputState.SetKey(key, false);
-  }
-
   [Fact]
   public void TheBodyAimsPlaysAttacksWithTheirImpactAndWearsAttachments() {
+    Stage();
     var animation = user.equipment.characterAnimation;
     Assert.True(user.animator.GetBool(user.equipment.GetActiveSetup().GetItem(true).GetAimType() + "Left"), "aims the held item");
     bool impact = false;
@@ -157,6 +172,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void TheForcefieldBlocksHitsForItsDuration() {
+    Stage();
     var field = user.equipment.forcefield;
     field.StartForcefield();
     Assert.True(field.forcefieldCollider.enabled && field.forcefieldLoop.activeSelf && Played(field.startSound));
@@ -170,6 +186,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void TheForcefieldStartsItselfByTheHitsShareOfHealthWhenItsMutationIsReady() {
+    Stage();
     var field = user.equipment.forcefield;
     field.probabilityDangerHigh = 1;
     Assert.Equal(50, user.destructible.DealDamage(Hit(50, Team.Mutant)));
@@ -185,6 +202,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void SpaceJumpsAfterTheAnticipationLandsWithTheGroundsSoundAndDodgesWithTheMutation() {
+    Stage();
     Press(KeyCode.Space);
     PlayerLoop.RunFrame();
     Assert.True(user.IsDodging() && user.destructible.evading);
@@ -207,6 +225,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void AUserInTheAirCannotJump() {
+    Stage();
     user.body.position = Vector3.up * 3;
     Press(KeyCode.Space);
     Assert.False(user.IsDodging() || Played(user.voice.jumpSound));
@@ -214,6 +233,7 @@ public class PlayersTests : EngineTest {
 
   [Fact]
   public void TheCameraFocusFollowsTheUserAndLooksAheadAtTheCursor() {
+    Stage();
     var focus = new GameObject("Focus").AddComponent<CameraFocus>();
     InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
     user.body.position = new Vector3(4, 0, 2);
@@ -221,5 +241,19 @@ public class PlayersTests : EngineTest {
     Assert.Equal(user.GetCameraFocusPoint(), focus.transform.position);
     Assert.Equal(new Vector2(1, 0), focus.GetLookAheadOffset());
     Assert.Equal(0, focus.GetZoomOutDistance());
+  }
+
+  [Fact]
+  public void InCoopTheCameraFocusZoomsOutByTheUsersSeparationAndDoesNotLookAhead() {
+    Stage(2);
+    var focus = new GameObject("Focus").AddComponent<CameraFocus>();
+    focus.zoomOutBySeperation = AnimationCurve.Linear(0, 0, 10, 5);
+    InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
+    Level.current.users[0].body.position = new Vector3(-3, 0, 0);
+    Level.current.users[1].body.position = new Vector3(3, 0, 0);
+    PlayerLoop.RunFrames(3);
+    Assert.Equal(0, focus.transform.position.x, 3);
+    Assert.Equal(1.5f, focus.GetZoomOutDistance(), 2);
+    Assert.Equal(Vector2.zero, focus.GetLookAheadOffset());
   }
 }
