@@ -39,6 +39,11 @@ public class PlayersTests : EngineTest {
     Assert.Equal(1, user.animator.GetFloat("Speed"), 2);
     var toCursor = user.cursor.position - user.transform.position;
     Assert.True(Vector3.Angle(user.bodyFacing.transform.forward, new Vector3(toCursor.x, 0, toCursor.z)) < 5);
+
+    var ammo = ((WeaponItem)user.equipment.GetItem(0, true)).ammoContainers[0];
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(10);
+    Assert.True(ammo.GetCount() < ammo.ammoMax, "fired the pistol");
   }
 
   /// <summary>After the menu (GameSession), a plain stage with the users from the host's prefab, set up as Level sets
@@ -179,7 +184,16 @@ public class PlayersTests : EngineTest {
     Assert.Equal(0, user.destructible.DealDamage(Hit(40, Team.Mutant, stun: 1)));
     Assert.False(user.IsStunned());
     Assert.True(Played(field.hitSound));
-    PlayerLoop.RunFrames(200);
+    // A mutant's bullet (an owner other than a user) bounces off, and is the user's from then on.
+    var bullet = Object.Instantiate(((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype);
+    bullet.Initialize(null, null, null, true, new DamageProperties { impactDamage = 10 });
+    var muzzle = new GameObject("Muzzle").transform;
+    muzzle.position = user.transform.position + new Vector3(0, 1, 6);
+    bullet.FireAt(muzzle, user.transform.position + Vector3.up, 0);
+    PlayerLoop.RunFrames(12);
+    Assert.True(bullet.GetComponent<Rigidbody>().velocity.z > 0 && bullet.gameObject.layer == Content.UserShotLayer, "deflected");
+    Assert.Equal(100, user.destructible.GetHealthValue());
+    PlayerLoop.RunFrames(180);
     Assert.False(field.forcefieldCollider.enabled || field.forcefieldLoop.activeSelf);
     Assert.Equal(40, user.destructible.DealDamage(Hit(40, Team.Mutant)));
   }
