@@ -48,7 +48,7 @@ public static partial class Content {
     ai.meleeAttackSource = Child<Transform>(ai.bodyFacing.gameObject, "Melee Source", new Vector3(0, 1, 0.5f));
     ai.colliderRoot = Child<Transform>(go, "Colliders");
     var capsule = Child<CapsuleCollider>(ai.colliderRoot.gameObject, "Capsule");
-    capsule.gameObject.layer = MutantLayerIndex;
+    capsule.gameObject.layer = MutantLayer;
     capsule.center = Vector3.up;
     capsule.radius = 0.4f;
     ai.aliveColliders.Add(capsule);
@@ -70,8 +70,8 @@ public static partial class Content {
       view.viewMask = blocking;
       return view;
     }
-    ai.visionAlert = Sense("Vision Alert", 20, 1 << ObstacleLayerIndex);
-    ai.visionCalm = Sense("Vision Calm", 12, 1 << ObstacleLayerIndex);
+    ai.visionAlert = Sense("Vision Alert", 20, 1 << SightBlockingLayer);
+    ai.visionCalm = Sense("Vision Calm", 12, 1 << SightBlockingLayer);
     ai.hearing = Sense("Hearing", 15, 0);
 
     ai.nameText = Ui.Text(Child<Canvas>(go, "Name", Vector3.up * 2.5f).gameObject, "Name Text", boss ? name : "");
@@ -83,7 +83,7 @@ public static partial class Content {
     ai.behaviour = go.AddComponent<AIBehaviour>();
     ai.behaviour.player = ai;
     ai.behaviour.alertDistance = 12;
-    ai.behaviour.coverOcclusionLayers = 1 << ObstacleLayerIndex;
+    ai.behaviour.coverOcclusionLayers = 1 << SightBlockingLayer;
     ai.behaviour.recognizeDuration = 0.5f;
     ai.behaviour.fleeReachedDistanceTarget = ai.behaviour.fleeReachedDistanceDestination = 1;
     ai.behaviour.aimDuringCooldown = AnimationCurve.Linear(0, 1, 1, 1);
@@ -95,7 +95,7 @@ public static partial class Content {
     ai.pathing.seeker = go.AddComponent<Seeker>();
     ai.pathing.cursor = ai.cursor;
     ai.pathing.distanceModifier = AnimationCurve.Linear(0, 0.2f, 2, 1);
-    ai.pathing.wanderRayHitMask = 1 << ObstacleLayerIndex;
+    ai.pathing.wanderRayHitMask = Walls;
 
     ai.drops = go.AddComponent<AIDrops>();
     ai.drops.root = go.transform;
@@ -111,9 +111,9 @@ public static partial class Content {
       spawner.spendAnchors = spawner.spendPrefabs = spawner.attachToAnchors = false;
       return spawner;
     }
-    ai.drops.smallAmmoSpawner = Drop(MutantDrop<AmmoPickup>("Ammo Drop", p => p.value = 10));
-    ai.drops.healthSpawner = Drop(MutantDrop<HealthPickup>("Health Drop", p => p.amount = 15));
-    ai.drops.experienceSpawner = Drop(MutantDrop<ExperiencePickup>("Experience Drop", p => p.amount = 1));
+    ai.drops.smallAmmoSpawner = Drop(AmmoPickups[0]);
+    ai.drops.healthSpawner = Drop(HealthPickups[0]);
+    ai.drops.experienceSpawner = Drop(ExperienceOrb);
 
     ai.voice = Child<MutantVoice>(go, "Voice");
     var v = ai.voice;
@@ -124,9 +124,9 @@ public static partial class Content {
     v.painLoopSoundPrefabs = new[] { PainLoop("Pain Loop 1"), PainLoop("Pain Loop 2") };
   });
 
-  // Layers: the mutants' colliders (which the users' shots hit), and the walls and blocks of the areas, which block
-  // sight, wandering and cover (the ground does not).
-  const int MutantLayerIndex = 25, ObstacleLayerIndex = 8;
+  // The layer of the walls and blocks that stop the mutants' sight and hide their cover (one of the arsenal's Walls,
+  // which stop their wandering): the ground and the characters are on Default, which sight aims along at feet level.
+  const int SightBlockingLayer = 8;
 
   /// <summary>The mutant's body: the animator (and the CharacterAnimation that hears its events), the equipment with
   /// its hands, aims and dressform, the eyes, voice and info anchors, the emoticons and a one-bone ragdoll.</summary>
@@ -267,23 +267,10 @@ public static partial class Content {
     source.playOnAwake = false;
   }));
 
-  static T MutantDrop<T>(string name, Action<T> build) where T : Pickup => Once(name, () => Assets.Prefab<T>(name, p => {
-    p.popupName = name;
-    p.gameObject.tag = "Pickup";
-    var trigger = p.gameObject.AddComponent<SphereCollider>();
-    trigger.isTrigger = true;
-    trigger.radius = 0.75f;
-    p.body = p.gameObject.AddComponent<Rigidbody>();
-    p.body.useGravity = false;
-    p.body.isKinematic = true;
-    p.launchSpeed = p.launchHeight = 0;
-    build(p);
-  }));
-
   /// <summary>A cover spot: a low wall with an AICover behind it, hidden from whoever stands on the wall's far side.</summary>
   public static AICover CoverSpot => Once("CoverSpot", () => Assets.Prefab<AICover>("Cover", cover => {
     var wall = Child<BoxCollider>(cover.gameObject, "Cover Wall", Vector3.forward * 2);
-    wall.gameObject.layer = ObstacleLayerIndex;
+        wall.gameObject.layer = SightBlockingLayer;
     wall.size = new Vector3(3, 2.5f, 0.5f);
     wall.center = Vector3.up * 1.25f;
     cover.occluders.Add(wall);
