@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Damage, pooling and death effects, on objects built here rather than from the host's prefabs.</summary>
@@ -380,5 +383,121 @@ public class WeaponsTests : EngineTest {
     Assert.Equal(91, user.GetHealthValue(), 3);
     PlayerLoop.RunFrames(30);
     Assert.Equal(73, user.GetHealthValue(), 3);
+  }
+
+  // ---- the user's weapons, in the host's game: from the menu into the first area ----
+
+  static UserPlayer Play() {
+    Physics.gravity = new Vector3(0, -9.81f, 0);
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(10);
+    InputState.SetKey(KeyCode.Escape, true); // skips the intro
+    PlayerLoop.RunFrame();
+    InputState.SetKey(KeyCode.Escape, false);
+    PlayerLoop.RunFrame();
+    UIInteraction.Click(GameObject.Find("Start"));
+    PlayerLoop.RunFrames(70);
+    return Level.current.users[0];
+  }
+
+  /// <summary>Puts the cursor on the floor at the given point ahead of the user and lets the hands turn to it.</summary>
+  static Vector3 Aim(UserPlayer user, float forward, float right = 0) {
+    Vector3 point = user.transform.position + new Vector3(right, 0, forward);
+    for (int i = 0; i < 5; i++) { // the camera leans towards the cursor: the mouse follows until they settle
+      InputState.MoveMouse(Camera.main.WorldToScreenPoint(point));
+      PlayerLoop.RunFrames(8);
+    }
+    return user.cursor.position;
+  }
+
+  static void Hold(int frames) {
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(frames);
+    InputState.SetMouseButton(0, false);
+    PlayerLoop.RunFrames(3);
+  }
+
+  static string Shown(string name) {
+    var found = GameObject.Find(name);
+    return found == null ? null : found.GetComponent<Text>().text;
+  }
+
+  [Fact]
+  public void TheUsersPistolFiresOnItsCooldownUntilItsAmmoRunsOutThenTheFistsTakeOver() {
+    UserPlayer user = Play();
+    var pistol = (WeaponItem)user.equipment.GetItem(0, true);
+    pistol.ammoContainers[0].Use(58);
+    Aim(user, 8);
+
+    Hold(10); // a sixth of a second: one shot
+    Assert.Equal(1, pistol.ammoContainers[0].GetCount());
+    Hold(20);
+
+    Assert.Equal("Out of Ammo!", Shown("Hud0OutOfAmmo"));
+    Assert.True(pistol == null);
+    Assert.Equal("Fists", user.equipment.GetItem(0, true).name);
+    Assert.Equal("Fists", Shown("Hud0Setup0HandLeftName"));
+  }
+
+  static Destructible Mutant(Vector3 position) {
+    var mutant = Victim(position, 100);
+    mutant.gameObject.layer = Content.MutantLayer;
+    return mutant;
+  }
+
+  static void Take(UserPlayer user, string weapon) =>
+    user.pickups.EquipHeldItem(user.equipment.TryCopyItem(Content.Weapon(weapon)), true, false);
+
+  [Fact]
+  public void TheLaserFiresOnReleaseAndHeldPastHalfACharge() {
+    UserPlayer user = Play();
+    Take(user, "Laser");
+    // On the beam's way down from the hand to the cursor on the floor.
+    var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
+
+    Hold(3);
+    Assert.Equal(88, mutant.GetHealthValue(), 3);
+    Hold(60);
+    Assert.Equal(48, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithBouncingTheUsersBulletBouncesOffAWallOnToAMutant() {
+    UserPlayer user = Play();
+    Vector3 at = user.transform.position;
+    var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+    wall.size = new Vector3(20, 3, 0.5f);
+    wall.transform.position = at + new Vector3(0, 1.5f, 2.25f);
+    var mutant = Mutant(at + new Vector3(5, 0.4f, -1)); // where the bullet aimed across the wall's face goes on
+    Aim(user, 4, 3);
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    user.mutations.IncreaseMutationsRemaining();
+    user.mutations.SelectMutation(MutationType.Bouncing);
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(90, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithBouncingTheZappersArcJumpsOnToTheNextMutant() {
+    UserPlayer user = Play();
+    Take(user, "Zapper");
+    Vector3 point = Aim(user, 6);
+    var first = Mutant(point + Vector3.up);
+    var second = Mutant(point + new Vector3(1.5f, 1, 0));
+
+    Hold(2);
+    Assert.Equal(95, first.GetHealthValue(), 3);
+    Assert.Equal(100, second.GetHealthValue(), 3);
+    user.mutations.IncreaseMutationsRemaining();
+    user.mutations.SelectMutation(MutationType.Bouncing);
+    PlayerLoop.RunFrames(20);
+    Hold(2);
+    Assert.Equal(90, first.GetHealthValue(), 3);
+    Assert.Equal(95, second.GetHealthValue(), 3);
   }
 }
