@@ -118,6 +118,7 @@ public static partial class Content {
       build(it);
     });
     item.pickupPrefab = PickupPrefab<ItemPickup>(name + " Pickup", p => {
+      p.popupName = name;
       p.prefab = item;
       p.resourceType = resource;
       p.level = level;

@@ -503,4 +503,56 @@ public class ItemsTests : EngineTest {
     Assert.Null(restored.equipment.GetItem(0, false));
     Assert.Equal(0.4f, restored.equipment.GetActiveArmor().GetDurabilityRatio(), 3);
   }
+
+  // ---- in the host's game (WeaponsTests.Play: from the menu into the first area) ----
+
+  static void Tap(KeyCode key) {
+    InputState.SetKey(key, true);
+    PlayerLoop.RunFrames(2);
+    InputState.SetKey(key, false);
+    PlayerLoop.RunFrames(2);
+  }
+
+  [Fact]
+  public void EquipPrimaryTakesTheNearestPickupIntoTheHandThenOpensACrate() {
+    UserPlayer user = WeaponsTests.Play();
+    Vector3 at = user.transform.position;
+    var shotgun = Object.Instantiate(Content.Weapon("Shotgun").pickupPrefab, at + new Vector3(0.5f, 0, 0.8f), Quaternion.identity);
+    var laser = Object.Instantiate(Content.Weapon("Laser").pickupPrefab, at + new Vector3(-1.4f, 0, 1.4f), Quaternion.identity);
+    PlayerLoop.RunFrames(3);
+    Assert.Same(shotgun, user.pickups.GetSelectedPickup());
+
+    Tap(KeyCode.Q);
+    Assert.Equal("Shotgun", user.equipment.GetItem(0, true).name);
+    Assert.Equal("Pistol", user.equipment.GetItem(1, true).name); // both hands stashed in the other setup
+    Assert.Equal("Machete", user.equipment.GetItem(1, false).name);
+    Assert.Equal("Shotgun", WeaponsTests.Shown("Hud0Setup0HandLeftName"));
+    Assert.False(shotgun.gameObject.activeSelf);
+    Assert.True(laser.gameObject.activeSelf);
+
+    var crate = Object.Instantiate(Content.Crate(ResourceType.WeaponsBullet), at + new Vector3(0.8f, 0, -0.5f), Quaternion.identity);
+    crate.resource = true;
+    PlayerLoop.RunFrames(3);
+    Tap(KeyCode.Q);
+    Assert.False(crate.CanUse(user));
+    Assert.Contains(Object.FindObjectsOfType<ItemPickup>(), p => p.resourceType == ResourceType.WeaponsBullet); // the crate's content
+  }
+
+  [Fact]
+  public void ADroppedPickupFlickersThenVanishes() {
+    UserPlayer user = WeaponsTests.Play();
+    AmmoPickup drop = Object.Instantiate(Content.AmmoDrop, user.transform.position + new Vector3(8, 0, 0), Quaternion.identity);
+    var timed = drop.GetComponent<TimedPickup>();
+    timed.delayDuration = timed.flickerDuration = 1f;
+    var model = drop.GetComponentInChildren<MeshRenderer>();
+
+    PlayerLoop.RunFrames(55);
+    Assert.True(model.enabled);
+    int flickers = 0;
+    for (bool shown = true; drop != null; PlayerLoop.RunFrame()) {
+      if (model.enabled != shown) flickers++;
+      shown = model.enabled;
+    }
+    Assert.InRange(flickers, 10, 20);
+  }
 }

@@ -387,7 +387,7 @@ public class WeaponsTests : EngineTest {
 
   // ---- the user's weapons, in the host's game: from the menu into the first area ----
 
-  static UserPlayer Play() {
+  internal static UserPlayer Play() {
     Physics.gravity = new Vector3(0, -9.81f, 0);
     Scenes.Register();
     SceneManager.LoadScene("Menu");
@@ -402,7 +402,7 @@ public class WeaponsTests : EngineTest {
   }
 
   /// <summary>Puts the cursor on the floor at the given point ahead of the user and lets the hands turn to it.</summary>
-  static Vector3 Aim(UserPlayer user, float forward, float right = 0) {
+  internal static Vector3 Aim(UserPlayer user, float forward, float right = 0) {
     Vector3 point = user.transform.position + new Vector3(right, 0, forward);
     for (int i = 0; i < 5; i++) { // the camera leans towards the cursor: the mouse follows until they settle
       InputState.MoveMouse(Camera.main.WorldToScreenPoint(point));
@@ -418,7 +418,7 @@ public class WeaponsTests : EngineTest {
     PlayerLoop.RunFrames(3);
   }
 
-  static string Shown(string name) {
+  internal static string Shown(string name) {
     var found = GameObject.Find(name);
     return found == null ? null : found.GetComponent<Text>().text;
   }
