@@ -62,7 +62,7 @@ public class SessionTests : EngineTest {
     Assert.True(level.users[0].isActiveAndEnabled);
     Assert.Equal(new Vector3(5, 0, 7), Object.FindObjectOfType<DestructiblePod>().transform.position);
     Assert.NotNull(level.exteriorTerrain.GetHeightTexture());
-    Assert.Equal(AreaScenes.Node(3, 0).x, level.exteriorTerrain.controllers.Single().origin.x);
+    Assert.Single(level.exteriorTerrain.controllers, c => c.origin.x == AreaScenes.Node(3, 0).x); // the others: the buildings' entrances
     Assert.Contains(level.ExtractGenericPickup(), GameSession.current.settings.ammoPickups.Cast<Pickup>()
       .Concat(GameSession.current.settings.healthPickups).Concat(Content.Weapons.Concat<Item>(Content.Armors).Select(i => i.pickupPrefab)));
     Assert.All(level.GetEnemies(), e => Assert.True(e.drops.ammoDropChance == 0 || e.drops.ammoDropChance == 1));
