@@ -270,4 +270,15 @@ public class PlayersTests : EngineTest {
     Assert.Equal(1.5f, focus.GetZoomOutDistance(), 2);
     Assert.Equal(Vector2.zero, focus.GetLookAheadOffset());
   }
+
+  [Fact]
+  public void AUserKilledWhileAnotherPlaysOnFallsAndStopsWithoutEndingTheGame() {
+    Stage(2);
+    user.destructible.DealDamage(Hit(150, Team.Mutant));
+    Assert.False(user.enabled || user.inputController.enabled);
+    Assert.False(user.userBody.ragdoll.bodies[0].isKinematic);
+    Assert.True(Played(user.voice.deathSound));
+    Assert.False(PlaySession.current.IsGameOver());
+    Assert.True(Level.current.HasActiveUser());
+  }
 }
