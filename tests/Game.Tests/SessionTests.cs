@@ -93,6 +93,7 @@ public class SessionTests : EngineTest {
     string first = Layout(7);
     Assert.Equal(first, Layout(7));
     Assert.NotEqual(first, Layout(8));
+    Assert.Equal(AreaNode.NodeType.Blocked, generator.grid.GetNode(0, 0).type);
 
     // The path runs from the bottom middle to the top middle, each of its inner cells tiled by its connections.
     var path = generator.pathConnector.path;
@@ -117,8 +118,13 @@ public class SessionTests : EngineTest {
     Assert.All(Level.current.GetEnemies(), m => Assert.Contains(m.transform.parent.GetComponent<SpawnerDistributor>(), spawner.distributors));
     // The resource cache's crates hold the area's resource; the crate yard's are generic.
     var crates = Object.FindObjectsOfType<CratePickup>();
-    Assert.Contains(crates, c => c.resource);
     Assert.All(crates, c => Assert.Equal(c.resource ? session.GetAreaResource(1) : ResourceType.Undefined, c.resourceType));
+    // Opened, a resource crate gives an item of the resource, drawn by the difficulty's level weights.
+    var crate = crates.First(c => c.resource);
+    crate.Use(Level.current.users[0]);
+    Assert.Equal(session.GetAreaResource(1), crate.transform.parent.GetComponentInChildren<ItemPickup>().resourceType);
+    // The props spawner put one or two pieces of scrap on its spots.
+    Assert.InRange(Object.FindObjectsOfType<Transform>().Count(t => t.name is "Barrel" or "Tyre"), 1, 2);
   }
 
   [Fact]
