@@ -30,7 +30,7 @@ public class EnemiesTests : EngineTest {
     // cursor text Level.OnUserDied hides.
     if (level.floatingText.cursorText == null) level.floatingText = IngameUIScene.FloatingText(level.gameObject);
     if (!keepMutants) foreach (AIPlayer ai in level.GetEnemies().ToArray()) Object.DestroyImmediate(ai.gameObject);
-    Random.InitState(7);
+    Random.InitState(7); // the mutants' rolls repeat from here, whatever the generated area
   }
 
   /// <summary>A later run of the game, which reads back what this one saved, in the same area.</summary>
