@@ -79,6 +79,20 @@ public class MenusTests : EngineTest {
   }
 
   [Fact]
+  public void ConfirmingANewGameSpawnsThePlaySessionAndTheOutroLoadsTheFirstArea() {
+    Persistency.SavedGame.value = "saved";
+    LoadMenu();
+    Click("Start");
+    Click("Confirm");
+    Assert.Equal("", Persistency.SavedGame.value);
+    Assert.NotNull(PlaySession.current);
+    Assert.Null(GameObject.Find("Start"));
+    PlayerLoop.RunFrames(60);
+    Assert.Equal(PlaySession.current.GetAreaInfo(0).GetSceneName(), SceneManager.GetActiveScene().name);
+    Assert.Null(Object.FindObjectOfType<MainMenu>());
+  }
+
+  [Fact]
   public void DecliningTheNewGameConfirmationKeepsTheSavedGame() {
     Persistency.SavedGame.value = "saved";
     LoadMenu();
