@@ -471,6 +471,7 @@ public class WeaponsTests : EngineTest {
     wall.transform.position = at + new Vector3(0, 1.5f, 2.25f);
     var mutant = Mutant(at + new Vector3(5, 0.4f, -1)); // where the bullet aimed across the wall's face goes on
     Aim(user, 4, 3);
+    Random.InitState(3); // the bullets' spread
 
     Hold(2);
     PlayerLoop.RunFrames(30);
