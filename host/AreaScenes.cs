@@ -33,15 +33,13 @@ public static class AreaScenes {
     level.start = Child(root, "Start", Node(3, 0)).transform;
     level.corpseDistributor = Child<AdvancedDistributor>(root, "Corpses");
     level.itemDistributor = Child<AdvancedDistributor>(root, "Items");
-    level.decalManager = Child<DecalManager>(root, "Decals");
-    level.decalManager.affectedLayers = 1;
+    level.decalManager = AreaEffects(root);
     level.buildingControl = Child<BuildingController>(root, "Buildings");
     level.buildingControl.level = level;
-    level.podPrefabs = new[] { CrashedPod };
-    level.respawnPods = true;
+    level.podPrefabs = new[] { CrashedPod, OldPod };
+    level.respawnPods = area == 0;
     level.corpsePrefabs = new[] { Corpse };
-    level.floatingText = Child<FloatingMessagesUI>(root, "Floating text");
-    level.floatingText.texts = new AnimatedTextUI[0];
+    level.floatingText = IngameUIScene.FloatingText(root);
 
     level.areaGenerator = Generator(area);
     level.city = City();
@@ -130,7 +128,7 @@ public static class AreaScenes {
     walls.edgeOffset = 0;
     walls.rotation = Vector3.zero;
     walls.occupiedTypes = new[] { AreaNode.NodeType.Blocked, AreaNode.NodeType.Unused }.ToList();
-    walls.prefabs = Enumerable.Range(0, 16).Select(t => t == 0 || t == 15 ? null : AreaPiece("Wall " + t, new Vector3(2, 4, 2))).ToArray();
+    walls.prefabs = Enumerable.Range(0, 16).Select(t => t == 0 || t == 15 ? null : FadingWall("Wall " + t)).ToArray();
     var gate = Part<AreaNodePopulator>("Gate");
     gate.coordinate = connector.pathEnd;
     gate.rotation = Vector3.zero;
@@ -177,7 +175,7 @@ public static class AreaScenes {
     city.endPieceAnchor = Child(city.gameObject, "End piece", Node(3, Size - 1)).transform;
     var exit = AreaPiece("Exit beacon", new Vector3(1, 3, 1));
     // One piece for each area played so far: the route is at most as long as the areas.
-    city.startPiecePrefabs = Route.Select(r => LandingPad).ToArray();
+    city.startPiecePrefabs = Route.Select((r, i) => i == 0 ? CrashSite : LandingPad).ToArray();
     city.endPiecePrefabs = Route.Select(r => exit).ToArray();
 
     var scrap = Child<LegacySpawner>(city.propsRoot.gameObject, "Scrap");

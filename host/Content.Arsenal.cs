@@ -261,6 +261,7 @@ public static partial class Content {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
     weapon.charge.attacks = new Attack[] { Beamer(weapon.gameObject, 40f, "Charged") };
+    LaserSight(weapon.gameObject);
   });
 
   static BeamAttack Beamer(GameObject muzzle, float damage, string name = null) {

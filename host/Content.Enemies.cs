@@ -137,6 +137,7 @@ public static partial class Content {
     body.electricSkin = Child<SkinnedMeshRenderer>(go, "Electric Skin");
     body.electrifiedParticles = new[] { Child<ParticleSystem>(go, "Sparks", Vector3.up) };
     body.destroyOnDeath = new[] { Child(go, "Shadow") };
+    BodyEffects(body);
 
     body.ragdoll = go.AddComponent<CharacterRagdoll>();
     var spine = Child<Rigidbody>(go, "Spine", Vector3.up * 1.2f);

@@ -95,12 +95,6 @@ public static partial class Content {
     go.AddComponent<ObscuredArea>().volume = volume;
   }).transform);
 
-  public static DestructiblePod CrashedPod => Once("Pod", () => Assets.Prefab<DestructiblePod>("Crashed pod", pod => {
-    pod.destructible = pod.gameObject.AddComponent<Destructible>();
-    pod.destructible.health = pod.gameObject.AddComponent<HealthContainer>();
-    pod.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 3);
-  }));
-
   /// <summary>A blank box with a collider standing on the ground.</summary>
   public static Transform AreaPiece(string name, Vector3 size) => Once("Piece " + name, () => Assets.Prefab(name, go => {
     var box = go.AddComponent<BoxCollider>();
@@ -109,14 +103,4 @@ public static partial class Content {
     go.AddComponent<MeshFilter>();
     go.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial(name);
   }).transform);
-
-  /// <summary>A fallen user as a later run finds it: the name over it, the ragdoll at rest, gibbed as a whole.</summary>
-  public static CorpseBody Corpse => Once("Corpse", () => Assets.Prefab<CorpseBody>("Corpse", c => {
-    c.defaultSkin = Child<SkinnedMeshRenderer>(c.gameObject, "Skin");
-    c.ragdoll = Child<CharacterRagdoll>(c.gameObject, "Ragdoll");
-    c.ragdoll.spine = c.ragdoll.transform;
-    c.gibManager = c.gameObject.AddComponent<GibManager>();
-    c.gibManager.ragdoll = c.ragdoll;
-    c.nameText = Ui.Text(c.gameObject, "Name");
-  }));
 }

@@ -67,6 +67,10 @@ public class CorpseEvent : EventLog.LogObject {
     if (heldItem2 == nextSetup.GetFallback(false)) {
       heldItem2 = null;
     }
+
+    // The prefabs, as the evolved event keeps them: the items themselves go with the user.
+    heldItem1 = (heldItem1 == null) ? null : (HeldItem)heldItem1.pickupPrefab.prefab;
+    heldItem2 = (heldItem2 == null) ? null : (HeldItem)heldItem2.pickupPrefab.prefab;
   }
 
   /// <summary>

@@ -290,6 +290,8 @@ public class IngameUI : MonoBehaviour
 			// match Level.current.users.
 			for (int i = 0; i < huds.Length; i++) {
 				huds [i].InitializeUI (users [i]);
+				users [i].destructible.onDamaged -= damageOverlay.HandleOnDamaged;
+				users [i].destructible.onDamaged += damageOverlay.HandleOnDamaged;
 			}
 		}
 

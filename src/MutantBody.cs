@@ -107,6 +107,8 @@ public class MutantBody : PlayerBody
 		StopElectrified();
 		ragdoll.SetRagdollActive(true);
 		ragdoll.InheritVelocity(velocity);
+		foreach (DeathEffect deathEffect in GetComponentsInChildren<DeathEffect>())
+			deathEffect.CreateEffect(velocity);
 	}
 
 	/// <summary>
