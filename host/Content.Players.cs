@@ -145,7 +145,6 @@ public static partial class Content {
     body.animator.runtimeAnimatorController = UserAnimator;
     body.infoTarget = Child<Transform>(go, "Info Target", Vector3.up * 2.4f);
     body.defaultSkin = Child<SkinnedMeshRenderer>(go, "Skin");
-    body.defaultSkin.sharedMaterial = BlankMaterial("Skin");
     body.electricSkin = Child<SkinnedMeshRenderer>(go, "Electric Skin");
     body.electrifiedParticles = new[] { Child<ParticleSystem>(go, "Sparks", Vector3.up) };
     body.destroyOnDeath = new[] { Child(go, "Shadow") };
@@ -166,7 +165,6 @@ public static partial class Content {
     var dressform = go.AddComponent<Dressform>();
     dressform.aliveBodyRenderer = body.defaultSkin;
     dressform.deadBodyRenderer = Child<SkinnedMeshRenderer>(go, "Dead Skin");
-    dressform.deadBodyRenderer.sharedMaterial = BlankMaterial("Dead Skin");
     dressform.deadBodyRenderer.enabled = false;
     foreach (var skin in new[] { body.defaultSkin, body.electricSkin, dressform.deadBodyRenderer }) skin.sharedMaterial = BlankMaterial(skin.name);
     dressform.anchorLegLeft = Child<Transform>(go, "Leg Left", new Vector3(-0.15f, 0.5f, 0));
