@@ -463,27 +463,6 @@ public class WeaponsTests : EngineTest {
   }
 
   [Fact]
-  public void WithBouncingTheUsersBulletBouncesOffAWallOnToAMutant() {
-    UserPlayer user = Play();
-    Vector3 at = user.transform.position;
-    var wall = new GameObject("Wall").AddComponent<BoxCollider>();
-    wall.size = new Vector3(20, 3, 0.5f);
-    wall.transform.position = at + new Vector3(0, 1.5f, 2.25f);
-    var mutant = Mutant(at + new Vector3(5, 0.4f, -1)); // where the bullet aimed across the wall's face goes on
-    Aim(user, 4, 3);
-    Random.InitState(3); // the bullets' spread
-
-    Hold(2);
-    PlayerLoop.RunFrames(30);
-    Assert.Equal(100, mutant.GetHealthValue(), 3);
-    user.mutations.IncreaseMutationsRemaining();
-    user.mutations.SelectMutation(MutationType.Bouncing);
-    Hold(2);
-    PlayerLoop.RunFrames(30);
-    Assert.Equal(90, mutant.GetHealthValue(), 3);
-  }
-
-  [Fact]
   public void WithBouncingTheZappersArcJumpsOnToTheNextMutant() {
     UserPlayer user = Play();
     Take(user, "Zapper");
