@@ -18,7 +18,7 @@ public class PlayersTests : EngineTest {
   }
 
   [Fact]
-  public void TheMenusStartGivesTheLevelTheChosenCharacterWhoWalksByTheKeysFacingTheCursor() {
+  public void TheMenusStartGivesTheLevelTheChosenCharacterWhoWalksFacesTheCursorFiresAndDies() {
     Scenes.Register();
     SceneManager.LoadScene("Menu");
     PlayerLoop.RunFrames(30);
@@ -44,6 +44,13 @@ public class PlayersTests : EngineTest {
     InputState.SetMouseButton(0, true);
     PlayerLoop.RunFrames(10);
     Assert.True(ammo.GetCount() < ammo.ammoMax, "fired the pistol");
+
+    // The last user's death ends the game: the level turns the killer's kill cam on the body.
+    user.DisplayFloatingText("Ouch");
+    user.destructible.DealDamage(new DamageInfo(1000, 0, 0, user.transform.position, Vector3.left, Level.current.GetEnemies()[0], null));
+    Assert.True(PlaySession.current.IsGameOver() && !user.enabled);
+    Assert.False(user.terrainAim.gameObject.activeSelf);
+    Assert.True(Level.current.cameraControl.IsInCutscene());
   }
 
   /// <summary>After the menu (GameSession), a plain stage with the users from the host's prefab, set up as Level sets
