@@ -15,6 +15,8 @@ using static Content;
 public static class AreaScenes {
   public const float Cell = 10;
   public const int Size = 7;
+  /// <summary>Unset, each run generates its own layouts, as the game does; the tests set it so that runs repeat.</summary>
+  public static int? Seed;
 
   public static void Register() {
     for (int i = 0; i < Route.Length; i++) {
@@ -94,6 +96,7 @@ public static class AreaScenes {
   static AreaGenerator Generator(int area) {
     var go = new GameObject("Generator");
     var generator = go.AddComponent<AreaGenerator>();
+    if (Seed != null) { generator.seeded = true; generator.seed = Seed.Value + area; }
     generator.grid = Child<AreaGrid>(go, "Grid");
     generator.grid.width = generator.grid.depth = Size;
     generator.grid.transform.localScale = Vector3.one * Cell;

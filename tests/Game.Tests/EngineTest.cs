@@ -9,6 +9,11 @@ public abstract class EngineTest : IDisposable {
   protected EngineTest() {
     PlayerLoop.Reset();
     Application.persistentDataPath = dataFolder;
+    AreaScenes.Seed = 1;
+    Physics.gravity = new Vector3(0, -9.81f, 0);
+    // A fresh machine: the display settings that Unity itself keeps between starts of the program.
+    Screen.SetResolution(1280, 720, false);
+    QualitySettings.SetQualityLevel(3);
   }
 
   public void Dispose() {
