@@ -41,8 +41,7 @@ public static class AreaScenes {
     level.podPrefabs = new[] { CrashedPod };
     level.respawnPods = true;
     level.corpsePrefabs = new[] { Corpse };
-    level.floatingText = Child<FloatingMessagesUI>(root, "Floating text");
-    level.floatingText.texts = new AnimatedTextUI[0];
+    level.floatingText = IngameUIScene.FloatingText(root);
 
     level.areaGenerator = Generator(area);
     level.city = City();

@@ -19,7 +19,6 @@ public static class IngameUIScene {
     var uiCamera = Content.Child<Camera>(root, "UICamera", new Vector3(0, 0, -100));
     uiCamera.orthographic = true;
     uiCamera.orthographicSize = CanvasHeight / 2;
-    uiCamera.gameObject.AddComponent<MainCamera>();
     ui.debugCamera = Content.Child<Camera>(root, "DebugCamera", new Vector3(0, 30, -30));
     ui.debugCamera.gameObject.tag = "MainCamera";
     ui.debugCamera.gameObject.SetActive(false);
@@ -216,7 +215,8 @@ public static class IngameUIScene {
     Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);
     Ui.Button(screen.buttonRoot, "SummaryStats", screen.OnClickedStats);
 
-    controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog).ToArray();
+    // The loading dialog stays open while the next area's level starts the UI (and hides the other dialogs).
+    controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog && dialog != loading).ToArray();
     return screen;
   }
 
@@ -319,6 +319,7 @@ public static class IngameUIScene {
     grid.mapScale = 80;
     grid.i = i;
     grid.j = j;
+    go.transform.localPosition = new Vector3(i, -j) * grid.mapScale; // where the map's editor step leaves it
     return grid;
   }
 

@@ -51,6 +51,7 @@ public class DialogController : MonoBehaviour {
 		confirmDialog.gameObject.SetActive(false);
 
 		//reset in dialog state
+		stack.Clear();
 		SetInDialog(currentDialog);
 
 		TrySelectDefaultButton();

@@ -39,8 +39,10 @@ public class UserIcon : MonoBehaviour
 
 		// Menus pause the game, so the icon moves on unscaled time.
 		Vector3 target = waypoints[nextWaypoint];
-		transform.position = Vector3.MoveTowards(transform.position, target, travelSpeed * Time.unscaledDeltaTime);
-		if (transform.position != target) return;
+		Vector3 position = Vector3.MoveTowards(transform.position, target, travelSpeed * Time.unscaledDeltaTime);
+		transform.position = position;
+		// Compared before it goes through the parents, whose rounding could keep it from ever matching.
+		if (position != target) return;
 
 		if (++nextWaypoint < waypoints.Length) return;
 		waypoints = null;

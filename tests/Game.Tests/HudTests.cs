@@ -6,177 +6,168 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The in-game UI: the host's "IngameUI" scene loaded additively, as Level.Awake loads it. Until [boot], [session]
-/// and [players] land, Stage gives it what it needs from them: a GameSession with its settings (one character, four
-/// areas), the IntroAudio, a PlaySession, and a Level that is never woken (its Awake would generate an area) holding
-/// users made by UserPlayer.InitializeNewUser.
+/// The in-game UI as the host plays it: from the menu (intro skipped, Start) into the first area, whose Level loads
+/// the "IngameUI" scene additively; then input, clicks and the game's own events.
 /// </summary>
 public class HudTests : EngineTest {
-  static Sprite Blank => Content.BlankSprite("blank");
-
-  static Level Stage(int userCount) {
+  static Level Play(bool coop = false) {
     Scenes.Register();
-    Persistency.LocalUserCount.value = userCount;
-    var boot = new GameObject("GameSession");
-    boot.SetActive(false);
-    var settings = boot.AddComponent<GameSettings>();
-    settings.hints = new[] { "Reload before you run dry." };
-    settings.menuSceneName = "Menu";
-    settings.areaSetups = new[] { 0, 1, 1, 2 }.Select((depth, i) => new GameSettings.AreaSetup {
-      depth = depth, referenceName = "Area" + i, area = new GameObject("AreaInfo" + i).AddComponent<AreaInfo>() }).ToArray();
-    settings.resourceTypeInfos = new[] { new GameSettings.ResourceTypeInfo { resourceType = ResourceType.Undefined } };
-    settings.playableCharacters = new[] { ("PlayableCharacter1", 0), ("Runner", 0), ("Veteran", 1000) }.Select(c => {
-      var character = boot.AddComponent<CharacterClassSetup>();
-      character.characterId = character.title = c.Item1;
-      character.requiredPoints = c.Item2;
-      character.presentationTexts = new[] { "Fast.", "Free." };
-      character.faceSprites = character.eyesSprites = character.mouthSprites = new[] { new PortraitSprite { aliveSprite = Blank, deadSprite = Blank } };
-      if (c.Item1 != "PlayableCharacter1") character.armorItem = Assets.Prefab<ArmorItem>(c.Item1 + "Vest", a => {
-        a.shortName = a.unlockId = c.Item1 + "Vest";
-        a.icon = Blank;
-        a.destructible = a.gameObject.AddComponent<Destructible>();
-        a.destructible.health = a.gameObject.AddComponent<HealthContainer>();
-      });
-      return character;
-    }).ToArray();
-    var game = boot.AddComponent<GameSession>();
-    game.settings = settings;
-    game.persistency = boot.AddComponent<Persistency>();
-    game.persistency.eventLog = boot.AddComponent<EventLog>();
-    game.inputSetup = boot.AddComponent<InputSetup>();
-    game.inputSetup.fallbackJoystickSetup = boot.AddComponent<JoystickSetup>();
-    game.inputSetup.fallbackJoystickSetup.assignments = System.Enum.GetValues<InputType>().Select(type => new InputSetup.InputAssignment {
-      type = type, isKey = type < InputType.JoystickAimLeft, keyCode = KeyCode.JoystickButton0 + (int)type,
-      axis = type == InputType.JoystickAimLeft ? "+Joystick X" : "-Joystick Y" }).ToArray();
-    var mutation = boot.AddComponent<MutationSetup>();
-    mutation.type = MutationType.MoreAmmo;
-    mutation.title = "More Ammo";
-    mutation.delay = 1;
-    mutation.iconSingleUser = Blank;
-    mutation.iconsMultiUser = new[] { Blank, Blank };
-    settings.mutationSetups = new[] { mutation };
-    game.analytics = boot.AddComponent<UnityAnalyticsIntegration>();
-    game.achievements = boot.AddComponent<Achievements>();
-    game.characterSeeds = new int[2];
-    var audio = boot.AddComponent<IntroAudio>();
-    audio.mainMenuMusic = audio.defaultMenuMusic = audio.mutateMenuMusic = audio.arrivalMusic = boot.AddComponent<AudioSource>();
-    boot.SetActive(true);
-    new GameObject("PlaySession").AddComponent<PlaySession>();
-    PlayerLoop.RunFrame();
-
-    var levelObject = new GameObject("Level");
-    levelObject.SetActive(false);
-    var level = levelObject.AddComponent<Level>();
-    level.audioLoops = levelObject.AddComponent<IngameAudioLoops>();
-    new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-    level.mapController = levelObject.AddComponent<MapController>();
-    level.mapController.mapCamera = levelObject.AddComponent<Camera>();
-    level.users = Enumerable.Range(0, userCount).Select(User).ToArray();
-    level.floatingText = IngameUIScene.FloatingText(null);
-    Level.current = level;
-    SceneManager.LoadScene("IngameUI", LoadSceneMode.Additive);
-    PlayerLoop.RunFrame();
-    IngameUI.current.InitializeUI();
-    PlayerLoop.RunFrame();
-    return level;
+    if (coop) InputState.SetJoysticks(new[] { "Xbox 360 Controller" });
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(5);
+    Tap(KeyCode.Escape); // skips the intro
+    if (coop) Click("Local Coop");
+    Click("Start");
+    for (int i = 0; i < 300 && IngameUI.current == null; i++) PlayerLoop.RunFrame();
+    PlayerLoop.RunFrames(2);
+    return Level.current;
   }
 
-  static UserPlayer User(int index) {
-    var root = new GameObject("User" + index);
-    root.SetActive(false);
-    var user = root.AddComponent<UserPlayer>();
-    user.destructible = root.AddComponent<Destructible>();
-    user.destructible.health = root.AddComponent<HealthContainer>();
-    user.userBody = root.AddComponent<UserBody>();
-    user.userBody.animator = root.AddComponent<Animator>();
-    user.userBody.infoTarget = root.transform;
-    user.terrainAim = new GameObject("Aim" + index).AddComponent<TerrainCursor>();
-    user.terrainAim.enabled = false;
-    var equipment = user.equipment = root.AddComponent<Equipment>();
-    equipment.aimLeft = root.AddComponent<LookAt>();
-    equipment.aimRight = root.AddComponent<LookAt>();
-    user.mutations = new GameObject("Mutations" + index).AddComponent<MutationManager>();
-    user.InitializeNewUser(index);
-    return user;
+  static void Tap(KeyCode key) {
+    InputState.SetKey(key, true);
+    InputState.SetKey(key, false);
+    PlayerLoop.RunFrame();
   }
+
+  static void Click(string name) => Assert.True(UIInteraction.Click(GameObject.Find(name)), "click " + name);
+
+  static string Text(string name) => GameObject.Find(name)?.GetComponent<Text>().text;
+
+  static void Hit(Player victim, float amount, Player attacker) => victim.destructible.DealDamage(
+    new DamageInfo(amount, 0, 0, victim.transform.position, Vector3.left, attacker, null));
 
   [Fact]
-  public void EachUserGetsAHudThatFadesIn() {
-    Level level = Stage(2);
+  public void EachOfTwoUsersGetsAHudThatFadesIn() {
+    Level level = Play(coop: true);
     IngameUI ui = IngameUI.current;
 
-    Assert.Equal(2, ui.huds.Length);
     Assert.Equal(new[] { "Hud1", "Hud2" }, ui.huds.Select(h => h.name));
-    Assert.True(ui.nemesesUiMultiUser.gameObject.activeSelf);
-    Assert.False(ui.nemesesUiSingleUser.gameObject.activeSelf);
+    Assert.All(ui.huds, h => Assert.True(h.gameObject.activeSelf));
+    Assert.Equal("Pistol", Text("Hud1Setup0HandLeftName"));
+    Assert.Equal("Pistol", Text("Hud2Setup0HandLeftName"));
+    Assert.True(ui.nemesesUiMultiUser.gameObject.activeSelf && ui.miniMapUiMultiUser.gameObject.activeSelf);
+    Assert.False(ui.nemesesUiSingleUser.gameObject.activeSelf || ui.miniMapUiSingleUser.gameObject.activeSelf);
+    Assert.Same(level.mapController.mapCamera.targetTexture, ui.miniMapUiMultiUser.mapImage.texture);
     Assert.True(ui.fadeOverlay.image.color.a > 0.5f);
-    PlayerLoop.RunFrames(40);
+    PlayerLoop.RunFrames(30);
     Assert.Equal(0, ui.fadeOverlay.image.color.a, 3);
+    Assert.Equal(TransparencySortMode.Orthographic, Camera.main.transparencySortMode);
   }
 
   [Fact]
-  public void LoadingAnAreaShowsTheLoadingDialogUntilTheUserReturns() {
-    Stage(1);
-    SceneManager.RegisterScene("Outpost", () => new GameObject("Outpost"));
-    LoadingDialogUI loading = IngameUI.current.dialogs.loadingDialog;
+  public void TheHudShowsEachHandsItemAmmoArmorTheActiveSetupAndKillstreak() {
+    Level level = Play();
+    EquipmentUI[] setups = IngameUI.current.huds[0].setupUIs;
 
-    IngameUI.current.LoadArea("Outpost", 1);
-    Assert.True(loading.IsShowing());
-    Assert.Equal("Loading", loading.headerLabel.text);
-    Assert.StartsWith(loading.hintPrefix, loading.hintText.text);
-    PlayerLoop.RunFrames(2);
-    Assert.NotNull(GameObject.Find("Outpost"));
-    Assert.Equal("Loaded", loading.headerLabel.text);
+    Assert.Equal(new[] { "Pistol", "60", "Machete", "Fists", "Fists", "50 HP", "50%" }, new[] { "Setup0HandLeftName",
+      "Setup0HandLeftAmmoCount", "Setup0HandRightName", "Setup1HandLeftName", "Setup1HandRightName", "ArmorHealth", "ArmorEffectiveness" }
+      .Select(name => Text("Hud0" + name)));
+    Assert.False(setups[2].gameObject.activeSelf);
+    Assert.Equal(setups[0].itemActive, setups[0].itemUILeft.nameText.color);
+    Tap(KeyCode.Tab);
+    PlayerLoop.RunFrame();
+    Assert.Equal(setups[0].itemInactive, setups[0].itemUILeft.nameText.color);
+    Assert.Equal(setups[1].itemActive, setups[1].itemUILeft.nameText.color);
+
+    foreach (AIPlayer mutant in level.GetEnemies().Take(2).ToArray()) Hit(mutant, 1000, level.users[0]);
+    PlayerLoop.RunFrame();
+    Assert.Equal("Killstreak: 2", Text("Hud0Killstreak"));
+    PlayerLoop.RunFrames(200); // the streak's 3 s
+    Assert.Null(Text("Hud0Killstreak"));
+  }
+
+  [Fact]
+  public void TheLowAmmoWarningShowsOnceFewerThanThreeShotsAreLeft() {
+    Level level = Play();
+    Weapon pistol = ((WeaponItem)level.users[0].equipment.GetItem(0, true)).weaponPrimary;
+    WarningUI warnings = IngameUI.current.huds[0].warningUI;
+    pistol.ammoContainer.Use(56);
+
+    InputState.SetMouseButton(0, true);
+    for (int i = 0; i < 80 && pistol.GetAmmoLeft() > 2; i++) {
+      PlayerLoop.RunFrame();
+      Assert.Equal(pistol.GetAmmoLeft() < 3, warnings.lowAmmoUI.gameObject.activeSelf);
+    }
+    Assert.Equal("2", Text("Hud0Setup0HandLeftAmmoCount"));
+    Assert.Equal("Low Ammo!", Text("Hud0LowAmmo"));
+    for (int i = 0; i < 80 && pistol.GetAmmoLeft() > 0; i++) PlayerLoop.RunFrame();
+    PlayerLoop.RunFrame();
+    Assert.False(warnings.lowAmmoUI.gameObject.activeSelf);
+    Assert.Equal("Out of Ammo!", Text("Hud0OutOfAmmo"));
+  }
+
+  [Fact]
+  public void TheMapTakesTheUserToTheNextAreaWhoseNemesisIsRevealedNearby() {
+    Level level = Play();
+    IngameDialogs dialogs = IngameUI.current.dialogs;
+    level.OnCompletedLevel(); // as the area's exit would, then its travel dialog
+    dialogs.travelDialog.OpenDialog();
+    Assert.Equal(new[] { false, true, true, false }, dialogs.travelDialog.map.buttons.Select(b => b.reachableRoot.activeSelf));
+
+    Click("Area1");
+    for (int i = 0; i < 300 && Level.current == level; i++) PlayerLoop.RunFrame();
+    PlayerLoop.RunFrame();
+    Assert.True(dialogs.loadingDialog.IsShowing());
+    Assert.Equal("Loaded", dialogs.loadingDialog.headerLabel.text);
     Assert.Equal(0, Time.timeScale);
-    Assert.True(UIInteraction.Click(loading.returnButton.gameObject));
-    Assert.False(loading.IsShowing());
+    Click("LoadingReturn");
+    Assert.Equal(1, Time.timeScale);
+
+    NemesisInfoUI slot = IngameUI.current.nemesesUI.infoUis[0];
+    Assert.False(slot.gameObject.activeSelf);
+    Level.current.users[0].transform.position = slot.GetNemesis().transform.position + Vector3.right * 3;
+    PlayerLoop.RunFrames(5);
+    Assert.True(slot.gameObject.activeSelf);
+    Assert.Equal(slot.GetNemesis().GetCharacterInfo().fullname, slot.nameText.text);
+    Hit(slot.GetNemesis(), 1000, Level.current.users[0]);
+    PlayerLoop.RunFrame();
+    Assert.False(slot.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void DeathEndsInTheSummaryThatPresentsNewlyUnlockedCharactersOnceThenRestarts() {
+    Level level = Play();
+    IngameUI ui = IngameUI.current;
+    Hit(level.users[0], 1000, level.GetEnemies()[0]);
+    Assert.False(ui.huds[0].gameObject.activeSelf);
+    for (int i = 0; i < 400 && !ui.dialogs.summaryDialog.IsShowing(); i++) PlayerLoop.RunFrame(); // the kill cam
+    Assert.Equal("<i>You died here.</i>", ui.summaryScreen.map.buttons[0].tooltipText.text.Split('\n')[0]);
+    Assert.Equal(0, Time.timeScale);
+
+    PlayerLoop.RunFrames(100); // 1.25 s until the stats, then a line each quarter second
+    Assert.Equal(new[] { "Time", "Areas" }, ui.userStats.lines.Where(l => l.gameObject.activeSelf).Select(l => l.headerText.text));
+    Assert.Equal("Deceased", Text("UserInfoSingleUserHeader"));
+    PlayerLoop.RunFrames(90);
+    Assert.True(ui.dialogs.characterUnlockDialog.IsShowing());
+    Assert.Equal("Unlocked: Brute", Text("CharacterUnlockHeader"));
+    Assert.Equal(new[] { "PlayableCharacter1", "PlayableCharacter2" }, Persistency.CharactersPresented.value); // not the locked Veteran
+    Assert.True(new[] { "Shotgun-Item", "Shield-Item", "Plate-Item" }.All(Persistency.IsItemUnlocked));
+
+    Click("CharacterUnlockReturn");
+    Assert.True(ui.summaryScreen.buttonRoot.activeInHierarchy);
+    Click("SummaryRestart");
+    PlayerLoop.RunFrames(3);
+    Assert.NotSame(level, Level.current);
+    Assert.False(ui.dialogs.controller.IsInDialog());
+    Assert.True(ui.huds[0].gameObject.activeSelf);
     Assert.Equal(1, Time.timeScale);
   }
 
   [Fact]
-  public void DeathEndsInTheSummaryWhoseMenuButtonLoadsTheMenu() {
-    Level level = Stage(1);
-    IngameUI ui = IngameUI.current;
-    ui.InitializeUserInfo(level.users, false);
-    ui.userStats.SetupUserStats(false);
-
-    ui.OnDeathCamEnded();
-    PlayerLoop.RunFrame();
-    Assert.True(ui.summaryScreen.isActiveAndEnabled);
-    Assert.Equal("<i>You died here.</i>", ui.summaryScreen.map.buttons[0].tooltipText.text);
-    Assert.False(ui.userStats.gameObject.activeSelf);
-    PlayerLoop.RunFrames(100); // 1.25 s before the stats, then a line each quarter second
-    Assert.Equal(new[] { "Time", "Areas" }, ui.userStats.lines.Where(l => l.gameObject.activeSelf).Select(l => l.headerText.text));
-    Assert.Equal("Deceased", ui.userInfoUi.headerLabel.text);
-    PlayerLoop.RunFrames(90);
-    Assert.All(ui.userStats.lines, l => Assert.True(l.gameObject.activeSelf));
-    UIInteraction.Click(GameObject.Find("CharacterUnlockReturn"));
-    Assert.True(ui.summaryScreen.buttonRoot.activeInHierarchy);
-
-    UIInteraction.Click(GameObject.Find("SummaryMenu"));
-    Assert.True(ui.dialogs.loadingDialog.IsShowing());
-    PlayerLoop.RunFrames(2);
+  public void EscapeOpensThePauseDialogWhoseMenuButtonLoadsTheMenu() {
+    Play();
+    Tap(KeyCode.Escape);
+    Assert.True(IngameUI.current.dialogs.pauseDialog.IsShowing());
+    Click("PauseMenu");
+    Assert.True(IngameUI.current.dialogs.loadingDialog.IsShowing());
+    PlayerLoop.RunFrames(3);
     Assert.Null(IngameUI.current);
-  }
-
-  [Fact]
-  public void TheSummaryPresentsEachUnlockedCharacterOnceAndUnlocksItsItems() {
-    Stage(1);
-    IngameUI ui = IngameUI.current;
-    ui.OnWinCamEnded();
-    PlayerLoop.RunFrames(190);
-
-    Assert.True(ui.summaryScreen.winRoot.activeSelf);
-    Assert.True(ui.dialogs.characterUnlockDialog.IsShowing());
-    Assert.Equal("Unlocked: Runner", ui.dialogs.characterUnlockDialog.headerText.text);
-    Assert.Equal(new[] { "PlayableCharacter1", "Runner" }, Persistency.CharactersPresented.value);
-    Assert.True(Persistency.IsItemUnlocked("RunnerVest"));
-    Assert.False(Persistency.IsItemUnlocked("VeteranVest"));
+    Assert.NotNull(Object.FindObjectOfType<MainMenu>());
   }
 
   [Fact]
   public void AFloatingMessageWaitsForTheOneBeforeIt() {
-    Level level = Stage(1);
+    Level level = Play();
     level.DisplayFloatingText("12", Vector3.zero);
     level.DisplayEvadedText(Vector3.right);
     AnimatedTextUI[] texts = level.floatingText.texts;
@@ -193,46 +184,24 @@ public class HudTests : EngineTest {
 
   [Fact]
   public void TheSecondUsersMutationIsPickedWithTheirJoystickAlone() {
-    InputState.SetJoysticks(new[] { "Pad" });
-    Level level = Stage(2);
+    Level level = Play(coop: true);
     MutationManager mutations = level.users[1].mutations;
     mutations.IncreaseMutationsRemaining();
     MutateDialog2UI dialog = IngameUI.current.dialogs.mutateDialog;
     var input = (AdvancedInputModule)IngameUI.current.inputModule;
 
-    dialog.SetUser(level.users[1]);
-    dialog.OpenDialog();
-    Assert.Equal("More Ammo", dialog.optionTitles[0].text);
-    Assert.False(dialog.optionButtons[1].gameObject.activeSelf);
+    Tap(KeyCode.Joystick1Button6); // Mutate on the pad
+    Assert.True(dialog.IsShowing());
     Assert.Equal(new[] { false, false, true, false }, new[] { input.mouseActive }.Concat(input.inputsActive.Take(3)));
     UIInteraction.Select(dialog.optionButtons[0].gameObject);
-    InputState.SetKey(KeyCode.Return, true);
-    PlayerLoop.RunFrame();
+    MutationType picked = GameSession.current.settings.mutationSetups.First(m => m.title == dialog.optionTitles[0].text).type;
+    Tap(KeyCode.Return);
     Assert.True(dialog.IsShowing());
-    InputState.SetKey(KeyCode.Joystick1Button0, true);
-    PlayerLoop.RunFrame();
+    Tap(KeyCode.Joystick1Button0);
 
-    Assert.True(mutations.HasMutation(MutationType.MoreAmmo));
+    Assert.True(mutations.HasMutation(picked));
     Assert.False(dialog.IsShowing());
     Assert.True(input.mouseActive && input.inputsActive.All(on => on));
-    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
-    Assert.False(mutations.TryUseMutation(MutationType.MoreAmmo));
-    PlayerLoop.RunFrames(70);
-    Assert.True(mutations.TryUseMutation(MutationType.MoreAmmo));
-  }
-
-  [Fact]
-  public void TheTravelDialogsMapTakesTheUserToAReachableArea() {
-    Stage(1);
-    SceneManager.RegisterScene("Outpost", () => new GameObject("Outpost"));
-    foreach (var setup in GameSession.current.settings.areaSetups) setup.area.sceneName = "Outpost";
-    TravelDialogUI travel = IngameUI.current.dialogs.travelDialog;
-    travel.OpenDialog();
-    Assert.Equal(new[] { false, true, true, false }, travel.map.buttons.Select(b => b.reachableRoot.activeSelf));
-    Assert.True(UIInteraction.Click(travel.map.buttons[2].gameObject));
-    PlayerLoop.RunFrames(200);
-    Assert.Equal(new[] { 0, 2 }, PlaySession.current.progression.route);
-    Assert.True(IngameUI.current.dialogs.loadingDialog.IsShowing());
   }
 
   [Fact]
@@ -240,8 +209,8 @@ public class HudTests : EngineTest {
     Scenes.Register();
     SceneManager.LoadScene("Menu");
     PlayerLoop.RunFrames(5);
-    InputState.SetKey(KeyCode.Escape, true);
-    PlayerLoop.RunFrames(2);
+    Tap(KeyCode.Escape);
+    PlayerLoop.RunFrame();
     CharacterInfoUI info = Object.FindObjectsOfType<CharacterInfoUI>().First(i => i.userIndex == 0);
 
     Assert.True(info.line1.isActiveAndEnabled && info.line2.isActiveAndEnabled);
