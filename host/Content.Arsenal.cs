@@ -118,6 +118,7 @@ public static partial class Content {
       build(it);
     });
     item.pickupPrefab = PickupPrefab<ItemPickup>(name + " Pickup", p => {
+      p.popupName = name;
       p.prefab = item;
       p.resourceType = resource;
       p.level = level;
@@ -262,6 +263,7 @@ public static partial class Content {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
     weapon.charge.attacks = new Attack[] { Beamer(weapon.gameObject, 40f, "Charged") };
+    LaserSight(weapon.gameObject);
   });
 
   static BeamAttack Beamer(GameObject muzzle, float damage, string name = null) {

@@ -215,7 +215,7 @@ public static class IngameUIScene {
     Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);
     Ui.Button(screen.buttonRoot, "SummaryStats", screen.OnClickedStats);
 
-    // The loading dialog stays open while the next area's level starts the UI (and hides the other dialogs).
+    // The loading dialog stays out: a level that starts behind it hides the others, not the one waiting for return.
     controller.dialogs = d.GetComponentsInChildren<DialogUI>(true).Where(dialog => dialog != controller.confirmDialog && dialog != loading).ToArray();
     return screen;
   }
@@ -319,7 +319,7 @@ public static class IngameUIScene {
     grid.mapScale = 80;
     grid.i = i;
     grid.j = j;
-    go.transform.localPosition = new Vector3(i, -j) * grid.mapScale; // where the map's editor step leaves it
+    go.transform.localPosition = new Vector3(i, -j) * grid.mapScale; // where the editor snapped it
     return grid;
   }
 
