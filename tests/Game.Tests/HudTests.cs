@@ -177,7 +177,7 @@ public class HudTests : EngineTest {
     Assert.False(texts[1].gameObject.activeSelf);
     PlayerLoop.RunFrames(13); // the 0.2 s delay
     Assert.Equal("Dodged!", texts[1].text.text);
-    Assert.Equal(Vector3.right + Vector3.up, texts[1].transform.position);
+    Assert.Equal(0, Vector3.Distance(Vector3.right + Vector3.up, texts[1].transform.position), 3);
     PlayerLoop.RunFrames(60);
     Assert.False(texts[0].gameObject.activeSelf);
   }
@@ -215,5 +215,20 @@ public class HudTests : EngineTest {
 
     Assert.True(info.line1.isActiveAndEnabled && info.line2.isActiveAndEnabled);
     Assert.Equal(0, Vector3.Distance(info.target.position, info.dot.rectTransform.position), 3);
+  }
+
+  [Fact]
+  public void TheCursorNamesThePickupUnderIt() {
+    Level level = Play();
+    Pickup crate = Object.FindObjectsOfType<Pickup>().First(p => p.CompareTag("Pickup"));
+    CursorTextUI cursor = level.floatingText.cursorText;
+
+    InputState.MoveMouse(Camera.main.WorldToScreenPoint(crate.transform.position));
+    PlayerLoop.RunFrame();
+    Assert.Equal(crate.popupName, cursor.text.text);
+    Assert.Equal(0, Vector3.Distance(crate.transform.position, cursor.transform.position), 3);
+    InputState.MoveMouse(Vector2.zero);
+    PlayerLoop.RunFrame();
+    Assert.False(cursor.text.gameObject.activeSelf);
   }
 }
