@@ -109,6 +109,7 @@ public class HudTests : EngineTest {
     PlayerLoop.RunFrame();
     Assert.True(dialogs.loadingDialog.IsShowing());
     Assert.Equal("Loaded", dialogs.loadingDialog.headerLabel.text);
+    Assert.StartsWith("<b>Tip: </b>", Text("LoadingHint"));
     Assert.Equal(0, Time.timeScale);
     Click("LoadingReturn");
     Assert.Equal(1, Time.timeScale);
@@ -130,6 +131,7 @@ public class HudTests : EngineTest {
     IngameUI ui = IngameUI.current;
     Hit(level.users[0], 1000, level.GetEnemies()[0]);
     Assert.False(ui.huds[0].gameObject.activeSelf);
+    Assert.True(ui.cutsceneAnimator.gameObject.activeSelf && ui.cutsceneAnimator.GetBool("Active")); // the kill cam's borders
     for (int i = 0; i < 400 && !ui.dialogs.summaryDialog.IsShowing(); i++) PlayerLoop.RunFrame(); // the kill cam
     Assert.Equal("<i>You died here.</i>", ui.summaryScreen.map.buttons[0].tooltipText.text.Split('\n')[0]);
     Assert.Equal(0, Time.timeScale);
