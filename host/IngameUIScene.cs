@@ -19,7 +19,6 @@ public static class IngameUIScene {
     var uiCamera = Content.Child<Camera>(root, "UICamera", new Vector3(0, 0, -100));
     uiCamera.orthographic = true;
     uiCamera.orthographicSize = CanvasHeight / 2;
-    uiCamera.gameObject.AddComponent<MainCamera>();
     ui.debugCamera = Content.Child<Camera>(root, "DebugCamera", new Vector3(0, 30, -30));
     ui.debugCamera.gameObject.tag = "MainCamera";
     ui.debugCamera.gameObject.SetActive(false);
