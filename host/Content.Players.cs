@@ -70,7 +70,9 @@ public static partial class Content {
     user.mutations = go.AddComponent<MutationManager>();
     user.inputController = go.AddComponent<InputController>();
     user.inputController.user = user;
-    go.AddComponent<UserControls>().user = user;
+    var controls = go.AddComponent<UserControls>();
+    controls.user = user;
+    controls.equipmentScrolling = true; // the mouse wheel cycles the item setups
     user.placement = go.AddComponent<KeepInReachableArea>();
     user.placement.bodies.Add(user.body);
 
