@@ -224,20 +224,8 @@ public static partial class Content {
     c.AddState("Evolve", 1).loop = true;
     c.AddTransition(null, "Evolve", "Evolve");
     c.AddTransition(null, "Walk", "Moving", 0.2f);
-    foreach (var arm in new[] { "Left", "Right" }) {
-      int layer = c.AddLayer("Arm " + arm);
-      c.AddState(layer, "Idle " + arm, 1);
-      c.AddParameter("Attack Speed " + arm, AnimatorControllerParameterType.Float, 1);
-      foreach (var (type, length, melee) in MutantAttacks.Append((CharacterAnimation.AttackAnimationType.None, 0.5f, false))) {
-        string name = (type == CharacterAnimation.AttackAnimationType.None ? "Throw" : type.ToString()) + arm;
-        var state = c.AddState(layer, name, length);
-        if (melee) state.events = new[] { (length / 2, "OnMeleeImpact" + (arm == "Left" ? "Primary" : "Secondary")) };
-        state.speedParameter = "Attack Speed " + arm;
-        c.AddParameter(name, AnimatorControllerParameterType.Trigger);
-        c.AddTransition(null, name, name);
-        c.AddTransition(name, null, "Idle " + arm);
-      }
-    }
+    AddArmAttacks(c, MutantAttacks.Append((CharacterAnimation.AttackAnimationType.None, 0.5f, false))
+      .Select(a => (a.Item1 == CharacterAnimation.AttackAnimationType.None ? "Throw" : a.Item1.ToString(), a.Item2, a.Item3)));
     return c;
   });
 

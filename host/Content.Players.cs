@@ -1,5 +1,7 @@
 // Content of [players]: the user's character prefab, one for every character (Level's InitializeNewUser sets it up from
 // the class chosen in the menu), and the Animator content its body plays.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Aim = CharacterAnimation.Aim;
 using AttackType = CharacterAnimation.AttackAnimationType;
@@ -25,12 +27,19 @@ public static partial class Content {
       c.AddTransition(null, "Damaged " + side, "Damaged " + side);
       c.AddTransition("Damaged " + side, null, "Calm");
     }
+    AddArmAttacks(c, UserAttacks.Select(a => (a.type.ToString(), a.length, a.melee)));
+    return c;
+  });
+
+  /// <summary>A layer an arm with an attack state for each attack (triggered by its name plus the arm), sped up by the
+  /// arm's attack speed; a melee attack sends its impact at half its length.</summary>
+  static void AddArmAttacks(RuntimeAnimatorController c, IEnumerable<(string name, float length, bool melee)> attacks) {
     foreach (var arm in new[] { "Left", "Right" }) {
       int layer = c.AddLayer("Arm " + arm);
       c.AddState(layer, "Idle " + arm, 1);
       c.AddParameter("Attack Speed " + arm, AnimatorControllerParameterType.Float, 1);
-      foreach (var (type, length, melee) in UserAttacks) {
-        string name = type + arm;
+      foreach (var (attack, length, melee) in attacks) {
+        string name = attack + arm;
         var state = c.AddState(layer, name, length);
         if (melee) state.events = new[] { (length / 2, "OnMeleeImpact" + (arm == "Left" ? "Primary" : "Secondary")) };
         state.speedParameter = "Attack Speed " + arm;
@@ -39,8 +48,7 @@ public static partial class Content {
         c.AddTransition(name, null, "Idle " + arm);
       }
     }
-    return c;
-  });
+  }
 
   static readonly (AttackType type, float length, bool melee)[] UserAttacks = {
     (AttackType.Shoot, 0.3f, false), (AttackType.Shoot2Handed, 0.3f, false), (AttackType.Shoot2HandedLocked, 0.3f, false),
