@@ -154,16 +154,7 @@ public static partial class Content {
     body.destroyOnDeath = new[] { Child(go, "Shadow") };
     BodyEffects(body);
 
-    body.ragdoll = go.AddComponent<CharacterRagdoll>();
-    var spine = Child<Rigidbody>(go, "Spine", Vector3.up * 1.2f);
-    spine.isKinematic = true;
-    spine.useGravity = false;
-    var spineCollider = spine.gameObject.AddComponent<SphereCollider>();
-    spineCollider.radius = 0.3f;
-    spineCollider.enabled = false;
-    body.ragdoll.spine = spine.transform;
-    body.ragdoll.bodies.Add(spine);
-    body.ragdoll.colliders = new Collider[] { spineCollider };
+    Ragdoll(body);
 
     var emoticons = body.emoticons = Child<Emoticons>(go, "Emoticons", Vector3.up * 2.8f);
     (emoticons.emoticonAttention, emoticons.emoticonThinking, emoticons.emoticonConfused, emoticons.emoticonAiming, emoticons.emoticonStunned) =

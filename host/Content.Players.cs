@@ -149,6 +149,22 @@ public static partial class Content {
     BuildUserBody(user, Child<UserBody>(user.bodyFacing.gameObject, "Body"));
   }
 
+  /// <summary>The body's ragdoll: a kinematic spine, its collider off until the body dies.</summary>
+  static Rigidbody Ragdoll(CharacterBody body) {
+    var go = body.gameObject;
+    body.ragdoll = go.AddComponent<CharacterRagdoll>();
+    var spine = Child<Rigidbody>(go, "Spine", Vector3.up * 1.2f);
+    spine.isKinematic = true;
+    spine.useGravity = false;
+    var spineCollider = spine.gameObject.AddComponent<SphereCollider>();
+    spineCollider.radius = 0.3f;
+    spineCollider.enabled = false;
+    body.ragdoll.spine = spine.transform;
+    body.ragdoll.bodies.Add(spine);
+    body.ragdoll.colliders = new Collider[] { spineCollider };
+    return spine;
+  }
+
   static void BuildUserBody(UserPlayer user, UserBody body) {
     var go = body.gameObject;
     user.userBody = body;
@@ -163,17 +179,7 @@ public static partial class Content {
     body.destroyOnDeath = new[] { Child(go, "Shadow") };
 
     // Physical once dead: the spine drops where the user fell.
-    body.ragdoll = go.AddComponent<CharacterRagdoll>();
-    var spine = Child<Rigidbody>(go, "Spine", Vector3.up * 1.2f);
-    spine.isKinematic = true;
-    spine.useGravity = false;
-    spine.gameObject.AddComponent<GroundContact>();
-    var spineCollider = spine.gameObject.AddComponent<SphereCollider>();
-    spineCollider.radius = 0.3f;
-    spineCollider.enabled = false;
-    body.ragdoll.spine = spine.transform;
-    body.ragdoll.bodies.Add(spine);
-    body.ragdoll.colliders = new Collider[] { spineCollider };
+    Ragdoll(body).gameObject.AddComponent<GroundContact>();
 
     var dressform = go.AddComponent<Dressform>();
     dressform.aliveBodyRenderer = body.defaultSkin;
