@@ -198,7 +198,7 @@ public static partial class Content {
 
   static HeldItem Pistol() => Gun("Pistol", 0, ResourceType.WeaponsBullet, AmmoType.Bullet, false, 0.3f, muzzle =>
     Shooter(muzzle, Bullet("Bullet", 30f, 0.6f, p => {
-      p.bounce.supported = p.seeker.supported = p.marker.supported = p.penetration.supported = true;
+      p.bounce.supported = p.seeker.supported = p.penetration.supported = true;
       p.bounce.mutation = MutationType.Bouncing;
       p.bounce.layers = Walls;
       p.seeker.mutation = MutationType.Homing;
@@ -207,10 +207,6 @@ public static partial class Content {
       p.seeker.scanBlockedLayers = Walls;
       p.seeker.scanRadius = 8f;
       p.seeker.strengthAcrossTime = AnimationCurve.Linear(0, 1, 1, 1);
-      p.marker.mutation = MutationType.Marking;
-      p.marker.effects = Flashes(p.gameObject);
-      p.marker.markLayersUser = UserHits;
-      p.marker.markLayersAi = AiHits;
       p.penetration.mutation = MutationType.Penetrating;
       p.penetration.layers = UserHits | AiHits;
     }), 10f), item => {
@@ -236,8 +232,8 @@ public static partial class Content {
     return attack;
   }
 
-  /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone, with Seeking they seek
-  /// the mark the launcher left.</summary>
+  /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone; with Marking they mark the
+  /// mutant they hit, and with Seeking they seek that mark.</summary>
   static HeldItem Launcher() => Gun("Launcher", 2, ResourceType.WeaponsExplosive, AmmoType.Explosive, true, 1.2f, muzzle =>
     Shooter(muzzle, Bullet("Rocket", 12f, 1.5f, p => {
       p.explodeOnExpire = true;
@@ -256,6 +252,11 @@ public static partial class Content {
       p.seeker.mode = SeekerCapability.SeekerMode.WeaponMarker;
       p.seeker.mutation = MutationType.Seeking;
       p.seeker.strengthAcrossTime = AnimationCurve.Linear(0, 1, 1, 1);
+      p.marker.supported = true;
+      p.marker.mutation = MutationType.Marking;
+      p.marker.effects = new EffectPool { prototype = Assets.Prefab<Effect>("Mark", mark => mark.minDuration = 10f), root = p.transform };
+      p.marker.markLayersUser = UserHits;
+      p.marker.markLayersAi = AiHits;
     }), 20f));
 
   /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam.</summary>

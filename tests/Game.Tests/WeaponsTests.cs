@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -479,5 +480,135 @@ public class WeaponsTests : EngineTest {
     Hold(2);
     Assert.Equal(90, first.GetHealthValue(), 3);
     Assert.Equal(95, second.GetHealthValue(), 3);
+  }
+
+  static void Mutate(UserPlayer user, MutationType type) {
+    user.mutations.IncreaseMutationsRemaining();
+    user.mutations.SelectMutation(type);
+  }
+
+  [Fact]
+  public void WithBouncingTheUsersBulletBouncesOffAWallBackOnToAMutantBehindTheUser() {
+    UserPlayer user = Play();
+    Vector3 at = user.transform.position;
+    var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+    wall.size = new Vector3(6, 3, 0.5f);
+    wall.transform.position = at + new Vector3(0, 1.5f, 2.25f);
+    var mutant = Mutant(at + new Vector3(0, 0.6f, -3));
+    Aim(user, 4);
+    Random.InitState(3); // the bullets' spread
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Bouncing);
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(90, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithHomingTheUsersBulletTurnsOntoAMutantBesideItsAim() {
+    UserPlayer user = Play();
+    Vector3 point = Aim(user, 6);
+    var mutant = Mutant(point + new Vector3(2, 1, -1));
+    Random.InitState(3);
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Homing);
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(90, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void TheLaunchersBurningRocketLeavesAFireAndItsSeekingRocketFindsTheMarkedMutant() {
+    UserPlayer user = Play();
+    Take(user, "Launcher");
+    var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
+    mutant.bodies[0].isKinematic = true; // not blown out of the fire
+    Mutate(user, MutationType.Burning);
+    Mutate(user, MutationType.Marking);
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    var fire = Level.current.temporaryRoot.GetComponentInChildren<DamageZone>();
+    Assert.InRange(mutant.GetHealthValue(), 40, 50); // 20 on impact, 30 from the blast, then the fire
+    Assert.Same(mutant.transform, ((WeaponItem)user.equipment.GetItem(0, true)).GetMarker().transform.parent);
+    PlayerLoop.RunFrames(60);
+    Assert.InRange(mutant.GetHealthValue(), 30, 40);
+    PlayerLoop.RunFrames(120);
+    Assert.True(fire == null);
+
+    Assert.Equal(20, mutant.GetHealthValue(), 3); // three seconds of fire
+    Mutate(user, MutationType.Seeking);
+    Aim(user, 6, -4); // the blast would not reach it from there
+    Hold(2);
+    PlayerLoop.RunFrames(60);
+    Assert.Equal(0, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void ThePowerBallsInTheBossArenaZapWhatStandsOnTheirBeams() {
+    Play();
+    Level.current.OnCompletedLevel();
+    PlaySession.current.TravelToArea(3);
+    for (int i = 0; i < 30 && !IngameUI.current.dialogs.loadingDialog.ready; i++) PlayerLoop.RunFrame();
+    UIInteraction.Click(IngameUI.current.dialogs.loadingDialog.returnButton.gameObject);
+    AdvancedLine beam = ((PowerPillar)Object.FindObjectOfType<BossArea>().pillarNodes[0]).powerBall.beams[0];
+    PlayerLoop.RunFrames(30);
+    var mutant = Mutant(beam.nodes[beam.nodes.Length / 2].position);
+    var aside = Mutant(beam.nodes[beam.nodes.Length / 2].position + Vector3.down * 2);
+
+    PlayerLoop.RunFrames(30);
+    Assert.InRange(mutant.GetHealthValue(), 50, 95);
+    Assert.Equal(100, aside.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithFastAttacksAndSpinupThePistolsCooldownShortensWhileItFiresAndRecoversAfter() {
+    UserPlayer user = Play();
+    Weapon pistol = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Aim(user, 8);
+    Mutate(user, MutationType.FastAttacks);
+    Mutate(user, MutationType.Spinup);
+    Assert.Equal(0.24f, pistol.AdjustedCooldownDuration(), 3);
+
+    Hold(60); // each spun-up shot is a tenth of the way to full spin (1.5 times as fast)
+    Assert.InRange(pistol.AdjustedCooldownDuration(), 0.15f, 0.235f);
+    PlayerLoop.RunFrames(120);
+    Assert.Equal(0.24f, pistol.AdjustedCooldownDuration(), 3);
+  }
+
+  [Fact]
+  public void FaceToFaceWithAMutantThePistolWhipsItInsteadOfShooting() {
+    UserPlayer user = Play();
+    var pistol = (WeaponItem)user.equipment.GetItem(0, true);
+    Aim(user, 8);
+    var mutant = Mutant(user.meleeAttackSource.position + user.meleeAttackSource.forward);
+    mutant.activatesFallbackWeapon = true; // as the mutants' own setting would have it
+    PlayerLoop.RunFrames(2);
+
+    Hold(10);
+    Assert.Equal(92, mutant.GetHealthValue(), 3);
+    Assert.Equal(60, pistol.ammoContainers[0].GetCount());
+  }
+
+  [Fact]
+  public void TheMacheteCutsTheNearestMutantAndWithSpecialAttackSweepsThreeAtOnce() {
+    UserPlayer user = Play();
+    Take(user, "Machete");
+    Transform source = user.meleeAttackSource;
+    var mutants = new[] { -1f, 0, 1 }.Select(x => Mutant(source.position + source.forward * 1.5f + source.right * x)).ToArray();
+    PlayerLoop.RunFrames(2);
+
+    Hold(10);
+    Assert.Equal(new[] { 100f, 75, 100 }, mutants.Select(m => m.GetHealthValue()));
+    Mutate(user, MutationType.SpecialAttack);
+    PlayerLoop.RunFrames(30);
+    Hold(10);
+    Assert.Equal(new[] { 75f, 50, 75 }, mutants.Select(m => m.GetHealthValue()));
   }
 }
