@@ -233,7 +233,7 @@ public static partial class Content {
   }
 
   /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone; with Marking they mark the
-  /// mutant they hit, and with Seeking they seek that mark.</summary>
+  /// mutant they hit, and with Seeking they seek that mark; with Sticking they stick to it and burst when they expire.</summary>
   static HeldItem Launcher() => Gun("Launcher", 2, ResourceType.WeaponsExplosive, AmmoType.Explosive, true, 1.2f, muzzle =>
     Shooter(muzzle, Bullet("Rocket", 12f, 1.5f, p => {
       p.explodeOnExpire = true;
@@ -257,6 +257,11 @@ public static partial class Content {
       p.marker.effects = new EffectPool { prototype = Assets.Prefab<Effect>("Mark", mark => mark.minDuration = 10f), root = p.transform };
       p.marker.markLayersUser = UserHits;
       p.marker.markLayersAi = AiHits;
+      p.stick.supported = true;
+      p.stick.mutation = MutationType.Sticking;
+      p.stick.layersUserOwned = UserHits;
+      p.stick.layersAiOwned = AiHits;
+      p.stick.decal = DecalPrefab("Scorch", 1f);
     }), 20f));
 
   /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam.</summary>

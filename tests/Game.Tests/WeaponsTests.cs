@@ -611,4 +611,54 @@ public class WeaponsTests : EngineTest {
     Hold(10);
     Assert.Equal(new[] { 75f, 50, 75 }, mutants.Select(m => m.GetHealthValue()));
   }
+
+  [Fact]
+  public void WithStickingARocketRidesTheMutantItHitAndBurstsWhenItExpires() {
+    UserPlayer user = Play();
+    Take(user, "Launcher");
+    var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
+    Mutate(user, MutationType.Sticking);
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    mutant.bodies[0].velocity = Vector3.right * 3; // out of the blast's reach from where it was hit
+    PlayerLoop.RunFrames(90); // the rocket's life is a second and a half
+    Assert.Equal(70, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithPenetratingTheUsersBulletGoesThroughTheFirstMutantIntoTheNext() {
+    UserPlayer user = Play();
+    Vector3 at = user.transform.position, point = Aim(user, 6);
+    var first = Mutant(Vector3.Lerp(at, point, 0.4f) + Vector3.up * 0.6f);
+    var second = Mutant(Vector3.Lerp(at, point, 0.7f) + Vector3.up * 0.3f);
+    Random.InitState(3);
+    Mutate(user, MutationType.Penetrating);
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(90, first.GetHealthValue(), 3);
+    Assert.Equal(90, second.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithDeflectingTheMachetesSwingTurnsAMutantsBulletOntoTheMutantAtTheCursor() {
+    UserPlayer user = Play();
+    Take(user, "Machete");
+    Mutate(user, MutationType.Deflecting);
+    Vector3 from = user.meleeAttackSource.position, point = Aim(user, 6);
+    var mutant = Mutant(Vector3.Lerp(from, point, 0.6f));
+    var prototype = ((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype;
+    Projectile bullet = Object.Instantiate(prototype);
+    bullet.transform.position = Vector3.MoveTowards(from, point, 1);
+    AIPlayer shooter = Level.current.GetEnemies()[0];
+    bullet.Initialize(shooter, shooter.equipment, null, true, new DamageProperties { impactDamage = 10 });
+    bullet.GetComponent<Rigidbody>().velocity = Vector3.zero; // held in the swing's way
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(Content.UserShotLayer, bullet.gameObject.layer);
+    Assert.Equal(95, mutant.GetHealthValue(), 3); // still the shooter's bullet: half damage to its own team
+  }
 }
