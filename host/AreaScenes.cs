@@ -4,7 +4,7 @@
 // with crates, rocks and tall grass, resource caches, walls on the corners, a gate, and the mutant spawner on the
 // distributors of the path and the open cells); the start and end pieces with the props spawners; the world, the
 // terrains, the ground with its reachable volume, the pathing grid, the camera rig, the map camera, the audio loops,
-// the prefabs of past runs' pods and corpses, and the users' slots.
+// the prefabs of past runs' pods and corpses, the users' slots and the exit (host/AreaExit.cs).
 // Placeholders are blank boxes with colliders on the Default layer, as walls are; the pathing grid avoids those
 // that stand above the ground.
 using System.Linq;
@@ -87,6 +87,12 @@ public static class AreaScenes {
       user.gameObject.SetActive(false);
       return user;
     }).ToArray();
+    // The exit beyond the gate: the travel dialog opens once the area is completed; the last area is won there.
+    var exit = Child<AreaExit>(root, "Exit", Node(3, Size - 1) + Vector3.forward * 3);
+    var zone = exit.gameObject.AddComponent<BoxCollider>();
+    (zone.isTrigger, zone.size) = (true, new Vector3(Cell, 4, 3));
+    if (area == Route.Length - 1) exit.onEntered.AddListener(() => { if (!level.GetEnemies().Exists(e => e.boss)) level.OnWonGame(); });
+    else exit.onEntered.AddListener(() => { level.OnCompletedLevel(); IngameUI.current.dialogs.travelDialog.OpenDialog(); });
     Furnish(level, area);
   }
 

@@ -174,12 +174,33 @@ public class SessionTests : EngineTest {
   }
 
   [Fact]
-  public void TheDeepestAreaEndsTheRunWon() {
+  public void TheExitCompletesTheAreaAndOpensTheMap() {
+    Play();
+    var user = Level.current.users[0];
+    user.transform.position = Object.FindObjectOfType<AreaExit>().transform.position;
+    PlayerLoop.RunFrames(5);
+    Assert.True(IngameUI.current.dialogs.travelDialog.IsShowing());
+    Assert.False(user.gameObject.activeSelf);
+  }
+
+  /// <summary>In the last area the exit wins the run, but only once the boss is dead; the win and the scores are kept.</summary>
+  [Fact]
+  public void TheLastAreasExitWinsOnceTheBossIsDead() {
     var session = Play(3);
     var user = Level.current.users[0];
+    Vector3 exit = Object.FindObjectOfType<AreaExit>().transform.position;
+    user.transform.position = exit;
+    PlayerLoop.RunFrames(5);
+    Assert.False(session.IsGameOver());
+    var boss = Level.current.GetEnemies().Single(e => e.boss);
+    boss.destructible.DealDamage(new DamageInfo(100000, 0, 0, boss.transform.position, Vector3.forward, user, null));
+    user.transform.position = Vector3.zero;
+    PlayerLoop.RunFrames(5);
     session.IncreaseExperience(user, 10);
-    Level.current.OnWonGame();
+    user.transform.position = exit;
+    PlayerLoop.RunFrames(5);
     Assert.True(session.IsGameOver());
+    Assert.True(IngameUI.current.dialogs.summaryDialog.IsShowing());
     Assert.Empty(session.users);
     Assert.Equal(1, Persistency.GetCharacterWins(user.characterClass));
     Assert.Equal((10, 10, 2), (Persistency.TotalPoints.value, Persistency.BestExperience.value, Persistency.BestAreasVisited.value));
