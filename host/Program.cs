@@ -23,7 +23,8 @@ static class Program {
  joystick NAME...          connect joysticks (quote names with spaces); alone: disconnect all
  click OBJECTNAME          click the active UI object of that name
  select OBJECTNAME         select the active UI object of that name
- screen                    print the open dialogs and the active texts, toggles and sliders
+ screen                    print the open dialogs, the active texts, toggles and sliders, and where on the
+                           screen the users, enemies and pickups in view stand
  help                      print this
  quit                      quit (so does the end of input)";
 
@@ -126,5 +127,15 @@ static class Program {
       if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
     foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())
       if (s.isActiveAndEnabled) Console.WriteLine("slider " + s.gameObject.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
+    // What the players would see of the area: the camera draws nothing here, so this tells where to aim and go.
+    Camera camera = Camera.main;
+    if (camera == null) return;
+    foreach (Component c in UnityEngine.Object.FindObjectsOfType<Player>().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<Pickup>())) {
+      Vector3 at = camera.WorldToScreenPoint(c.transform.position);
+      if (!c.gameObject.activeInHierarchy || at.z < 0 || at.x < 0 || at.y < 0 || at.x > Screen.width || at.y > Screen.height) continue;
+      string what = c is UserPlayer ? "user" : c is Player ? "enemy" : "pickup";
+      string health = c is Player p ? " health " + Mathf.CeilToInt(p.destructible.GetHealthValue()) : "";
+      Console.WriteLine(what + " " + c.gameObject.name + " at " + Mathf.RoundToInt(at.x) + " " + Mathf.RoundToInt(at.y) + health);
+    }
   }
 }
