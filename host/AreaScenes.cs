@@ -54,6 +54,7 @@ public static class AreaScenes {
     level.interiorTerrain = Terrain(root, "Interior terrain", level.buildingControl.InteriorOffset);
     var ground = Child<BoxCollider>(root, "Ground", Vector3.down * 0.5f);
     ground.size = new Vector3(Size * Cell, 1, Size * Cell);
+    Object.Instantiate(SandPatch, level.start.position, Quaternion.identity, root.transform); // [players]: the start lies in sand
     var reach = Child<BoxVolume>(root, "Reachable");
     reach.size = new Vector3(Size * Cell, 20, Size * Cell);
     reach.gameObject.AddComponent<ReachableVolume>().volume = reach;

@@ -86,6 +86,7 @@ public static partial class Content {
 
     user.feet = Child<PlayerFeet>(go, "Feet");
     user.feet.groundLayers = Physics.DefaultRaycastLayers;
+    user.feet.sandLayers = 1 << SandLayer;
     user.bodyFacing = Child<BodyFacing>(go, "Facing");
     user.bodyFacing.maxSpeed = 720;
     user.bodyFacing.maxAcceleration = 3600;
@@ -243,6 +244,15 @@ public static partial class Content {
     field.stopSound = UserSound(field.gameObject, "Forcefield down");
     field.duration = 3;
   }
+
+  /// <summary>Sand (its own layer) that the feet tell from other ground by its steps, jumps and landings: a patch lying
+  /// flush in the floor, its top just below the start pieces' and path tiles'.</summary>
+  public const int SandLayer = 9;
+  public static Transform SandPatch => Once("Sand", () => Assets.Prefab("Sand", go => {
+    LayerMask.SetLayerName(SandLayer, "Sand");
+    go.layer = SandLayer;
+    go.AddComponent<BoxCollider>().size = new Vector3(AreaScenes.Cell, 0.1f, AreaScenes.Cell);
+  }).transform);
 
   static Aim UserAim(HeldItem.AimType type, HeldItem.AimType fallback = HeldItem.AimType.Walk) =>
     new Aim { aimType = type, prefix = type.ToString(), twohanded = type != fallback && fallback != HeldItem.AimType.Walk, fallback = fallback };

@@ -6,7 +6,8 @@ using Xunit;
 
 /// <summary>
 /// Bindings of the host's GameSession, the user's controller on a plain user object (wired as the user's
-/// character would be, under an in-game UI holding only its dialog controller), and the host's controls dialog.
+/// character would be, under an in-game UI holding only its dialog controller), the user's keys on the user that the
+/// menu's Start brings into the area, and the host's controls dialog.
 /// </summary>
 public class InputTests : EngineTest {
   readonly DialogController dialogs;
@@ -130,15 +131,27 @@ public class InputTests : EngineTest {
   }
 
   [Fact]
-  public void TabAndTheMouseWheelCycleTheUsersItemSetups() {
-    UserPlayer user = User();
-    user.GetComponent<UserControls>().equipmentScrolling = true;
+  public void TheUsersKeysSwapHandsAndSetsTheWheelCyclesSetupsAndMOpensTheMutateDialog() {
+    Start();
+    PlayerLoop.RunFrames(28);
+    Tap(KeyCode.Return);
+    PlayerLoop.RunFrames(5);
+    UIInteraction.Click(GameObject.Find("Start"));
+    PlayerLoop.RunFrames(70);
+    Equipment equipment = Level.current.users.Single().equipment;
+    Assert.Equal(("Pistol", "Machete"), (equipment.GetItem(0, true).name, equipment.GetItem(0, false).name));
+    Tap(KeyCode.T);
+    PlayerLoop.RunFrame();
+    Assert.Equal(("Machete", "Pistol"), (equipment.GetItem(0, true).name, equipment.GetItem(0, false).name));
     Tap(KeyCode.Tab);
     PlayerLoop.RunFrame();
-    Assert.Equal(1, user.equipment.GetActiveSetupIndex());
+    Assert.Equal(1, equipment.GetActiveSetupIndex());
     InputState.Scroll(1);
     PlayerLoop.RunFrames(2);
-    Assert.Equal(0, user.equipment.GetActiveSetupIndex());
+    Assert.Equal(0, equipment.GetActiveSetupIndex());
+    Tap(KeyCode.M);
+    var dialogs = IngameUI.current.dialogs;
+    Assert.True(dialogs.controller.IsInDialog(dialogs.mutateDialog));
   }
 
   [Fact]

@@ -222,7 +222,7 @@ public class PlayersTests : EngineTest {
   }
 
   [Fact]
-  public void SpaceJumpsAfterTheAnticipationLandsWithTheGroundsSoundAndDodgesWithTheMutation() {
+  public void SpaceJumpsAfterTheAnticipationLandsWithTheGroundsOrTheSandsSoundAndDodgesWithTheMutation() {
     Stage();
     Press(KeyCode.Space);
     PlayerLoop.RunFrame();
@@ -235,7 +235,15 @@ public class PlayersTests : EngineTest {
     PlayerLoop.RunFrames(60);
     Assert.Equal(0, user.transform.position.y, 2);
     Assert.False(user.destructible.evading);
-    Assert.True(Played(user.GetComponent<UserJumping>().landSoundGround));
+    var jumping = user.GetComponent<UserJumping>();
+    Assert.True(Played(jumping.landSoundGround) && !Played(jumping.landSoundSand));
+    Object.Instantiate(Content.SandPatch, user.transform.position, Quaternion.identity);
+    PlayerLoop.RunFrames(30);
+    Press(KeyCode.Space);
+    PlayerLoop.RunFrames(10);
+    Assert.True(Played(jumping.jumpSoundSand));
+    PlayerLoop.RunFrames(70);
+    Assert.True(Played(jumping.landSoundSand));
 
     Mutate(MutationType.Dodging);
     InputState.SetKey(KeyCode.D, true);
