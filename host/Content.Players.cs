@@ -145,6 +145,7 @@ public static partial class Content {
     user.terrainAim.target = user.cursor = user.terrainAim.transform;
     user.terrainAim.offset = Child<Transform>(user.terrainAim.gameObject, "Offset");
     user.crosshair = Child(user.terrainAim.offset.gameObject, "Crosshair");
+    user.crosshair.AddComponent<MeshFilter>();
     user.crosshair.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial("Crosshair");
 
     BuildUserBody(user, Child<UserBody>(user.bodyFacing.gameObject, "Body"));

@@ -30,6 +30,7 @@ public class PlayersTests : EngineTest {
     Assert.True(user.isActiveAndEnabled);
     Assert.Equal("Scavenger #1", user.GetCharacterInfo().fullname);
     Assert.Equal("Pistol", user.equipment.GetItem(0, true).name);
+    Assert.True(user.feet.IsOnSand(), "the start lies in sand");
 
     Vector3 start = user.transform.position;
     InputState.MoveMouse(new Vector2(Screen.width, Screen.height / 2f));
