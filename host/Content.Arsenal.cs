@@ -233,7 +233,8 @@ public static partial class Content {
   }
 
   /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone; with Marking they mark the
-  /// mutant they hit, and with Seeking they seek that mark; with Sticking they stick to it and burst when they expire.</summary>
+  /// mutant they hit, and with Seeking they seek that mark; with Sticking they stick to it and burst when they expire; with
+  /// Deflecting their blast turns the mutants' shots within it towards the cursor.</summary>
   static HeldItem Launcher() => Gun("Launcher", 2, ResourceType.WeaponsExplosive, AmmoType.Explosive, true, 1.2f, muzzle =>
     Shooter(muzzle, Bullet("Rocket", 12f, 1.5f, p => {
       p.explodeOnExpire = true;
@@ -243,7 +244,11 @@ public static partial class Content {
       blast.animationType = CharacterAnimation.AttackAnimationType.None;
       blast.damageProperties = new DamageProperties { areaDamage = 30f, areaForce = 10f, areaOfEffect = 3f };
       blast.hitExplosions = Flashes(blast.gameObject);
-      blast.deflect.supported = blast.burn.supported = false;
+      blast.burn.supported = false;
+      blast.deflect.mutation = MutationType.Deflecting;
+      blast.deflect.layersUser = 1 << MutantShotLayer;
+      blast.deflect.layersAi = 1 << UserShotLayer;
+      blast.deflect.duration = 0.2f;
       p.explosionAttacks = new Attack[] { blast };
       p.burn.supported = true;
       p.burn.mutation = MutationType.Burning;
@@ -264,7 +269,8 @@ public static partial class Content {
       p.stick.decal = DecalPrefab("Scorch", 1f);
     }), 20f));
 
-  /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam.</summary>
+  /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam. With Homing the
+  /// beam bends onto the mutant nearest the cursor.</summary>
   static HeldItem Laser() => Gun("Laser", 1, ResourceType.WeaponsEnergy, AmmoType.Energy, true, 0.4f, muzzle => Beamer(muzzle, 12f), item => {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
@@ -281,7 +287,11 @@ public static partial class Content {
     attack.victimLayersAi = AiHits;
     attack.victimRayRadius = 0.2f;
     attack.maxDistance = 15f;
-    attack.bounce.supported = attack.homing.supported = attack.marker.supported = false;
+    attack.bounce.supported = attack.marker.supported = false;
+    attack.homing.mutation = MutationType.Homing;
+    attack.homing.targetLayersUser = UserHits;
+    attack.homing.targetLayersAi = AiHits;
+    attack.homing.distance = 3f;
     return attack;
   }
 

@@ -524,19 +524,22 @@ public class WeaponsTests : EngineTest {
   }
 
   [Fact]
-  public void TheLaunchersBurningRocketLeavesAFireAndItsSeekingRocketFindsTheMarkedMutant() {
+  public void TheLaunchersRocketBurnsMarksAndDeflectsAndItsSeekingRocketFindsTheMarkedMutant() {
     UserPlayer user = Play();
     Take(user, "Launcher");
     var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
     mutant.bodies[0].isKinematic = true; // not blown out of the fire
+    Projectile bullet = MutantsBullet(mutant.transform.position + Vector3.up * 2); // a mutant's shot in the blast
     Mutate(user, MutationType.Burning);
     Mutate(user, MutationType.Marking);
+    Mutate(user, MutationType.Deflecting);
 
     Hold(2);
     PlayerLoop.RunFrames(30);
     var fire = Level.current.temporaryRoot.GetComponentInChildren<DamageZone>();
     Assert.InRange(mutant.GetHealthValue(), 40, 50); // 20 on impact, 30 from the blast, then the fire
     Assert.Same(mutant.transform, ((WeaponItem)user.equipment.GetItem(0, true)).GetMarker().transform.parent);
+    Assert.Equal(Content.UserShotLayer, bullet.gameObject.layer);
     PlayerLoop.RunFrames(60);
     Assert.InRange(mutant.GetHealthValue(), 30, 40);
     PlayerLoop.RunFrames(120);
@@ -642,6 +645,16 @@ public class WeaponsTests : EngineTest {
     Assert.Equal(90, second.GetHealthValue(), 3);
   }
 
+  /// <summary>A bullet of a mutant's pistol, held still at the given point.</summary>
+  static Projectile MutantsBullet(Vector3 at) {
+    Projectile bullet = Object.Instantiate(((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype);
+    bullet.transform.position = at;
+    AIPlayer shooter = Level.current.GetEnemies()[0];
+    bullet.Initialize(shooter, shooter.equipment, null, true, new DamageProperties { impactDamage = 10 });
+    bullet.GetComponent<Rigidbody>().velocity = Vector3.zero;
+    return bullet;
+  }
+
   [Fact]
   public void WithDeflectingTheMachetesSwingTurnsAMutantsBulletOntoTheMutantAtTheCursor() {
     UserPlayer user = Play();
@@ -649,16 +662,25 @@ public class WeaponsTests : EngineTest {
     Mutate(user, MutationType.Deflecting);
     Vector3 from = user.meleeAttackSource.position, point = Aim(user, 6);
     var mutant = Mutant(Vector3.Lerp(from, point, 0.6f));
-    var prototype = ((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype;
-    Projectile bullet = Object.Instantiate(prototype);
-    bullet.transform.position = Vector3.MoveTowards(from, point, 1);
-    AIPlayer shooter = Level.current.GetEnemies()[0];
-    bullet.Initialize(shooter, shooter.equipment, null, true, new DamageProperties { impactDamage = 10 });
-    bullet.GetComponent<Rigidbody>().velocity = Vector3.zero; // held in the swing's way
+    Projectile bullet = MutantsBullet(Vector3.MoveTowards(from, point, 1)); // held in the swing's way
 
     Hold(2);
     PlayerLoop.RunFrames(20);
     Assert.Equal(Content.UserShotLayer, bullet.gameObject.layer);
     Assert.Equal(95, mutant.GetHealthValue(), 3); // still the shooter's bullet: half damage to its own team
+  }
+
+  [Fact]
+  public void WithHomingTheLasersBeamBendsOntoAMutantNearTheCursor() {
+    UserPlayer user = Play();
+    Take(user, "Laser");
+    var mutant = Mutant(Aim(user, 6) + new Vector3(1.5f, 0.5f, 0));
+
+    Hold(3);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Homing);
+    PlayerLoop.RunFrames(30);
+    Hold(3);
+    Assert.Equal(88, mutant.GetHealthValue(), 3);
   }
 }
