@@ -167,6 +167,7 @@ public static partial class Content {
     var attack = (name == null ? muzzle : Child(muzzle, name)).AddComponent<T>();
     attack.damageProperties = new DamageProperties { impactDamage = damage, impactForce = damage / 10f };
     attack.animationType = CharacterAnimation.AttackAnimationType.Shoot;
+    attack.fireSound = MenuScene.Emitter(attack.gameObject, muzzle.transform.root.name + " " + (name ?? "shot"), 1);
     return attack;
   }
 
@@ -216,7 +217,7 @@ public static partial class Content {
       item.weaponPrimary.spin.mutation = MutationType.Spinup;
     });
 
-  /// <summary>With Charging, a held trigger loads a double charge of pellets.</summary>
+  /// <summary>It kicks the holder back; with Charging, a held trigger loads a double charge of pellets.</summary>
   static HeldItem Shotgun() => Gun("Shotgun", 1, ResourceType.WeaponsShell, AmmoType.Shell, true, 0.8f, muzzle => Scatter(muzzle, 5), item => {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
@@ -228,6 +229,7 @@ public static partial class Content {
     var attack = Shooter(muzzle, Once("Pellet", () => Bullet("Pellet", 25f, 0.4f)), 6f, name);
     attack.count = pellets;
     attack.deviation = 15f;
+    attack.recoil = pellets / 2f;
     attack.descriptionType = ProjectileAttack.ItemDescriptionType.Scatter;
     return attack;
   }
@@ -269,12 +271,13 @@ public static partial class Content {
       p.stick.decal = DecalPrefab("Scorch", 1f);
     }), 20f));
 
-  /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam. With Homing the
-  /// beam bends onto the mutant nearest the cursor.</summary>
+  /// <summary>Holding the trigger charges the laser (its glow shows the charge); released past half charge it fires the
+  /// heavy beam. With Homing the beam bends onto the mutant nearest the cursor.</summary>
   static HeldItem Laser() => Gun("Laser", 1, ResourceType.WeaponsEnergy, AmmoType.Energy, true, 0.4f, muzzle => Beamer(muzzle, 12f), item => {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
     weapon.charge.attacks = new Attack[] { Beamer(weapon.gameObject, 40f, "Charged") };
+    weapon.chargeEffectPrefab = Assets.Prefab<ChargeEffect>("Charge Glow", glow => glow.animators = new[] { glow.gameObject.AddComponent<Animator>() });
     LaserSight(weapon.gameObject);
   });
 

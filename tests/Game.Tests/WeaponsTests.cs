@@ -459,8 +459,13 @@ public class WeaponsTests : EngineTest {
 
     Hold(3);
     Assert.Equal(88, mutant.GetHealthValue(), 3);
-    Hold(60);
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(60);
+    var glow = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary.GetComponentInChildren<ChargeEffect>();
+    Assert.True(glow.animators[0].GetFloat("Charge") > 0.5f);
+    Hold(0);
     Assert.Equal(48, mutant.GetHealthValue(), 3);
+    Assert.False(glow.gameObject.activeSelf);
   }
 
   [Fact]
@@ -682,5 +687,26 @@ public class WeaponsTests : EngineTest {
     PlayerLoop.RunFrames(30);
     Hold(3);
     Assert.Equal(88, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void TheShotgunSoundsKicksBackAndWithChargingFiresADoubleLoad() {
+    UserPlayer user = Play();
+    Take(user, "Shotgun");
+    var mutant = Mutant(Vector3.MoveTowards(user.transform.position, Aim(user, 4), 1.5f) + Vector3.up * 0.8f);
+    mutant.bodies[0].isKinematic = true;
+    Random.InitState(3);
+
+    Vector3 at = user.transform.position;
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(2);
+    Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "Shotgun shot 1");
+    Hold(0);
+    Assert.True(Vector3.Dot(user.transform.position - at, mutant.transform.position - at) < -0.01f);
+    Assert.Equal(70, mutant.GetHealthValue(), 3); // five pellets
+    Mutate(user, MutationType.Charging);
+    PlayerLoop.RunFrames(60); // the cooldown
+    Hold(60);
+    Assert.Equal(10, mutant.GetHealthValue(), 3); // ten
   }
 }
