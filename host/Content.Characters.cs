@@ -11,9 +11,11 @@ public static partial class Content {
     Character(2, "Brute", "Too big for the pod, too stubborn to die.", 0, "Shotgun", "Shield", "Plate",
       new[] { "Heals twice as much", "Holds two-handed weapons in one hand" }, new[] { "Shaky aim" },
       c => { c.healMultiplier = 2; c.ignoreTwoHandedness = true; c.baseOnehandedDeviation = 6; c.baseTwohandedDeviation = 10; }),
-    Character(3, "Veteran", "Has seen every outpost fall once already.", 1000, "Burst Rifle", "Laser", null,
-      new[] { "Carries three weapon setups" }, new[] { "Starts without armor" },
-      c => { c.itemSetupCount = 3; c.baseOnehandedDeviation = 1; c.baseTwohandedDeviation = 2; }),
+    // Two item setups, as Equipment handles (moving items between setups is defined for two); the burst rifle takes
+    // both hands of the first.
+    Character(3, "Veteran", "Has seen every outpost fall once already.", 1000, "Burst Rifle", null, null,
+      new[] { "Steadiest aim" }, new[] { "Starts without armor" },
+      c => { c.baseOnehandedDeviation = 1; c.baseTwohandedDeviation = 2; }),
   });
 
   /// <summary>The named mutants that nemeses and corpses are given first.</summary>

@@ -173,7 +173,11 @@ public class MenusTests : EngineTest {
     Click("Next Character 1");
     Click("Previous Character 1");
     Assert.Equal("Veteran #1", Text("Character Header 1"));
-    Assert.True(menu.startButton.interactable);
+    Click("Start");
+    Until(() => IngameUI.current != null);
+    Assert.Equal(2, Level.current.users[0].equipment.setups.Length);
+    Assert.Equal("Burst Rifle", Text("Hud0Setup0HandLeftName")); // two-handed: kept, not thrown off for the other hand
+    Assert.Equal("Fists", Text("Hud0Setup1HandLeftName"));
   }
 
   [Fact]
@@ -220,5 +224,68 @@ public class MenusTests : EngineTest {
     Click("Previous Leaderboard");
     Assert.Equal("Fastest Win", Text("Leaderboard Name"));
     Assert.Equal(2, ScoresPanel.leaderboardIndex.value);
+  }
+
+  static void Until(System.Func<bool> done) {
+    for (int i = 0; i < 400 && !done(); i++) PlayerLoop.RunFrame();
+    Assert.True(done());
+  }
+
+  void Restart() {
+    Application.Quit();
+    PlayerLoop.Reset();
+    Application.persistentDataPath = dataFolder;
+    LoadMenu();
+  }
+
+  [Fact]
+  public void ASavedGameContinuesFromTheMenuInTheSameRunAndTheNext() {
+    LoadMenu();
+    Click("Start");
+    Until(() => IngameUI.current != null);
+    Level.current.OnCompletedLevel(); // as the area's exit does
+    PlaySession.current.TravelToArea(1);
+    Until(() => IngameUI.current.dialogs.loadingDialog.ready);
+    Click("LoadingSave"); // saves and goes back to the menu, the loading dialog still stopping time
+    Until(() => Object.FindObjectOfType<MainMenu>() != null);
+    Restart();
+    for (int run = 0; run < 2; run++) {
+      Click("Continue");
+      Assert.Equal("", Persistency.SavedGame.value);
+      Until(() => IngameUI.current != null && IngameUI.current.dialogs.loadingDialog.ready);
+      Assert.Equal("Area1", SceneManager.GetActiveScene().name);
+      Assert.Equal(new[] { 0, 1 }, PlaySession.current.GetAreaRoute());
+      Click("LoadingSave");
+      Until(() => Object.FindObjectOfType<MainMenu>() != null);
+      PlayerLoop.RunFrames(100);
+      Assert.Equal(0, Time.timeScale); // the menu plays on regardless
+    }
+  }
+
+  [Fact]
+  public void TheCheatDialogSpawnsAPickupAtTheFirstUserAndSetsTheCheats() {
+    LoadMenu();
+    InputState.TypeText("astierslank");
+    Click("Start");
+    Until(() => IngameUI.current != null);
+    Tap(KeyCode.Escape);
+    Click("PauseCheat");
+    Assert.Equal(("Fists ( 1 / 1 )", "Level -1"), (Text("CheatItemName"), Text("CheatItemLevel")));
+    Click("CheatNextLevel");
+    Click("CheatNextLevel");
+    Assert.Equal(("Plate ( 1 / 5 )", "Level 1"), (Text("CheatItemName"), Text("CheatItemLevel")));
+    foreach (string cheat in new[] { "CheatAmmo", "CheatMutations", "CheatSpectator", "CheatLevelUp" }) Click(cheat);
+    var cheating = PlaySession.current.cheating;
+    Assert.True(cheating.ammoCheating && cheating.mutationCheating && cheating.spectatorCheating && cheating.cheated);
+    Assert.Equal(1, PlaySession.current.progression.level);
+
+    Assert.False(Persistency.IsItemUnlocked("Plate-Item"));
+    Click("CheatSpawn");
+    UserPlayer user = Level.current.users[0];
+    var pickup = (ItemPickup)user.pickups.GetSelectedPickup();
+    Assert.Equal("Plate", pickup.prefab.name);
+    Assert.True(Vector3.Distance(user.transform.position, pickup.transform.position) < 1);
+    Assert.True(Persistency.IsItemUnlocked("Plate-Item"));
+    Assert.True(IngameUI.current.dialogs.pauseDialog.IsShowing()); // back to the dialog below
   }
 }
