@@ -54,6 +54,10 @@ public static partial class MenuScene {
     menu.coopRoot = Ui.Node(ui, "Coop");
     menu.localCoopToggle = Ui.Toggle(menu.coopRoot, "Local Coop", false, on => menu.OnToggledLocalCoop());
     menu.localCoopLabel = Ui.Text(menu.localCoopToggle.gameObject, "Local Coop Label", "Local co-op (needs a joystick)");
+    var coopTip = menu.localCoopToggle.gameObject.AddComponent<ToolTipTarget>();
+    coopTip.tooltipAnchor = tooltips;
+    coopTip.tooltipUI = Ui.Node<TooltipUI>(menu.coopRoot, "Local Coop Tooltip");
+    Ui.Text(coopTip.tooltipUI.gameObject, "Local Coop Tooltip Text", "Each player needs a joystick.");
     menu.localCoopPanel = Ui.Node<CanvasGroup>(menu.coopRoot, "Coop Panel");
     menu.characterSelection2 = CharacterSelection(menu.localCoopPanel.gameObject, 1, menu, tooltips);
     menu.localCoopInfo = menu.characterSelection2.characterInfo;

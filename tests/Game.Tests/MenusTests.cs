@@ -59,6 +59,13 @@ public class MenusTests : EngineTest {
     Click("Changes");
     Assert.Equal(3, Persistency.ChangeLogsRead.value);
     Assert.Null(GameObject.Find("Changes Highlight"));
+
+    var log = new System.IO.StringWriter();
+    var stdout = System.Console.Out;
+    System.Console.SetOut(log);
+    Click("Credits");
+    System.Console.SetOut(stdout);
+    Assert.Contains("OpenURL: http://www.studio.example#credits", log.ToString());
   }
 
   [Fact]
@@ -71,6 +78,7 @@ public class MenusTests : EngineTest {
     Assert.True(Persistency.JoystickRequested.value);
     Assert.True(InDialog(menu.controlsDialog));
     Click("Controls Back");
+    Assert.Equal("Player 2 inactive", Text("Character Header 2"));
     Click("Local Coop");
     Assert.Equal(2, Persistency.LocalUserCount.value);
     Assert.Equal("Scavenger #2", Text("Character Header 2"));
@@ -128,6 +136,13 @@ public class MenusTests : EngineTest {
     Click("Previous Quality");
     Assert.Equal(quality - 1, QualitySettings.GetQualityLevel());
     Assert.Equal(QualitySettings.names[quality - 1] + " ( " + quality + " / 6 )", Text("Quality Name"));
+    Assert.Equal("1280x720", Text("Resolution Name"));
+    Click("Next Resolution");
+    Assert.Equal("1920x1080", Text("Resolution Name"));
+    Click("Fullscreen");
+    Click("Apply");
+    Assert.Equal((1920, 1080, true), (Screen.width, Screen.height, Screen.fullScreen));
+    Assert.Equal((1920, 1080, true), (Persistency.resolutionWidth.value, Persistency.resolutionHeight.value, Persistency.fullscreen.value));
     Click("Graphics Return");
     Click("Audio");
     GameObject.Find("Master Volume").GetComponent<Slider>().value = 0.25f;
@@ -157,8 +172,11 @@ public class MenusTests : EngineTest {
 
     UIInteraction.Select(GameObject.Find("Item 1 1"));
     Assert.NotNull(GameObject.Find("Item 1 1 Tooltip"));
-    UIInteraction.Select(GameObject.Find("Start"));
+    UIInteraction.Select(GameObject.Find("Local Coop"));
     Assert.Null(GameObject.Find("Item 1 1 Tooltip"));
+    Assert.Equal("Each player needs a joystick.", Text("Local Coop Tooltip Text"));
+    UIInteraction.Select(GameObject.Find("Start"));
+    Assert.Null(GameObject.Find("Local Coop Tooltip"));
   }
 
   [Fact]
@@ -212,6 +230,7 @@ public class MenusTests : EngineTest {
   [Fact]
   public void LeaderboardsPageBothWaysAndFillTheRows() {
     SteamStandIn.AddEntry("Kills", "Ann", 40, true);
+    SteamStandIn.AddEntry("Kills", "Bob", 60, false);
     LoadMenu();
     Click("Stats");
     Assert.Equal("Points", Text("Leaderboard Name"));
@@ -220,6 +239,11 @@ public class MenusTests : EngineTest {
     Assert.Equal("Kills", Text("Leaderboard Name"));
     Assert.Equal("Ann", Text("Score Name 1"));
     Assert.Equal("40", Text("Score Value 1"));
+    Assert.Null(GameObject.Find("Score 2"));
+    Click("Friends Only"); // the scores around mine: none
+    Assert.Null(GameObject.Find("Score 1"));
+    Click("Show Me");
+    Assert.Equal(("Bob", "Ann"), (Text("Score Name 1"), Text("Score Name 2")));
     Click("Previous Leaderboard");
     Click("Previous Leaderboard");
     Assert.Equal("Fastest Win", Text("Leaderboard Name"));
@@ -269,6 +293,8 @@ public class MenusTests : EngineTest {
     Click("Start");
     Until(() => IngameUI.current != null);
     Tap(KeyCode.Escape);
+    Assert.Equal(0, Time.timeScale); // a dialog in game stops time, shows the cursor and plays the menu music
+    Assert.True(Cursor.visible && IntroAudio.current.defaultMenuMusic.isPlaying);
     Click("PauseCheat");
     Assert.Equal(("Fists ( 1 / 1 )", "Level -1"), (Text("CheatItemName"), Text("CheatItemLevel")));
     Click("CheatNextLevel");
@@ -287,5 +313,23 @@ public class MenusTests : EngineTest {
     Assert.True(Vector3.Distance(user.transform.position, pickup.transform.position) < 1);
     Assert.True(Persistency.IsItemUnlocked("Plate-Item"));
     Assert.True(IngameUI.current.dialogs.pauseDialog.IsShowing()); // back to the dialog below
+    Click("PauseReturn");
+    Assert.Equal(1, Time.timeScale);
+  }
+
+  [Fact]
+  public void TheCodexNamesAndDescribesUnlockedItemsAndHidesLockedOnes() {
+    LoadMenu();
+    Persistency.UnlockItem(Content.Weapon("Pistol"));
+    Click("Stats");
+    Click("Next Codex Tab");
+    Assert.Equal("Bullet Weapons", Text("Codex Tab"));
+    UIInteraction.Select(GameObject.Find("Codex 0-1"));
+    Assert.Equal(("Pistol", "One-Handed Weapon"), (Text("Item Title"), Text("Item Classification")));
+    Assert.Equal("<color=#FFC28C>Primary:</color>", Text("Description Name 2"));
+    Assert.NotNull(GameObject.Find("Item Unlocked"));
+    UIInteraction.Select(GameObject.Find("Codex 2-1"));
+    Assert.Equal("Unknown item", Text("Item Title"));
+    Assert.NotNull(GameObject.Find("Item Locked"));
   }
 }
