@@ -168,6 +168,8 @@ public class MenusTests : EngineTest {
     Assert.Equal("Shaky aim", Text("Modifier Text 3 1"));
     Assert.Null(GameObject.Find("Modifier 4 1"));
     Assert.Equal("Player 2 unavailable", Text("Character Header 2"));
+    Assert.False(menu.localCoopToggle.interactable); // no joystick
+    Assert.StartsWith("Face ", GameObject.Find("Face 1").GetComponent<Image>().sprite.name); // the portrait's layers
     Assert.True(menu.startButton.interactable);
 
     UIInteraction.Select(GameObject.Find("Item 1 1"));
