@@ -182,7 +182,7 @@ public class MenusTests : EngineTest {
   }
 
   [Fact]
-  public void ALockedCharacterCannotStartUntilUnlocked() {
+  public void ALockedCharacterCannotStartUntilUnlockedThenStartsWithItsItems() {
     LoadMenu();
     Click("Previous Character 1");
     Assert.Equal("Veteran (locked)", Text("Character Header 1"));
