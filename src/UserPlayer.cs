@@ -94,7 +94,8 @@ public class UserPlayer : Player
 		equipment.SetupForCharacter(characterClass);
 		equipment.Initialize(this, destructible, userBody.animator, appearanceIndex);
 		equipment.TryEquipFallbackItems();
-		equipment.EquipStartingItems(characterClass);
+		// A continued session equips the saved loadout instead (PlaySession.OnSceneLoaded).
+		if (!PlaySession.current.continuedSession) equipment.EquipStartingItems(characterClass);
 		mutations.Initialize();
 	}
 

@@ -281,6 +281,7 @@ public class MenusTests : EngineTest {
       Until(() => IngameUI.current != null && IngameUI.current.dialogs.loadingDialog.ready);
       Assert.Equal("Area1", SceneManager.GetActiveScene().name);
       Assert.Equal(new[] { 0, 1 }, PlaySession.current.GetAreaRoute());
+      Assert.True(Level.current.users[0].equipment.setups[1].GetItem(true).IsFallback()); // the saved items, not twice
       Click("LoadingSave");
       Until(() => Object.FindObjectOfType<MainMenu>() != null);
       PlayerLoop.RunFrames(100);
