@@ -256,7 +256,7 @@ public static partial class Content {
       p.seeker.mode = SeekerCapability.SeekerMode.WeaponMarker;
       p.seeker.mutation = MutationType.Seeking;
       p.seeker.strengthAcrossTime = AnimationCurve.Linear(0, 1, 1, 1);
-    }), 20f));
+    }), 20f), item => item.weaponSecondary = GrenadeLob(item));
 
   /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam.</summary>
   static HeldItem Laser() => Gun("Laser", 1, ResourceType.WeaponsEnergy, AmmoType.Energy, true, 0.4f, muzzle => Beamer(muzzle, 12f), item => {

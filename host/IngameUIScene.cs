@@ -165,7 +165,7 @@ public static class IngameUIScene {
     dialogs.sampleUnlockDialog = Dialog<SampleUnlockDialog>(d, "SampleUnlock", controller, "Sample unlocked");
     dialogs.characterUnlockDialog = CharacterUnlock(d, controller);
     dialogs.objectivesDialog = Dialog<DialogUI>(d, "Objectives", controller, "Clear the area and find the exit.");
-    dialogs.tutorialDialog = Dialog<DialogUI>(d, "Tutorial", controller, "Move, aim and shoot.");
+    dialogs.tutorialDialog = Content.TutorialMovie(d, controller);
 
     var death = Dialog<DeathDialogUI>(d, "Death", controller, "You died");
     dialogs.deathDialog = death;

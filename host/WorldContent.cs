@@ -2,8 +2,8 @@
 // buildings on corner cells (the level opens the first entrances, the rest are jammed) and a pond whose bank blocks
 // where the ground stands above the water; the terrains blend and answer the users' aim. The last area of the route:
 // the boss arena (BossArea with its power pillars, balls and waves). The "Tutorial" scene: area 0 with the tutorial
-// grounds at the start (the quarantine building, the yard, the plant, the forcefields). The camera rig's cutscenes
-// (boss and nemesis introductions) send their animation events.
+// grounds at the start (the quarantine building, the yard, the plant, the forcefields) and its movie dialog. The camera rig's cutscenes
+// (boss and nemesis introductions) send their animation events. The launcher's grenade (TimedActivator).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -46,7 +46,8 @@ public static partial class Content {
 
     var rig = level.cameraControl;
     rig.bossIntro.cutsceneAnimator.runtimeAnimatorController = CutsceneAnimator;
-    rig.gameObject.AddComponent<NemesisIntroduction>().cutsceneAnimator = rig.bossIntro.cutsceneAnimator;
+    rig.nemesisIntro = rig.gameObject.AddComponent<NemesisIntroduction>();
+    rig.nemesisIntro.cutsceneAnimator = rig.bossIntro.cutsceneAnimator;
     if (tutorialScene) {
       // The tutorial's mutants are its own: none spread over the area.
       (level.tutorial, generator.distributors) = (true, new DistributorSetup[0]);
@@ -170,6 +171,22 @@ public static partial class Content {
     (blocker.sampler.Radius, blocker.sampler.Layers) = (3, 1);
     blocker.blockers = new[] { Box(go, "Bank", Vector3.zero, new Vector3(8, 1, 8)) };
   }).transform);
+
+  // ---- the grenade ----
+
+  /// <summary>The launcher's secondary use: a lobbed grenade that TimedActivator holds where it lands, counts down,
+  /// flashes and bursts (one that lands on nothing bursts at the end of its flight).</summary>
+  public static Weapon GrenadeLob(WeaponItem launcher) => Weapon(launcher.gameObject, "Grenade", 1.5f, launcher.ammoContainers[0], muzzle => {
+    var lob = Shooter(muzzle, Once("Grenade", () => Bullet("Grenade", 10f, 1.5f, p => {
+      (p.explodeOnImpact, p.destroyOnImpact, p.stopOnImpact, p.explosions) = (false, false, true, Flashes(p.gameObject));
+      var timer = p.gameObject.AddComponent<TimedActivator>();
+      SetPrivate(timer, "projectile", p);
+      SetPrivate(timer, "countdownDelay", 1f);
+      SetPrivate(timer, "triggerLocalEffect", Flashes(p.gameObject));
+    })), 0f);
+    lob.damageProperties = new DamageProperties { areaDamage = 40f, areaForce = 10f, areaOfEffect = 4f };
+    return lob;
+  });
 
   // ---- the boss arena ----
 
@@ -305,6 +322,19 @@ public static partial class Content {
     fields.equipTurnedOn = new[] { Sign(lab, "Source taken") };
     fields.powerdownTurnedOff = new[] { Sign(lab, "Power on") };
   }).transform);
+
+  /// <summary>The tutorial dialog (IngameDialogs.tutorialDialog): a movie of the controls with its sound; its return
+  /// opens the objectives.</summary>
+  public static DialogUI TutorialMovie(GameObject parent, DialogController controller) {
+    var dialog = Ui.Node<MovieDialogUI>(parent, "Tutorial");
+    dialog.dialogController = controller;
+    Ui.Text(dialog.gameObject, "TutorialHeader", "Move, aim and shoot.");
+    dialog.defaultButton = Ui.Button(dialog.gameObject, "TutorialReturn", dialog.Return);
+    dialog.image = Ui.Node<UnityEngine.UI.RawImage>(dialog.gameObject, "TutorialMovie");
+    dialog.gameObject.AddComponent<AudioSource>();
+    dialog.movie = new MovieTexture { name = "Controls", duration = 20, audioClip = Clip("Controls", 20) };
+    return dialog;
+  }
 
   /// <summary>A weapon lying on its rack, as a pickup of the item.</summary>
   static ItemPickup Rack(GameObject parent, string weapon) {

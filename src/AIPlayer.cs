@@ -750,6 +750,7 @@ public class AIPlayer : Player
 		else if (nemesis)
 		{
 			IngameUI.current.nemesesUI.Reveal(this);
+			Level.current.cameraControl.nemesisIntro.StartIntroduction(this);
 		}
 		behaviour.TryAlert(this, user.damageTarget, scare: false);
 		user.voice.TryEmitSeeNemesis();

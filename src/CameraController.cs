@@ -15,6 +15,7 @@ public class CameraController : MonoBehaviour
 	public MultiShake multiShake;
 	public DecayShake decayShake;
 	public BossIntroduction bossIntro;
+	public NemesisIntroduction nemesisIntro;
 
 	public float distance = 30f;
 	/// <summary>

@@ -129,6 +129,40 @@ public class WorldTests : EngineTest {
     Assert.True(arena.completionAnimation.isPlaying);
   }
 
+  [Fact]
+  public void ANemesisRevealedNearbyIsIntroducedByTheCamera() {
+    Play();
+    Level level = Travel(1);
+    AIPlayer nemesis = level.GetEnemies().Single(e => e.IsNemesis());
+    level.users[0].body.position = nemesis.transform.position + Vector3.right * 3;
+    PlayerLoop.RunFrames(5);
+    Assert.True(level.cameraControl.IsInCutscene() && level.users[0].canMove);
+    PlayerLoop.RunFrames(120);
+    Assert.False(level.cameraControl.IsInCutscene());
+  }
+
+  [Fact]
+  public void TheLaunchersGrenadeHoldsWhereItLandsCountsDownAndBursts() {
+    Level level = Play();
+    UserPlayer user = level.users[0];
+    user.equipment.PickupHeldItem(user.equipment.TryCopyItem(Content.Weapon("Launcher")), true);
+    AIPlayer mutant = level.GetEnemies()[0];
+    mutant.body.position = user.transform.position + new Vector3(4, 0, 3);
+    PlayerLoop.RunFrames(60); // the camera settles
+    InputState.MoveMouse(Camera.main.WorldToScreenPoint(mutant.body.position));
+    PlayerLoop.RunFrames(20);
+    InputState.SetMouseButton(1, true);
+    PlayerLoop.RunFrames(2);
+    InputState.SetMouseButton(1, false);
+    TimedActivator grenade = Object.FindObjectOfType<TimedActivator>();
+    PlayerLoop.RunFrames(40);
+    Assert.Equal(Vector3.zero, grenade.GetComponent<Rigidbody>().velocity);
+    Assert.Equal(1, mutant.destructible.GetHealthRatio());
+    PlayerLoop.RunFrames(80);
+    Assert.True(mutant.destructible.GetHealthRatio() < 1);
+    Assert.False(grenade.gameObject.activeInHierarchy);
+  }
+
   static void Kill(Component target, UserPlayer by) => target.GetComponent<Destructible>().DealImpactDamage(target.transform.position,
     Vector3.forward, new DamageProperties { impactDamage = 1e6f }, by, null);
 
@@ -146,8 +180,11 @@ public class WorldTests : EngineTest {
     Assert.Contains(user.equipment.IterateHeldItems(), i => i != null && i.name == "Machete");
     Assert.False(tutorial.pod.activeSelf);
     PlayerLoop.RunFrames(180);
-    Assert.True(IngameUI.current.dialogs.tutorialDialog.IsShowing());
+    var movie = (MovieDialogUI)IngameUI.current.dialogs.tutorialDialog;
+    Assert.True(movie.IsShowing() && movie.movie.isPlaying && movie.GetComponent<AudioSource>().isPlaying);
+    Assert.Same(movie.movie, movie.image.texture);
     Assert.True(UIInteraction.Click(GameObject.Find("TutorialReturn")));
+    Assert.True(UIInteraction.Click(GameObject.Find("ObjectivesReturn"))); // the movie's return opened the objectives
 
     var plant = Object.FindObjectOfType<TutorialPlantDestruction>();
     Kill(plant.plant, user);
