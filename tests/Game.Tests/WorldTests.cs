@@ -53,6 +53,7 @@ public class WorldTests : EngineTest {
     Assert.Equal(3, building.room.interiorRoot.GetComponentInChildren<Light>().intensity); // baked, tripled
     Assert.Equal(-100, user.transform.position.y, 1);
     Assert.True(level.world.insideObjects[0].activeSelf);
+    Assert.False(building.GetComponentInChildren<Entrance>().doorway.hiddenOnceVisited[0].activeSelf); // visited
     Assert.False(level.world.outsideObjects[0].activeSelf);
     var decal = new GameObject("Decal").transform;
     level.buildingControl.Anchor(decal);
@@ -111,7 +112,7 @@ public class WorldTests : EngineTest {
     AIPlayer boss = arena.bossAnchor.GetComponentInChildren<AIPlayer>();
     UserPlayer user = level.users[0];
     int enemies = level.GetEnemies().Count;
-    user.body.position = boss.transform.position + Vector3.back * 10;
+    user.body.position = boss.transform.position + Vector3.forward * 10; // away from the area's nemesis
     PlayerLoop.RunFrames(30);
     Assert.False(user.canMove);
     Assert.True(level.cameraControl.IsInCutscene());
