@@ -22,6 +22,7 @@ static class Program {
  type TEXT                 type text
  joystick NAME...          connect joysticks (quote names with spaces); alone: disconnect all
  click OBJECTNAME          click the active UI object of that name
+ point OBJECTNAME          move the pointer onto the active UI object of that name
  select OBJECTNAME         select the active UI object of that name
  screen                    print the open dialogs, the active texts, toggles and sliders, and where on the
                            screen the users, enemies and pickups in view stand
@@ -84,10 +85,12 @@ static class Program {
         InputState.SetJoysticks(Regex.Matches(rest, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray());
         break;
       case "click":
+      case "point":
       case "select":
         GameObject target = GameObject.Find(rest);
         if (target == null) { Console.WriteLine("no active object named " + rest); break; }
-        if (!(w[0] == "click" ? UIInteraction.Click(target) : UIInteraction.Select(target))) Console.WriteLine(w[0] + " did nothing on " + rest);
+        if (!(w[0] == "click" ? UIInteraction.Click(target) : w[0] == "point" ? UIInteraction.Point(target) : UIInteraction.Select(target)))
+          Console.WriteLine(w[0] + " did nothing on " + rest);
         break;
       case "screen":
         PrintScreen();

@@ -179,6 +179,15 @@ public class MenusTests : EngineTest {
     Assert.Equal("Each player needs a joystick.", Text("Local Coop Tooltip Text"));
     UIInteraction.Select(GameObject.Find("Start"));
     Assert.Null(GameObject.Find("Local Coop Tooltip"));
+    // The pointer on an item shows its tooltip, which follows the mouse until the pointer leaves.
+    UIInteraction.Point(GameObject.Find("Item 1 1"));
+    Transform tooltip = GameObject.Find("Item 1 1 Tooltip").transform;
+    Vector3 at = tooltip.position;
+    InputState.MoveMouse(new Vector2(300, 200));
+    PlayerLoop.RunFrame();
+    Assert.NotEqual(at, tooltip.position);
+    UIInteraction.Point(GameObject.Find("Start"));
+    Assert.Null(GameObject.Find("Item 1 1 Tooltip"));
   }
 
   [Fact]

@@ -2,6 +2,8 @@
 // ExecuteEvents sends to the components of a GameObject.
 namespace UnityEngine.EventSystems {
   public interface IEventSystemHandler { }
+  public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+  public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
   public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
   public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
   public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }

@@ -1,5 +1,6 @@
 // Host-facing part of the EventSystems stand-in (Unity engine, not available here): what Unity's input module does
-// when the pointer clicks an object, and selecting an object, for the host's click and select commands. Nothing
+// when the pointer clicks an object or moves onto one, and selecting an object, for the host's click, point and select
+// commands. Nothing
 // happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup that does not
 // block raycasts.
 namespace UnityEngine.EventSystems {
@@ -17,6 +18,27 @@ namespace UnityEngine.EventSystems {
       if (press == null) press = click;
       ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
       return press != null && press == click && ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    static GameObject pointed;
+
+    // The pointer moves onto go: PointerExit to the objects it leaves, then PointerEnter to those it enters, each of
+    // them up the hierarchies to the first object the two share.
+    public static bool Point(GameObject go) {
+      EventSystem es = EventSystem.current;
+      if (es == null || go == null || !go.activeInHierarchy) return false;
+      var data = new PointerEventData(es);
+      System.Collections.Generic.List<GameObject> left = Chain(pointed), entered = Chain(go);
+      foreach (GameObject g in left) if (!entered.Contains(g)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerExitHandler);
+      foreach (GameObject g in entered) if (!left.Contains(g)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerEnterHandler);
+      pointed = go;
+      return true;
+    }
+
+    static System.Collections.Generic.List<GameObject> Chain(GameObject go) {
+      var chain = new System.Collections.Generic.List<GameObject>();
+      for (Transform t = go == null ? null : go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+      return chain;
     }
 
     // Makes go the EventSystem's selected object, which sends Deselect to the old one and Select to go.
