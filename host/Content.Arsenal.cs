@@ -269,7 +269,7 @@ public static partial class Content {
       p.stick.layersUserOwned = UserHits;
       p.stick.layersAiOwned = AiHits;
       p.stick.decal = DecalPrefab("Scorch", 1f);
-    }), 20f));
+    }), 20f), item => item.weaponSecondary = GrenadeLob(item));
 
   /// <summary>Holding the trigger charges the laser (its glow shows the charge); released past half charge it fires the
   /// heavy beam. With Homing the beam bends onto the mutant nearest the cursor.</summary>
