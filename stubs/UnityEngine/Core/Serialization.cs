@@ -88,6 +88,7 @@ namespace UnityEngine {
         var clone = CloneTree(source, map);
         foreach (var pair in map.ToArray())
           if (pair.Key is Component c) CopyFields(c, pair.Value, map);
+        clone.transform.Moved(); // the copied local values were written past the setters
         clone.name = source.name + "(Clone)";
         var t = clone.transform;
         if (parent != null) {

@@ -14,10 +14,20 @@ namespace UnityEngine {
     Vector3 m_LocalPosition = Vector3.zero;
     Quaternion m_LocalRotation = Quaternion.identity;
     Vector3 m_LocalScale = Vector3.one;
+    // The world matrix and its inverse, kept until this or a parent above moves (a valid one has valid parents).
+    [NonSerialized] Matrix4x4 world, worldInverse;
+    [NonSerialized] bool worldValid, inverseValid;
 
-    public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-    public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; } }
-    public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+    public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; Moved(); } }
+    public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; Moved(); } }
+    public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; Moved(); } }
+
+    /// <summary>Drops the kept world matrices of this transform and of those below it.</summary>
+    internal void Moved() {
+      if (!worldValid) return;
+      worldValid = inverseValid = false;
+      foreach (var c in children) c.Moved();
+    }
     public bool hasChanged { get; set; }
 
     public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
@@ -48,12 +58,22 @@ namespace UnityEngine {
 
     public Matrix4x4 localToWorldMatrix {
       get {
+        if (worldValid) return world;
         var local = Matrix4x4.TRS(localPosition, localRotation, localScale);
-        return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+        world = parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+        worldValid = true;
+        return world;
       }
     }
 
-    public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+    public Matrix4x4 worldToLocalMatrix {
+      get {
+        if (inverseValid) return worldInverse;
+        worldInverse = localToWorldMatrix.inverse;
+        inverseValid = true;
+        return worldInverse;
+      }
+    }
 
     public Transform parent { get => parentTransform; set => SetParent(value, true); }
 
@@ -76,6 +96,7 @@ namespace UnityEngine {
       parentTransform?.children.Remove(this);
       parentTransform = newParent;
       newParent?.children.Add(this);
+      Moved();
       var go = gameObject;
       if (newParent != null && newParent.gameObject.isAsset && !go.isAsset) MakeAsset(go);
       if (newParent == null && !go.isAsset && !GameObject.sceneObjects.Contains(go)) GameObject.sceneObjects.Add(go);
@@ -96,7 +117,7 @@ namespace UnityEngine {
       foreach (var child in go.transform.children) MakeAsset(child.gameObject);
     }
 
-    internal void RemoveChild(Transform child) { children.Remove(child); child.parentTransform = null; }
+    internal void RemoveChild(Transform child) { children.Remove(child); child.parentTransform = null; child.Moved(); }
 
     /// <summary>Puts a replacement transform (a RectTransform) in this one's place, keeping the hierarchy.</summary>
     internal void ReplaceWith(Transform other) {
@@ -104,9 +125,10 @@ namespace UnityEngine {
       other.parentTransform = parentTransform;
       if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = other;
       other.children.AddRange(children);
-      foreach (var c in children) c.parentTransform = other;
+      foreach (var c in children) { c.parentTransform = other; c.Moved(); }
       children.Clear();
       parentTransform = null;
+      Moved();
     }
 
     public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
