@@ -80,24 +80,28 @@ namespace UnityEngine {
 
   /// <summary>Finds and calls a script's message methods by name (public or not, in base classes too).</summary>
   internal static class Messages {
-    static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
+    static readonly Dictionary<(Type, string), (MethodInfo method, Type arg)> cache = new Dictionary<(Type, string), (MethodInfo, Type)>();
 
-    internal static MethodInfo Find(Type type, string name) {
-      if (cache.TryGetValue((type, name), out var found)) return found;
+    internal static MethodInfo Find(Type type, string name) => Lookup(type, name).method;
+
+    // The method and the type of its one parameter (null when it has none), looked up once per type and name.
+    static (MethodInfo method, Type arg) Lookup(Type type, string name) {
+      if (cache.TryGetValue((type, name), out var entry)) return entry;
+      MethodInfo found = null;
       for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
         foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
           if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition) { found = m; break; }
         if (found != null) break;
       }
-      return cache[(type, name)] = found;
+      var ps = found?.GetParameters();
+      return cache[(type, name)] = (found, ps == null || ps.Length == 0 ? null : ps[0].ParameterType);
     }
 
     internal static bool Send(MonoBehaviour mb, string name, object arg) {
-      var m = Find(mb.GetType(), name);
+      var (m, argType) = Lookup(mb.GetType(), name);
       if (m == null) return false;
       try {
-        var ps = m.GetParameters();
-        object result = m.Invoke(mb, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+        object result = m.Invoke(mb, argType == null ? null : new[] { arg ?? (argType.IsValueType ? Activator.CreateInstance(argType) : null) });
         if (result is System.Collections.IEnumerator routine && !Object.IsNull(mb) && mb.gameObject.activeInHierarchy) Coroutines.Start(mb, routine);
       } catch (TargetInvocationException e) {
         Debug.LogException(e.InnerException ?? e, mb);

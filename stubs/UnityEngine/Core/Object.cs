@@ -79,7 +79,7 @@ namespace UnityEngine {
 
     public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
 
-    public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+    public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 
     /// <summary>Live objects of the type: components of active scene objects, scene GameObjects, loaded ScriptableObjects.</summary>
     public static Object[] FindObjectsOfType(Type type) {
@@ -88,10 +88,12 @@ namespace UnityEngine {
         foreach (var so in ScriptableObject.live) if (!IsNull(so) && type.IsInstanceOfType(so)) found.Add(so);
         return found.ToArray();
       }
-      foreach (var go in GameObject.sceneObjects.ToArray()) {
-        if (IsNull(go) || !go.activeInHierarchy) continue;
+      foreach (var go in GameObject.sceneObjects) {
+        int before = found.Count;
         if (type.IsInstanceOfType(go)) found.Add(go);
         foreach (var c in go.components) if (!IsNull(c) && type.IsInstanceOfType(c)) found.Add(c);
+        // The object's activity is looked at only when it holds a match (the walk up its parents costs).
+        if (found.Count > before && (IsNull(go) || !go.activeInHierarchy)) found.RemoveRange(before, found.Count - before);
       }
       return found.ToArray();
     }
