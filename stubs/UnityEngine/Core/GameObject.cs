@@ -130,7 +130,15 @@ namespace UnityEngine {
 
     public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
-    public Component GetComponentInParent(Type type, bool includeInactive = false) => ComponentsInParent(type, includeInactive).FirstOrDefault();
+    public Component GetComponentInParent(Type type, bool includeInactive = false) {
+      for (Transform t = transform; t != null; t = t.parent) {
+        var go = t.gameObject;
+        if (!includeInactive && !go.isAsset && !go.activeInHierarchy) continue;
+        var c = go.GetComponent(type);
+        if (c != null) return c;
+      }
+      return null;
+    }
 
     public T[] GetComponentsInParent<T>(bool includeInactive = false) => ComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
 

@@ -107,22 +107,27 @@ namespace UnityEngine {
             int n = live.Count;
             var rbs = new Rigidbody[n];
             var boxes = new Bounds[n];
+            var lo = new Vector3[n];
+            var hi = new Vector3[n];
             var movers = new List<int>();
             for (int i = 0; i < n; i++) {
                 rbs[i] = live[i].attachedRigidbody;
                 boxes[i] = live[i].bounds;
+                lo[i] = boxes[i].min; hi[i] = boxes[i].max;
                 if (rbs[i] != null) movers.Add(i);
             }
             var now = new List<Contact>();
             var nowKeys = new HashSet<(Collider, Collider)>();
             foreach (int m in movers) {
                 for (int j = 0; j < n; j++) {
+                    // The boxes first (Bounds.Intersects on the kept corners): most pairs are far apart.
+                    if (!(lo[m].x <= hi[j].x && hi[m].x >= lo[j].x && lo[m].y <= hi[j].y && hi[m].y >= lo[j].y && lo[m].z <= hi[j].z && hi[m].z >= lo[j].z)) continue;
                     if (j == m || (rbs[j] != null && j < m) || rbs[j] == rbs[m]) continue;
                     int i = Math.Min(m, j), k = Math.Max(m, j);
                     Collider a = live[i], b = live[k];
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !Dynamic(rbs[i]) && !Dynamic(rbs[k])) continue;
-                    if (!boxes[i].Intersects(boxes[k]) || !Collides(a, b)) continue;
+                    if (!Collides(a, b)) continue;
                     if (Gap(a.ClosestPoint, b.ClosestPoint, boxes[i].center, out Vector3 pa, out Vector3 pb) > 1e-4f) continue;
                     now.Add(new Contact { a = a, b = b, ra = rbs[i], rb = rbs[k], trigger = trigger, point = (pa + pb) * 0.5f });
                     nowKeys.Add((a, b));

@@ -13,9 +13,19 @@ namespace UnityEngine {
     public RenderTexture targetTexture { get; set; }
     public TransparencySortMode transparencySortMode { get; set; }
 
-    // The first enabled camera on an active object tagged "MainCamera".
+    // Every camera made but the destroyed ones and the prefabs' (pruned in main), so main need not search the scene.
+    static readonly System.Collections.Generic.List<Camera> made = new System.Collections.Generic.List<Camera>();
+
+    public Camera() { made.Add(this); }
+
+    // The first enabled camera on an active object tagged "MainCamera"; the scene order decides only among several.
     public static Camera main {
       get {
+        made.RemoveAll(c => c.destroyed || (c.owner != null && c.owner.isAsset));
+        Camera only = null;
+        int count = 0;
+        foreach (var c in made) if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) { only = c; count++; }
+        if (count < 2) return only;
         foreach (var c in Object.FindObjectsOfType<Camera>()) {
           if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
         }
