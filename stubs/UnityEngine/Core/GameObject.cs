@@ -15,6 +15,7 @@ namespace UnityEngine {
     [NonSerialized] internal bool dontDestroyOnLoad;
     [NonSerialized] internal bool isAsset;
     [NonSerialized] internal int sceneHandle;
+    [NonSerialized] internal bool hasTicked; // once held an animation, audio or particle component (RenderLoop looks only here)
     [NonSerialized] bool active = true;
     [NonSerialized] Transform cachedTransform;
 
@@ -79,6 +80,7 @@ namespace UnityEngine {
     internal void AttachComponent(Component c) {
       c.owner = this;
       components.Add(c);
+      if (c is IEngineTicked) hasTicked = true;
       if (c is Transform t && cachedTransform == null) cachedTransform = t;
     }
 

@@ -35,7 +35,7 @@ namespace UnityEngine {
 
         internal static List<Collider> Query(int layerMask) {
             colliders.RemoveAll(c => c == null);
-            var live = new List<Collider>();
+            var live = new List<Collider>(colliders.Count);
             foreach (Collider c in colliders) {
                 if (Live(c) && (layerMask & (1 << c.gameObject.layer)) != 0) live.Add(c);
             }

@@ -26,16 +26,26 @@ namespace UnityEngine {
     static void Updated() {
       (was, now) = (now, was);
       now.Clear();
-      Visit(Object.FindObjectsOfType<Animator>());
-      Visit(Object.FindObjectsOfType<Animation>());
-      Visit(Object.FindObjectsOfType<AudioSource>());
-      Visit(Object.FindObjectsOfType<ParticleSystem>());
+      Visit(Find<Animator>());
+      Visit(Find<Animation>());
+      Visit(Find<AudioSource>());
+      Visit(Find<ParticleSystem>());
       foreach (var c in was) {
         if (!now.Contains(c) && c != null) ((IEngineTicked)c).Disabled();
       }
     }
 
-    static void Visit<T>(T[] all) where T : Component, IEngineTicked {
+    // Object.FindObjectsOfType<T>() for the ticked types, passing over the objects that never held one.
+    static List<T> Find<T>() where T : Component, IEngineTicked {
+      var found = new List<T>();
+      foreach (var go in GameObject.sceneObjects) {
+        if (Object.IsNull(go) || !go.hasTicked || !go.activeInHierarchy) continue;
+        foreach (var c in go.components) if (c is T t && !Object.IsNull(t)) found.Add(t);
+      }
+      return found;
+    }
+
+    static void Visit<T>(List<T> all) where T : Component, IEngineTicked {
       foreach (var c in all) {
         if (c == null || (c is Behaviour b && !b.enabled)) continue;
         now.Add(c);
@@ -45,7 +55,7 @@ namespace UnityEngine {
     }
 
     static void FixedStepped() {
-      foreach (var a in Object.FindObjectsOfType<Animator>()) {
+      foreach (var a in Find<Animator>()) {
         if (a != null && a.enabled && a.updateMode == AnimatorUpdateMode.AnimatePhysics) a.Advance(Time.fixedDeltaTime);
       }
     }
