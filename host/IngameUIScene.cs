@@ -1,7 +1,8 @@
 // The "IngameUI" scene that Level loads additively ([hud]): under one root (IngameUI keeps it across area loads) the UI
 // camera, the EventSystem with the AdvancedInputModule, the canvas with a HUD per user slot (slot 0 alone, slots 1
 // and 2 in local coop), the nemeses, minimap, user and killer panels, the stats lines, cutscene borders, the fade and
-// damage overlays, the summary screen with the world map, and IngameDialogs with every dialog in game. FloatingText
+// damage overlays, the summary screen with the world map, and IngameDialogs with every dialog in game (the pause opens
+// the complaint notice, the death screen the death notice, the summary's "You won!" the win notice). FloatingText
 // builds the world-space floating messages and cursor text that an area scene gives its Level.
 using System.Linq;
 using UnityEngine;
@@ -169,6 +170,8 @@ public static class IngameUIScene {
 
     var death = Dialog<DeathDialogUI>(d, "Death", controller, "You died");
     dialogs.deathDialog = death;
+    death.canBeCancelled = false; // opened from the death screen during the kill cam, which a closed dialog would leave paused
+    Ui.Text(Ui.Button(ui.deathBackground, "DeathNotice", death.OpenDialog).gameObject, "DeathNoticeLabel", "In memoriam");
     death.bodyText = Label(death, "DeathBody");
     death.statsText = Label(death, "DeathStats", "Kills: {0}");
     death.lines = new[] { "The outpost claims another.", "Nobody will remember your name." };
@@ -177,8 +180,9 @@ public static class IngameUIScene {
     win.timeText = Label(win, "WinTime", "Time: {0}");
     win.congratulatoryTextArea = Label(win, "WinCongratulations", "Congratulations, you escaped the outposts.");
     win.gratitudeTextArea = Label(win, "WinGratitude", "Thank you for playing.");
+    win.congratulatoryTextAlpha = win.gratitudeTextAlpha = 1; // where the dialog's typing animation ends
     Button(win, "WinMenu", win.Menu);
-    Dialog<ComplaintDialogUI>(d, "Complaint", controller, "Something went wrong; the run restarts.");
+    Button(pause, "PauseComplain", Dialog<ComplaintDialogUI>(d, "Complaint", controller, "Stuck? Sorry; the run restarts.").OpenDialog);
 
     var mutate = dialogs.mutateDialog = Dialog<MutateDialog2UI>(d, "Mutate", controller, "Mutate");
     mutate.remainingText = Label(mutate, "MutateRemaining");
@@ -209,7 +213,8 @@ public static class IngameUIScene {
     screen.map = map;
     screen.dialogController = controller;
     screen.mapAnchor = Ui.Node(screen.gameObject, "SummaryMapAnchor").transform;
-    screen.winRoot = Label(screen, "SummaryWon", "You won!").gameObject;
+    screen.winRoot = Button(screen, "SummaryWon", win.OpenDialog).gameObject; // the details of the win
+    Label(screen.winRoot.GetComponent<Button>(), "SummaryWonLabel", "You won!");
     screen.buttonRoot = Ui.Node(screen.gameObject, "SummaryButtons");
     Ui.Button(screen.buttonRoot, "SummaryRestart", screen.OnClickedRestart);
     Ui.Button(screen.buttonRoot, "SummaryMenu", screen.OnClickedMenu);

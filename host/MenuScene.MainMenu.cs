@@ -20,6 +20,7 @@ public static partial class MenuScene {
     menu.logoRoot = new GameObject("Logo");
     var animator = menu.gameObject.AddComponent<Animator>();
     animator.runtimeAnimatorController = IntroController();
+    animator.updateMode = AnimatorUpdateMode.UnscaledTime; // the menu plays on while a game left paused (timeScale 0)
     menu.skippedAnimators = new[] { animator };
     menu.idleAnimator = menu.outroAnimator = animator;
     menu.idleTrigger = "Idle";

@@ -36,6 +36,15 @@ public class HudTests : EngineTest {
   static void Hit(Player victim, float amount, Player attacker) => victim.destructible.DealDamage(
     new DamageInfo(amount, 0, 0, victim.transform.position, Vector3.left, attacker, null));
 
+  /// <summary>Leaves the level for the area as its exit and the travel dialog do; the loading dialog waits.</summary>
+  static Level Travel(int area) {
+    Level level = Level.current;
+    level.OnCompletedLevel();
+    PlaySession.current.TravelToArea(area);
+    for (int i = 0; i < 300 && !IngameUI.current.dialogs.loadingDialog.ready; i++) PlayerLoop.RunFrame();
+    return Level.current;
+  }
+
   [Fact]
   public void EachOfTwoUsersGetsAHudThatFadesIn() {
     Level level = Play(coop: true);
@@ -232,5 +241,92 @@ public class HudTests : EngineTest {
     InputState.MoveMouse(Vector2.zero);
     PlayerLoop.RunFrame();
     Assert.False(cursor.text.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void ABrokenShieldWarnsWhenUsedAndTheLowFpsLabelShowsOnSlowFramesWhenSet() {
+    Level level = Play();
+    UserPlayer user = level.users[0];
+    var shield = user.equipment.TryCopyItem((ShieldItem)Content.Weapon("Shield"));
+    user.equipment.PickupHeldItem(shield, false);
+    shield.damageTarget.destructible.DealDamage(new DamageInfo(80, 0, 0, Vector3.zero, Vector3.forward, null, null));
+    user.equipment.CheckItemExpire();
+    InputState.SetMouseButton(1, true);
+    PlayerLoop.RunFrames(2);
+    Assert.Equal("Broken!", Text("Hud0OutOfAmmo"));
+
+    Text label = IngameUI.current.lowFpsWarning;
+    Time.captureDeltaTime = 0.1f;
+    PlayerLoop.RunFrames(3);
+    Assert.False(label.enabled);
+    Persistency.ShowFPS.value = true;
+    PlayerLoop.RunFrame();
+    Assert.True(label.enabled);
+    Time.captureDeltaTime = 1 / 60f;
+    PlayerLoop.RunFrames(3);
+    Assert.False(label.enabled);
+  }
+
+  [Fact]
+  public void ANemesisKillerIsShownBeforeItsVictimWithTheItemsItTook() {
+    Play();
+    Level level = Travel(1);
+    Click("LoadingReturn");
+    AIPlayer killer = level.GetEnemies()[0];
+    Hit(level.users[0], 1000, killer);
+    KillerInfoUI panel = IngameUI.current.killerInfoUi;
+    for (int i = 0; i < 400 && !panel.gameObject.activeSelf; i++) PlayerLoop.RunFrame();
+
+    Assert.Equal("Your killer", panel.headerText.text);
+    Assert.EndsWith("\n" + killer.GetCharacterInfo().fullname, panel.bodyText.text);
+    Assert.Equal(killer.equipment.GetItem(0, true).GetIcon(), panel.itemImages[0].sprite);
+    Assert.False(IngameUI.current.userInfoUi.gameObject.activeSelf);
+    PlayerLoop.RunFrames(20); // the stats' line delay
+    Assert.True(IngameUI.current.userInfoUi.gameObject.activeSelf);
+  }
+
+  [Fact]
+  public void TheLoadingDialogSavesAndQuitsToTheMenuWhichContinuesTheRun() {
+    Play();
+    Travel(1);
+    Click("LoadingSave");
+    PlayerLoop.RunFrames(3);
+    Assert.Null(IngameUI.current);
+
+    Click("Continue");
+    for (int i = 0; i < 300 && IngameUI.current == null; i++) PlayerLoop.RunFrame();
+    PlayerLoop.RunFrames(2);
+    Assert.Equal(1, PlaySession.current.progression.currentAreaIndex);
+    Assert.True(IngameUI.current.dialogs.loadingDialog.IsShowing());
+    Assert.Equal("Loaded", IngameUI.current.dialogs.loadingDialog.headerLabel.text);
+  }
+
+  [Fact]
+  public void TheComplaintDeathAndWinNoticesOpenFromThePauseTheDeathScreenAndTheWinAndEndTheRun() {
+    Level level = Play();
+    Tap(KeyCode.Escape);
+    Click("PauseComplain");
+    Click("ComplaintReturn");
+    PlayerLoop.RunFrames(3);
+    Assert.NotSame(level, level = Level.current);
+
+    Hit(level.users[0], 1000, level.GetEnemies()[0]);
+    PlayerLoop.RunFrame();
+    Click("DeathNotice");
+    Assert.Equal("Kills: 0", Text("DeathStats"));
+    Tap(KeyCode.Escape);
+    Assert.True(IngameUI.current.dialogs.deathDialog.IsShowing());
+    Click("DeathReturn");
+    PlayerLoop.RunFrames(3);
+    Assert.NotSame(level, level = Level.current);
+
+    level.OnWonGame();
+    for (int i = 0; i < 200 && !IngameUI.current.summaryScreen.buttonRoot.activeInHierarchy; i++) PlayerLoop.RunFrame();
+    Click("CharacterUnlockReturn"); // the characters unlocked by the first run's end
+    Click("SummaryWon");
+    Assert.Equal(new[] { "Kills: 0", "Congratulations, you escaped the outposts." }, new[] { Text("WinKills"), Text("WinCongratulations") });
+    Click("WinMenu");
+    PlayerLoop.RunFrames(3);
+    Assert.NotNull(Object.FindObjectOfType<MainMenu>());
   }
 }
