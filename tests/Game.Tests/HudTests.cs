@@ -283,6 +283,8 @@ public class HudTests : EngineTest {
     Assert.False(IngameUI.current.userInfoUi.gameObject.activeSelf);
     PlayerLoop.RunFrames(20); // the stats' line delay
     Assert.True(IngameUI.current.userInfoUi.gameObject.activeSelf);
+    UIInteraction.Select(IngameUI.current.summaryScreen.map.buttons[1].gameObject); // the area on the map, now the killer's
+    Assert.Equal("Killed here by", panel.headerText.text);
   }
 
   [Fact]
