@@ -355,6 +355,8 @@ public class PlaySession : MonoBehaviour
 			return;
 		}
 		gameOver = true;
+		// No pause dialog while the kill cam runs; IngameUI.OnDeathCamEnded allows it again.
+		IngameUI.current.dialogs.controller.canShowFallbackDialog = false;
 		RecordResults(users, false);
 	}
 

@@ -234,6 +234,10 @@ public class SessionTests : EngineTest {
     var camera = Level.current.cameraControl;
     Level.current.OnUserDied(Level.current.users[0], Level.current.GetEnemies()[0]);
     Assert.True(session.IsGameOver() && camera.IsInCutscene());
+    InputState.SetKey(KeyCode.Escape, true); // no pause in the kill cam, which would stop it for good
+    PlayerLoop.RunFrame();
+    InputState.SetKey(KeyCode.Escape, false);
+    Assert.False(IngameUI.current.dialogs.controller.IsInDialog());
     PlayerLoop.RunFrames((int)((camera.inspectDelay + camera.stealingWindow) * 60) + 1);
     Assert.True(camera.DoesAllowEvolving());
     PlayerLoop.RunFrames((int)((camera.killCamDuration - camera.inspectDelay - camera.stealingWindow) * 60));
