@@ -15,6 +15,7 @@ namespace UnityEngine {
     [NonSerialized] internal bool dontDestroyOnLoad;
     [NonSerialized] internal bool isAsset;
     [NonSerialized] internal int sceneHandle;
+    [NonSerialized] internal bool hasTicked; // once held an animation, audio or particle component (RenderLoop looks only here)
     [NonSerialized] bool active = true;
     [NonSerialized] Transform cachedTransform;
 
@@ -79,6 +80,7 @@ namespace UnityEngine {
     internal void AttachComponent(Component c) {
       c.owner = this;
       components.Add(c);
+      if (c is IEngineTicked) hasTicked = true;
       if (c is Transform t && cachedTransform == null) cachedTransform = t;
     }
 
@@ -130,7 +132,15 @@ namespace UnityEngine {
 
     public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
-    public Component GetComponentInParent(Type type, bool includeInactive = false) => ComponentsInParent(type, includeInactive).FirstOrDefault();
+    public Component GetComponentInParent(Type type, bool includeInactive = false) {
+      for (Transform t = transform; t != null; t = t.parent) {
+        var go = t.gameObject;
+        if (!includeInactive && !go.isAsset && !go.activeInHierarchy) continue;
+        var c = go.GetComponent(type);
+        if (c != null) return c;
+      }
+      return null;
+    }
 
     public T[] GetComponentsInParent<T>(bool includeInactive = false) => ComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
 
