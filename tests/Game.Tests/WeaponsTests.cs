@@ -709,4 +709,24 @@ public class WeaponsTests : EngineTest {
     Hold(60);
     Assert.Equal(10, mutant.GetHealthValue(), 3); // ten
   }
+
+  [Fact]
+  public void TheAisQueriesReadTheWeaponsReachAndTravelAndPreferAReadySpecialAttack() {
+    UserPlayer user = Play();
+    Weapon pistol = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Vector3 cursor = Aim(user, 6);
+    Assert.Equal(18 * 0.75f, pistol.WeaponRange(1, true), 3); // 30 m/s for 0.6 s, the AI's share of it
+    Assert.Equal(Vector3.Distance(((AttackAdapter)pistol.attack).GetOrigin(), cursor) / 30, pistol.TimeToReachCursor(1), 3);
+    Assert.True(pistol.attack.CanAttack() && !pistol.IsOutsideAreaOfEffect(cursor + Vector3.forward * 100));
+    Take(user, "Machete");
+    Weapon machete = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Transform source = user.meleeAttackSource;
+    Vector3 ahead = source.position + source.forward * 2.5f;
+    float reach = machete.WeaponRange(1, false);
+
+    Assert.True(machete.IsOutsideAreaOfEffect(ahead));
+    Mutate(user, MutationType.SpecialAttack); // the sweep reaches a metre further
+    Assert.Equal(reach + 1, machete.WeaponRange(1, false), 3);
+    Assert.False(machete.IsOutsideAreaOfEffect(ahead));
+  }
 }
