@@ -356,7 +356,7 @@ public class PlaySession : MonoBehaviour
 		}
 		gameOver = true;
 		// No pause dialog while the kill cam runs; IngameUI.OnDeathCamEnded allows it again.
-		IngameUI.current.dialogs.controller.canShowFallbackDialog = false;
+		if (IngameUI.current != null) IngameUI.current.dialogs.controller.canShowFallbackDialog = false;
 		RecordResults(users, false);
 	}
 
