@@ -119,11 +119,8 @@ static class Program {
   static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
   static void PrintScreen() {
-    foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()) {
-      string type = b.GetType().Name;
-      if (b.gameObject.activeInHierarchy && (type.EndsWith("DialogUI") || type.EndsWith("Dialog")))
-        Console.WriteLine("dialog " + b.gameObject.name + " (" + type + ")");
-    }
+    foreach (DialogUI d in UnityEngine.Object.FindObjectsOfType<DialogUI>())
+      if (d.gameObject.activeInHierarchy) Console.WriteLine("dialog " + d.gameObject.name + " (" + d.GetType().Name + ")");
     foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
       if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
     foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
