@@ -182,6 +182,9 @@ public static partial class Content {
 
     // Physical once dead: the spine drops where the user fell.
     Ragdoll(body).gameObject.AddComponent<GroundContact>();
+    // The worn armor sparks each time it has taken another 10 damage (PlayerBody.OnArmorDamageTaken).
+    var sparks = Child<ThresholdDamageEffect>(go, "Armor Damage Effect", Vector3.up * 1.2f);
+    (body.armorDamageEffect, sparks.splats, sparks.sound) = (sparks, Splats(sparks.gameObject, "Armor Sparks"), UserSound(sparks.gameObject, "Armor hit"));
 
     var dressform = go.AddComponent<Dressform>();
     dressform.aliveBodyRenderer = body.defaultSkin;

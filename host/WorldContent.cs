@@ -164,12 +164,22 @@ public static partial class Content {
     e.doorway.hiddenOnceVisited = new[] { Child(e.room.interiorRoot.gameObject, "Boarded door") };
   }));
 
-  /// <summary>A pond whose water stands a little below the ground: the bank is raised where the ground is higher.</summary>
+  /// <summary>A pond whose water stands a little below the ground: the bank is raised where the ground is higher. A
+  /// crumbling rock beside it shakes and wears down while users stand within 4 m (20 damage a second within 1 m) and
+  /// falls apart when its 30 health is gone.</summary>
   static Transform Pond => Once("Pond", () => Assets.Prefab("Pond", go => {
     var blocker = go.AddComponent<TerrainBlocker>();
     blocker.sampler = Child<UnityHelpers.TerrainSampler>(go, "Water level", Vector3.down * 0.2f);
     (blocker.sampler.Radius, blocker.sampler.Layers) = (3, 1);
     blocker.blockers = new[] { Box(go, "Bank", Vector3.zero, new Vector3(8, 1, 8)) };
+    var rock = Box(go, "Crumbling rock", new Vector3(4.5f, 0, 4.5f), Vector3.one).AddComponent<DestructibleProp>();
+    rock.gameObject.layer = PropLayer;
+    rock.destructible = Durable(rock.gameObject, 30);
+    rock.gameObject.AddComponent<Target>().destructible = rock.destructible;
+    (rock.dyingEffects, rock.dyingSound) = (Splats(rock.gameObject, "Rock Dust"), MenuScene.Emitter(rock.gameObject, "Rock crumbles", 1));
+    var wear = rock.gameObject.AddComponent<ProximityDamaged>();
+    (wear.damagedDestructible, wear.shake, wear.innerRadius, wear.outerRadius) = (rock.destructible, rock.gameObject.AddComponent<ControlledShake>(), 1, 4);
+    (wear.relativeDamageRate, wear.relativeShakeStrength) = (AnimationCurve.Linear(0, 0, 1, 20), AnimationCurve.Linear(0, 0, 1, 0.1f));
   }).transform);
 
   // ---- the grenade ----

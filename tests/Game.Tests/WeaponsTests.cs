@@ -729,4 +729,43 @@ public class WeaponsTests : EngineTest {
     Assert.Equal(reach + 1, machete.WeaponRange(1, false), 3);
     Assert.False(machete.IsOutsideAreaOfEffect(ahead));
   }
+
+  static bool Played(string clip) => Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip.name.StartsWith(clip));
+
+  [Fact]
+  public void AHitMutantBleedsAndTheUsersVestSparksEachTimeItHasAbsorbedTenDamage() {
+    UserPlayer user = Play();
+    AIPlayer mutant = Level.current.GetEnemies()[0];
+    mutant.destructible.DealDamage(new DamageInfo(5, 0, 0, mutant.transform.position + Vector3.up, Vector3.forward, null, null));
+    PlayerLoop.RunFrame();
+    Assert.True(Played("Flesh Hit"));
+    Assert.Contains(Object.FindObjectsOfType<Decal>(), d => d.name == "Blood Decal(Clone)");
+
+    var sparked = new bool[3].Select(_ => { // the vest takes half of each 8: 4, 8, then 12 sparks
+      user.destructible.DealDamage(new DamageInfo(8, 0, 0, user.transform.position + Vector3.up, Vector3.forward, null, null));
+      bool played = Played("Armor hit");
+      PlayerLoop.RunFrames(40);
+      return played;
+    }).ToArray();
+    Assert.Equal(new[] { false, false, true }, sparked);
+  }
+
+  [Fact]
+  public void TheRockByThePondShakesAndWearsDownWhileTheUserStandsNearThenFallsApart() {
+    UserPlayer user = Play();
+    var wear = Object.FindObjectOfType<ProximityDamaged>();
+    Vector3 rock = wear.transform.position;
+    user.transform.position = rock + Vector3.left * 5;
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(30, wear.damagedDestructible.GetHealthValue());
+    Assert.Equal(0, wear.shake.strength);
+
+    user.transform.position = rock + Vector3.left * 0.5f;
+    PlayerLoop.RunFrames(30); // half a second within the inner radius
+    Assert.Equal(20, wear.damagedDestructible.GetHealthValue(), 3);
+    Assert.Equal(0.1f, wear.shake.strength, 3);
+    PlayerLoop.RunFrames(70);
+    Assert.True(wear == null);
+    Assert.True(Played("Rock crumbles"));
+  }
 }
