@@ -43,12 +43,16 @@ public static partial class Content {
     e.clips = new[] { Clip(name, 0.5f) };
   }));
 
-  /// <summary>A body's blood: a spray, splats and a grunt on each hit, and on death (MutantBody.Kill) a pool of
+  /// <summary>A body's blood: a spray, splats and a grunt on each hit, a gush on a heavy one, and on death (MutantBody.Kill) a pool of
   /// blood on the ground, splats and a thud.</summary>
   public static void BodyEffects(CharacterBody body) {
     body.damageEffect = Child<DamageEffect>(body.gameObject, "Damage Effect", Vector3.up);
     (body.damageEffect.splats, body.damageEffect.decal) = (Splats(body.damageEffect.gameObject), Blood);
     body.damageEffect.sound = MenuScene.Emitter(body.damageEffect.gameObject, "Flesh Hit", 2);
+    // A hit of 20 or more at once also gushes (the ordered effects stop at the first that fires).
+    var gush = Child<ThresholdDamageEffect>(body.gameObject, "Heavy Hit Effect", Vector3.up);
+    (gush.damageEffectThreshold, gush.storeDamageAmount, gush.splats) = (20, false, Splats(gush.gameObject, "Gore Gush"));
+    (body.orderedDamageEffects, gush.sound) = (new DamageEffect[] { gush }, MenuScene.Emitter(gush.gameObject, "Heavy Hit", 1));
     var death = Child<DeathEffect>(body.gameObject, "Death Effect", Vector3.up);
     (death.splats, death.decal, death.decalSource) = (Splats(death.gameObject), Blood, body.transform);
     death.sound = MenuScene.Emitter(death.gameObject, "Body Fall", 1);

@@ -733,13 +733,18 @@ public class WeaponsTests : EngineTest {
   static bool Played(string clip) => Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip.name.StartsWith(clip));
 
   [Fact]
-  public void AHitMutantBleedsAndTheUsersVestSparksEachTimeItHasAbsorbedTenDamage() {
+  public void AHitMutantBleedsAndGushesOnAHeavyHitAndTheUsersVestSparksEachTimeItHasAbsorbedTenDamage() {
     UserPlayer user = Play();
     AIPlayer mutant = Level.current.GetEnemies()[0];
-    mutant.destructible.DealDamage(new DamageInfo(5, 0, 0, mutant.transform.position + Vector3.up, Vector3.forward, null, null));
+    bool Hit(float amount) {
+      mutant.destructible.DealDamage(new DamageInfo(amount, 0, 0, mutant.transform.position + Vector3.up, Vector3.forward, null, null));
+      return Played("Heavy Hit");
+    }
+    Assert.False(Hit(10) || Hit(10)); // a heavy hit is 20 at once, not added up
     PlayerLoop.RunFrame();
     Assert.True(Played("Flesh Hit"));
     Assert.Contains(Object.FindObjectsOfType<Decal>(), d => d.name == "Blood Decal(Clone)");
+    Assert.True(Hit(20));
 
     var sparked = new bool[3].Select(_ => { // the vest takes half of each 8: 4, 8, then 12 sparks
       user.destructible.DealDamage(new DamageInfo(8, 0, 0, user.transform.position + Vector3.up, Vector3.forward, null, null));
