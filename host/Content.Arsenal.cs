@@ -31,7 +31,11 @@ public static partial class Content {
 
   public static HeldItem Weapon(string name) => Weapons.First(item => item.name == name);
 
-  public static ArmorItem[] Armors => Once("Armors", () => new[] { Armor("Vest", 0, 0.5f, 50), Armor("Plate", 1, 0.75f, 100) });
+  /// <summary>The users' armors (the Armors resource), then the mutants' (DifficultySetup's armors): a mutant wears the
+  /// one of its weapon's resource, so those with a laser, zapper or launcher go bare.</summary>
+  public static ArmorItem[] Armors => Once("Armors", () => new[] { Armor("Vest", 0, 0.5f, 50), Armor("Plate", 1, 0.75f, 100),
+    Armor("Kevlar", 0, 0.25f, 30, ResourceType.WeaponsBullet), Armor("Padded Coat", 0, 0.25f, 30, ResourceType.WeaponsShell),
+    Armor("Leathers", 0, 0.25f, 30, ResourceType.WeaponsMelee) });
 
   public static MutationSetup[] Mutations => Once("Mutations", () =>
     Enum.GetValues(typeof(MutationType)).Cast<MutationType>().Skip(1).Select((type, i) => Assets.Prefab<MutationSetup>(type.ToString(), m => {
@@ -388,9 +392,9 @@ public static partial class Content {
     return destructible;
   }
 
-  static ArmorItem Armor(string name, int level, float effectiveness, float health) {
+  static ArmorItem Armor(string name, int level, float effectiveness, float health, ResourceType resource = ResourceType.Armors) {
     Layers();
-    return ItemPrefab<ArmorItem>(name, level, ResourceType.Armors, armor => {
+    return ItemPrefab<ArmorItem>(name, level, resource, armor => {
       armor.effectiveness = effectiveness;
       armor.icon = BlankSprite(name + " Icon");
       armor.appearances = new[] { new ArmorItem.Appearance { materialsAlive = new[] { BlankMaterial(name) }, materialDead = BlankMaterial(name + " Dead"), attachments = new PlayerAttachment[0] } };

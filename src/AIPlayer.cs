@@ -208,12 +208,6 @@ public class AIPlayer : Player
 		equipment.SetAimingLeft(0f);
 		equipment.SetAimingRight(0f);
 		equipment.TryEquipFallbackItems();
-		ArmorItem activeArmor = equipment.GetActiveArmor();
-		if (scaleArmorByPlayers && activeArmor != null)
-		{
-			activeArmor.destructible.health.max *= num;
-			activeArmor.destructible.health.value *= num;
-		}
 		// A gearSetup present at Start means fixed gear, for example one added by BecomeNemesis.
 		// Otherwise the gear is rolled from the gear group.
 		if (gearSetup == null)
@@ -229,6 +223,13 @@ public class AIPlayer : Player
 			bool swapHeldItems2 = false;
 			SetupPlayer(gear, swapHeldItems2);
 			behaviour.Initialize(gear, voice, swapHeldItems2);
+		}
+		// The armor comes with the gear, so it is scaled once the gear is on.
+		ArmorItem activeArmor = equipment.GetActiveArmor();
+		if (scaleArmorByPlayers && activeArmor != null)
+		{
+			activeArmor.destructible.health.max *= num;
+			activeArmor.destructible.health.value *= num;
 		}
 		// This makes the enemy's own colliders ignore each other so the body does not push against
 		// itself. Every pair is visited, including each collider with itself, which is n² calls.

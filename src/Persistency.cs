@@ -555,6 +555,9 @@ public class Persistency : MonoBehaviour
             enemies.Add(spawned.GetComponent<AIPlayer>());
 
         ApplyEvolvedEvents(enemies);
+        // The spawner tracks the nemeses that took its mutants' places, so UnspawnAll takes them too.
+        for (int i = 0; i < enemies.Count; i++)
+            spawner.GetSpawned()[i] = enemies[i].transform;
     }
 
     /** Apply the mutants' nemesis information: clothing, items and name.*/
@@ -563,8 +566,8 @@ public class Persistency : MonoBehaviour
         PlaySession session = PlaySession.current;
         int areaId = session.progression.currentAreaIndex;
 
-        // The list is copied so the caller's list keeps its order. The shuffle spreads the nemeses
-        // over random spawned mutants.
+        // The list is copied so the caller's list keeps its order (each nemesis takes its mutant's
+        // place there). The shuffle spreads the nemeses over random spawned mutants.
         List<AIPlayer> copyEnemies = new List<AIPlayer>(enemies);
         ShuffleList(copyEnemies);
 
@@ -585,7 +588,7 @@ public class Persistency : MonoBehaviour
 
             AIPlayer mutant = copyEnemies[mutantIndex];
 
-            mutant.ReplaceWithNemesis(evolvedEvent);
+            enemies[enemies.IndexOf(mutant)] = mutant.ReplaceWithNemesis(evolvedEvent);
             mutantIndex++;
         }
     }

@@ -80,6 +80,7 @@ public class EnemiesTests : EngineTest {
     Assert.Contains("Mutant Damaged", Heard());
 
     ai.drops.ammoDropChance = 1;
+    HeldItem held = ai.equipment.GetActiveSetup().GetItem(true);
     ai.destructible.DealDamage(Hit(500));
     PlayerLoop.RunFrame();
     Assert.True(ai == null);
@@ -89,6 +90,22 @@ public class EnemiesTests : EngineTest {
     Assert.Contains("Mutant Death", Heard());
     Assert.Single(Object.FindObjectsOfType<AmmoPickup>());
     Assert.Single(Object.FindObjectsOfType<ExperiencePickup>());
+    Assert.True(held.transform.parent.GetComponent<ItemPickup>().isActiveAndEnabled); // its weapon lies in its pickup
+  }
+
+  [Fact]
+  public void AMutantsGearFitsItsResourceAndItsArmorIsScaledByTheUsers() {
+    LoadArea(2, users: 2);
+    var mutants = Enumerable.Range(0, 12).Select(i => Mutant(i % 2, i * 3 - 18, 40)).ToList();
+    PlayerLoop.RunFrame();
+    ResourceType area = PlaySession.current.GetCurrentAreaResource();
+    foreach (AIPlayer ai in mutants) {
+      ArmorItem armor = ai.equipment.GetActiveArmor();
+      Assert.Equal(ai.gearGroupIndex == 1 ? area : ((ItemPickup)ai.equipment.GetActiveSetup().GetItem(true).pickupPrefab).resourceType, ai.GetResourceType());
+      Assert.Equal(armor?.pickupPrefab.resourceType, new[] { ResourceType.WeaponsBullet, ResourceType.WeaponsShell, ResourceType.WeaponsMelee }.Contains(ai.GetResourceType()) ? (ResourceType?)ai.GetResourceType() : null);
+      if (armor != null) Assert.Equal(60, armor.destructible.GetHealthMax());
+    }
+    Assert.Contains(mutants, ai => ai.equipment.GetActiveArmor() != null);
   }
 
   [Fact]
@@ -102,7 +119,7 @@ public class EnemiesTests : EngineTest {
     Assert.True(level.cameraControl.IsInCutscene());
     Assert.Equal("Awaiting", State(boss));
     Assert.Contains(IngameUI.current.nemesesUI.infoUis, info => info.GetNemesis() == boss);
-    boss.destructible.DealDamage(Hit(boss.destructible.GetHealthMax() / 5));
+    boss.destructible.DealDamage(Hit(boss.destructible.GetHealthMax() / 3)); // a fifth past what its armor takes
     Assert.True(boss.GetCharacterBody().overload.forcefield.forcefieldLoop.activeSelf);
   }
 
@@ -176,6 +193,8 @@ public class EnemiesTests : EngineTest {
     var userItems = user.equipment.GetItemSockets().Select(socket => socket.GetItem()).Where(item => item != null).Select(item => item.pickupPrefab.prefab).ToList();
     user.destructible.DealDamage(new DamageInfo(10000, 0, 0, user.transform.position, Vector3.forward, killer, null));
     PlayerLoop.RunFrames(900);
+    Assert.Equal("Evolving", State(killer));
+    Assert.True(killer.bodyAnchor.localScale.x > 1.1f); // it grows
     EvolvedEvent evolved = GameSession.current.persistency.GetNemesis(1);
     Assert.Equal(name, evolved.mutantInfo.fullname);
     Assert.Contains(evolved.heldItem1, userItems);
@@ -185,6 +204,8 @@ public class EnemiesTests : EngineTest {
     Assert.Equal(name, nemesis.nameText.text);
     Assert.True(nemesis.mapMarkerNemesis.activeInHierarchy);
     Assert.Equal(evolved.heldItem1.name, nemesis.equipment.GetActiveSetup().GetItem(true).name);
+    Object.FindObjectOfType<MutantSpawner>().UnspawnAll(); // as a new generation of the area
+    Assert.Empty(level.GetEnemies());
   }
 
   [Fact]

@@ -241,22 +241,31 @@ public class ItemsTests : EngineTest {
   }
 
   [Fact]
-  public void AmmoIsSharedByTheUsersAndReportsFull() {
+  public void AmmoIsSharedByTheUsersAndReportsFullWithTheirMutations() {
+    settings.mutationSetups = Content.Mutations;
     UserPlayer empty = BuildUser("Empty");
     UserPlayer stocked = BuildUser("Stocked");
     level.users = new[] { empty, stocked };
     AmmoContainer emptyBullets = GiveGun(empty);
     AmmoContainer fullBullets = GiveGun(stocked);
     fullBullets.FillAmmo();
+    foreach (var (user, mutation) in new[] { (empty, MutationType.MoreAmmo), (stocked, MutationType.SupplyHeal) }) {
+      user.mutations.Initialize();
+      user.mutations.IncreaseMutationsRemaining();
+      user.mutations.SelectMutation(mutation);
+    }
+    stocked.destructible.health.value = 50f;
     AmmoPickup box = MakePickup<AmmoPickup>("Bullets");
     box.value = 20f;
+    box.supplyHeal = 10;
 
     empty.pickups.Touch(box.gameObject);
 
-    Assert.Equal(10, emptyBullets.GetCount());
+    Assert.Equal(12, emptyBullets.GetCount()); // a fifth more
     Assert.Equal(100, fullBullets.GetCount());
+    Assert.Equal(70f, stocked.destructible.GetHealthValue()); // twice the supply heal at full ammo
     List<string> shown = ShownTexts();
-    Assert.Contains("+10 bullets", shown);
+    Assert.Contains("+12 bullets", shown);
     Assert.Contains("Ammo full!", shown);
     Assert.True(box == null);
   }
@@ -335,6 +344,30 @@ public class ItemsTests : EngineTest {
   }
 
   // ---- mutations ----
+
+  [Fact]
+  public void AMutationIsPickedFromTheOfferCoolsDownAfterUseAndIsSavedWithTheUser() {
+    MutationManager mutations = WeaponsTests.Play().mutations;
+    mutations.IncreaseMutationsRemaining();
+    List<MutationType> offered = Content.Mutations.Select(m => m.type).Where(mutations.CanSelectMutationType).ToList();
+    Assert.Equal(4, offered.Count); // settings.mutationsInSelection of the shuffled ones
+    mutations.SelectMutation(offered[0]);
+    Assert.True(mutations.HasMutation(offered[0]) && !mutations.CanMutate());
+
+    Assert.True(mutations.TryUseMutation(offered[0]));
+    Assert.False(mutations.TryUseMutation(offered[0])); // on cooldown
+    Assert.False(mutations.TryUseMutation(offered[1])); // not taken
+    PlayerLoop.RunFrames(300);
+    Assert.True(mutations.TryUseMutation(offered[0]));
+
+    var saved = new System.IO.MemoryStream();
+    mutations.WriteMutationsState(saved);
+    mutations.IncreaseMutationsRemaining();
+    mutations.SelectMutation(offered[1]);
+    saved.Position = 0;
+    mutations.ReadMutationsState(saved);
+    Assert.Equal(new[] { offered[0] }, mutations.GetActiveMutations());
+  }
 
   // ---- mutants ----
 
