@@ -166,6 +166,18 @@ public class EnemiesTests : EngineTest {
   }
 
   [Fact]
+  public void AMutantLeadsItsAimAtAMovingUser() {
+    LoadArea(1);
+    AIPlayer ai = Mutant(0, 0, 8, "Pistol");
+    for (int i = 0; i < 60 && ai.scanning.GetTarget() == null; i++) PlayerLoop.RunFrame();
+    for (int i = 0; i < 10; i++) {
+      user.transform.position += Vector3.right * 0.1f;
+      PlayerLoop.RunFrame();
+    }
+    Assert.True((ai.equipment.PredictAimPosition(1) - ai.equipment.PredictAimPosition(0)).x > 1);
+  }
+
+  [Fact]
   public void AMutantCriesWhenSilentIsCutOffByPainAndMoansWhileElectrified() {
     LoadArea(1);
     AIPlayer ai = Mutant(0, 0, 30);

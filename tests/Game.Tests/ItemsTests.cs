@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -549,6 +551,10 @@ public class ItemsTests : EngineTest {
   [Fact]
   public void EquipPrimaryTakesTheNearestPickupIntoTheHandThenOpensACrate() {
     UserPlayer user = WeaponsTests.Play();
+    Tap(KeyCode.Q); // nothing selected: the hand's item trades places with the other setup's
+    Assert.Equal("Pistol", user.equipment.GetItem(1, true).name);
+    Assert.True(user.equipment.GetItem(0, true).IsFallback());
+    Tap(KeyCode.Q);
     Vector3 at = user.transform.position;
     var shotgun = Object.Instantiate(Content.Weapon("Shotgun").pickupPrefab, at + new Vector3(0.5f, 0, 0.8f), Quaternion.identity);
     var laser = Object.Instantiate(Content.Weapon("Laser").pickupPrefab, at + new Vector3(-1.4f, 0, 1.4f), Quaternion.identity);
@@ -569,6 +575,35 @@ public class ItemsTests : EngineTest {
     Tap(KeyCode.Q);
     Assert.False(crate.CanUse(user));
     Assert.Contains(Object.FindObjectsOfType<ItemPickup>(), p => p.resourceType == ResourceType.WeaponsBullet); // the crate's content
+  }
+
+  [Fact]
+  public void AFallenUsersCorpseGivesUpItsStashedItemsOnce() {
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrame();
+    PlaySession session = Spawner.Spawn(Content.PlaySessionPrefab);
+    PlayerLoop.RunFrame();
+    session.TravelToArea(1);
+    PlayerLoop.RunFrames(3);
+    Equipment fallen = Level.current.users[0].equipment;
+    fallen.PickupHeldItem(fallen.TryCopyItem(Content.Weapon("Shotgun")), true); // the pistol and machete go to the stash
+    GameSession.current.persistency.LogUserDeath(Level.current.users[0]);
+    session.RestartGame();
+    PlayerLoop.RunFrames(3);
+    Level.current.OnCompletedLevel();
+    session.TravelToArea(1);
+    PlayerLoop.RunFrames(3);
+    UIInteraction.Click(GameObject.Find("LoadingReturn"));
+    UserPlayer user = Level.current.users[0];
+    CorpsePickup corpse = Object.FindObjectOfType<CorpsePickup>();
+    user.transform.position = corpse.transform.position + Vector3.right * 0.5f;
+    PlayerLoop.RunFrames(3);
+    Assert.Same(corpse, user.pickups.GetSelectedPickup());
+
+    Tap(KeyCode.Q);
+    Assert.False(corpse.CanUse(user));
+    Assert.Equal(new[] { "Machete", "Pistol" }, Object.FindObjectsOfType<ItemPickup>().Where(p => Vector3.Distance(p.transform.position, corpse.transform.position) < 3).Select(p => p.popupName).OrderBy(n => n));
   }
 
   [Fact]
