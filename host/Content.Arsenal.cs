@@ -34,8 +34,8 @@ public static partial class Content {
   /// <summary>The users' armors (the Armors resource), then the mutants' (DifficultySetup's armors): a mutant wears the
   /// one of its weapon's resource, so those with a laser, zapper or launcher go bare.</summary>
   public static ArmorItem[] Armors => Once("Armors", () => new[] { Armor("Vest", 0, 0.5f, 50), Armor("Plate", 1, 0.75f, 100),
-    Armor("Kevlar", 0, 0.25f, 30, ResourceType.WeaponsBullet), Armor("Padded Coat", 0, 0.25f, 30, ResourceType.WeaponsShell),
-    Armor("Leathers", 0, 0.25f, 30, ResourceType.WeaponsMelee) });
+    Armor("Kevlar", 3, 0.25f, 30, ResourceType.WeaponsBullet), Armor("Padded Coat", 3, 0.25f, 30, ResourceType.WeaponsShell),
+    Armor("Leathers", 3, 0.25f, 30, ResourceType.WeaponsMelee) });
 
   public static MutationSetup[] Mutations => Once("Mutations", () =>
     Enum.GetValues(typeof(MutationType)).Cast<MutationType>().Skip(1).Select((type, i) => Assets.Prefab<MutationSetup>(type.ToString(), m => {

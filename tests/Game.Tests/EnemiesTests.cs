@@ -138,6 +138,21 @@ public class EnemiesTests : EngineTest {
   }
 
   [Fact]
+  public void AMutantRethinksItsWeaponLeavingOutTheOneWhoseRangeMissesTheUser() {
+    LoadArea(1);
+    AIPlayer ai = Mutant(0, 0, 8, "Pistol");
+    ai.gearSetup.secondaryItem = Content.Weapon("Machete");
+    ai.gearSetup.initialItemAction = AIBehaviour.ItemAction.PrimaryItemPrimaryUse;
+    PlayerLoop.RunFrame();
+    ((WeaponItem)ai.equipment.GetItem(0, true)).weaponPrimary.aiRangeAllowed = new Vector2(0, 2);
+    string Action() => typeof(AIBehaviour).GetField("currentAction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ai.behaviour).ToString();
+    var chosen = new List<string>(); // the actions in turn while the user is out of the pistol's range
+    for (int i = 0; i < 900; i++, PlayerLoop.RunFrame())
+      if (Vector3.Distance(ai.transform.position, user.transform.position) > 2 && chosen.LastOrDefault() != Action()) chosen.Add(Action());
+    Assert.Equal(new[] { "PrimaryItemPrimaryUse", "SecondaryItemPrimaryUse" }, chosen);
+  }
+
+  [Fact]
   public void AMutantScaredByAFallenNeighbourRunsToCoverHiddenFromTheUser() {
     LoadArea(1);
     AICover cover = Object.Instantiate(Content.CoverSpot, user.transform.position + new Vector3(0, 0, 12), Quaternion.Euler(0, 180, 0));
