@@ -109,6 +109,17 @@ public class EnemiesTests : EngineTest {
   }
 
   [Fact]
+  public void AStunnedMutantKnockedAwaySlowsByItsDrag() {
+    LoadArea(1);
+    AIPlayer ai = Mutant(0, 0, 30);
+    PlayerLoop.RunFrame();
+    ai.destructible.DealDamage(Hit(1, stun: 5));
+    ai.body.velocity = new Vector3(5, 0, 0);
+    PlayerLoop.RunFrames(60);
+    Assert.InRange(ai.body.velocity.x, 1.5f, 2.2f); // 5/e after a second
+  }
+
+  [Fact]
   public void ABossIntroducesItselfToTheUserAndRaisesItsForcefieldWhenHurtEnough() {
     LoadArea(3);
     AIPlayer boss = Object.Instantiate(Content.Boss, user.transform.position + new Vector3(0, 0, 30), Quaternion.identity);
