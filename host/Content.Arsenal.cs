@@ -171,6 +171,7 @@ public static partial class Content {
     var attack = (name == null ? muzzle : Child(muzzle, name)).AddComponent<T>();
     attack.damageProperties = new DamageProperties { impactDamage = damage, impactForce = damage / 10f };
     attack.animationType = CharacterAnimation.AttackAnimationType.Shoot;
+    attack.fireSound = MenuScene.Emitter(attack.gameObject, muzzle.transform.root.name + " " + (name ?? "shot"), 1);
     return attack;
   }
 
@@ -202,7 +203,7 @@ public static partial class Content {
 
   static HeldItem Pistol() => Gun("Pistol", 0, ResourceType.WeaponsBullet, AmmoType.Bullet, false, 0.3f, muzzle =>
     Shooter(muzzle, Bullet("Bullet", 30f, 0.6f, p => {
-      p.bounce.supported = p.seeker.supported = p.marker.supported = p.penetration.supported = true;
+      p.bounce.supported = p.seeker.supported = p.penetration.supported = true;
       p.bounce.mutation = MutationType.Bouncing;
       p.bounce.layers = Walls;
       p.seeker.mutation = MutationType.Homing;
@@ -211,10 +212,6 @@ public static partial class Content {
       p.seeker.scanBlockedLayers = Walls;
       p.seeker.scanRadius = 8f;
       p.seeker.strengthAcrossTime = AnimationCurve.Linear(0, 1, 1, 1);
-      p.marker.mutation = MutationType.Marking;
-      p.marker.effects = Flashes(p.gameObject);
-      p.marker.markLayersUser = UserHits;
-      p.marker.markLayersAi = AiHits;
       p.penetration.mutation = MutationType.Penetrating;
       p.penetration.layers = UserHits | AiHits;
     }), 10f), item => {
@@ -224,7 +221,7 @@ public static partial class Content {
       item.weaponPrimary.spin.mutation = MutationType.Spinup;
     });
 
-  /// <summary>With Charging, a held trigger loads a double charge of pellets.</summary>
+  /// <summary>It kicks the holder back; with Charging, a held trigger loads a double charge of pellets.</summary>
   static HeldItem Shotgun() => Gun("Shotgun", 1, ResourceType.WeaponsShell, AmmoType.Shell, true, 0.8f, muzzle => Scatter(muzzle, 5), item => {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
@@ -236,12 +233,14 @@ public static partial class Content {
     var attack = Shooter(muzzle, Once("Pellet", () => Bullet("Pellet", 25f, 0.4f)), 6f, name);
     attack.count = pellets;
     attack.deviation = 15f;
+    attack.recoil = pellets / 2f;
     attack.descriptionType = ProjectileAttack.ItemDescriptionType.Scatter;
     return attack;
   }
 
-  /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone, with Seeking they seek
-  /// the mark the launcher left.</summary>
+  /// <summary>Rockets burst with an explosion attack; with Burning they leave a burning zone; with Marking they mark the
+  /// mutant they hit, and with Seeking they seek that mark; with Sticking they stick to it and burst when they expire; with
+  /// Deflecting their blast turns the mutants' shots within it towards the cursor.</summary>
   static HeldItem Launcher() => Gun("Launcher", 2, ResourceType.WeaponsExplosive, AmmoType.Explosive, true, 1.2f, muzzle =>
     Shooter(muzzle, Bullet("Rocket", 12f, 1.5f, p => {
       p.explodeOnExpire = true;
@@ -251,7 +250,11 @@ public static partial class Content {
       blast.animationType = CharacterAnimation.AttackAnimationType.None;
       blast.damageProperties = new DamageProperties { areaDamage = 30f, areaForce = 10f, areaOfEffect = 3f };
       blast.hitExplosions = Flashes(blast.gameObject);
-      blast.deflect.supported = blast.burn.supported = false;
+      blast.burn.supported = false;
+      blast.deflect.mutation = MutationType.Deflecting;
+      blast.deflect.layersUser = 1 << MutantShotLayer;
+      blast.deflect.layersAi = 1 << UserShotLayer;
+      blast.deflect.duration = 0.2f;
       p.explosionAttacks = new Attack[] { blast };
       p.burn.supported = true;
       p.burn.mutation = MutationType.Burning;
@@ -260,13 +263,25 @@ public static partial class Content {
       p.seeker.mode = SeekerCapability.SeekerMode.WeaponMarker;
       p.seeker.mutation = MutationType.Seeking;
       p.seeker.strengthAcrossTime = AnimationCurve.Linear(0, 1, 1, 1);
+      p.marker.supported = true;
+      p.marker.mutation = MutationType.Marking;
+      p.marker.effects = new EffectPool { prototype = Assets.Prefab<Effect>("Mark", mark => mark.minDuration = 10f), root = p.transform };
+      p.marker.markLayersUser = UserHits;
+      p.marker.markLayersAi = AiHits;
+      p.stick.supported = true;
+      p.stick.mutation = MutationType.Sticking;
+      p.stick.layersUserOwned = UserHits;
+      p.stick.layersAiOwned = AiHits;
+      p.stick.decal = DecalPrefab("Scorch", 1f);
     }), 20f), item => item.weaponSecondary = GrenadeLob(item));
 
-  /// <summary>Holding the trigger charges the laser; released past half charge it fires the heavy beam.</summary>
+  /// <summary>Holding the trigger charges the laser (its glow shows the charge); released past half charge it fires the
+  /// heavy beam. With Homing the beam bends onto the mutant nearest the cursor.</summary>
   static HeldItem Laser() => Gun("Laser", 1, ResourceType.WeaponsEnergy, AmmoType.Energy, true, 0.4f, muzzle => Beamer(muzzle, 12f), item => {
     var weapon = item.weaponPrimary;
     weapon.charge.supported = true;
     weapon.charge.attacks = new Attack[] { Beamer(weapon.gameObject, 40f, "Charged") };
+    weapon.chargeEffectPrefab = Assets.Prefab<ChargeEffect>("Charge Glow", glow => glow.animators = new[] { glow.gameObject.AddComponent<Animator>() });
     LaserSight(weapon.gameObject);
   });
 
@@ -279,7 +294,11 @@ public static partial class Content {
     attack.victimLayersAi = AiHits;
     attack.victimRayRadius = 0.2f;
     attack.maxDistance = 15f;
-    attack.bounce.supported = attack.homing.supported = attack.marker.supported = false;
+    attack.bounce.supported = attack.marker.supported = false;
+    attack.homing.mutation = MutationType.Homing;
+    attack.homing.targetLayersUser = UserHits;
+    attack.homing.targetLayersAi = AiHits;
+    attack.homing.distance = 3f;
     return attack;
   }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -458,8 +459,13 @@ public class WeaponsTests : EngineTest {
 
     Hold(3);
     Assert.Equal(88, mutant.GetHealthValue(), 3);
-    Hold(60);
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(60);
+    var glow = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary.GetComponentInChildren<ChargeEffect>();
+    Assert.True(glow.animators[0].GetFloat("Charge") > 0.5f);
+    Hold(0);
     Assert.Equal(48, mutant.GetHealthValue(), 3);
+    Assert.False(glow.gameObject.activeSelf);
   }
 
   [Fact]
@@ -479,5 +485,248 @@ public class WeaponsTests : EngineTest {
     Hold(2);
     Assert.Equal(90, first.GetHealthValue(), 3);
     Assert.Equal(95, second.GetHealthValue(), 3);
+  }
+
+  static void Mutate(UserPlayer user, MutationType type) {
+    user.mutations.IncreaseMutationsRemaining();
+    user.mutations.SelectMutation(type);
+  }
+
+  [Fact]
+  public void WithBouncingTheUsersBulletBouncesOffAWallBackOnToAMutantBehindTheUser() {
+    UserPlayer user = Play();
+    Vector3 at = user.transform.position;
+    var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+    wall.size = new Vector3(6, 3, 0.5f);
+    wall.transform.position = at + new Vector3(0, 1.5f, 2.25f);
+    var mutant = Mutant(at + new Vector3(0, 0.6f, -3));
+    Aim(user, 4);
+    Random.InitState(3); // the bullets' spread
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Bouncing);
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(90, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithHomingTheUsersBulletTurnsOntoAMutantBesideItsAim() {
+    UserPlayer user = Play();
+    Vector3 point = Aim(user, 6);
+    var mutant = Mutant(point + new Vector3(2, 1, -1));
+    Random.InitState(3);
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Homing);
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    Assert.Equal(90, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void TheLaunchersRocketBurnsMarksAndDeflectsAndItsSeekingRocketFindsTheMarkedMutant() {
+    UserPlayer user = Play();
+    Take(user, "Launcher");
+    var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
+    mutant.bodies[0].isKinematic = true; // not blown out of the fire
+    Projectile bullet = MutantsBullet(mutant.transform.position + Vector3.up * 2); // a mutant's shot in the blast
+    Mutate(user, MutationType.Burning);
+    Mutate(user, MutationType.Marking);
+    Mutate(user, MutationType.Deflecting);
+
+    Hold(2);
+    PlayerLoop.RunFrames(30);
+    var fire = Level.current.temporaryRoot.GetComponentInChildren<DamageZone>();
+    Assert.InRange(mutant.GetHealthValue(), 40, 50); // 20 on impact, 30 from the blast, then the fire
+    Assert.Same(mutant.transform, ((WeaponItem)user.equipment.GetItem(0, true)).GetMarker().transform.parent);
+    Assert.Equal(Content.UserShotLayer, bullet.gameObject.layer);
+    PlayerLoop.RunFrames(60);
+    Assert.InRange(mutant.GetHealthValue(), 30, 40);
+    PlayerLoop.RunFrames(120);
+    Assert.True(fire == null);
+
+    Assert.Equal(20, mutant.GetHealthValue(), 3); // three seconds of fire
+    Mutate(user, MutationType.Seeking);
+    Aim(user, 6, -4); // the blast would not reach it from there
+    Hold(2);
+    PlayerLoop.RunFrames(60);
+    Assert.Equal(0, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void ThePowerBallsInTheBossArenaZapWhatStandsOnTheirBeams() {
+    Play();
+    Level.current.OnCompletedLevel();
+    PlaySession.current.TravelToArea(3);
+    for (int i = 0; i < 30 && !IngameUI.current.dialogs.loadingDialog.ready; i++) PlayerLoop.RunFrame();
+    UIInteraction.Click(IngameUI.current.dialogs.loadingDialog.returnButton.gameObject);
+    AdvancedLine beam = ((PowerPillar)Object.FindObjectOfType<BossArea>().pillarNodes[0]).powerBall.beams[0];
+    PlayerLoop.RunFrames(30);
+    var mutant = Mutant(beam.nodes[beam.nodes.Length / 2].position);
+    var aside = Mutant(beam.nodes[beam.nodes.Length / 2].position + Vector3.down * 2);
+
+    PlayerLoop.RunFrames(30);
+    Assert.InRange(mutant.GetHealthValue(), 50, 95);
+    Assert.Equal(100, aside.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithFastAttacksAndSpinupThePistolsCooldownShortensWhileItFiresAndRecoversAfter() {
+    UserPlayer user = Play();
+    Weapon pistol = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Aim(user, 8);
+    Mutate(user, MutationType.FastAttacks);
+    Mutate(user, MutationType.Spinup);
+    Assert.Equal(0.24f, pistol.AdjustedCooldownDuration(), 3);
+
+    Hold(60); // each spun-up shot is a tenth of the way to full spin (1.5 times as fast)
+    Assert.InRange(pistol.AdjustedCooldownDuration(), 0.15f, 0.235f);
+    PlayerLoop.RunFrames(120);
+    Assert.Equal(0.24f, pistol.AdjustedCooldownDuration(), 3);
+  }
+
+  [Fact]
+  public void FaceToFaceWithAMutantThePistolWhipsItInsteadOfShooting() {
+    UserPlayer user = Play();
+    var pistol = (WeaponItem)user.equipment.GetItem(0, true);
+    Aim(user, 8);
+    var mutant = Mutant(user.meleeAttackSource.position + user.meleeAttackSource.forward);
+    mutant.activatesFallbackWeapon = true; // as the mutants' own setting would have it
+    PlayerLoop.RunFrames(2);
+
+    Hold(10);
+    Assert.Equal(92, mutant.GetHealthValue(), 3);
+    Assert.Equal(60, pistol.ammoContainers[0].GetCount());
+  }
+
+  [Fact]
+  public void TheMacheteCutsTheNearestMutantAndWithSpecialAttackSweepsThreeAtOnce() {
+    UserPlayer user = Play();
+    Take(user, "Machete");
+    Transform source = user.meleeAttackSource;
+    var mutants = new[] { -1f, 0, 1 }.Select(x => Mutant(source.position + source.forward * 1.5f + source.right * x)).ToArray();
+    PlayerLoop.RunFrames(2);
+
+    Hold(10);
+    Assert.Equal(new[] { 100f, 75, 100 }, mutants.Select(m => m.GetHealthValue()));
+    Mutate(user, MutationType.SpecialAttack);
+    PlayerLoop.RunFrames(30);
+    Hold(10);
+    Assert.Equal(new[] { 75f, 50, 75 }, mutants.Select(m => m.GetHealthValue()));
+  }
+
+  [Fact]
+  public void WithStickingARocketRidesTheMutantItHitAndBurstsWhenItExpires() {
+    UserPlayer user = Play();
+    Take(user, "Launcher");
+    var mutant = Mutant(Vector3.Lerp(user.transform.position, Aim(user, 6), 0.6f) + Vector3.up * 0.5f);
+    Mutate(user, MutationType.Sticking);
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    mutant.bodies[0].velocity = Vector3.right * 3; // out of the blast's reach from where it was hit
+    PlayerLoop.RunFrames(90); // the rocket's life is a second and a half
+    Assert.Equal(70, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void WithPenetratingTheUsersBulletGoesThroughTheFirstMutantIntoTheNext() {
+    UserPlayer user = Play();
+    Vector3 at = user.transform.position, point = Aim(user, 6);
+    var first = Mutant(Vector3.Lerp(at, point, 0.4f) + Vector3.up * 0.6f);
+    var second = Mutant(Vector3.Lerp(at, point, 0.7f) + Vector3.up * 0.3f);
+    Random.InitState(3);
+    Mutate(user, MutationType.Penetrating);
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(90, first.GetHealthValue(), 3);
+    Assert.Equal(90, second.GetHealthValue(), 3);
+  }
+
+  /// <summary>A bullet of a mutant's pistol, held still at the given point.</summary>
+  static Projectile MutantsBullet(Vector3 at) {
+    Projectile bullet = Object.Instantiate(((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype);
+    bullet.transform.position = at;
+    AIPlayer shooter = Level.current.GetEnemies()[0];
+    bullet.Initialize(shooter, shooter.equipment, null, true, new DamageProperties { impactDamage = 10 });
+    bullet.GetComponent<Rigidbody>().velocity = Vector3.zero;
+    return bullet;
+  }
+
+  [Fact]
+  public void WithDeflectingTheMachetesSwingTurnsAMutantsBulletOntoTheMutantAtTheCursor() {
+    UserPlayer user = Play();
+    Take(user, "Machete");
+    Mutate(user, MutationType.Deflecting);
+    Vector3 from = user.meleeAttackSource.position, point = Aim(user, 6);
+    var mutant = Mutant(Vector3.Lerp(from, point, 0.6f));
+    Projectile bullet = MutantsBullet(Vector3.MoveTowards(from, point, 1)); // held in the swing's way
+
+    Hold(2);
+    PlayerLoop.RunFrames(20);
+    Assert.Equal(Content.UserShotLayer, bullet.gameObject.layer);
+    Assert.Equal(95, mutant.GetHealthValue(), 3); // still the shooter's bullet: half damage to its own team
+  }
+
+  [Fact]
+  public void WithHomingTheLasersBeamBendsOntoAMutantNearTheCursor() {
+    UserPlayer user = Play();
+    Take(user, "Laser");
+    var mutant = Mutant(Aim(user, 6) + new Vector3(1.5f, 0.5f, 0));
+
+    Hold(3);
+    Assert.Equal(100, mutant.GetHealthValue(), 3);
+    Mutate(user, MutationType.Homing);
+    PlayerLoop.RunFrames(30);
+    Hold(3);
+    Assert.Equal(88, mutant.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void TheShotgunSoundsKicksBackAndWithChargingFiresADoubleLoad() {
+    UserPlayer user = Play();
+    Take(user, "Shotgun");
+    var mutant = Mutant(Vector3.MoveTowards(user.transform.position, Aim(user, 4), 1.5f) + Vector3.up * 0.8f);
+    mutant.bodies[0].isKinematic = true;
+    Random.InitState(3);
+
+    Vector3 at = user.transform.position;
+    InputState.SetMouseButton(0, true);
+    PlayerLoop.RunFrames(2);
+    Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "Shotgun shot 1");
+    Hold(0);
+    Assert.True(Vector3.Dot(user.transform.position - at, mutant.transform.position - at) < -0.01f);
+    Assert.Equal(70, mutant.GetHealthValue(), 3); // five pellets
+    Mutate(user, MutationType.Charging);
+    PlayerLoop.RunFrames(60); // the cooldown
+    Hold(60);
+    Assert.Equal(10, mutant.GetHealthValue(), 3); // ten
+  }
+
+  [Fact]
+  public void TheAisQueriesReadTheWeaponsReachAndTravelAndPreferAReadySpecialAttack() {
+    UserPlayer user = Play();
+    Weapon pistol = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Vector3 cursor = Aim(user, 6);
+    Assert.Equal(18 * 0.75f, pistol.WeaponRange(1, true), 3); // 30 m/s for 0.6 s, the AI's share of it
+    Assert.Equal(Vector3.Distance(((AttackAdapter)pistol.attack).GetOrigin(), cursor) / 30, pistol.TimeToReachCursor(1), 3);
+    Assert.True(pistol.attack.CanAttack() && !pistol.IsOutsideAreaOfEffect(cursor + Vector3.forward * 100));
+    Take(user, "Machete");
+    Weapon machete = ((WeaponItem)user.equipment.GetItem(0, true)).weaponPrimary;
+    Transform source = user.meleeAttackSource;
+    Vector3 ahead = source.position + source.forward * 2.5f;
+    float reach = machete.WeaponRange(1, false);
+
+    Assert.True(machete.IsOutsideAreaOfEffect(ahead));
+    Mutate(user, MutationType.SpecialAttack); // the sweep reaches a metre further
+    Assert.Equal(reach + 1, machete.WeaponRange(1, false), 3);
+    Assert.False(machete.IsOutsideAreaOfEffect(ahead));
   }
 }
