@@ -735,7 +735,7 @@ public class WeaponsTests : EngineTest {
   [Fact]
   public void AHitMutantBleedsAndGushesOnAHeavyHitAndTheUsersVestSparksEachTimeItHasAbsorbedTenDamage() {
     UserPlayer user = Play();
-    AIPlayer mutant = Level.current.GetEnemies()[0];
+    AIPlayer mutant = Level.current.GetEnemies().First(e => e.equipment.GetActiveArmor() == null); // all of each hit reaches the body
     bool Hit(float amount) {
       mutant.destructible.DealDamage(new DamageInfo(amount, 0, 0, mutant.transform.position + Vector3.up, Vector3.forward, null, null));
       return Played("Heavy Hit");
