@@ -26,7 +26,7 @@ public static partial class Content {
   /// <summary>The held items: weapons of every attack kind, the shield and the fallback fists.</summary>
   public static HeldItem[] Weapons => Once("Weapons", () => {
     Layers();
-    return new HeldItem[] { Pistol(), Shotgun(), Launcher(), Laser(), Zapper(), Machete(), BurstRifle(), Shield(), Fists() };
+    return new HeldItem[] { Pistol(), Shotgun(), Launcher(), Laser(), Zapper(), Machete(), BurstRifle(), Shield(), Fists(), RustyPistol() };
   });
 
   public static HeldItem Weapon(string name) => Weapons.First(item => item.name == name);
@@ -220,6 +220,10 @@ public static partial class Content {
       item.weaponPrimary.spin.supported = true;
       item.weaponPrimary.spin.mutation = MutationType.Spinup;
     });
+
+  /// <summary>A worn pistol: it unlocks nothing and is destroyed rather than dropped.</summary>
+  static HeldItem RustyPistol() => Gun("Rusty Pistol", 0, ResourceType.WeaponsBullet, AmmoType.Bullet, false, 0.4f, muzzle =>
+    Shooter(muzzle, Bullet("Rusty Bullet", 25f, 0.6f), 8f), item => item.rusty = true);
 
   /// <summary>It kicks the holder back; with Charging, a held trigger loads a double charge of pellets.</summary>
   static HeldItem Shotgun() => Gun("Shotgun", 1, ResourceType.WeaponsShell, AmmoType.Shell, true, 0.8f, muzzle => Scatter(muzzle, 5), item => {

@@ -312,6 +312,11 @@ public class MenusTests : EngineTest {
     Click("CheatNextLevel");
     Click("CheatNextLevel");
     Assert.Equal(("Plate ( 1 / 5 )", "Level 1"), (Text("CheatItemName"), Text("CheatItemLevel")));
+    Click("CheatRusty"); // the rusty items alone, then back
+    Assert.Equal(("Rusty Pistol (Rusty) ( 1 / 1 )", "Level 0"), (Text("CheatItemName"), Text("CheatItemLevel")));
+    Click("CheatRusty");
+    Click("CheatNextLevel");
+    Click("CheatNextLevel");
     foreach (string cheat in new[] { "CheatAmmo", "CheatMutations", "CheatSpectator", "CheatLevelUp" }) Click(cheat);
     var cheating = PlaySession.current.cheating;
     Assert.True(cheating.ammoCheating && cheating.mutationCheating && cheating.spectatorCheating && cheating.cheated);
