@@ -235,7 +235,8 @@ public static partial class Content {
     boss.bossPrefab = Boss;
     (boss.spawnActivationDelay, boss.aiEnableDelay) = (0.5f, 0.5f);
     (boss.mutantSpawnDelay, boss.mutantSpawnInterval, boss.ammoSpawnDelay, boss.ammoSpawnInterval) = (5, 20, 3, 15);
-    // Balls must not stand at equal distances from their nearest nodes (BossArea sorts the links by distance).
+    // Balls must not stand at equal distances from their nearest nodes (BossArea sorts the links by distance): each
+    // wave lands within a unit of its spot, so the balls of a later forcefield do not fall on the earlier ones.
     AdvancedSpawner Wave(string name, Component[] prefabs, int count, float height = 0) {
       var spawner = Child<AdvancedSpawner>(arena, name);
       (spawner.spawnsMin, spawner.spawnsMax) = (count, count);
@@ -243,7 +244,7 @@ public static partial class Content {
       spawner.supplier.prefabs = prefabs.Select(p => new TransformWeight { prefab = p.transform, weight = 1 }).ToList();
       spawner.spendPrefabs = false;
       spawner.distributors = Spots(spawner.gameObject, name + " spot", new Vector3(-8, height, 0), new Vector3(7, height * 1.5f, 1), new Vector3(1, height * 2, 8))
-        .Select(t => (SpawnerDistributor)t.gameObject.AddComponent<AdvancedDistributor>()).ToList();
+        .Select(t => { var d = t.gameObject.AddComponent<AdvancedDistributor>(); d.offsetDistanceRange = new Vector2(0, 1); return (SpawnerDistributor)d; }).ToList();
       return spawner;
     }
     boss.mutantSpawner = Wave("Mutant wave", Mutants, 2);

@@ -51,4 +51,23 @@ public class PlaythroughTests : EngineTest {
     Click("SummaryMenu");
     RunUntil(() => SceneManager.GetActiveScene().name == "Menu" && GameObject.Find("Start") != null);
   }
+
+  [Fact]
+  public void TheBossForcefieldsBallsOfASecondRaiseDoNotStopTheZaps() {
+    Scenes.Register();
+    SceneManager.LoadScene("Menu");
+    PlayerLoop.RunFrames(10);
+    InputState.SetKey(KeyCode.Space, true);
+    PlayerLoop.RunFrame();
+    InputState.SetKey(KeyCode.Space, false);
+    RunUntil(() => GameObject.Find("Start") != null);
+    Click("Start");
+    RunUntil(() => Level.current != null && IngameUI.current != null);
+    PlaySession.current.TravelToArea(3);
+    RunUntil(() => UnityEngine.Object.FindObjectOfType<BossArea>() != null);
+    BossArea arena = UnityEngine.Object.FindObjectOfType<BossArea>();
+    arena.SpawnPowerBalls();
+    arena.SpawnPowerBalls(); // the boss raised its forcefield twice: four balls, two waves on the same spots
+    arena.TryZapPowerNodes();
+  }
 }
