@@ -42,7 +42,9 @@ public static partial class Content {
       m.type = type;
       m.title = type.ToString();
       m.description = "Mutation: " + type;
-      m.delay = 5f;
+      // What works on each shot, hit, pickup or kill (or only asks HasMutation) works every time; what the code asks to
+      // be ready first (a dodge, the forcefield, a deflection, a special attack) cools down.
+      m.delay = type switch { MutationType.Dodging => 3f, MutationType.ArmorForcefield => 10f, MutationType.Deflecting or MutationType.SpecialAttack => 5f, _ => 0f };
       m.category = (MutationSetup.Category)(i % 3);
       m.iconSingleUser = BlankSprite(type + " Icon");
       m.iconsMultiUser = Enumerable.Range(1, 4).Select(u => BlankSprite(type + " Icon " + u)).ToArray();
@@ -103,6 +105,13 @@ public static partial class Content {
     pickup.body.useGravity = false;
     pickup.body.isKinematic = true;
     pickup.launchSpeed = pickup.launchHeight = 0f;
+  }
+
+  /// <summary>A sign beside a pickup placed in the level (the tutorial's racks) that lights (its State) once the item is
+  /// taken: an animator outside the pickup, which hides when taken.</summary>
+  public static void SignWhenTaken(ItemPickup pickup, Animator sign) {
+    var shown = sign.gameObject.AddComponent<EquipAnimatorBool>();
+    (shown.pickup, shown.animator) = (pickup, sign);
   }
 
   /// <summary>An item prefab with its model and its pickup; build adds the rest.</summary>

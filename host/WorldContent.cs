@@ -351,6 +351,7 @@ public static partial class Content {
     var pickup = Child<ItemPickup>(parent, weapon + " rack", new Vector3(-2, 0, 1));
     pickup.prefab = Weapon(weapon);
     pickup.modelTransform = Child(pickup.gameObject, "Model").transform;
+    SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(-2, 3, 1)));
     return pickup;
   }
 

@@ -356,12 +356,6 @@ public class ItemsTests : EngineTest {
     mutations.SelectMutation(offered[0]);
     Assert.True(mutations.HasMutation(offered[0]) && !mutations.CanMutate());
 
-    Assert.True(mutations.TryUseMutation(offered[0]));
-    Assert.False(mutations.TryUseMutation(offered[0])); // on cooldown
-    Assert.False(mutations.TryUseMutation(offered[1])); // not taken
-    PlayerLoop.RunFrames(300);
-    Assert.True(mutations.TryUseMutation(offered[0]));
-
     var saved = new System.IO.MemoryStream();
     mutations.WriteMutationsState(saved);
     mutations.IncreaseMutationsRemaining();
@@ -369,6 +363,17 @@ public class ItemsTests : EngineTest {
     saved.Position = 0;
     mutations.ReadMutationsState(saved);
     Assert.Equal(new[] { offered[0] }, mutations.GetActiveMutations());
+
+    Assert.False(mutations.TryUseMutation(offered[1])); // not taken
+    foreach (MutationType type in new[] { MutationType.Dodging, MutationType.Bouncing }.Except(offered.Take(1))) {
+      mutations.IncreaseMutationsRemaining();
+      mutations.SelectMutation(type);
+    }
+    Assert.True(mutations.TryUseMutation(MutationType.Dodging));
+    Assert.False(mutations.TryUseMutation(MutationType.Dodging)); // on cooldown
+    Assert.True(mutations.TryUseMutation(MutationType.Bouncing) && mutations.TryUseMutation(MutationType.Bouncing)); // every shot
+    PlayerLoop.RunFrames(190);
+    Assert.True(mutations.TryUseMutation(MutationType.Dodging));
   }
 
   // ---- mutants ----
@@ -513,6 +518,21 @@ public class ItemsTests : EngineTest {
   }
 
   [Fact]
+  public void AnAmmoPickupRepairsADamagedShield() {
+    Scenes.Register();
+    UserPlayer user = BuildUser("User");
+    level.users = new[] { user };
+    var shield = user.equipment.TryCopyItem((ShieldItem)Content.Weapon("Shield"));
+    user.equipment.PickupHeldItem(shield, false);
+    shield.damageTarget.destructible.health.value = 30f;
+
+    user.pickups.Touch(Object.Instantiate(Content.AmmoPickups[0]).gameObject);
+
+    Assert.Equal(36f, shield.damageTarget.destructible.GetHealthValue()); // its 30 at 5 a point
+    Assert.Contains("+6 Shield Repair", ShownTexts());
+  }
+
+  [Fact]
   public void EquipmentIsSavedAndRestoredWithItsAmmoAndArmor() {
     Scenes.Register();
     settings.heldItems = Content.Weapons.ToList();
@@ -575,6 +595,18 @@ public class ItemsTests : EngineTest {
     Tap(KeyCode.Q);
     Assert.False(crate.CanUse(user));
     Assert.Contains(Object.FindObjectsOfType<ItemPickup>(), p => p.resourceType == ResourceType.WeaponsBullet); // the crate's content
+  }
+
+  [Fact]
+  public void TheTutorialsRackSignsLightOnceTheirWeaponsAreTaken() {
+    Persistency.CompletedTutorial1.value = true; // the user wakes in the building and takes both racks' weapons
+    WeaponsTests.Play();
+    Level.current.OnCompletedLevel();
+    SceneManager.LoadScene("Tutorial");
+    PlayerLoop.RunFrames(10);
+    EquipAnimatorBool[] signs = Object.FindObjectsOfType<EquipAnimatorBool>();
+    Assert.Equal(2, signs.Length);
+    Assert.All(signs, sign => Assert.True(sign.animator.GetBool("State") && !sign.pickup.gameObject.activeSelf));
   }
 
   [Fact]
