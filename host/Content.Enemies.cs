@@ -37,6 +37,7 @@ public static partial class Content {
     ai.destructible.health.value = ai.destructible.health.max = health;
     ai.destructible.team = Team.Mutant;
     ai.destructible.reportDamageByUser = true;
+    ai.destructible.activatesFallbackWeapon = true; // face to face, a user's pistol whips it (WeaponItem's fallback ray)
     ai.damageTarget = go.AddComponent<Target>();
     ai.damageTarget.destructible = ai.destructible;
 

@@ -164,6 +164,31 @@ public class EnemiesTests : EngineTest {
   }
 
   [Fact]
+  public void AMutantChoosesItsWeaponByUsefulnessAndPriority() {
+    LoadArea(1);
+    AIPlayer ai = Mutant(0, 0, 50, "Zapper"); // out of sight: no range to weigh
+    ai.gearSetup.secondaryItem = Content.Weapon("Rusty Pistol");
+    PlayerLoop.RunFrame();
+    var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+    int zapper = 0;
+    for (int i = 0; i < 200; i++) {
+      typeof(AIBehaviour).GetMethod("SelectItemAction", flags).Invoke(ai.behaviour, null);
+      string action = typeof(AIBehaviour).GetField("currentAction", flags).GetValue(ai.behaviour).ToString();
+      if (ai.equipment.GetItem(0, action.StartsWith("Primary")).name == "Zapper") zapper++;
+    }
+    Assert.InRange(zapper, 145, 175); // 200 (level 1) against 50 (level 0, rusty), each at priority 1
+  }
+
+  [Fact]
+  public void FaceToFaceTheUsersPistolWhipsAMutant() {
+    LoadArea(1);
+    Vector3 front = user.meleeAttackSource.position + user.meleeAttackSource.forward - user.transform.position;
+    Mutant(0, front.x, front.z);
+    PlayerLoop.RunFrames(2);
+    Assert.True(((WeaponItem)user.equipment.GetItem(0, true)).UseFallback());
+  }
+
+  [Fact]
   public void AMutantScaredByAFallenNeighbourRunsToCoverHiddenFromTheUser() {
     LoadArea(1);
     AICover cover = Object.Instantiate(Content.CoverSpot, user.transform.position + new Vector3(0, 0, 12), Quaternion.Euler(0, 180, 0));
