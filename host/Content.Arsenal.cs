@@ -67,7 +67,7 @@ public static partial class Content {
     timed.renderSearchRoots = new[] { Child<MeshRenderer>(pickup.gameObject, "Model").gameObject };
   }
 
-  public static ExperiencePickup ExperienceOrb => Once("ExperienceOrb", () => PickupPrefab<ExperiencePickup>("Experience", p => p.amount = 1));
+  public static ExperiencePickup ExperienceOrb => Once("ExperienceOrb", () => PickupPrefab<ExperiencePickup>("Experience", p => p.amount = 5));
 
   /// <summary>The crate for a resource (the difficulty's crates); Undefined gives the generic crate.</summary>
   public static CratePickup Crate(ResourceType resource) => Once("Crate " + resource, () => PickupPrefab<CratePickup>(resource + " Crate", crate => {
