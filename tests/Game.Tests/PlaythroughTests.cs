@@ -15,8 +15,8 @@ public class PlaythroughTests : EngineTest {
     Assert.True(done());
   }
 
-  [Fact]
-  public void AShortRunFromTheMenuToAKillAndTheSummary() {
+  /// <summary>The menu, its intro skipped by a key, then Start: the first area with the in-game UI.</summary>
+  static void StartNewGame() {
     Scenes.Register();
     SceneManager.LoadScene("Menu");
     PlayerLoop.RunFrames(10);
@@ -26,6 +26,11 @@ public class PlaythroughTests : EngineTest {
     RunUntil(() => GameObject.Find("Start") != null);
     Click("Start");
     RunUntil(() => Level.current != null && IngameUI.current != null);
+  }
+
+  [Fact]
+  public void AShortRunFromTheMenuToAKillAndTheSummary() {
+    StartNewGame();
     PlayerLoop.RunFrames(30);
     UserPlayer user = Level.current.users.Single();
 
@@ -54,15 +59,7 @@ public class PlaythroughTests : EngineTest {
 
   [Fact]
   public void TheBossForcefieldsBallsOfASecondRaiseDoNotStopTheZaps() {
-    Scenes.Register();
-    SceneManager.LoadScene("Menu");
-    PlayerLoop.RunFrames(10);
-    InputState.SetKey(KeyCode.Space, true);
-    PlayerLoop.RunFrame();
-    InputState.SetKey(KeyCode.Space, false);
-    RunUntil(() => GameObject.Find("Start") != null);
-    Click("Start");
-    RunUntil(() => Level.current != null && IngameUI.current != null);
+    StartNewGame();
     PlaySession.current.TravelToArea(3);
     RunUntil(() => UnityEngine.Object.FindObjectOfType<BossArea>() != null);
     BossArea arena = UnityEngine.Object.FindObjectOfType<BossArea>();

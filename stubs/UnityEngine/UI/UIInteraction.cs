@@ -1,8 +1,9 @@
 // Host-facing part of the EventSystems stand-in (Unity engine, not available here): what Unity's input module does
 // when the pointer clicks an object or moves onto one, and selecting an object, for the host's click, point and select
-// commands. Nothing
-// happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup that does not
-// block raycasts.
+// commands. Nothing happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup
+// that does not block raycasts.
+using System.Collections.Generic;
+
 namespace UnityEngine.EventSystems {
   public static class UIInteraction {
     // Press: the selection moves to the pressed Selectable (or is cleared), PointerDown goes to the first
@@ -28,15 +29,15 @@ namespace UnityEngine.EventSystems {
       EventSystem es = EventSystem.current;
       if (es == null || go == null || !go.activeInHierarchy) return false;
       var data = new PointerEventData(es);
-      System.Collections.Generic.List<GameObject> left = Chain(pointed), entered = Chain(go);
+      List<GameObject> left = Chain(pointed), entered = Chain(go);
       foreach (GameObject g in left) if (!entered.Contains(g)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerExitHandler);
       foreach (GameObject g in entered) if (!left.Contains(g)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerEnterHandler);
       pointed = go;
       return true;
     }
 
-    static System.Collections.Generic.List<GameObject> Chain(GameObject go) {
-      var chain = new System.Collections.Generic.List<GameObject>();
+    static List<GameObject> Chain(GameObject go) {
+      var chain = new List<GameObject>();
       for (Transform t = go == null ? null : go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
       return chain;
     }
