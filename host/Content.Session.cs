@@ -28,6 +28,7 @@ public static partial class Content {
     s.areaSetups = Route.Select((r, i) => new GameSettings.AreaSetup {
       area = Areas[i], referenceName = r.name, depth = r.depth, resource = r.resource, genericCrates = r.genericCrates,
     }).ToArray();
+    s.tutorialInfo = TutorialArea;
     s.areaGenericTypes = new[] { PlaySession.GenericType.Health, PlaySession.GenericType.Ammo, PlaySession.GenericType.Armor }.ToList();
     s.genericTypeInfos = s.areaGenericTypes.Select(t => new GameSettings.GenericTypeInfo {
       genericType = t, color = Color.white, iconDefault = BlankSprite(t + " icon"), iconDisabled = BlankSprite(t + " icon off"), areaHint = t + " crate",

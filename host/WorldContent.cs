@@ -22,6 +22,11 @@ public static partial class Content {
     try { buildArea(0); } finally { tutorialScene = false; }
   });
 
+  /// <summary>The first area while the tutorial is not done (GameSettings.tutorialInfo): its scene is "Tutorial".</summary>
+  static AreaInfo TutorialArea => Once("TutorialArea", () => Assets.Prefab<AreaInfo>("Tutorial", a => {
+    (a.mapName, a.sceneName, a.hint, a.description) = (Areas[0].mapName, "Tutorial", "Clear the quarantine yard.", Areas[0].description);
+  }));
+
   /// <summary>Furnishes an area scene's level (called by AreaScenes at the end of its build).</summary>
   public static void Furnish(Level level, int area) {
     var generator = level.areaGenerator;
@@ -286,6 +291,7 @@ public static partial class Content {
     var tutorial = go.AddComponent<TutorialQuarantine>();
     tutorial.spawnBuilding = BuildBuilding(Child(go, "Tutorial building"));
     tutorial.pod = Box(go, "Arrival pod", new Vector3(3, 0, 0), new Vector3(2, 2, 3));
+    tutorial.pod.AddComponent<ArrivalPod>();
     tutorial.spawnPoint = Child(go, "Wake-up spot").transform;
     tutorial.startAnchor = Child(go, "Tutorial start").transform;
     (tutorial.primaryItem, tutorial.secondaryItem) = (Rack(go, "Pistol"), Rack(go, "Machete"));

@@ -283,7 +283,9 @@ public class PlaySession : MonoBehaviour
 	public void LoadCurrentArea()
 	{
 		int areaIndex = progression.currentAreaIndex;
-		string sceneName = GetAreaInfo(areaIndex).GetSceneName();
+		// The first area is the tutorial's until its last part is done.
+		AreaInfo area = areaIndex == 0 && !Persistency.CompletedTutorial2.value ? settings.tutorialInfo : GetAreaInfo(areaIndex);
+		string sceneName = area.GetSceneName();
 		Debug.Log("Loading area " + areaIndex + ": " + sceneName, this);
 
 		if (IngameUI.current != null)

@@ -144,7 +144,7 @@ public class TutorialForcefields : MonoBehaviour
 
 	void AttachToSocket(ItemPickup pickup, Transform socket)
 	{
-		pickup.transform.SetParent(pickup.transform, false);
+		pickup.transform.SetParent(socket, false);
 		pickup.transform.position = socket.position;
 		pickup.transform.rotation = socket.rotation;
 		// A kinematic body keeps the source fixed in the socket until it is picked up.

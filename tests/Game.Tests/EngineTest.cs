@@ -14,6 +14,8 @@ public abstract class EngineTest : IDisposable {
     // A fresh machine: the display settings that Unity itself keeps between starts of the program.
     Screen.SetResolution(1280, 720, false);
     QualitySettings.SetQualityLevel(3);
+    // The tutorial done: a new game starts in the first area itself (tests of the tutorial clear this).
+    Persistency.CompletedTutorial2.value = true;
   }
 
   public void Dispose() {

@@ -10,7 +10,7 @@ using Xunit;
 /// (with a joystick for a second user), then the level the session loads.
 /// </summary>
 public class WorldTests : EngineTest {
-  static Level Play(int users = 1, string scene = null) {
+  static Level Play(int users = 1) {
     Scenes.Register();
     Persistency.LocalUserCount.value = users;
     if (users > 1) InputState.SetJoysticks(new[] { "Xbox 360 Controller" });
@@ -21,10 +21,6 @@ public class WorldTests : EngineTest {
     InputState.SetKey(KeyCode.Escape, false);
     Assert.True(UIInteraction.Click(GameObject.Find("Start")));
     for (int i = 0; i < 600 && Level.current == null; i++) PlayerLoop.RunFrame();
-    PlayerLoop.RunFrames(10);
-    if (scene == null) return Level.current;
-    Level.current.OnCompletedLevel();
-    SceneManager.LoadScene(scene);
     PlayerLoop.RunFrames(10);
     return Level.current;
   }
@@ -171,8 +167,8 @@ public class WorldTests : EngineTest {
 
   [Fact]
   public void TheTutorialWakesTheUserInItsBuildingArmedAndEachPartCompletesWhenDone() {
-    Persistency.CompletedTutorial1.value = true;
-    Level level = Play(1, "Tutorial");
+    (Persistency.CompletedTutorial1.value, Persistency.CompletedTutorial2.value) = (true, false);
+    Level level = Play(); // a first game whose tutorial is half done: its first area is the tutorial's
     UserPlayer user = level.users[0];
     var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
     Assert.Same(tutorial.spawnBuilding, level.buildingControl.GetOccupiedBuilding());
@@ -195,7 +191,7 @@ public class WorldTests : EngineTest {
     var fields = Object.FindObjectOfType<TutorialForcefields>();
     Assert.True(fields.forcefields.All(f => f.GetBool("Active")));
     var source = Object.FindObjectsOfType<ItemPickup>().Single(p => Vector3.Distance(p.transform.position, fields.sockets[0].position) < 0.1f);
-    Assert.True(source.body.isKinematic);
+    Assert.True(source.body.isKinematic && source.transform.parent == fields.sockets[0]);
     foreach (var enemy in fields.enemies) Kill(enemy, user);
     PlayerLoop.RunFrames(2);
     Assert.True(Persistency.CompletedTutorial2.value);
@@ -203,12 +199,16 @@ public class WorldTests : EngineTest {
   }
 
   [Fact]
-  public void TheQuarantineHoldsWhileOneEnemyIsLeftInItsYard() {
-    Level level = Play(1, "Tutorial");
+  public void AFirstGameStartsInTheTutorialsPodAndItsQuarantineHoldsWhileOneEnemyIsLeft() {
+    Persistency.CompletedTutorial2.value = false; // the first game: its first area is the tutorial's
+    Level level = Play();
     var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
     var zone = Object.FindObjectOfType<QuarantineZone>();
     Assert.True(tutorial.pod.activeSelf);
     Assert.False(level.users[0].gameObject.activeSelf);
+    PlayerLoop.RunFrames(60); // the pod lands and opens
+    Assert.False(tutorial.pod.activeSelf);
+    Assert.True(level.users[0].gameObject.activeSelf);
 
     Kill(tutorial.enemies[0], level.users[0]);
     Object.Destroy(zone.quarentinedObjects[0]);
