@@ -32,6 +32,7 @@ public static partial class Content {
     ai.body = go.AddComponent<Rigidbody>();
     ai.body.mass = 5;
     ai.body.useGravity = false;
+    go.AddComponent<GroundContact>(); // an explosion above the mutant pushes it down onto the ground, not through it
     ai.destructible = go.AddComponent<Destructible>();
     ai.destructible.health = go.AddComponent<HealthContainer>();
     ai.destructible.health.value = ai.destructible.health.max = health;

@@ -34,13 +34,15 @@ public class PlaythroughTests : EngineTest {
     PlayerLoop.RunFrames(30);
     UserPlayer user = Level.current.users.Single();
 
-    // A mutant steps up in front of the user, who aims at it and fires until it falls.
+    // A mutant steps up in front of the user, who keeps aiming at it and fires until it falls.
     AIPlayer mutant = Level.current.GetEnemies().First(e => !e.boss);
     mutant.transform.position = user.transform.position + new Vector3(0, 0, 3);
     PlayerLoop.RunFrame();
-    InputState.MoveMouse(Camera.main.WorldToScreenPoint(mutant.transform.position + Vector3.up));
     InputState.SetMouseButton(0, true);
-    RunUntil(() => PlaySession.current.statistics.enemyKills == 1);
+    RunUntil(() => {
+      if (mutant != null) InputState.MoveMouse(Camera.main.WorldToScreenPoint(mutant.transform.position + Vector3.up));
+      return PlaySession.current.statistics.enemyKills == 1;
+    });
     InputState.SetMouseButton(0, false);
     Assert.Null(mutant == null ? null : mutant.gameObject.activeInHierarchy ? mutant : null);
 
