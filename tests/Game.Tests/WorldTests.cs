@@ -202,6 +202,7 @@ public class WorldTests : EngineTest {
   public void AFirstGameStartsInTheTutorialsPodAndItsQuarantineHoldsWhileOneEnemyIsLeft() {
     Persistency.CompletedTutorial2.value = false; // the first game: its first area is the tutorial's
     Level level = Play();
+    Assert.Equal("Tutorial", SceneManager.GetActiveScene().name);
     var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
     var zone = Object.FindObjectOfType<QuarantineZone>();
     Assert.True(tutorial.pod.activeSelf);
