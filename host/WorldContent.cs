@@ -177,15 +177,22 @@ public static partial class Content {
     blocker.sampler = Child<UnityHelpers.TerrainSampler>(go, "Water level", Vector3.down * 0.2f);
     (blocker.sampler.Radius, blocker.sampler.Layers) = (3, 1);
     blocker.blockers = new[] { Box(go, "Bank", Vector3.zero, new Vector3(8, 1, 8)) };
-    var rock = Box(go, "Crumbling rock", new Vector3(4.5f, 0, 4.5f), Vector3.one).AddComponent<DestructibleProp>();
-    rock.gameObject.layer = PropLayer;
-    rock.destructible = Durable(rock.gameObject, 30);
-    rock.gameObject.AddComponent<Target>().destructible = rock.destructible;
-    (rock.dyingEffects, rock.dyingSound) = (Splats(rock.gameObject, "Rock Dust"), MenuScene.Emitter(rock.gameObject, "Rock crumbles", 1));
+    var rock = Prop(go, "Crumbling rock", new Vector3(4.5f, 0, 4.5f), 30, "Rock Dust");
+    rock.dyingSound = MenuScene.Emitter(rock.gameObject, "Rock crumbles", 1);
     var wear = rock.gameObject.AddComponent<ProximityDamaged>();
     (wear.damagedDestructible, wear.shake, wear.innerRadius, wear.outerRadius) = (rock.destructible, rock.gameObject.AddComponent<ControlledShake>(), 1, 4);
     (wear.relativeDamageRate, wear.relativeShakeStrength) = (AnimationCurve.Linear(0, 0, 1, 20), AnimationCurve.Linear(0, 0, 1, 0.1f));
   }).transform);
+
+  /// <summary>A box that shots wear down and break apart once its health is gone (DestructibleProp).</summary>
+  static DestructibleProp Prop(GameObject parent, string name, Vector3 position, float health, string dust) {
+    var prop = Box(parent, name, position, Vector3.one).AddComponent<DestructibleProp>();
+    prop.gameObject.layer = PropLayer;
+    prop.destructible = Durable(prop.gameObject, health);
+    prop.gameObject.AddComponent<Target>().destructible = prop.destructible;
+    prop.dyingEffects = Splats(prop.gameObject, dust);
+    return prop;
+  }
 
   // ---- the grenade ----
 
@@ -277,8 +284,8 @@ public static partial class Content {
   // ---- the tutorial ----
 
   /// <summary>The tutorial grounds at the start: the building the users wake up in once the first tutorial is done (or
-  /// the pod they arrive in before) with its two weapons; the quarantine yard to the north-west with two mutants and the
-  /// gate that opens when the yard is clear; the plant to shoot to the east; the forcefields to the north-east with the
+  /// the pod they arrive in before) with its two weapons; the quarantine yard to the north-west with two mutants, an
+  /// infested crate to shoot apart and the gate that opens when the yard is clear; the plant to shoot to the east; the forcefields to the north-east with the
   /// power source, its two sockets and two mutants behind them. Each part lights its signs when done.</summary>
   static Transform TutorialGrounds => Once("TutorialGrounds", () => Assets.Prefab("Tutorial grounds", go => {
     Animator Sign(GameObject parent, string name) => Child<Animator>(parent, name, Vector3.up * 3);
@@ -303,7 +310,7 @@ public static partial class Content {
     var volume = Child<BoxVolume>(yard, "Yard volume", Vector3.up * 2);
     volume.size = new Vector3(10, 6, 10);
     zone.quarentinedVolumes = new Volume[] { volume };
-    zone.quarentinedObjects = new[] { Box(yard, "Infested crate", new Vector3(3, 0, 3), Vector3.one) };
+    zone.quarentinedObjects = new[] { Prop(yard, "Infested crate", new Vector3(3, 0, 3), 30, "Crate Splinters").gameObject };
     tutorial.enemies = Mutants(yard, new Vector3(-2, 0, 0), new Vector3(2, 0, 0));
     zone.animatorsTurnedOn = new[] { Sign(yard, "Gate open") };
     zone.animatorsTurnedOff = new[] { Sign(yard, "Gate closed") };

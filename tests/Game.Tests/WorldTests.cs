@@ -212,7 +212,7 @@ public class WorldTests : EngineTest {
     Assert.True(level.users[0].gameObject.activeSelf);
 
     Kill(tutorial.enemies[0], level.users[0]);
-    Object.Destroy(zone.quarentinedObjects[0]);
+    Kill(zone.quarentinedObjects[0].transform, level.users[0]); // the infested crate
     PlayerLoop.RunFrames(2);
     Assert.True(zone.enabled && tutorial.enabled);
     Assert.False(On(zone.animatorsTurnedOn[0]));
