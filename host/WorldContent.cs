@@ -363,6 +363,7 @@ public static partial class Content {
   /// <summary>A weapon lying on its rack, as a pickup of the item.</summary>
   static ItemPickup Rack(GameObject parent, string weapon) {
     var pickup = Child<ItemPickup>(parent, weapon + " rack", new Vector3(-2, 0, 1));
+    PickupTrigger(pickup);
     pickup.prefab = Weapon(weapon);
     pickup.modelTransform = Child(pickup.gameObject, "Model").transform;
     SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(-2, 3, 1)));

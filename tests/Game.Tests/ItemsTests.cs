@@ -598,7 +598,7 @@ public class ItemsTests : EngineTest {
   }
 
   [Fact]
-  public void TheTutorialsRackSignsLightOnceTheirWeaponsAreTaken() {
+  public void TheTutorialsRackSignsLightOnceTheirWeaponsAreTakenWhichDropLikeAnyOther() {
     Persistency.CompletedTutorial1.value = true; // the user wakes in the building and takes both racks' weapons
     WeaponsTests.Play();
     Level.current.OnCompletedLevel();
@@ -607,6 +607,10 @@ public class ItemsTests : EngineTest {
     EquipAnimatorBool[] signs = Object.FindObjectsOfType<EquipAnimatorBool>();
     Assert.Equal(2, signs.Length);
     Assert.All(signs, sign => Assert.True(sign.animator.GetBool("State") && !sign.pickup.gameObject.activeSelf));
+    // A two-handed launcher next: the full backpack drops a rack's weapon, whose pickup is thrown back into the world.
+    Equipment equipment = Level.current.users[0].equipment;
+    equipment.PickupHeldItem(equipment.TryCopyItem(Content.Weapon("Launcher")), true);
+    Assert.Contains(signs, sign => sign.pickup.gameObject.activeSelf && !sign.pickup.body.isKinematic);
   }
 
   [Fact]
