@@ -479,8 +479,7 @@ public class WeaponsTests : EngineTest {
     Hold(2);
     Assert.Equal(95, first.GetHealthValue(), 3);
     Assert.Equal(100, second.GetHealthValue(), 3);
-    user.mutations.IncreaseMutationsRemaining();
-    user.mutations.SelectMutation(MutationType.Bouncing);
+    Mutate(user, MutationType.Bouncing);
     PlayerLoop.RunFrames(20);
     Hold(2);
     Assert.Equal(90, first.GetHealthValue(), 3);
@@ -502,14 +501,7 @@ public class WeaponsTests : EngineTest {
     var mutant = Mutant(at + new Vector3(0, 0.6f, -3));
     Aim(user, 4);
     Random.InitState(3); // the bullets' spread
-
-    Hold(2);
-    PlayerLoop.RunFrames(30);
-    Assert.Equal(100, mutant.GetHealthValue(), 3);
-    Mutate(user, MutationType.Bouncing);
-    Hold(2);
-    PlayerLoop.RunFrames(30);
-    Assert.Equal(90, mutant.GetHealthValue(), 3);
+    AssertOnlyTheMutatedShotHits(user, mutant, MutationType.Bouncing);
   }
 
   [Fact]
@@ -518,11 +510,15 @@ public class WeaponsTests : EngineTest {
     Vector3 point = Aim(user, 6);
     var mutant = Mutant(point + new Vector3(2, 1, -1));
     Random.InitState(3);
+    AssertOnlyTheMutatedShotHits(user, mutant, MutationType.Homing);
+  }
 
+  /// <summary>A two-frame burst misses the mutant; after the mutation the same burst hits it once.</summary>
+  static void AssertOnlyTheMutatedShotHits(UserPlayer user, Destructible mutant, MutationType type) {
     Hold(2);
     PlayerLoop.RunFrames(30);
     Assert.Equal(100, mutant.GetHealthValue(), 3);
-    Mutate(user, MutationType.Homing);
+    Mutate(user, type);
     Hold(2);
     PlayerLoop.RunFrames(30);
     Assert.Equal(90, mutant.GetHealthValue(), 3);
