@@ -285,8 +285,9 @@ public static partial class Content {
 
   /// <summary>The tutorial grounds at the start: the building the users wake up in once the first tutorial is done (or
   /// the pod they arrive in before) with its two weapons; the quarantine yard to the north-west with two mutants, an
-  /// infested crate to shoot apart and the gate that opens when the yard is clear; the plant to shoot to the east; the forcefields to the north-east with the
-  /// power source, its two sockets and two mutants behind them. Each part lights its signs when done.</summary>
+  /// infested crate to shoot apart and the gate that opens when the yard is clear; the plant to shoot to the east; the
+  /// forcefields to the north-east with the power source, its two sockets and two mutants behind them. Each part lights
+  /// its signs when done.</summary>
   static Transform TutorialGrounds => Once("TutorialGrounds", () => Assets.Prefab("Tutorial grounds", go => {
     Animator Sign(GameObject parent, string name) => Child<Animator>(parent, name, Vector3.up * 3);
     AIPlayer[] Mutants(GameObject parent, params Vector3[] spots) => spots.Select((p, i) => {
