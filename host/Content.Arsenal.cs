@@ -352,12 +352,14 @@ public static partial class Content {
     return attack;
   });
 
-  /// <summary>A melee view: hits the nearest target within reach of the owner's melee source.</summary>
-  static ViewAttack Swing(GameObject muzzle, float damage, float reach, string name = null) {
+  /// <summary>A melee view: hits the nearest target within reach of the owner's melee source (with a radius, a
+  /// CapsuleView: only within that radius of the line ahead of the source).</summary>
+  static ViewAttack Swing(GameObject muzzle, float damage, float reach, string name = null, float radius = 0) {
     var attack = NewAttack<ViewAttack>(muzzle, damage, name);
     attack.animationType = CharacterAnimation.AttackAnimationType.Swing;
     attack.completion.supported = attack.deflect.supported = attack.burn.supported = false;
-    attack.range = attack.gameObject.AddComponent<View>();
+    attack.range = radius > 0 ? attack.gameObject.AddComponent<CapsuleView>() : attack.gameObject.AddComponent<View>();
+    if (attack.range is CapsuleView capsule) capsule.radius = radius;
     attack.range.maxViewDistance = reach;
     attack.range.viewMask = Walls;
     attack.userHitLayers = UserHits;
@@ -369,7 +371,7 @@ public static partial class Content {
 
   /// <summary>With Deflecting the swing turns shots back; with SpecialAttack it sweeps wide.</summary>
   static HeldItem Machete() => Gun("Machete", 0, ResourceType.WeaponsMelee, AmmoType.None, false, 0.6f, muzzle => {
-    var swing = Swing(muzzle, 25f, 2f);
+    var swing = Swing(muzzle, 25f, 2f, radius: 0.75f); // cuts only ahead
     swing.deflect.supported = true;
     swing.deflect.mutation = MutationType.Deflecting;
     swing.deflect.layersUser = 1 << MutantShotLayer;
