@@ -1,7 +1,10 @@
 // The "Demo" scene: the trail and effect scripts (src/TankAlwaysForward.cs and its neighbours, BriviLia/Explosion)
-// in a small scene built in code, with blank placeholder art. None of those scripts logs anything, so each gets a
-// readout Text that the host's `screen` command prints. Keys: A/D shift the tank, Space fires; hold mouse 0 to
-// drag the follower; click Wave or Reset for the AnimatorTester.
+// and the first commit's components that no other scene places (FPSController, SpamOnStart, DeactivateInWebBuild,
+// Inventory, Targeting, CharacterHair, SinusCurve, UITextureRenderer, UILineRenderer2) in a small scene built in
+// code, with blank placeholder art. Hardly any of those scripts logs anything, so each gets a readout Text that the
+// host's `screen` command prints. Keys: A/D shift the tank, Space fires (and the FPS weapon's Fire), W walks the
+// FPS body; hold mouse 0 to drag the follower; click Wave or Reset for the AnimatorTester, and Spam, AddAmmo,
+// UseAmmo, AddTarget, RemoveTarget, Portrait, QualityUp, QualityDown or LinePoint (at the mouse) for the others.
 using System;
 using System.Linq;
 using BriviLia;
@@ -97,10 +100,57 @@ public static class DemoScene {
     tester.animator = waver;
     tester.triggerName = "Wave";
 
+    // W walks the FPS body and sets its camera's Running, Space sets its weapon's Fire.
+    var fps = new GameObject("FPS").AddComponent<FPSController>();
+    fps.moveSpeed = 1;
+    fps.CamAnimator = Child<Animator>(fps.gameObject, "FPS camera", Vector3.up);
+    fps.CamAnimator.runtimeAnimatorController = Controller(c => c.AddParameter("Running", AnimatorControllerParameterType.Bool));
+    fps.WeaponAnimator = Child<Animator>(fps.gameObject, "FPS weapon", Vector3.forward);
+    fps.WeaponAnimator.runtimeAnimatorController = Controller(c => c.AddParameter("Fire", AnimatorControllerParameterType.Bool));
+    // Each Spammer logs its message on its first frame; the Spam button adds one.
+    int spams = 0;
+    UnityEngine.Events.UnityAction spam = () => new GameObject("Spammer").AddComponent<SpamOnStart>().message = "Spam " + ++spams;
+    spam();
+    var offWeb = new GameObject("Off the web player");
+    offWeb.AddComponent<DeactivateInWebBuild>();
+    var inventory = new GameObject("Inventory").AddComponent<Inventory>();
+    var targeting = new GameObject("Targeting").AddComponent<Targeting>();
+    var target = new GameObject("Target").AddComponent<Target>();
+    var hair = new GameObject("Hair").AddComponent<CharacterHair>();
+    hair.sprites = new[] { Content.BlankSprite("Hair 1"), Content.BlankSprite("Hair 2") };
+    var portraits = hair.sprites.Append(Content.BlankSprite("Bald")).ToArray();
+    // The wave runs along world x, one crest every 4 units; the readout samples it under the mouse.
+    var wave = new SinusCurve(new Vector2(1, 0), 1, 0.25f, 0, 0, 1);
+    // A second camera renders into a texture that a plane shows to a third (the UI's); below the default quality
+    // both cameras are off.
+    var uiTexture = new GameObject("UI texture").AddComponent<UITextureRenderer>();
+    uiTexture.renderCamera = new GameObject("UI render camera").AddComponent<Camera>();
+    uiTexture.sampleCamera = new GameObject("UI sample camera").AddComponent<Camera>();
+    uiTexture.sampleRenderer = Shown("UI sample").GetComponent<Renderer>();
+
     var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
     new GameObject("EventSystem", typeof(EventSystem));
     UI<Button>(canvas, "Wave").onClick.AddListener(tester.SetTrigger);
     UI<Button>(canvas, "Reset").onClick.AddListener(tester.ResetTrigger);
+    UI<Button>(canvas, "Spam").onClick.AddListener(spam);
+    int ammoMoved = 0;
+    UI<Button>(canvas, "AddAmmo").onClick.AddListener(() => ammoMoved = inventory.AddAmmo(AmmoType.Bullet, 100));
+    UI<Button>(canvas, "UseAmmo").onClick.AddListener(() => ammoMoved = inventory.UseAmmo(AmmoType.Bullet, 30));
+    UI<Button>(canvas, "AddTarget").onClick.AddListener(() => targeting.AddTarget(target));
+    UI<Button>(canvas, "RemoveTarget").onClick.AddListener(() => targeting.RemoveTarget(target));
+    UI<Button>(canvas, "QualityUp").onClick.AddListener(() => QualitySettings.IncreaseLevel());
+    UI<Button>(canvas, "QualityDown").onClick.AddListener(() => QualitySettings.DecreaseLevel());
+    // The portrait is a button: each click shows the next sprite.
+    var portrait = UI<Image>(canvas, "Portrait");
+    portrait.sprite = portraits[0];
+    portrait.gameObject.AddComponent<Button>().onClick.AddListener(() => portrait.sprite = portraits[(Array.IndexOf(portraits, portrait.sprite) + 1) % portraits.Length]);
+    // A UI line through two points; LinePoint adds the mouse position as its next point.
+    var line = UI<UILineRenderer2>(canvas, "Line");
+    line.Points = new[] { new Vector2(100, 100), new Vector2(500, 100) };
+    UI<Button>(canvas, "LinePoint").onClick.AddListener(() => {
+      line.Points = line.Points.Append((Vector2)Input.mousePosition).ToArray();
+      line.SetVerticesDirty();
+    });
     Func<TrailRenderer_Base, string> xs = t => t.Points.Any() ? F(t.Points.Min(p => p.x)) + ".." + F(t.Points.Max(p => p.x)) : "-";
     Readout(canvas, "Tank", () => $"at {tank.transform.position}, trail texture offset {F(forward.TrailMaterial.mainTextureOffset.x)}, trail points x {xs(left)} and {xs(right)}");
     Readout(canvas, "Projectiles", () => string.Join(" ", UnityEngine.Object.FindObjectsOfType<TankProjectile>().Select(p => p.transform.position.ToString()).DefaultIfEmpty("none")));
@@ -119,6 +169,26 @@ public static class DemoScene {
     });
     Readout(canvas, "Door", () => $"animator {(door.enabled ? "on" : "off")} at {F(door.GetCurrentAnimatorStateInfo(0).normalizedTime)} of Opening, delay {(delayed.enabled ? "counting" : "done")}: {delayed.frameDelay} frames, {F(delayed.timeDelay)} s left");
     Readout(canvas, "Waver", () => $"state {(waver.GetCurrentAnimatorStateInfo(0).IsName("Wave") ? "Wave" : "Idle")}, trigger {(waver.GetBool("Wave") ? "set" : "clear")}");
+    Readout(canvas, "FPS", () => $"at {fps.transform.position}, camera Running {fps.CamAnimator.GetBool("Running")}, weapon Fire {fps.WeaponAnimator.GetBool("Fire")}");
+    Readout(canvas, "Spam", () => "logged " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<SpamOnStart>().Select(s => s.message)));
+    Readout(canvas, "Off the web player", () => $"{(offWeb.activeSelf ? "active" : "inactive")}, web player {Application.isWebPlayer}");
+    Readout(canvas, "Inventory", () => string.Join(", ", inventory.GetAmmoContainers().Select(c => c.Key + " " + c.Value.Get())) + $" (max {inventory.maxAmmo}), the last call moved {ammoMoved}");
+    Readout(canvas, "Targeting", () => "targets: " + string.Join(" ", targeting.GetTargets().Cast<Target>().Select(t => t.name).DefaultIfEmpty("none")));
+    Readout(canvas, "Hair", () => $"portrait {portrait.sprite.name} is {(hair.MatchesPortraitSprite(portrait.sprite) ? "one of its own" : "not its own")}");
+    Readout(canvas, "Sinus curve", () => {
+      Vector3 at = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 20));
+      var p = new Vector2(at.x, at.z);
+      return $"at the mouse {F(p)}: value {F(wave.SampleValue(p, Time.time))}, normal {wave.SampleNormal(p, Time.time)}";
+    });
+    Readout(canvas, "UI texture", () => {
+      var t = uiTexture.renderCamera.targetTexture;
+      return $"quality {QualitySettings.names[QualitySettings.GetQualityLevel()]}: cameras {(uiTexture.renderCamera.gameObject.activeSelf ? "on" : "off")}, rendering into {t.width} x {t.height}, shown by the sample: {uiTexture.sampleRenderer.material.mainTexture == t}";
+    });
+    Readout(canvas, "Line", () => {
+      Canvas.ForceUpdateCanvases(); // the mesh as this frame leaves it (Unity rebuilds it before drawing)
+      var v = line.GetComponent<CanvasRenderer>().mesh.vertices;
+      return $"through {string.Join(" ", line.Points.Select(F))}: {v.Length} vertices, x {F(v.Min(p => p.x))}..{F(v.Max(p => p.x))}, y {F(v.Min(p => p.y))}..{F(v.Max(p => p.y))}";
+    });
   }
 
   static string F(float f) => f.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
