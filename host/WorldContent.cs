@@ -365,7 +365,7 @@ public static partial class Content {
   static ItemPickup Rack(GameObject parent, string weapon) {
     var pickup = Child<ItemPickup>(parent, weapon + " rack", new Vector3(-2, 0, 1));
     PickupTrigger(pickup);
-    pickup.prefab = Weapon(weapon);
+    (pickup.prefab, pickup.popupName) = (Weapon(weapon), weapon);
     pickup.modelTransform = Child(pickup.gameObject, "Model").transform;
     SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(-2, 3, 1)));
     return pickup;
