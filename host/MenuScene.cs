@@ -62,6 +62,7 @@ public static partial class MenuScene {
     intro.mutateMenuMusic = Music(intro.gameObject, "Mutate Music", 40);
     intro.arrivalMusic = Music(intro.gameObject, "Arrival Music", 20);
     intro.ambienceSources = new[] { Music(intro.gameObject, "Wind Ambience", 30) };
+    intro.ambienceSources[0].Play(); // the wind blows from the start (Unity's Play On Awake); IntroAudio sets its volume
   }
 
   /// <summary>A one-shot sound prototype: an AudioSource that a OneshotAudioSource plays once.</summary>
