@@ -264,8 +264,6 @@ public static partial class MenuScene {
     items.nextResourceTypeButton = Button(items, "Next Codex Tab", items.OnClickedNextResourceType);
     items.previousResourceTypeButton = Button(items, "Previous Codex Tab", items.OnClickedPreviousResourceType);
     items.itemTitle = Ui.Text(go, "Item Title");
-    items.itemClassification = Ui.Text(go, "Item Classification");
-    items.itemFlavor = Ui.Text(go, "Item Flavor");
     items.itemImage = Ui.Image(go, "Item Image");
     items.itemBackground = Ui.Image(go, "Item Background");
     items.itemSpriteFallback = Content.BlankSprite("No item");
@@ -273,7 +271,10 @@ public static partial class MenuScene {
     items.itemTitleLocked = "Unknown item";
     items.lockedRoot = Ui.Image(go, "Item Locked").gameObject;
     items.unlockedRoot = Ui.Image(go, "Item Unlocked").gameObject;
-    items.itemDescriptionRowAnchor = Ui.Node(go, "Item Description").transform;
+    // An unlocked item's texts sit under its root, which ItemsPanel hides for a locked item and for none (a tab change).
+    items.itemClassification = Ui.Text(items.unlockedRoot, "Item Classification");
+    items.itemFlavor = Ui.Text(items.unlockedRoot, "Item Flavor");
+    items.itemDescriptionRowAnchor = Ui.Node(items.unlockedRoot, "Item Description").transform;
     for (int i = 1; i <= 6; i++) {
       var row = Ui.Node<DescriptionRow>(items.itemDescriptionRowAnchor.gameObject, "Description " + i);
       row.labelLeft = Ui.Text(row.gameObject, "Description Name " + i);
