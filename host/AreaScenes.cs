@@ -15,7 +15,8 @@ using static Content;
 public static class AreaScenes {
   public const float Cell = 10;
   public const int Size = 7;
-  /// <summary>Unset, each run generates its own layouts, as the game does; the tests set it so that runs repeat.</summary>
+  /// <summary>Unset, each run generates its own layouts from the engine's random numbers, which the stand-in starts from
+  /// the same seed each start (so a start's runs repeat those of the last start); the tests set it so that runs repeat.</summary>
   public static int? Seed;
 
   public static void Register() {
