@@ -50,7 +50,11 @@ public static class AreaScenes {
     level.city = City();
     level.world = Child<World>(root, "World");
     level.world.insideObjects.Add(Child(level.world.gameObject, "Interior light"));
-    level.world.outsideObjects.Add(Child(level.world.gameObject, "Sun"));
+    // The sun: its light's day animation is held at the time of day (World.TimeCycle).
+    var sun = Child<Light>(level.world.gameObject, "Sun").gameObject.AddComponent<Animation>();
+    sun.clip = new AnimationClip { name = "Day", length = 1 };
+    level.world.outsideObjects.Add(sun.gameObject);
+    level.AddLightAnimation(sun);
     level.exteriorTerrain = Terrain(root, "Exterior terrain", Vector3.zero);
     level.interiorTerrain = Terrain(root, "Interior terrain", level.buildingControl.InteriorOffset);
     var ground = Child<BoxCollider>(root, "Ground", Vector3.down * 0.5f);
