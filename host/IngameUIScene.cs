@@ -198,6 +198,12 @@ public static class IngameUIScene {
     loading.hintText = Label(loading, "LoadingHint");
     loading.returnButton = loading.defaultButton;
     loading.saveButton = Button(loading, "LoadingSave", loading.OnClickedSave);
+    // IngameDialogs hides the description as the dialog opens; its pop-in shows it half a second later.
+    var popIn = loading.gameObject.AddComponent<Animator>();
+    popIn.updateMode = AnimatorUpdateMode.UnscaledTime;
+    popIn.runtimeAnimatorController = new RuntimeAnimatorController();
+    popIn.runtimeAnimatorController.AddState("Pop in", 0.5f, (0.5f, "PopIn"));
+    loading.gameObject.AddComponent<LoadingPose>().dialog = loading;
 
     WorldMap map = WorldMap(d);
     dialogs.worldMapUI = map.gameObject;
@@ -479,4 +485,13 @@ public static class IngameUIScene {
     value.backgroundImage = value.gameObject.AddComponent<Image>();
     return value;
   }
+}
+
+/// <summary>
+/// Stands in for the loading dialog's pop-in curve (the Animator stand-in only keeps state): the Pop in state, played
+/// each time the dialog opens, sends PopIn, which shows the area's description.
+/// </summary>
+public class LoadingPose : MonoBehaviour {
+  public LoadingDialogUI dialog;
+  void PopIn() => dialog.descriptionText.enabled = true;
 }
