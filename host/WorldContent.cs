@@ -335,8 +335,9 @@ public static partial class Content {
     var lab = Child(go, "Forcefield lab", new Vector3(10, 0, 20));
     var fields = lab.AddComponent<TutorialForcefields>();
     fields.forcefields = new[] { -3f, 3f }.Select(x => {
-      var forcefield = Child<Animator>(lab, "Forcefield " + (x < 0 ? "west" : "east"), new Vector3(x, 0, 0));
+      var forcefield = Box(lab, "Forcefield " + (x < 0 ? "west" : "east"), new Vector3(x, 0, 0), new Vector3(6, 3, 0.5f)).AddComponent<Animator>();
       forcefield.runtimeAnimatorController = Forcefield;
+      forcefield.gameObject.AddComponent<ForcefieldPose>().field = forcefield.GetComponent<BoxCollider>();
       return forcefield;
     }).ToArray();
     fields.sockets = Spots(lab, "Socket", new Vector3(0, 0, -4), new Vector3(4, 0, -4));
@@ -371,14 +372,24 @@ public static partial class Content {
     return pickup;
   }
 
-  /// <summary>A forcefield: on or off as its Active flag says.</summary>
+  /// <summary>A forcefield: on or off as its Active flag says, its collider with it (ForcefieldPose).</summary>
   static RuntimeAnimatorController Forcefield => Once("Forcefield", () => {
     var c = new RuntimeAnimatorController();
     c.AddParameter("Active", AnimatorControllerParameterType.Bool, 1);
-    c.AddState("On", 0.5f).loop = true;
-    c.AddState("Off", 0.5f).loop = true;
+    c.AddState("On", 0.5f, (0, "FieldOn")).loop = true;
+    c.AddState("Off", 0.5f, (0, "FieldOff")).loop = true;
     c.AddTransition("On", "!Active", "Off");
     c.AddTransition("Off", "Active", "On");
     return c;
   });
+}
+
+/// <summary>
+/// Stands in for the forcefield animation's curves (the Animator stand-in only keeps state): the On and Off states send
+/// FieldOn and FieldOff as they start and loop, which switch the field's collider, so that it blocks while Active is on.
+/// </summary>
+public class ForcefieldPose : MonoBehaviour {
+  public Collider field;
+  void FieldOn() => field.enabled = true;
+  void FieldOff() => field.enabled = false;
 }
