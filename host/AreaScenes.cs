@@ -15,7 +15,8 @@ using static Content;
 public static class AreaScenes {
   public const float Cell = 10;
   public const int Size = 7;
-  /// <summary>Unset, each run generates its own layouts, as the game does; the tests set it so that runs repeat.</summary>
+  /// <summary>Unset, each run generates its own layouts from the engine's random numbers, which the stand-in starts from
+  /// the same seed each start (so a start's runs repeat those of the last start); the tests set it so that runs repeat.</summary>
   public static int? Seed;
 
   public static void Register() {
@@ -49,7 +50,11 @@ public static class AreaScenes {
     level.city = City();
     level.world = Child<World>(root, "World");
     level.world.insideObjects.Add(Child(level.world.gameObject, "Interior light"));
-    level.world.outsideObjects.Add(Child(level.world.gameObject, "Sun"));
+    // The sun: its light's day animation is held at the time of day (World.TimeCycle).
+    var sun = Child<Light>(level.world.gameObject, "Sun").gameObject.AddComponent<Animation>();
+    sun.clip = new AnimationClip { name = "Day", length = 1 };
+    level.world.outsideObjects.Add(sun.gameObject);
+    level.AddLightAnimation(sun);
     level.exteriorTerrain = Terrain(root, "Exterior terrain", Vector3.zero);
     level.interiorTerrain = Terrain(root, "Interior terrain", level.buildingControl.InteriorOffset);
     var ground = Child<BoxCollider>(root, "Ground", Vector3.down * 0.5f);
