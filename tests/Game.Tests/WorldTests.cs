@@ -168,7 +168,9 @@ public class WorldTests : EngineTest {
   [Fact]
   public void TheTutorialWakesTheUserInItsBuildingArmedAndEachPartCompletesWhenDone() {
     (Persistency.CompletedTutorial1.value, Persistency.CompletedTutorial2.value) = (true, false);
+    int errors = Debug.errorCount;
     Level level = Play(); // a first game whose tutorial is half done: its first area is the tutorial's
+    Assert.Equal(errors, Debug.errorCount); // the racks' weapons, taken in the quarantine's Start, start before they update
     UserPlayer user = level.users[0];
     var tutorial = Object.FindObjectOfType<TutorialQuarantine>();
     Assert.Same(tutorial.spawnBuilding, level.buildingControl.GetOccupiedBuilding());

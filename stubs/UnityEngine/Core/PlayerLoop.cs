@@ -67,8 +67,10 @@ namespace UnityEngine {
       reset?.Invoke();
     }
 
+    // By index, so that a behaviour created during another's Start gets its own Start in the same pass.
     static void CallStarts() {
-      foreach (var mb in behaviours.ToArray()) {
+      for (int i = 0; i < behaviours.Count; i++) {
+        var mb = behaviours[i];
         if (mb.started || !mb.isActiveAndEnabled) continue;
         mb.started = true;
         Messages.Send(mb, "Start", null);
