@@ -24,8 +24,9 @@ static class Program {
  click OBJECTNAME          click the active UI object of that name
  point OBJECTNAME          move the pointer onto the active UI object of that name
  select OBJECTNAME         select the active UI object of that name
- screen                    print the open dialogs, the active texts, toggles and sliders, and where on the
-                           screen the users, enemies and pickups in view stand
+ slide OBJECTNAME VALUE    drag the active slider of that name to VALUE (slide Master Volume 0.5)
+ screen                    print the open dialogs, the active texts, input fields, toggles and sliders, and
+                           where on the screen the users, enemies and pickups in view stand
  help                      print this
  quit                      quit (so does the end of input)";
 
@@ -92,6 +93,11 @@ static class Program {
         if (!(w[0] == "click" ? UIInteraction.Click(target) : w[0] == "point" ? UIInteraction.Point(target) : UIInteraction.Select(target)))
           Console.WriteLine(w[0] + " did nothing on " + rest);
         break;
+      case "slide":
+        string slider = rest.Substring(0, rest.LastIndexOf(' '));
+        if (GameObject.Find(slider) == null) Console.WriteLine("no active object named " + slider);
+        else if (!UIInteraction.Drag(GameObject.Find(slider), Number(w[w.Length - 1]))) Console.WriteLine("slide did nothing on " + slider);
+        break;
       case "screen":
         PrintScreen();
         break;
@@ -123,6 +129,8 @@ static class Program {
       if (d.gameObject.activeInHierarchy) Console.WriteLine("dialog " + d.gameObject.name + " (" + d.GetType().Name + ")");
     foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
       if (t.isActiveAndEnabled) Console.WriteLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", "\\n"));
+    foreach (InputField f in UnityEngine.Object.FindObjectsOfType<InputField>())
+      if (f.isActiveAndEnabled) Console.WriteLine("field " + f.gameObject.name + ": " + f.text.Replace("\n", "\\n"));
     foreach (Toggle t in UnityEngine.Object.FindObjectsOfType<Toggle>())
       if (t.isActiveAndEnabled) Console.WriteLine("toggle " + t.gameObject.name + ": " + (t.isOn ? "on" : "off"));
     foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>())

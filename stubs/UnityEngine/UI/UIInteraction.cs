@@ -1,8 +1,9 @@
 // Host-facing part of the EventSystems stand-in (Unity engine, not available here): what Unity's input module does
-// when the pointer clicks an object or moves onto one, and selecting an object, for the host's click, point and select
-// commands. Nothing happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup
+// when the pointer clicks an object, moves onto one or drags a slider, and selecting an object, for the host's click,
+// point, slide and select commands. Nothing happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup
 // that does not block raycasts.
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems {
   public static class UIInteraction {
@@ -40,6 +41,17 @@ namespace UnityEngine.EventSystems {
       var chain = new List<GameObject>();
       for (Transform t = go == null ? null : go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
       return chain;
+    }
+
+    // The pointer drags go's slider to value: the press selects the slider, the drag sets its value (clamped and rounded
+    // as the slider keeps it), which invokes onValueChanged when it changes. Returns whether it was dragged.
+    public static bool Drag(GameObject go, float value) {
+      EventSystem es = EventSystem.current;
+      Slider slider = go == null ? null : go.GetComponent<Slider>();
+      if (es == null || slider == null || !slider.isActiveAndEnabled || !slider.IsInteractable() || !CanvasGroup.Allows(go.transform, g => g.blocksRaycasts)) return false;
+      ExecuteEvents.Execute(go, new PointerEventData(es), ExecuteEvents.pointerDownHandler);
+      slider.value = value;
+      return true;
     }
 
     // Makes go the EventSystem's selected object, which sends Deselect to the old one and Select to go.
