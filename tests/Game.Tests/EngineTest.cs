@@ -14,6 +14,7 @@ public abstract class EngineTest : IDisposable {
     // A fresh machine: the display settings that Unity itself keeps between starts of the program.
     Screen.SetResolution(1280, 720, false);
     QualitySettings.SetQualityLevel(3);
+    Application.systemLanguage = SystemLanguage.English; // whatever LANG the tests run with
     // The tutorial done: a new game starts in the first area itself (tests of the tutorial clear this).
     Persistency.CompletedTutorial2.value = true;
   }

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Application, Screen, Resolution, QualitySettings, Cursor and the platform enums
-// (Unity engine, not available here): plain values that the host sets.
+// (Unity engine, not available here): plain values that the host sets; the quality level is kept in PlayerPrefs and
+// the system language comes from the environment's locale (LANG).
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine {
@@ -27,7 +29,7 @@ namespace UnityEngine {
     public static bool isPlaying => true;
     public static bool isWebPlayer => false;
     public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-    public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+    public static SystemLanguage systemLanguage { get; set; } = Language(Environment.GetEnvironmentVariable("LANG"));
     public static string version { get; set; } = "1.0";
     public static int targetFrameRate { get; set; } = -1;
     public static bool runInBackground { get; set; }
@@ -46,6 +48,17 @@ namespace UnityEngine {
     public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
     internal static void Reset() => quitRequested = false;
+
+    // The machine's language, from a locale such as fr_FR.UTF-8 (language_territory.codeset); C, POSIX or none is English.
+    static SystemLanguage Language(string locale) {
+      string code = (locale ?? "").Split('_', '.', '@')[0];
+      if (code == "" || code == "C" || code == "POSIX") return SystemLanguage.English;
+      try {
+        return Enum.TryParse(new CultureInfo(code).EnglishName.Split(' ')[0], out SystemLanguage language) ? language : SystemLanguage.Unknown;
+      } catch (CultureNotFoundException) {
+        return SystemLanguage.Unknown;
+      }
+    }
   }
 
   public struct Resolution {
@@ -77,19 +90,20 @@ namespace UnityEngine {
   }
 
   public static class QualitySettings {
-    static int level = 3;
+    // The player keeps the chosen level between starts among the PlayerPrefs, under this key; level 3 until one is chosen.
+    const string Key = "UnityGraphicsQuality";
 
     public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
 
-    public static int GetQualityLevel() => level;
+    public static int GetQualityLevel() => PlayerPrefs.GetInt(Key, 3);
 
     public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
 
-    public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
+    public static void SetQualityLevel(int index, bool applyExpensiveChanges) => PlayerPrefs.SetInt(Key, Mathf.Clamp(index, 0, names.Length - 1));
 
-    public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(level + 1);
+    public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(GetQualityLevel() + 1);
 
-    public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(level - 1);
+    public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(GetQualityLevel() - 1);
   }
 
   public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
