@@ -192,7 +192,7 @@ public class EnemiesTests : EngineTest {
   public void AMutantScaredByAFallenNeighbourRunsToCoverHiddenFromTheUser() {
     LoadArea(1);
     AICover cover = Object.Instantiate(Content.CoverSpot, user.transform.position + new Vector3(0, 0, 12), Quaternion.Euler(0, 180, 0));
-    AIPlayer victim = Mutant(0, -2, 7), scared = Mutant(0, 3, 6);
+    AIPlayer victim = Mutant(0, -2, 7), scared = Mutant(0, 3, 11); // past the cover's wall, which stops a run through it
     scared.behaviour.scareChance = 1;
     PlayerLoop.RunFrame();
     victim.destructible.DealDamage(Hit(500));

@@ -63,6 +63,18 @@ public class WorldTests : EngineTest {
   }
 
   [Fact]
+  public void AUserWalkingIntoABuildingStopsAtItsWall() {
+    Level level = Play();
+    UserPlayer user = level.users[0];
+    Building building = Object.FindObjectsOfType<Building>().Single(b => b.transform.position.x > 20 && b.transform.position.z < -20);
+    InputState.SetKey(KeyCode.D, true); // with W: east, along the start's row to the building on the corner cell
+    InputState.SetKey(KeyCode.W, true);
+    PlayerLoop.RunFrames(600);
+    Assert.Equal(building.transform.position.x - 4 - 0.4f, user.transform.position.x, 2); // its walls' west face, less the user's radius
+    Assert.Equal(level.start.position.z, user.transform.position.z, 1);
+  }
+
+  [Fact]
   public void ADoorWaitsForEveryUserAndAJammedEntranceKeepsItsBuildingShut() {
     Level level = Play(2);
     UserPlayer first = level.users[0], second = level.users[1];

@@ -1,8 +1,9 @@
 // Stand-in for Unity's physics scene (Unity engine, not available here; internal, no public API): the registry of
-// colliders and bodies, the shared cast and distance helpers, and the fixed step. With no solver the step only moves
-// the bodies, then finds the overlapping pairs where one side has a Rigidbody and sends OnTrigger* / OnCollision*
-// Enter, Stay and Exit to the objects of both colliders and of their rigidbodies. A pair whose collider is destroyed,
-// disabled or deactivated ends without Exit, as in Unity.
+// colliders and bodies, the shared cast and distance helpers, and the fixed step. With no solver the step moves the
+// bodies, each stopped where it meets a solid collider of what does not move (as the solver's contacts stop it at walls,
+// props and buildings; moving bodies do not push each other), then finds the overlapping pairs where one side has a
+// Rigidbody and sends OnTrigger* / OnCollision* Enter, Stay and Exit to the objects of both colliders and of their
+// rigidbodies. A pair whose collider is destroyed, disabled or deactivated ends without Exit, as in Unity.
 using System;
 using System.Collections.Generic;
 
@@ -90,28 +91,76 @@ namespace UnityEngine {
         static void Step() {
             float dt = Time.fixedDeltaTime;
             bodies.RemoveAll(b => b == null);
+            List<Collider> live = Query(Physics.AllLayers);
+            var rbs = new Rigidbody[live.Count];
+            var solids = new List<(Collider c, Bounds box)>();
+            var own = new Dictionary<Rigidbody, List<Collider>>();
+            for (int i = 0; i < live.Count; i++) {
+                rbs[i] = live[i].attachedRigidbody;
+                if (live[i].isTrigger) continue;
+                if (!Dynamic(rbs[i])) solids.Add((live[i], live[i].bounds));
+                else if (own.TryGetValue(rbs[i], out var mine)) mine.Add(live[i]);
+                else own[rbs[i]] = new List<Collider> { live[i] };
+            }
             foreach (Rigidbody b in bodies.ToArray()) {
                 if (b == null || b.isKinematic || b.gameObject == null || !b.gameObject.activeInHierarchy) continue;
                 if (b.useGravity) b.velocity += Physics.gravity * dt;
-                b.position += b.velocity * dt;
+                if (own.TryGetValue(b, out var mine)) Move(b, b.velocity * dt, mine, solids);
+                else b.position += b.velocity * dt;
                 Vector3 w = b.angularVelocity;
                 if (w.sqrMagnitude > 0f) b.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * b.rotation;
             }
-            FindContacts();
+            FindContacts(live, rbs);
+        }
+
+        // What the contacts leave between a stopped body and the collider it met: within the touching distance.
+        const float Skin = 5e-5f;
+
+        // Moves the body as the solver's contacts with what does not move would: its own solid colliders, each swept as
+        // the sphere at its bounds' centre with their smallest extent, stop at the first solid collider of no moving body
+        // they meet (one they already overlap does not stop them); the body loses its velocity into it and the rest of
+        // the move slides along it. A capsule meets with its side: the contact's normal is square to its axis.
+        static void Move(Rigidbody body, Vector3 move, List<Collider> own, List<(Collider c, Bounds box)> solids) {
+            for (int pass = 0; pass < 4 && move.sqrMagnitude > 1e-12f; pass++) {
+                float length = move.magnitude, distance = length;
+                Vector3 dir = move / length, normal = Vector3.zero;
+                foreach (Collider c in own) {
+                    Bounds box = c.bounds;
+                    Vector3 e = box.extents, from = box.center, to = from + move;
+                    float r = Mathf.Min(e.x, Mathf.Min(e.y, e.z));
+                    Vector3 lo = Vector3.Min(from, to) - Vector3.one * r, hi = Vector3.Max(from, to) + Vector3.one * r;
+                    foreach (var (o, ob) in solids) {
+                        Vector3 omin = ob.min, omax = ob.max;
+                        if (lo.x > omax.x || hi.x < omin.x || lo.y > omax.y || hi.y < omin.y || lo.z > omax.z || hi.z < omin.z || !Collides(c, o)) continue;
+                        RaycastHit hit = default;
+                        if (!CastOne(o, from, dir, r, distance, false, ref hit)) continue;
+                        (distance, normal) = (hit.distance, hit.normal);
+                        if (c is CapsuleCollider capsule) {
+                            Vector3 axis = c.transform.rotation * (capsule.direction == 0 ? Vector3.right : capsule.direction == 1 ? Vector3.up : Vector3.forward);
+                            Vector3 side = normal - axis * Vector3.Dot(normal, axis);
+                            if (side.sqrMagnitude > 1e-6f) normal = side.normalized;
+                        }
+                    }
+                }
+                if (normal == Vector3.zero) break;
+                float approach = -Vector3.Dot(dir, normal), reach = approach > 0f ? Mathf.Max(distance - Skin / approach, 0f) : distance;
+                body.position += dir * reach;
+                move -= dir * reach;
+                move -= normal * Mathf.Min(Vector3.Dot(move, normal), 0f);
+                body.velocity -= normal * Mathf.Min(Vector3.Dot(body.velocity, normal), 0f);
+            }
+            body.position += move;
         }
 
         static bool Dynamic(Rigidbody r) => r != null && !r.isKinematic;
 
-        static void FindContacts() {
-            List<Collider> live = Query(Physics.AllLayers);
+        static void FindContacts(List<Collider> live, Rigidbody[] rbs) {
             int n = live.Count;
-            var rbs = new Rigidbody[n];
             var boxes = new Bounds[n];
             var lo = new Vector3[n];
             var hi = new Vector3[n];
             var movers = new List<int>();
             for (int i = 0; i < n; i++) {
-                rbs[i] = live[i].attachedRigidbody;
                 boxes[i] = live[i].bounds;
                 lo[i] = boxes[i].min; hi[i] = boxes[i].max;
                 if (rbs[i] != null) movers.Add(i);

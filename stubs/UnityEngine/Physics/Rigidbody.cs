@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine, not available here): a body with no solver. Each fixed step moves
-// a non-kinematic body by its velocity (gravity added when useGravity) and turns it by its angular velocity; forces
-// change the velocity by mass. position and rotation are the transform's.
+// a non-kinematic body by its velocity (gravity added when useGravity), stopped at the solid colliders in its way
+// (PhysicsWorld), and turns it by its angular velocity; forces change the velocity by mass. position and rotation are
+// the transform's.
 namespace UnityEngine {
     public class Rigidbody : Component {
         public Vector3 velocity { get; set; }
