@@ -52,6 +52,8 @@ public class PlayersTests : EngineTest {
     Assert.True(PlaySession.current.IsGameOver() && !user.enabled);
     Assert.False(user.terrainAim.gameObject.activeSelf);
     Assert.True(Level.current.cameraControl.IsInCutscene());
+    PlayerLoop.RunFrames(60); // nothing steers the body any more: it slides to rest on the ground
+    Assert.Equal(0, new Vector2(user.body.velocity.x, user.body.velocity.z).magnitude, 3);
   }
 
   /// <summary>After the menu (GameSession), a plain stage with the users from the host's prefab, set up as Level sets
