@@ -1,7 +1,7 @@
 // Host-facing part of the EventSystems stand-in (Unity engine, not available here): what Unity's input module does
 // when the pointer clicks an object, moves onto one or drags a slider, and selecting an object, for the host's click,
-// point, slide and select commands. Nothing happens without an enabled EventSystem, on an inactive object, or (for clicks) under a CanvasGroup
-// that does not block raycasts.
+// point, slide and select commands. Nothing happens without an enabled EventSystem, on an inactive object, or (for
+// clicks and drags) under a CanvasGroup that does not block raycasts.
 using System.Collections.Generic;
 using UnityEngine.UI;
 
