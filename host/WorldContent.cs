@@ -274,7 +274,8 @@ public static partial class Content {
       var pillar = Box(arena, x < 0 ? "West pillar" : "East pillar", new Vector3(x, 0, -4), new Vector3(1, 5, 1)).AddComponent<PowerPillar>();
       pillar.colliders = pillar.GetComponents<Collider>().ToList();
       pillar.targets = new[] { Child(pillar.gameObject, "Pillar top", Vector3.up * 5).transform };
-      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, 4)));
+      // Its ball stands behind the pillars, away from the boss: the beams do not cross the boss's spot.
+      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, -4)));
       return (PowerNode)pillar;
     }).ToList();
     foreach (PowerPillar pillar in boss.pillarNodes) pillar.powerBall.zapNodes = boss.pillarNodes.Where(p => p != pillar).ToList();
