@@ -326,7 +326,7 @@ public static partial class Content {
     plant.plant.health = plant.plant.gameObject.AddComponent<HealthContainer>();
     plant.plant.health.value = plant.plant.health.max = 30;
     plant.plant.gameObject.layer = PropLayer;
-    plant.target = Child<Target>(plant.plant.gameObject, "Aim here", Vector3.up);
+    plant.target = plant.plant.gameObject.AddComponent<Target>();
     plant.target.destructible = plant.plant;
     plant.plantAnimation = plant.plant.gameObject.AddComponent<Animation>();
     plant.plantAnimation.clip = new AnimationClip { name = "Sway", length = 1, wrapMode = WrapMode.Loop };

@@ -184,8 +184,13 @@ public class WorldTests : EngineTest {
     Assert.True(UIInteraction.Click(GameObject.Find("ObjectivesReturn"))); // the movie's return opened the objectives
 
     var plant = Object.FindObjectOfType<TutorialPlantDestruction>();
-    Kill(plant.plant, user);
-    PlayerLoop.RunFrames(2);
+    // A bullet of the user's pistol, shot at the plant from 3 m.
+    var shot = Object.Instantiate(((ProjectileAttack)((WeaponItem)Content.Weapon("Pistol")).weaponPrimary.attack).projectiles.prototype);
+    shot.Initialize(user, user.equipment, null, true, new DamageProperties { impactDamage = 30 });
+    var muzzle = new GameObject("Muzzle").transform;
+    muzzle.position = plant.plant.transform.position + new Vector3(-3, 1, 0);
+    shot.FireAt(muzzle, plant.plant.transform.position + Vector3.up, 0);
+    PlayerLoop.RunFrames(10);
     Assert.True(On(plant.animatorsTurnedOn[0]));
 
     var fields = Object.FindObjectOfType<TutorialForcefields>();
