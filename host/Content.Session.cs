@@ -35,7 +35,7 @@ public static partial class Content {
     }).ToArray();
     s.areaResourceTypes = new[] { ResourceType.WeaponsBullet, ResourceType.WeaponsShell, ResourceType.WeaponsEnergy }.ToList();
     s.resourceTypeInfos = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Select(t => new GameSettings.ResourceTypeInfo {
-      resourceType = t, color = Color.white, iconDefault = BlankSprite(t + " icon"), iconDisabled = BlankSprite(t + " icon off"), areaHint = t + " cache",
+      resourceType = t, color = Color.white, iconDefault = BlankSprite(t + " icon"), iconDisabled = BlankSprite(t + " icon off"), areaHint = t == ResourceType.Undefined ? "" : t + " cache",
     }).ToArray();
     s.healthPickups = HealthPickups.ToList();
     s.ammoPickups = AmmoPickups.ToList();
