@@ -56,16 +56,16 @@ public static partial class Content {
     if (tutorialScene) {
       // The tutorial's mutants are its own: none spread over the area.
       (level.tutorial, generator.distributors) = (true, new DistributorSetup[0]);
-      // The arrival sends the level its objectives (the tutorial's) once the users are down.
-      var arrival = level.gameObject.AddComponent<Animator>();
-      arrival.runtimeAnimatorController = Once("Arrival", () => {
-        var c = new RuntimeAnimatorController();
-        c.AddState("Arrival", 1, (1f, "ShowObjectivesAfterDelay"));
-        c.AddState("Arrived", 1).loop = true;
-        c.AddTransition("Arrival", null, "Arrived");
-        return c;
-      });
     }
+    // The arrival sends the level its objectives (the tutorial's movie in the tutorial) once the users are down.
+    var arrival = level.gameObject.AddComponent<Animator>();
+    arrival.runtimeAnimatorController = Once("Arrival", () => {
+      var c = new RuntimeAnimatorController();
+      c.AddState("Arrival", 1, (1f, "ShowObjectivesAfterDelay"));
+      c.AddState("Arrived", 1).loop = true;
+      c.AddTransition("Arrival", null, "Arrived");
+      return c;
+    });
     if (area == Route.Length - 1) BossArena(level);
   }
 

@@ -250,6 +250,7 @@ public class EnemiesTests : EngineTest {
   [Fact]
   public void AMutantThatKillsTheUserEvolvesAndComesBackAsANemesis() {
     LoadArea(1);
+    Arrive();
     AIPlayer killer = Mutant(0, 0, 2, "Bare hands");
     PlayerLoop.RunFrame();
     string name = killer.GetCharacterInfo().fullname;

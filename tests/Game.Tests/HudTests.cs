@@ -138,6 +138,7 @@ public class HudTests : EngineTest {
   public void DeathEndsInTheSummaryThatPresentsNewlyUnlockedCharactersOnceThenRestarts() {
     Level level = Play();
     IngameUI ui = IngameUI.current;
+    Arrive();
     Hit(level.users[0], 1000, level.GetEnemies()[0]);
     Assert.False(ui.huds[0].gameObject.activeSelf);
     Assert.True(ui.cutsceneAnimator.gameObject.activeSelf && ui.cutsceneAnimator.GetBool("Active")); // the kill cam's borders
@@ -272,6 +273,7 @@ public class HudTests : EngineTest {
     Play();
     Level level = Travel(1);
     Click("LoadingReturn");
+    Arrive();
     AIPlayer killer = level.GetEnemies()[0];
     Hit(level.users[0], 1000, killer);
     KillerInfoUI panel = IngameUI.current.killerInfoUi;

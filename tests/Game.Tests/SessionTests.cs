@@ -232,6 +232,7 @@ public class SessionTests : EngineTest {
   public void TheLastUsersDeathEndsTheRunThroughTheKillCam() {
     var session = Play();
     var camera = Level.current.cameraControl;
+    Arrive();
     Level.current.OnUserDied(Level.current.users[0], Level.current.GetEnemies()[0]);
     Assert.True(session.IsGameOver() && camera.IsInCutscene());
     InputState.SetKey(KeyCode.Escape, true); // no pause in the kill cam, which would stop it for good
