@@ -56,16 +56,16 @@ public static partial class Content {
     if (tutorialScene) {
       // The tutorial's mutants are its own: none spread over the area.
       (level.tutorial, generator.distributors) = (true, new DistributorSetup[0]);
-      // The arrival sends the level its objectives (the tutorial's) once the users are down.
-      var arrival = level.gameObject.AddComponent<Animator>();
-      arrival.runtimeAnimatorController = Once("Arrival", () => {
-        var c = new RuntimeAnimatorController();
-        c.AddState("Arrival", 1, (1f, "ShowObjectivesAfterDelay"));
-        c.AddState("Arrived", 1).loop = true;
-        c.AddTransition("Arrival", null, "Arrived");
-        return c;
-      });
     }
+    // The arrival sends the level its objectives (the tutorial's movie in the tutorial) once the users are down.
+    var arrival = level.gameObject.AddComponent<Animator>();
+    arrival.runtimeAnimatorController = Once("Arrival", () => {
+      var c = new RuntimeAnimatorController();
+      c.AddState("Arrival", 1, (1f, "ShowObjectivesAfterDelay"));
+      c.AddState("Arrived", 1).loop = true;
+      c.AddTransition("Arrival", null, "Arrived");
+      return c;
+    });
     if (area == Route.Length - 1) BossArena(level);
   }
 
@@ -274,7 +274,8 @@ public static partial class Content {
       var pillar = Box(arena, x < 0 ? "West pillar" : "East pillar", new Vector3(x, 0, -4), new Vector3(1, 5, 1)).AddComponent<PowerPillar>();
       pillar.colliders = pillar.GetComponents<Collider>().ToList();
       pillar.targets = new[] { Child(pillar.gameObject, "Pillar top", Vector3.up * 5).transform };
-      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, 4)));
+      // Its ball stands behind the pillars, away from the boss: the beams do not cross the boss's spot.
+      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, -4)));
       return (PowerNode)pillar;
     }).ToList();
     foreach (PowerPillar pillar in boss.pillarNodes) pillar.powerBall.zapNodes = boss.pillarNodes.Where(p => p != pillar).ToList();
@@ -325,7 +326,7 @@ public static partial class Content {
     plant.plant.health = plant.plant.gameObject.AddComponent<HealthContainer>();
     plant.plant.health.value = plant.plant.health.max = 30;
     plant.plant.gameObject.layer = PropLayer;
-    plant.target = Child<Target>(plant.plant.gameObject, "Aim here", Vector3.up);
+    plant.target = plant.plant.gameObject.AddComponent<Target>();
     plant.target.destructible = plant.plant;
     plant.plantAnimation = plant.plant.gameObject.AddComponent<Animation>();
     plant.plantAnimation.clip = new AnimationClip { name = "Sway", length = 1, wrapMode = WrapMode.Loop };
