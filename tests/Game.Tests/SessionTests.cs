@@ -183,6 +183,18 @@ public class SessionTests : EngineTest {
     Assert.False(user.gameObject.activeSelf);
   }
 
+  /// <summary>Only living users count at the exit: a user who died there opens no travel, the run being over.</summary>
+  [Fact]
+  public void ADeadUserInTheExitOpensNoTravel() {
+    var session = Play();
+    var user = Level.current.users[0];
+    user.destructible.DealDamage(new DamageInfo(1000, 0, 0, user.transform.position, Vector3.forward, null, null));
+    user.transform.position = Object.FindObjectOfType<AreaExit>().transform.position;
+    PlayerLoop.RunFrames(5);
+    Assert.True(session.IsGameOver());
+    Assert.False(IngameUI.current.dialogs.travelDialog.IsShowing());
+  }
+
   /// <summary>In the last area the exit wins the run, but only once the boss is dead; the win and the scores are kept.</summary>
   [Fact]
   public void TheLastAreasExitWinsOnceTheBossIsDead() {
