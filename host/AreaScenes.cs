@@ -131,9 +131,11 @@ public static class AreaScenes {
     tiles.nodePrefabs = Enumerable.Range(0, 16).Select(mask => mask == 0 ? null : AreaPiece("Path tile " + mask, new Vector3(Cell, 0.1f, Cell))).ToArray();
     var blocks = Part<AreaBlockPopulator>("Blocks");
     blocks.maxSpawns = 4;
-    blocks.blocks = new[] {
-      Block(go, "Crate yard", CrateSpots(false)), Block(go, "Rock pile", RockPile), Block(go, "Tall grass", TallGrass),
-    };
+    blocks.blocks = new[] { Block(go, "Rock pile", RockPile), Block(go, "Tall grass", TallGrass) };
+    // As many generic crates as the area's setup deals it pickups (AreaSetup.genericCrates), a yard of one each.
+    var yards = Part<AreaBlockPopulator>("Crate yards");
+    yards.maxSpawns = Route[area].genericCrates;
+    yards.blocks = new[] { Block(go, "Crate yard", CrateSpots(false)) };
     var caches = Part<ResourcePopulator>("Resource caches");
     caches.resourceTypes = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Where(t => t != ResourceType.Undefined).ToList();
     caches.blocks = new[] { Block(go, "Resource cache", CrateSpots(true)) };
@@ -146,7 +148,7 @@ public static class AreaScenes {
     gate.coordinate = connector.pathEnd;
     gate.rotation = Vector3.zero;
     gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1));
-    generator.populators = new AreaPopulator[] { tiles, blocks, caches, walls, gate };
+    generator.populators = new AreaPopulator[] { tiles, blocks, yards, caches, walls, gate };
 
     var mutants = Child<MutantSpawner>(go, "Mutants");
     mutants.gameObject.tag = "Props";

@@ -62,12 +62,12 @@ public static partial class Content {
   });
 
   // The pieces of the area scenes (AreaScenes).
-  /// <summary>Two crate spots: resource crates (of the area's resource) or generic ones.</summary>
+  /// <summary>Two crate spots: one or two resource crates (of the area's resource), or one generic crate.</summary>
   public static Transform CrateSpots(bool resource) => Once(resource ? "Resource cache" : "Crate yard", () => Assets.Prefab(resource ? "Resource cache" : "Crate yard", go => {
     var spawner = go.AddComponent<PickupSpawner>();
     spawner.resource = resource;
     spawner.spawnsMin = 1;
-    spawner.spawnsMax = 2;
+    spawner.spawnsMax = resource ? 2 : 1;
     spawner.distributors = new[] { -2, 2 }.Select(x => (SpawnerDistributor)Child<AdvancedDistributor>(go, "Crate spot", new Vector3(x, 0, 0))).ToList();
   }).transform);
 
