@@ -32,7 +32,6 @@ public static partial class Content {
     var generator = level.areaGenerator;
     var extra = BuildingCells.Select(c => (cell: c, prefab: BuildingPrefab)).ToList();
     extra.Add(((6, 6), Pond));
-    if (tutorialScene) extra.Add(((3, 0), TutorialGrounds));
     generator.populators = generator.populators.Concat(extra.Select(e => {
       var populator = Child<AreaNodePopulator>(generator.gameObject, e.prefab.name);
       // Doors face the middle of the area.
@@ -56,6 +55,9 @@ public static partial class Content {
     if (tutorialScene) {
       // The tutorial's mutants are its own: none spread over the area.
       (level.tutorial, generator.distributors) = (true, new DistributorSetup[0]);
+      // The grounds are the scene's own objects, not a populator's piece: a populator runs the spawners in what it
+      // places, and so would drop the mutants' death drops at their feet.
+      UnityEngine.Object.Instantiate(TutorialGrounds, level.start.position, Quaternion.identity, level.transform);
       // The arrival sends the level its objectives (the tutorial's) once the users are down.
       var arrival = level.gameObject.AddComponent<Animator>();
       arrival.runtimeAnimatorController = Once("Arrival", () => {
