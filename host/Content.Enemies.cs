@@ -113,7 +113,7 @@ public static partial class Content {
       spawner.spendAnchors = spawner.spendPrefabs = spawner.attachToAnchors = false;
       return spawner;
     }
-    ai.drops.smallAmmoSpawner = Drop(AmmoPickups[0]);
+    ai.drops.smallAmmoSpawner = Drop(AmmoDrop);
     ai.drops.healthSpawner = Drop(HealthPickups[0]);
     ai.drops.experienceSpawner = Drop(ExperienceOrb);
 
