@@ -257,4 +257,11 @@ public static partial class Content {
     wall.center = Vector3.up * 1.25f;
     cover.occluders.Add(wall);
   }));
+
+  /// <summary>The cover spots of a wall or prop: one beside each side of its box, half a metre up, hidden by the box
+  /// from whoever stands across it.</summary>
+  public static void Covers(BoxCollider box) {
+    foreach (var side in new[] { Vector3.forward, Vector3.back, Vector3.left, Vector3.right })
+      Child<AICover>(box.gameObject, "Cover", Vector3.Scale(side, box.size / 2 + Vector3.one * 0.5f) + Vector3.up * 0.5f).occluders.Add(box);
+  }
 }

@@ -154,6 +154,7 @@ public static partial class Content {
   public static Transform FadingWall(string name) => Once("Fading " + name, () => Assets.Prefab(name, go => {
     var box = go.AddComponent<BoxCollider>();
     (box.size, box.center) = (new Vector3(2, 4, 2), Vector3.up * 2);
+    Covers(box);
     var fader = go.AddComponent<ObstacleFader>();
     var trigger = Child<BoxCollider>(go, "Fade Trigger", Vector3.up);
     (trigger.size, trigger.isTrigger, trigger.gameObject.layer) = (new Vector3(8, 4, 8), true, 2);

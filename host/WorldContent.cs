@@ -190,6 +190,7 @@ public static partial class Content {
   static DestructibleProp Prop(GameObject parent, string name, Vector3 position, float health, string dust) {
     var prop = Box(parent, name, position, Vector3.one).AddComponent<DestructibleProp>();
     prop.gameObject.layer = PropLayer;
+    Covers(prop.GetComponent<BoxCollider>());
     prop.destructible = Durable(prop.gameObject, health);
     prop.gameObject.AddComponent<Target>().destructible = prop.destructible;
     prop.dyingEffects = Splats(prop.gameObject, dust);

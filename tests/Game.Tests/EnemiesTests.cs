@@ -191,6 +191,7 @@ public class EnemiesTests : EngineTest {
   [Fact]
   public void AMutantScaredByAFallenNeighbourRunsToCoverHiddenFromTheUser() {
     LoadArea(1);
+    foreach (AICover near in Object.FindObjectsOfType<AICover>()) near.enabled = false; // the area's walls' own, nearer
     AICover cover = Object.Instantiate(Content.CoverSpot, user.transform.position + new Vector3(0, 0, 12), Quaternion.Euler(0, 180, 0));
     AIPlayer victim = Mutant(0, -2, 7), scared = Mutant(0, 3, 6);
     scared.behaviour.scareChance = 1;
