@@ -58,6 +58,11 @@ public static class AreaScenes {
     var reach = Child<BoxVolume>(root, "Reachable");
     reach.size = new Vector3(Size * Cell, 20, Size * Cell);
     reach.gameObject.AddComponent<ReachableVolume>().volume = reach;
+    // The edges close the reachable volume, as the scene's bounds would: walls on the Default layer just outside it.
+    foreach (var side in new[] { Vector3.forward, Vector3.back, Vector3.left, Vector3.right }) {
+      var edge = Child<BoxCollider>(root, "Edge", side * (Size * Cell / 2 + 1));
+      edge.size = new Vector3(side.x == 0 ? Size * Cell + 4 : 2, 20, side.z == 0 ? Size * Cell + 4 : 2);
+    }
 
     level.pathing = Child<AstarPath>(root, "Pathing");
     level.pathing.width = level.pathing.depth = (int)(Size * Cell / 5);
