@@ -153,7 +153,7 @@ public static class AreaScenes {
     gate.coordinate = connector.pathEnd;
     gate.rotation = Vector3.zero;
     gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1));
-    generator.populators = new AreaPopulator[] { tiles, blocks, yards, caches, walls, gate };
+    generator.populators = new AreaPopulator[] { tiles, yards, blocks, caches, walls, gate };
 
     var mutants = Child<MutantSpawner>(go, "Mutants");
     mutants.gameObject.tag = "Props";

@@ -131,7 +131,7 @@ public class WorldTests : EngineTest {
     Play();
     Level level = Travel(1);
     AIPlayer nemesis = level.GetEnemies().Single(e => e.IsNemesis());
-    level.users[0].body.position = nemesis.transform.position + Vector3.right * 3;
+    nemesis.body.position = level.users[0].transform.position + Vector3.left * 3; // near the user at the start, not by the exit
     PlayerLoop.RunFrames(5);
     Assert.True(level.cameraControl.IsInCutscene() && level.users[0].canMove);
     PlayerLoop.RunFrames(120);
