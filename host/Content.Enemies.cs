@@ -1,7 +1,8 @@
 // Content of [enemies]: the mutant prefabs of the two sizes DifficultySetup names (gear group 0, small: any weapon and
 // maybe a shield; 1, medium: the area's resource), each with its nemesis variant (AIPlayer.nemesisPrefab, which
 // ReplaceWithNemesis swaps in), the body each spawns (MutantBody: the animator, the equipment with its hands, aims and
-// dressform, the emoticons, the ragdoll), their voices and drops, and the cover spot the scared ones run to.
+// dressform, the emoticons, the ragdoll), their voices and drops, and the cover spots the scared ones run to (a low
+// wall's, and those beside the walls and props).
 using System;
 using System.Linq;
 using Pathfinding;
