@@ -63,6 +63,11 @@ public static class AreaScenes {
     var reach = Child<BoxVolume>(root, "Reachable");
     reach.size = new Vector3(Size * Cell, 20, Size * Cell);
     reach.gameObject.AddComponent<ReachableVolume>().volume = reach;
+    // The edges close the reachable volume, as the scene's bounds would: walls on the Default layer just outside it.
+    foreach (var side in new[] { Vector3.forward, Vector3.back, Vector3.left, Vector3.right }) {
+      var edge = Child<BoxCollider>(root, "Edge", side * (Size * Cell / 2 + 1));
+      edge.size = new Vector3(side.x == 0 ? Size * Cell + 4 : 2, 20, side.z == 0 ? Size * Cell + 4 : 2);
+    }
 
     level.pathing = Child<AstarPath>(root, "Pathing");
     level.pathing.width = level.pathing.depth = (int)(Size * Cell / 5);
@@ -136,9 +141,11 @@ public static class AreaScenes {
     tiles.nodePrefabs = Enumerable.Range(0, 16).Select(mask => mask == 0 ? null : AreaPiece("Path tile " + mask, new Vector3(Cell, 0.1f, Cell))).ToArray();
     var blocks = Part<AreaBlockPopulator>("Blocks");
     blocks.maxSpawns = 4;
-    blocks.blocks = new[] {
-      Block(go, "Crate yard", CrateSpots(false)), Block(go, "Rock pile", RockPile), Block(go, "Tall grass", TallGrass),
-    };
+    blocks.blocks = new[] { Block(go, "Rock pile", RockPile), Block(go, "Tall grass", TallGrass) };
+    // As many generic crates as the area's setup deals it pickups (AreaSetup.genericCrates), a yard of one each.
+    var yards = Part<AreaBlockPopulator>("Crate yards");
+    yards.maxSpawns = Route[area].genericCrates;
+    yards.blocks = new[] { Block(go, "Crate yard", CrateSpots(false)) };
     var caches = Part<ResourcePopulator>("Resource caches");
     caches.resourceTypes = System.Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>().Where(t => t != ResourceType.Undefined).ToList();
     caches.blocks = new[] { Block(go, "Resource cache", CrateSpots(true)) };
@@ -151,7 +158,7 @@ public static class AreaScenes {
     gate.coordinate = connector.pathEnd;
     gate.rotation = Vector3.zero;
     gate.prefab = AreaPiece("Gate", new Vector3(4, 4, 1));
-    generator.populators = new AreaPopulator[] { tiles, blocks, caches, walls, gate };
+    generator.populators = new AreaPopulator[] { tiles, yards, blocks, caches, walls, gate };
 
     var mutants = Child<MutantSpawner>(go, "Mutants");
     mutants.gameObject.tag = "Props";

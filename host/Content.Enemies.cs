@@ -1,7 +1,8 @@
 // Content of [enemies]: the mutant prefabs of the two sizes DifficultySetup names (gear group 0, small: any weapon and
 // maybe a shield; 1, medium: the area's resource), each with its nemesis variant (AIPlayer.nemesisPrefab, which
 // ReplaceWithNemesis swaps in), the body each spawns (MutantBody: the animator, the equipment with its hands, aims and
-// dressform, the emoticons, the ragdoll), their voices and drops, and the cover spot the scared ones run to.
+// dressform, the emoticons, the ragdoll), their voices and drops, and the cover spots the scared ones run to (a low
+// wall's, and those beside the walls and props).
 using System;
 using System.Linq;
 using Pathfinding;
@@ -113,7 +114,7 @@ public static partial class Content {
       spawner.spendAnchors = spawner.spendPrefabs = spawner.attachToAnchors = false;
       return spawner;
     }
-    ai.drops.smallAmmoSpawner = Drop(AmmoPickups[0]);
+    ai.drops.smallAmmoSpawner = Drop(AmmoDrop);
     ai.drops.healthSpawner = Drop(HealthPickups[0]);
     ai.drops.experienceSpawner = Drop(ExperienceOrb);
 
@@ -257,4 +258,11 @@ public static partial class Content {
     wall.center = Vector3.up * 1.25f;
     cover.occluders.Add(wall);
   }));
+
+  /// <summary>The cover spots of a wall or prop: one beside each side of its box, half a metre up, hidden by the box
+  /// from whoever stands across it.</summary>
+  public static void Covers(BoxCollider box) {
+    foreach (var side in new[] { Vector3.forward, Vector3.back, Vector3.left, Vector3.right })
+      Child<AICover>(box.gameObject, "Cover", Vector3.Scale(side, box.size / 2 + Vector3.one * 0.5f) + Vector3.up * 0.5f).occluders.Add(box);
+  }
 }
