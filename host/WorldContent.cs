@@ -306,7 +306,7 @@ public static partial class Content {
     tutorial.pod.AddComponent<ArrivalPod>();
     tutorial.spawnPoint = Child(go, "Wake-up spot").transform;
     tutorial.startAnchor = Child(go, "Tutorial start").transform;
-    (tutorial.primaryItem, tutorial.secondaryItem) = (Rack(go, "Pistol"), Rack(go, "Machete"));
+    (tutorial.primaryItem, tutorial.secondaryItem) = (Rack(go, "Pistol", -2), Rack(go, "Machete", -3.5f));
     tutorial.animatorsTurnedOn = new[] { Sign(go, "Tutorial sign") };
     tutorial.completionSound = MenuScene.Emitter(go, "Tutorial done", 1);
 
@@ -341,9 +341,15 @@ public static partial class Content {
     fields.forcefields = new[] { -3f, 3f }.Select(x => {
       var forcefield = Box(lab, "Forcefield " + (x < 0 ? "west" : "east"), new Vector3(x, 0, 0), new Vector3(6, 3, 0.5f)).AddComponent<Animator>();
       forcefield.runtimeAnimatorController = Forcefield;
-      forcefield.gameObject.AddComponent<ForcefieldPose>().field = forcefield.GetComponent<BoxCollider>();
+      // A deeper box keeps bodies a step off the field, so that no muzzle reaches through it to shoot past it.
+      var keepOff = forcefield.gameObject.AddComponent<BoxCollider>();
+      (keepOff.size, keepOff.center) = (new Vector3(6, 3, 2.5f), Vector3.up * 1.5f);
+      forcefield.gameObject.AddComponent<ForcefieldPose>().fields = forcefield.GetComponents<Collider>();
       return forcefield;
     }).ToArray();
+    // The cells behind the fields: walled at their sides and back, so that a mutant leaves only through a field that is off.
+    foreach (float x in new[] { -6f, 0f, 6f }) Box(lab, "Cell wall", new Vector3(x, 0, 4), new Vector3(0.5f, 3, 8));
+    Box(lab, "Cell back", new Vector3(0, 0, 8), new Vector3(12.5f, 3, 0.5f));
     fields.sockets = Spots(lab, "Socket", new Vector3(0, 0, -4), new Vector3(4, 0, -4));
     fields.socketRange = 1.5f;
     fields.powerSourcePrefab = Weapon("Machete").pickupPrefab as ItemPickup;
@@ -367,16 +373,17 @@ public static partial class Content {
   }
 
   /// <summary>A weapon lying on its rack, as a pickup of the item.</summary>
-  static ItemPickup Rack(GameObject parent, string weapon) {
-    var pickup = Child<ItemPickup>(parent, weapon + " rack", new Vector3(-2, 0, 1));
+  static ItemPickup Rack(GameObject parent, string weapon, float x) {
+    var pickup = Child<ItemPickup>(parent, weapon + " rack", new Vector3(x, 0, 1));
     PickupTrigger(pickup);
     (pickup.prefab, pickup.popupName) = (Weapon(weapon), weapon);
+    pickup.throwSpeed = pickup.throwHeight = 0f; // dropped later, it falls where it leaves the hand, as any item's pickup
     pickup.modelTransform = Child(pickup.gameObject, "Model").transform;
-    SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(-2, 3, 1)));
+    SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(x, 3, 1)));
     return pickup;
   }
 
-  /// <summary>A forcefield: on or off as its Active flag says, its collider with it (ForcefieldPose).</summary>
+  /// <summary>A forcefield: on or off as its Active flag says, its colliders with it (ForcefieldPose).</summary>
   static RuntimeAnimatorController Forcefield => Once("Forcefield", () => {
     var c = new RuntimeAnimatorController();
     c.AddParameter("Active", AnimatorControllerParameterType.Bool, 1);
@@ -390,10 +397,10 @@ public static partial class Content {
 
 /// <summary>
 /// Stands in for the forcefield animation's curves (the Animator stand-in only keeps state): the On and Off states send
-/// FieldOn and FieldOff as they start and loop, which switch the field's collider, so that it blocks while Active is on.
+/// FieldOn and FieldOff as they start and loop, which switch the field's colliders, so that it blocks while Active is on.
 /// </summary>
 public class ForcefieldPose : MonoBehaviour {
-  public Collider field;
-  void FieldOn() => field.enabled = true;
-  void FieldOff() => field.enabled = false;
+  public Collider[] fields;
+  void FieldOn() { foreach (Collider field in fields) field.enabled = true; }
+  void FieldOff() { foreach (Collider field in fields) field.enabled = false; }
 }
