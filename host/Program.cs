@@ -95,8 +95,9 @@ static class Program {
         break;
       case "slide":
         string slider = rest.Substring(0, rest.LastIndexOf(' '));
-        if (GameObject.Find(slider) == null) Console.WriteLine("no active object named " + slider);
-        else if (!UIInteraction.Drag(GameObject.Find(slider), Number(w[w.Length - 1]))) Console.WriteLine("slide did nothing on " + slider);
+        GameObject dragged = GameObject.Find(slider);
+        if (dragged == null) Console.WriteLine("no active object named " + slider);
+        else if (!UIInteraction.Drag(dragged, Number(w[w.Length - 1]))) Console.WriteLine("slide did nothing on " + slider);
         break;
       case "screen":
         PrintScreen();
