@@ -271,9 +271,9 @@ public static partial class MenuScene {
     items.itemTitleLocked = "Unknown item";
     items.lockedRoot = Ui.Image(go, "Item Locked").gameObject;
     items.unlockedRoot = Ui.Image(go, "Item Unlocked").gameObject;
-    // An unlocked item's texts sit under its root, which ItemsPanel hides for a locked item and for none (a tab change).
-    items.itemClassification = Ui.Text(items.unlockedRoot, "Item Classification");
-    items.itemFlavor = Ui.Text(items.unlockedRoot, "Item Flavor");
+    // A locked item still shows its classification and flavor; only its description rows sit under the unlocked root.
+    items.itemClassification = Ui.Text(go, "Item Classification");
+    items.itemFlavor = Ui.Text(go, "Item Flavor");
     items.itemDescriptionRowAnchor = Ui.Node(items.unlockedRoot, "Item Description").transform;
     for (int i = 1; i <= 6; i++) {
       var row = Ui.Node<DescriptionRow>(items.itemDescriptionRowAnchor.gameObject, "Description " + i);

@@ -346,7 +346,7 @@ public class MenusTests : EngineTest {
     Assert.Equal("<color=#FFC28C>Primary:</color>", Text("Description Name 2"));
     Assert.NotNull(GameObject.Find("Item Unlocked"));
     UIInteraction.Select(GameObject.Find("Codex 2-1"));
-    Assert.Equal("Unknown item", Text("Item Title"));
+    Assert.Equal(("Unknown item", "Two-Handed Weapon", "A plain burst rifle."), (Text("Item Title"), Text("Item Classification"), Text("Item Flavor")));
     Assert.NotNull(GameObject.Find("Item Locked"));
   }
 }
