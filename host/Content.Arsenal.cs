@@ -1,7 +1,6 @@
 // Content of [weapons] and [items]: the physics layers the shots sort by, weapon items with each attack kind
 // (projectile, beam, electric arc, explosion, melee view, sequence), shields, armors, their pickups, crates, ammo,
-// health and experience pickups, the corpse pickup and the mutation setups. The physics stand-in has no solver, so
-// pickups lie still: no gravity and no launch speed (the pickup delay still runs).
+// health and experience pickups, the corpse pickup and the mutation setups.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,6 +90,11 @@ public static partial class Content {
       p.popupName = name;
       p.icon = BlankSprite(name + " Icon");
       PickupTrigger(p);
+      // Set moving (launched, thrown or pushed), it falls, stops at walls and comes to rest on the ground; raycasts
+      // pass through its body.
+      var solid = Child<SphereCollider>(p.gameObject, "Body", Vector3.up * 0.25f);
+      (solid.radius, solid.gameObject.layer) = (0.25f, 2);
+      p.gameObject.AddComponent<GroundContact>();
       build(p);
     });
   }
@@ -102,9 +106,7 @@ public static partial class Content {
     trigger.isTrigger = true;
     trigger.radius = 0.75f;
     pickup.body = pickup.gameObject.AddComponent<Rigidbody>();
-    pickup.body.useGravity = false;
     pickup.body.isKinematic = true;
-    pickup.launchSpeed = pickup.launchHeight = 0f;
   }
 
   /// <summary>A sign beside a pickup placed in the level (the tutorial's racks) that lights (its State) once the item is
@@ -188,7 +190,7 @@ public static partial class Content {
     var attack = NewAttack<ProjectileAttack>(muzzle, damage, name);
     attack.projectiles = new ProjectileAttack.ProjectilePool { prototype = bullet, root = muzzle.transform };
     attack.muzzleFlashes = Flashes(muzzle);
-    attack.occlusion.supported = false;
+    attack.occlusion.layers = Walls; // a shot whose muzzle stands past a wall, from its owner's side, hits that wall
     return attack;
   }
 
