@@ -341,15 +341,13 @@ public static partial class Content {
     fields.forcefields = new[] { -3f, 3f }.Select(x => {
       var forcefield = Box(lab, "Forcefield " + (x < 0 ? "west" : "east"), new Vector3(x, 0, 0), new Vector3(6, 3, 0.5f)).AddComponent<Animator>();
       forcefield.runtimeAnimatorController = Forcefield;
-      // A deeper box keeps bodies a step off the field, so that no muzzle reaches through it to shoot past it.
-      var keepOff = forcefield.gameObject.AddComponent<BoxCollider>();
-      (keepOff.size, keepOff.center) = (new Vector3(6, 3, 2.5f), Vector3.up * 1.5f);
+      KeepOff(forcefield.gameObject, new Vector3(6, 3, 2.5f));
       forcefield.gameObject.AddComponent<ForcefieldPose>().fields = forcefield.GetComponents<Collider>();
       return forcefield;
     }).ToArray();
     // The cells behind the fields: walled at their sides and back, so that a mutant leaves only through a field that is off.
-    foreach (float x in new[] { -6f, 0f, 6f }) Box(lab, "Cell wall", new Vector3(x, 0, 4), new Vector3(0.5f, 3, 8));
-    Box(lab, "Cell back", new Vector3(0, 0, 8), new Vector3(12.5f, 3, 0.5f));
+    foreach (float x in new[] { -6f, 0f, 6f }) KeepOff(Box(lab, "Cell wall", new Vector3(x, 0, 4), new Vector3(0.5f, 3, 8)), new Vector3(2.5f, 3, 8));
+    KeepOff(Box(lab, "Cell back", new Vector3(0, 0, 8), new Vector3(12.5f, 3, 0.5f)), new Vector3(12.5f, 3, 2.5f));
     fields.sockets = Spots(lab, "Socket", new Vector3(0, 0, -4), new Vector3(4, 0, -4));
     fields.socketRange = 1.5f;
     fields.powerSourcePrefab = Weapon("Machete").pickupPrefab as ItemPickup;
@@ -381,6 +379,13 @@ public static partial class Content {
     pickup.modelTransform = Child(pickup.gameObject, "Model").transform;
     SignWhenTaken(pickup, Child<Animator>(parent, weapon + " rack sign", new Vector3(x, 3, 1)));
     return pickup;
+  }
+
+  /// <summary>A deeper box around a wall or a field that keeps bodies a step off it, so that no muzzle reaches into it:
+  /// a shot from there would start inside the wall, where nothing stops it.</summary>
+  static void KeepOff(GameObject wall, Vector3 size) {
+    var keepOff = wall.AddComponent<BoxCollider>();
+    (keepOff.size, keepOff.center) = (size, Vector3.up * size.y / 2);
   }
 
   /// <summary>A forcefield: on or off as its Active flag says, its colliders with it (ForcefieldPose).</summary>
