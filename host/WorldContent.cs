@@ -274,15 +274,16 @@ public static partial class Content {
     boss.completionSound = MenuScene.Emitter(arena, "Arena opens", 1);
 
     boss.pillarNodes = new[] { -6f, 6f }.Select(x => {
-      var pillar = Box(arena, x < 0 ? "West pillar" : "East pillar", new Vector3(x, 0, -4), new Vector3(1, 5, 1)).AddComponent<PowerPillar>();
+      var pillar = Box(arena, x < 0 ? "West pillar" : "East pillar", new Vector3(x, 0, -4), new Vector3(1, 7, 1)).AddComponent<PowerPillar>();
       pillar.colliders = pillar.GetComponents<Collider>().ToList();
-      pillar.targets = new[] { Child(pillar.gameObject, "Pillar top", Vector3.up * 5).transform };
-      // Its ball stands behind the pillars, away from the boss: the beams do not cross the boss's spot.
-      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 3 + x / 12, -4)));
+      pillar.targets = new[] { Child(pillar.gameObject, "Pillar top", Vector3.up * 7).transform };
+      // Its ball floats about as high as the pillar tops, and the wave's balls no lower: a beam sags at most a unit below
+      // its ends, so every beam runs above the boss's head (4 units up) wherever the boss walks.
+      pillar.powerBall = Ball(Child(pillar.gameObject, "Pillar ball", new Vector3(-x / 1.5f + x / 12, 7 + x / 12, -4)));
       return (PowerNode)pillar;
     }).ToList();
     foreach (PowerPillar pillar in boss.pillarNodes) pillar.powerBall.zapNodes = boss.pillarNodes.Where(p => p != pillar).ToList();
-    boss.ballSpawners = new Spawner[] { Wave("Power balls", new Component[] { BallPrefab }, 2, 2) };
+    boss.ballSpawners = new Spawner[] { Wave("Power balls", new Component[] { BallPrefab }, 2, 7) };
   }
 
   // ---- the tutorial ----
