@@ -190,7 +190,7 @@ public static partial class Content {
     var attack = NewAttack<ProjectileAttack>(muzzle, damage, name);
     attack.projectiles = new ProjectileAttack.ProjectilePool { prototype = bullet, root = muzzle.transform };
     attack.muzzleFlashes = Flashes(muzzle);
-    attack.occlusion.layers = Walls; // a shot whose muzzle stands past a wall, from its owner's side, hits that wall
+    attack.occlusion.layers = Walls; // a new shot hits a wall between it and its owner, one its muzzle reached into
     return attack;
   }
 
