@@ -32,8 +32,7 @@ public static partial class Content {
     if (!nemesis && !boss) ai.nemesisPrefab = Mutant(name + " Nemesis", gearGroup, scale * 1.2f, health * 2, true);
     ai.body = go.AddComponent<Rigidbody>();
     ai.body.mass = 5;
-    ai.body.useGravity = false;
-    go.AddComponent<GroundContact>(); // an explosion above the mutant pushes it down onto the ground, not through it
+    go.AddComponent<GroundContact>();
     ai.destructible = go.AddComponent<Destructible>();
     ai.destructible.health = go.AddComponent<HealthContainer>();
     ai.destructible.health.value = ai.destructible.health.max = health;

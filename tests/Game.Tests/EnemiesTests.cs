@@ -114,7 +114,7 @@ public class EnemiesTests : EngineTest {
     AIPlayer ai = Mutant(0, 0, 30);
     PlayerLoop.RunFrame();
     ai.destructible.DealDamage(Hit(1, stun: 5));
-    ai.body.velocity = new Vector3(5, 0, 0);
+    ai.body.velocity = new Vector3(5, 7, 0); // up and away: in the air 1.4 s, out of the ground's friction
     PlayerLoop.RunFrames(60);
     Assert.InRange(ai.body.velocity.x, 1.5f, 2.2f); // 5/e after a second
   }
@@ -157,9 +157,9 @@ public class EnemiesTests : EngineTest {
     PlayerLoop.RunFrame();
     ((WeaponItem)ai.equipment.GetItem(0, true)).weaponPrimary.aiRangeAllowed = new Vector2(0, 2);
     string Action() => typeof(AIBehaviour).GetField("currentAction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ai.behaviour).ToString();
-    var chosen = new List<string>(); // the actions in turn while the user is out of the pistol's range
-    for (int i = 0; i < 900; i++, PlayerLoop.RunFrame())
-      if (Vector3.Distance(ai.transform.position, user.transform.position) > 2 && chosen.LastOrDefault() != Action()) chosen.Add(Action());
+    var chosen = new List<string>(); // the actions in turn while the user is out of the pistol's range, till it comes near
+    for (int i = 0; i < 900 && Vector3.Distance(ai.transform.position, user.transform.position) > 2; i++, PlayerLoop.RunFrame())
+      if (chosen.LastOrDefault() != Action()) chosen.Add(Action());
     Assert.Equal(new[] { "PrimaryItemPrimaryUse", "SecondaryItemPrimaryUse" }, chosen);
   }
 
