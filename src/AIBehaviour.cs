@@ -984,7 +984,7 @@ public class AIBehaviour : MonoBehaviour {
 	private void CheckExitForget () {
 		if (HasTarget()) {
 			StartRecognizing();
-		}else if (stateTimer > idleDuration) {
+		}else if (stateTimer > forgetDuration) {
 			StartExploring();
 		}
 	}

@@ -28,10 +28,10 @@ public class AdvancedDistributor : SpawnerDistributor
     public LayerMask occlusionHitLayers = 0;
     public LayerMask occlusionCullLayers = 0;
     /// <summary>
-    /// The ray starts occlusionDistance/2 above the point, so the default Infinity puts the origin
-    /// at infinite height.
+    /// The ray starts occlusionDistance/2 above the point and runs occlusionDistance down, so the
+    /// distance must be finite.
     /// </summary>
-    public float occlusionDistance = Mathf.Infinity;
+    public float occlusionDistance = 100f;
     public float occlusionRadius = 0;
     /// <summary>
     /// When this is false, a hit only decides whether to cull; the position stays at the computed

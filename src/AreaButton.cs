@@ -46,6 +46,7 @@ public class AreaButton : MonoBehaviour
     private Vector3 tooltipPosition;
     private bool resourceTypeVisible;
     private bool genericTypesVisible;
+    private bool uiEventsRegistered;
 
     public void Initialize(int areaId, Transform tooltipAnchor)
     {
@@ -68,10 +69,11 @@ public class AreaButton : MonoBehaviour
 
     private void RegisterUiEvents()
     {
-        // The lookup is on this object, but a missing trigger is added to the button's object. If
-        // the two differ, every Initialize call adds another trigger, and each call also appends a
-        // second set of entries.
-        EventTrigger eventTrigger = GetComponent<EventTrigger>();
+        // The trigger is looked up and added on the button's object, and its entries are added
+        // once, however often the map shows the button again.
+        if (uiEventsRegistered) return;
+        uiEventsRegistered = true;
+        EventTrigger eventTrigger = button.GetComponent<EventTrigger>();
         if (eventTrigger == null) eventTrigger = button.gameObject.AddComponent<EventTrigger>();
 
         EventTrigger.Entry PointerEnterEntry = new EventTrigger.Entry();
@@ -104,6 +106,7 @@ public class AreaButton : MonoBehaviour
     private void OnPointerExit(BaseEventData eventData)
     {
         SetTooltip(false, false);
+        UpdateKillerInfo(false);
     }
 
     private void OnSelected(BaseEventData eventData)
@@ -121,6 +124,7 @@ public class AreaButton : MonoBehaviour
     private void OnDeselected(BaseEventData eventData)
     {
         SetTooltip(false, false);
+        UpdateKillerInfo(false);
     }
 
     private void SetTooltip(bool active, bool mouse)

@@ -118,7 +118,7 @@ public class ArmorItem : Item {
     expirePoolHelm.root = equipment.dressform.anchorHelm;
     expirePoolCap.root = equipment.dressform.anchorCap;
 
-    // Subscribed on every call to Initialize and never removed in Cleanup.
+    // Subscribed on every call to Initialize and removed in Cleanup.
     destructible.onDamaged += OnDamaged;
 
     // Other appearances may still hold parts on the body, so every appearance but the chosen one
@@ -262,6 +262,7 @@ public class ArmorItem : Item {
       TryDetachAll(appearance);
     }
     equipment.GetDestructible().RemoveDamageModifier(ReducePlayerDamage);
+    destructible.onDamaged -= OnDamaged;
     base.Cleanup();
   }
 

@@ -409,11 +409,12 @@ public class BeamAttack : AttackAdapter {
         var toDestination = destination - origin;
         var forwardOnToDestination = Vector3.Project(toDestination, direction);
         var orthogonalHeight = toDestination - forwardOnToDestination;
-        var orthogonalDistance = orthogonalHeight.magnitude;
+        // A target on the aim line (h 0) is taken as a hair off it, so the arc runs straight.
+        var orthogonalDistance = Mathf.Max(orthogonalHeight.magnitude, 0.0001f);
         var distance = forwardOnToDestination.magnitude;
         // Radius of the circle tangent to direction at origin that passes through destination: (h
         // + d²/h)/2. With lateral offset h = 2 and forward distance d = 4 the radius is (2 + 8)/2
-        // = 5. When h is 0 the result is infinite and the minRadius clamp does not catch it.
+        // = 5.
         var radius = (orthogonalDistance + distance * distance / orthogonalDistance) / 2;
         // A larger radius gives a flatter arc; the floor keeps near targets from producing an arc
         // that turns too sharply.

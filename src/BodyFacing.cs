@@ -41,8 +41,7 @@ public class BodyFacing : MonoBehaviour
 			if (CheckRotationValidity(rotation) && CheckRotationValidity(quaternion))
 			{
 				float angleDegrees = Quaternion.Angle(rotation, quaternion);
-				UpdateRotationSpeed(angleDegrees);
-				float num = speed * Time.deltaTime;
+				float num = UpdateRotationSpeed(angleDegrees) * Time.deltaTime;
 				Quaternion rotation2 = Quaternion.RotateTowards(rotation, quaternion, num);
 				if (CheckRotationValidity(rotation2))
 				{
@@ -65,9 +64,9 @@ public class BodyFacing : MonoBehaviour
 	/// <summary>
 	/// Speed ramps toward maxSpeed by maxAcceleration per second, then scales by the remaining
 	/// angle divided by easeOutDistance. For example, 15° left with a 30° ease gives half speed.
-	/// The scaled value is kept, so speed drops as the turn closes.
+	/// The ramped speed is kept and the scaled value returned, so speed drops as the turn closes.
 	/// </summary>
-	private void UpdateRotationSpeed(float angleDegrees)
+	private float UpdateRotationSpeed(float angleDegrees)
 	{
 		float value = 1f;
 		if (easeOutDistance > 0f)
@@ -75,7 +74,8 @@ public class BodyFacing : MonoBehaviour
 			value = Mathf.InverseLerp(0f, easeOutDistance, angleDegrees);
 		}
 		float maxDelta = maxAcceleration * Time.deltaTime;
-		speed = Mathf.MoveTowards(speed, maxSpeed, maxDelta) * value;
+		speed = Mathf.MoveTowards(speed, maxSpeed, maxDelta);
+		return speed * value;
 	}
 
 	private bool IsRotationValid(Quaternion rotation)

@@ -146,13 +146,13 @@ public class DecalManager : MonoBehaviour {
             int high = scheduledHigh.Count;
             // The wait estimate counts only the high-priority queue plus the current cooldown.
             // Example: 3 queued, delay 0.05 and cooldown 0.1 give 0.25, which is still accepted.
-            float delay = high * renderDelay + decalCooldown;
+            float delay = high * renderDelay + Mathf.Max(decalCooldown, 0);
             if (delay <= maxScheduleDelay) {
                 scheduledHigh.Enqueue(decal);
             } else {
-                // A dropped decal stays instantiated and disabled, because it is never destroyed
-                // here.
+                // A dropped decal is destroyed.
                 cancelledSchedules++;
+                Destroy(decal.gameObject);
             }
         } else {
             // Check if we should push this beyond the limit
@@ -161,12 +161,13 @@ public class DecalManager : MonoBehaviour {
             int total = low + high;
             // Low-priority decals also wait behind the whole high-priority queue, so they are
             // dropped sooner.
-            float delay = total * renderDelay + decalCooldown;
+            float delay = total * renderDelay + Mathf.Max(decalCooldown, 0);
             if (delay <= maxScheduleDelay) {
                 scheduledLow.Enqueue(decal);
             } else {
                 // Cancel the low priority scheduled rendering
                 cancelledSchedules++;
+                Destroy(decal.gameObject);
             }
         }
     }

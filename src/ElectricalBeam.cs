@@ -53,8 +53,10 @@ public class ElectricalBeam : MonoBehaviour {
         line.target = target;
         timeRemaining = duration;
         if (softHit) {
+            StopBeamLoop(audioLoopHard);
             StartBeamLoop(audioLoopSoft);
         } else {
+            StopBeamLoop(audioLoopSoft);
             StartBeamLoop(audioLoopHard);
         }
     }
@@ -71,7 +73,6 @@ public class ElectricalBeam : MonoBehaviour {
     static void StartBeamLoop(AudioLoop loop) {
         AudioSource source = loop.AudioSource();
         // Already playing loops are left alone, so calling every tick doesn't restart the sound.
-        // Switching from soft to hard does not stop the other loop.
         if (!source.isPlaying) {
             source.Play();
         }

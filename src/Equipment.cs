@@ -553,8 +553,8 @@ public class Equipment : MonoBehaviour
 
 		item.SetAnchors(anchorAimedTransform, anchorFixedTransform, handBackTransform, backpackTransform);
 		item.Toggle(active);
-		// Weapons are registered every time an item is initialized, including on re-initialization
-		// during SwapHeldItems. CleanupItem is what removes them.
+		// Weapons are registered once, however often an item is initialized (SwapHeldItems
+		// re-initializes them). CleanupItem is what removes them.
 		TryAddWeapon(item);
 	}
 
@@ -738,14 +738,14 @@ public class Equipment : MonoBehaviour
 			WeaponItem weaponItem = (WeaponItem)item;
 
 			//primary
-			if (weaponItem.weaponPrimary != null)
+			if (weaponItem.weaponPrimary != null && !weapons.Contains(weaponItem.weaponPrimary))
 			{
 				weapons.Add(weaponItem.weaponPrimary);
 				AddWeapon(weaponItem.weaponPrimary);
 			}
 
 			//secondary
-			if (weaponItem.weaponSecondary != null)
+			if (weaponItem.weaponSecondary != null && !weapons.Contains(weaponItem.weaponSecondary))
 			{
 				weapons.Add(weaponItem.weaponSecondary);
 				AddWeapon(weaponItem.weaponSecondary);

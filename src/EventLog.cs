@@ -59,10 +59,12 @@ public class EventLog : MonoBehaviour {
 	{
 		List<LogObject> eventLog = ReadEventLogObjects();
 		int numRemoved = eventLog.RemoveAll(o => o.eventId == eventId);
-		// Ids are expected to be unique; on zero or several matches nothing is written back.
+		// Ids are expected to be unique; several matches are all removed and written back.
 		if (numRemoved != 1) {
 			Debug.LogError("Unexpected number of events removed: " + numRemoved, this);
-			return;
+			if (numRemoved == 0) {
+				return;
+			}
 		}
 		WriteEventLogObjects(eventLog);
 	}

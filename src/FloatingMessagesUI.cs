@@ -26,7 +26,8 @@ public class FloatingMessagesUI : MonoBehaviour {
         message.text = text;
         message.origin = origin;
 
-        if (this.ReadyToDisplayMessage()) {
+        // A message waits behind those already queued.
+        if (this.queued.Count == 0 && this.ReadyToDisplayMessage()) {
             this.DisplayMessage(message);
         } else {
             this.queued.Enqueue(message);

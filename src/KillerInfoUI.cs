@@ -21,6 +21,7 @@ public class KillerInfoUI : PlayerInfoUI {
 			icon.sprite = item.GetIcon();
 			if (icon.sprite != null) {
 				icon.enabled = true;
+				icon.gameObject.SetActive(true);
 				icon.color = item.rusty ? itemTintRusty : itemTintDefault;
 
 				var size = icon.sprite.rect;
@@ -31,8 +32,6 @@ public class KillerInfoUI : PlayerInfoUI {
 				layoutElement.minWidth = ratio * layoutElement.minHeight;
 				layoutElement.preferredWidth = layoutElement.minWidth;
 			} else {
-				// Icons are hidden here but never re-enabled in this method, so a slot hidden once
-				// stays hidden on later calls.
 				icon.gameObject.SetActive(false);
 			}
 		} else {

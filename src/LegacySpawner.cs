@@ -22,7 +22,7 @@ public class LegacySpawner : Spawner {
 
     public LayerMask occlusionHitLayers = 0;
     public LayerMask occlusionCullLayers = 0;
-    public float occlusionDistance = Mathf.Infinity;
+    public float occlusionDistance = 100f;
     public float occlusionRadius = 0;
     public bool occlusionSpawnAtHit = false;
 

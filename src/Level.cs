@@ -215,11 +215,10 @@ public class Level : MonoBehaviour
 	{
 		this.specialEnemies.Add(enemy);
 
-		// The new enemy takes the next nemesis UI slot; infoUis must have at least as many entries
-		// as special enemies added.
-		var index = this.specialEnemies.Count - 1;
+		// The new enemy takes the first nemesis UI slot that no present special enemy holds;
+		// infoUis must have at least as many entries as special enemies present at once.
 		var nemesesUi = IngameUI.current.nemesesUI;
-		nemesesUi.infoUis[index].SetPlayer(enemy);
+		System.Array.Find(nemesesUi.infoUis, info => !this.specialEnemies.Contains(info.GetNemesis())).SetPlayer(enemy);
 	}
 
 	public void RemoveSpecialEnemy(AIPlayer enemy)
@@ -372,10 +371,7 @@ public class Level : MonoBehaviour
 			int enemiesWithDrop = Mathf.FloorToInt(enemyTotal * percent);
 
 			float rest = UnityEngine.Random.Range(0f, 1f);
-			// percent % 1f is the fractional part of the chance itself, not of enemyTotal *
-			// percent, so the extra drop only rounds the group count correctly when that product's
-			// fraction matches it.
-			if (rest < percent % 1f) {
+			if (rest < (enemyTotal * percent) % 1f) {
 				enemiesWithDrop++;
 			}
 

@@ -23,7 +23,7 @@ public class LineOfSight : MonoBehaviour
         Vector3 target_position = transform.forward;
 
         Ray ray = new Ray(source_direction, target_position);
-        float distance = maxDotDistance;
+        float distance = Mathf.Max(maxDotDistance, maxLineDistance);
         RaycastHit hit;
         bool hitSomething = Physics.Raycast(ray, out hit, distance, viewMask);
 

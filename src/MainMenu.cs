@@ -58,6 +58,7 @@ public class MainMenu : MonoBehaviour {
 	public DebugDialogUI debugDialog;
 
 	private bool hadJoysticks;
+	private bool startedGame;
 
 	private string inputString = String.Empty;
 	private static readonly String CheatString = "astierslank";
@@ -155,8 +156,9 @@ public class MainMenu : MonoBehaviour {
 		bool hideUi = Persistency.IntroHideUI.value;
 
 		// With the intro UI hidden there is no start button, so once skipping is over any key
-		// starts a new game.
-		if (!this.canSkip && pressedAnyKey && hideUi) {
+		// starts a new game, once for this menu.
+		if (!this.canSkip && pressedAnyKey && hideUi && !this.startedGame) {
+			this.startedGame = true;
 			this.StartGame(true);
 		}
 

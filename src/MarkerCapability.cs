@@ -35,6 +35,10 @@ public class MarkerCapability : MutationCapability
 	public bool IsPlayerMarked(Weapon weapon)
 	{
 		WeaponItem weaponItem = weapon.GetWeaponItem();
+		if (weaponItem == null)
+		{
+			return false;
+		}
 		Effect marker = weaponItem.GetMarker();
 		if (marker == null)
 		{

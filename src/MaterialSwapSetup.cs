@@ -49,6 +49,12 @@ public class MaterialSwapSetup : MonoBehaviour
 			}
 		}
 
+		// An empty slot has nothing to swap.
+		if (material == null)
+		{
+			return null;
+		}
+
 		if (swapDictionary.ContainsKey(material))
 		{
 			return swapDictionary[material];

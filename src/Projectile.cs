@@ -703,7 +703,7 @@ public class Projectile : MonoBehaviour {
             return;
         }
         // Only trigger hits check evasion. Evading targets and dodging users are not hit at all.
-        if (TryMissDodgingDestructible(colliderHit)) {
+        if (TryMissDodgingDestructible(colliderHit) || TryMissDodgingUser(colliderHit)) {
             return;
         }
         if (TryReflectOnCharacterForcefield(colliderHit)) {
@@ -801,6 +801,9 @@ public class Projectile : MonoBehaviour {
     }
     
     private void OnImpacted(Collider hitCollider, bool penetrates) {
+        if (hitCollider.attachedRigidbody != null) {
+            impacted.Add(hitCollider.attachedRigidbody);
+        }
         if (disableCollidersOnImpact && !penetrates) {
             foreach (Collider col in colliders) {
                 col.enabled = false;

@@ -11,7 +11,7 @@ using UnityEngine.Serialization;
 public class ShieldItem : WeaponItem
 {
     [FormerlySerializedAs("ammoWorth")] public float repairWorth = 5f;
-    [FormerlySerializedAs("ammoWorth")] public float repairRate = 1f;
+    public float repairRate = 1f;
     [Header("Shield Item")]
     public AudioEmitter expireSound;
     public AudioEmitter damagedSound;

@@ -22,7 +22,7 @@ public class TankTranslator : MonoBehaviour
 		
 		if(translateVec != Vector3.zero)
 		{
-			transform.Translate(translateVec);
+			transform.Translate(translateVec, Space.World);
 			
 			if(TrailTranslationEnabled)
 			{

@@ -57,6 +57,9 @@ public class UITextureRenderer : MonoBehaviour {
 				height + ") must be greater than zero");
 		}
 
+		if (renderTex != null) {
+			Destroy(renderTex);
+		}
 		renderTex = new RenderTexture(width, height, depth, format);
 		renderTex.Create();
 

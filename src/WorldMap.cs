@@ -111,12 +111,13 @@ public class WorldMap : MonoBehaviour
 				var exitPoint = button.exitNode.gridPoint;
 				var enterPoint = destination.enterNode.gridPoint;
 				// When the exit and enter node are the same cell the connecting line has zero
-				// length, so it and the duplicate node are left out of the path.
+				// length, so it is destroyed, and it and the duplicate node are left out of the path.
 				bool skipLine = exitPoint.i == enterPoint.i && exitPoint.j == enterPoint.j;
 
 				var lines = new List<UILine>();
 				lines.Add(button.exitLine);
 				if(!skipLine) lines.Add(lineConnection);
+				else DestroyImmediate(lineConnection.gameObject);
 				lines.Add(destination.enterLine);
 
 				var nodes = new List<TravelNode>();

@@ -147,6 +147,12 @@ public class DeathFxTests : EngineTest {
     Assert.Equal(2, Rendered());
     PlayerLoop.RunFrames(4);
     Assert.Equal(3, Rendered());
+
+    // A burst waits no longer than the schedule allows; the decals past it are dropped and destroyed.
+    PlayerLoop.RunFrames(60);
+    for (int i = 0; i < 10; i++) DecalManager.SpawnDecalOnGround(Content.Blood, new Vector3(i, 0, 2));
+    PlayerLoop.RunFrame();
+    Assert.Equal(3 + 6, Live<Decal>("Blood Decal").Length);
   }
 
   [Fact]
@@ -161,7 +167,12 @@ public class DeathFxTests : EngineTest {
     Assert.All(pods, pod => Assert.Equal(crash, pod.transform.position));
     var old = pods.Single(pod => pod.name == "Old Pod(Clone)");
     Assert.Equal("Rust", old.model.models[0].GetComponent<MeshRenderer>().sharedMaterial.name);
-    Assert.Equal("Pod Paint", pods.Single(pod => pod != old).model.models[0].GetComponent<MeshRenderer>().sharedMaterial.name);
+    var paint = pods.Single(pod => pod != old).model.models[0].GetComponent<MeshRenderer>().sharedMaterial;
+    Assert.Equal("Pod Paint", paint.name);
+    var slots = new GameObject("Two slots").AddComponent<MeshRenderer>(); // its second slot empty
+    slots.sharedMaterials = new[] { paint, null };
+    old.GetComponent<MaterialReplacer>().swapSetup.SwapMaterials(slots);
+    Assert.Equal("Rust", slots.sharedMaterials[0].name);
 
     Shoot(old, Vector3.forward, 30);
     Assert.Equal(new[] { false, true, false }, old.model.models.Select(m => m.activeSelf));
@@ -238,6 +249,10 @@ public class DeathFxTests : EngineTest {
     Assert.True(sight.dot.gameObject.activeSelf);
     Assert.Equal(wall.x + 1, sight.dot.position.x, 1);
     Assert.Equal(sight.dot.position.x, sight.line.transform.TransformPoint(sight.line.GetPosition(1)).x, 1);
+    sight.maxDotDistance = 3; // the wall lies beyond the dot's reach but within the line's: the line still stops at it
+    PlayerLoop.RunFrame();
+    Assert.False(sight.dot.gameObject.activeSelf);
+    Assert.Equal(wall.x + 1, sight.line.transform.TransformPoint(sight.line.GetPosition(1)).x, 1);
   }
 
   [Fact]

@@ -79,7 +79,9 @@ public class EnemiesTests : EngineTest {
     Assert.Same(body.emoticons.emoticonStunned, Emoticon(ai));
     Assert.Contains("Mutant Damaged", Heard());
 
-    ai.drops.ammoDropChance = 1;
+    ai.drops.ammoDropChance = ai.drops.healthDropChance = 1;
+    ((LegacySpawner)ai.drops.healthSpawner).occlusionCullLayers = 1; // a health drop over the Default layer is culled
+    int healthPickups = Object.FindObjectsOfType<HealthPickup>().Length;
     HeldItem held = ai.equipment.GetActiveSetup().GetItem(true);
     ai.destructible.DealDamage(Hit(500));
     PlayerLoop.RunFrame();
@@ -90,6 +92,7 @@ public class EnemiesTests : EngineTest {
     Assert.Contains("Mutant Death", Heard());
     Assert.Single(Object.FindObjectsOfType<AmmoPickup>());
     Assert.Single(Object.FindObjectsOfType<ExperiencePickup>());
+    Assert.Equal(healthPickups, Object.FindObjectsOfType<HealthPickup>().Length);
     Assert.True(held.transform.parent.GetComponent<ItemPickup>().isActiveAndEnabled); // its weapon lies in its pickup
   }
 

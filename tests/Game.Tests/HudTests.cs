@@ -282,6 +282,14 @@ public class HudTests : EngineTest {
     Assert.Equal("Your killer", panel.headerText.text);
     Assert.EndsWith("\n" + killer.GetCharacterInfo().fullname, panel.bodyText.text);
     Assert.Equal(killer.equipment.GetItem(0, true).GetIcon(), panel.itemImages[0].sprite);
+    // A slot hidden for a killer with no such item shows the next killer's item.
+    var killed = GameSession.current.persistency.IterateEvents<EvolvedEvent>().Last();
+    (killed.heldItem2, killed.armorItem) = (null, null);
+    panel.SetUpItemIcons(killed);
+    Assert.False(panel.itemImages[1].gameObject.activeSelf);
+    (killed.heldItem2, killed.armorItem) = ((HeldItem)Content.Weapon("Machete"), Content.Armors[0]);
+    panel.SetUpItemIcons(killed);
+    Assert.True(panel.itemImages[1].gameObject.activeSelf && panel.itemImages[2].gameObject.activeSelf);
     Assert.False(IngameUI.current.userInfoUi.gameObject.activeSelf);
     PlayerLoop.RunFrames(20); // the stats' line delay
     Assert.True(IngameUI.current.userInfoUi.gameObject.activeSelf);

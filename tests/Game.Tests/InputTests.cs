@@ -140,9 +140,11 @@ public class InputTests : EngineTest {
     PlayerLoop.RunFrames(70);
     Equipment equipment = Level.current.users.Single().equipment;
     Assert.Equal(("Pistol", "Machete"), (equipment.GetItem(0, true).name, equipment.GetItem(0, false).name));
+    int weapons = equipment.GetWeapons().Count;
     Tap(KeyCode.T);
     PlayerLoop.RunFrame();
     Assert.Equal(("Machete", "Pistol"), (equipment.GetItem(0, true).name, equipment.GetItem(0, false).name));
+    Assert.Equal(weapons, equipment.GetWeapons().Count); // the swapped items' weapons are not registered again
     Tap(KeyCode.Tab);
     PlayerLoop.RunFrame();
     Assert.Equal(1, equipment.GetActiveSetupIndex());

@@ -206,12 +206,16 @@ public class ItemsTests : EngineTest {
     vest.destructible.health = vest.gameObject.AddComponent<HealthContainer>();
     vest.destructible.health.value = vest.destructible.health.max = 10f;
     owner.equipment.PickupArmorItem(vest);
-
-    owner.destructible.DealDamage(new DamageInfo(30f, 0f, 0f, Vector3.zero, Vector3.forward, null, null));
-    Assert.Equal(80f, owner.destructible.GetHealthValue());
-    Assert.Equal(0f, vest.GetDurabilityRatio());
+    owner.equipment.PickupArmorItem(Object.Instantiate(vest)); // taken off for another and put on again
+    owner.equipment.PickupArmorItem(vest);
 
     int updates = owner.armorUpdates;
+    owner.destructible.DealDamage(new DamageInfo(30f, 0f, 0f, Vector3.zero, Vector3.forward, null, null));
+    Assert.Equal(80f, owner.destructible.GetHealthValue());
+    Assert.Equal(updates + 1, owner.armorUpdates); // one report of the hit
+    Assert.Equal(0f, vest.GetDurabilityRatio());
+
+    updates = owner.armorUpdates;
     owner.equipment.CheckItemExpire();
     Assert.Equal(updates + 1, owner.armorUpdates);
 

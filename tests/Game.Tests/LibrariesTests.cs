@@ -135,6 +135,9 @@ public class LibrariesTests : EngineTest {
     Tap(KeyCode.D);
     Assert.Equal(0f, tank.transform.position.x, 4);
     Assert.All(trails, t => Assert.All(t.Points, p => Assert.Equal(t.transform.position.x, p.x, 4)));
+    tank.transform.rotation = Quaternion.Euler(0, 180, 0); // turned round, A shifts it to its own right, west, as its trails
+    Tap(KeyCode.A);
+    Assert.Equal(-1f, tank.transform.position.x, 4);
   }
 
   [Fact]

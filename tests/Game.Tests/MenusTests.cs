@@ -101,6 +101,25 @@ public class MenusTests : EngineTest {
   }
 
   [Fact]
+  public void WithTheIntroUiHiddenAKeyStartsOneNewGame() {
+    Persistency.IntroHideUI.value = true;
+    LoadMenu(10);
+    Tap(KeyCode.Return); // skips the intro
+    Assert.Null(PlaySession.current);
+    Tap(KeyCode.Return);
+    PlaySession session = PlaySession.current;
+    Assert.NotNull(session);
+    Tap(KeyCode.Return);
+    Assert.Same(session, PlaySession.current); // no second game replaces it
+    PlayerLoop.RunFrames(60);
+    session.EndGame();
+    for (int i = 0; i < 100 && Object.FindObjectOfType<MainMenu>() == null; i++) PlayerLoop.RunFrame();
+    PlayerLoop.RunFrames(3);
+    Tap(KeyCode.Return); // back in the menu, a key starts the next game
+    Assert.NotSame(session, PlaySession.current);
+  }
+
+  [Fact]
   public void DecliningTheNewGameConfirmationKeepsTheSavedGame() {
     Persistency.SavedGame.value = "saved";
     LoadMenu();

@@ -39,7 +39,7 @@ public class PlayersTests : EngineTest {
     Assert.True(Vector3.Distance(start, user.transform.position) > 1.5f, "walked from " + start + " to " + user.transform.position);
     Assert.Equal(1, user.animator.GetFloat("Speed"), 2);
     var toCursor = user.cursor.position - user.transform.position;
-    Assert.True(Vector3.Angle(user.bodyFacing.transform.forward, new Vector3(toCursor.x, 0, toCursor.z)) < 5);
+    Assert.True(Vector3.Angle(user.bodyFacing.transform.forward, new Vector3(toCursor.x, 0, toCursor.z)) < 1); // the turn keeps its pace to the end
 
     var ammo = ((WeaponItem)user.equipment.GetItem(0, true)).ammoContainers[0];
     InputState.SetMouseButton(0, true);

@@ -69,6 +69,14 @@ public class SessionTests : EngineTest {
   }
 
   [Fact]
+  public void MutantsSharingADropChanceDropTheirShareOfIt() {
+    AreaScenes.Seed = 19; // a first area of six mutants, each at the mutants' 0.5: three of them drop ammo, no more
+    Play();
+    Assert.Equal(6, Level.current.GetEnemies().Count);
+    Assert.Equal(3, Level.current.GetEnemies().Count(e => e.drops.ammoDropChance == 1));
+  }
+
+  [Fact]
   public void AUserWhoFellInAnAreaLiesThereInTheNextRun() {
     var session = Play(1);
     string name = Persistency.LogUserDeath(Level.current.users[0]).characterName;

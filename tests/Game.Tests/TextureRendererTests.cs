@@ -22,9 +22,11 @@ public class TextureRendererTests : EngineTest {
     Assert.Same(renderCamera.targetTexture, plane.material.mainTexture);
     Assert.True(sampleCamera.gameObject.activeSelf);
 
+    var first = renderCamera.targetTexture;
     QualitySettings.DecreaseLevel();
     Screen.SetResolution(1000, 600, false);
     PlayerLoop.RunFrame();
+    Assert.True(first == null); // released for the new size's
     Assert.False(renderCamera.gameObject.activeSelf);
     Assert.False(sampleCamera.gameObject.activeSelf);
     Assert.Equal(500, renderCamera.targetTexture.width);

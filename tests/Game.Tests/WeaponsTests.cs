@@ -637,6 +637,8 @@ public class WeaponsTests : EngineTest {
     Vector3 at = user.transform.position, point = Aim(user, 6);
     var first = Mutant(Vector3.Lerp(at, point, 0.4f) + Vector3.up * 0.6f);
     var second = Mutant(Vector3.Lerp(at, point, 0.7f) + Vector3.up * 0.3f);
+    var head = first.gameObject.AddComponent<SphereCollider>(); // a second collider of the first's body: hit once all the same
+    (head.center, head.radius) = (new Vector3(0, 0, 0.8f), 0.3f);
     Random.InitState(3);
     Mutate(user, MutationType.Penetrating);
 
@@ -644,6 +646,17 @@ public class WeaponsTests : EngineTest {
     PlayerLoop.RunFrames(20);
     Assert.Equal(90, first.GetHealthValue(), 3);
     Assert.Equal(90, second.GetHealthValue(), 3);
+  }
+
+  [Fact]
+  public void AMutantsBulletMissesAUserWhoHasJustJumped() {
+    UserPlayer user = Play();
+    InputState.SetKey(KeyCode.Space, true); // the jump opens the dodge window
+    PlayerLoop.RunFrame();
+    InputState.SetKey(KeyCode.Space, false);
+    MutantsBullet(user.transform.position + Vector3.up);
+    PlayerLoop.RunFrame();
+    Assert.Equal(user.destructible.GetHealthMax(), user.destructible.GetHealthValue());
   }
 
   /// <summary>A bullet of a mutant's pistol, held still at the given point.</summary>

@@ -13,7 +13,7 @@ namespace MeltaRa.Utillities
 	 	public static void GizmosDrawCircle ( Vector3 position, Vector3 up, float size, int divisions )
 		{
 			// For up = Vector3.up and size 2 the start point is (0,0,2).
-			Vector3 prev = Quaternion.Euler(90,0,0)*(up*size);
+			Vector3 prev = Quaternion.FromToRotation(Vector3.up, up)*(Vector3.forward*up.magnitude*size);
 			
 			// The last point is equal to the first due to the formula inside the loop
 			for ( int i = 0; i < divisions; i++ ) {
