@@ -26,7 +26,7 @@ namespace SteelSeries.GameSense
         /// </summary>
         public static RateStatic Create(uint frequency, uint repeatLimit = 0)
         {
-            RateStatic r = (RateStatic)RateStatic._new();
+            RateStatic r = RateStatic._new();
             r.frequency = frequency;
             r.repeatLimit = repeatLimit;
             return r;
