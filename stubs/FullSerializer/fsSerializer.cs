@@ -36,7 +36,7 @@ namespace FullSerializer {
         if (reference == null) return fsResult.Success; // destroyed
         int index = _references.FindIndex(r => ReferenceEquals(r, reference));
         if (index < 0) { index = _references.Count; _references.Add(reference); }
-        data = new fsData((Int64)index);
+        data = new fsData(index);
         return fsResult.Success;
       }
       if (type.IsEnum) { data = new fsData(instance.ToString()); return fsResult.Success; }
