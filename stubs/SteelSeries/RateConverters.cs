@@ -30,9 +30,9 @@ namespace SteelSeries.GameSense {
 
     protected static fsData Entry(uint low, uint high, string key, uint value) {
       var entry = fsData.CreateDictionary();
-      entry.AsDictionary["low"] = new fsData((long)low);
-      entry.AsDictionary["high"] = new fsData((long)high);
-      entry.AsDictionary[key] = new fsData((long)value);
+      entry.AsDictionary["low"] = new fsData(low);
+      entry.AsDictionary["high"] = new fsData(high);
+      entry.AsDictionary[key] = new fsData(value);
       return entry;
     }
   }
@@ -40,8 +40,8 @@ namespace SteelSeries.GameSense {
   public class RateStaticConverter : RateConverterBase {
     public override fsResult TrySerialize(object instance, out fsData serialized, Type storageType) {
       serialized = fsData.CreateDictionary();
-      serialized.AsDictionary["frequency"] = new fsData((long)(uint)GetField(instance, "frequency"));
-      serialized.AsDictionary["repeat_limit"] = new fsData((long)(uint)GetField(instance, "repeatLimit"));
+      serialized.AsDictionary["frequency"] = new fsData((uint)GetField(instance, "frequency"));
+      serialized.AsDictionary["repeat_limit"] = new fsData((uint)GetField(instance, "repeatLimit"));
       return fsResult.Success;
     }
 
