@@ -15,7 +15,7 @@ namespace UnityEngine {
     [NonSerialized] internal bool dontDestroyOnLoad;
     [NonSerialized] internal bool isAsset;
     [NonSerialized] internal int sceneHandle;
-    [NonSerialized] internal bool hasTicked; // once held an animation, audio or particle component (RenderLoop looks only here)
+    [NonSerialized] internal bool hasTicked; // once held an animation, audio or particle component (EngineTicks looks only here)
     [NonSerialized] bool active = true;
     [NonSerialized] Transform cachedTransform;
 

@@ -35,7 +35,7 @@ namespace UnityEngine {
     public bool playAutomatically { get; set; } = true;
     public WrapMode wrapMode { get; set; }
 
-    public Animation() { RenderLoop.Ensure(); }
+    public Animation() { EngineTicks.Ensure(); }
 
     // One state per clip: the default clip and the added ones; Instantiate does not copy them.
     List<AnimationState> States {

@@ -109,7 +109,7 @@ namespace UnityEngine {
     public AnimatorUpdateMode updateMode { get; set; }
     public float speed { get; set; } = 1;
 
-    public Animator() { RenderLoop.Ensure(); }
+    public Animator() { EngineTicks.Ensure(); }
 
     Runtime R {
       get {

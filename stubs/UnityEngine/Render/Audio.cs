@@ -33,7 +33,7 @@ namespace UnityEngine {
     // Seconds into the clip.
     public float time { get; set; }
 
-    public AudioSource() { RenderLoop.Ensure(); }
+    public AudioSource() { EngineTicks.Ensure(); }
 
     public bool isPlaying => !paused && (playing || oneShotLeft > 0);
 

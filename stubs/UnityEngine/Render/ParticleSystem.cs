@@ -21,7 +21,7 @@ namespace UnityEngine {
 
     public EmissionModule emission => new EmissionModule(this);
 
-    public ParticleSystem() { RenderLoop.Ensure(); }
+    public ParticleSystem() { EngineTicks.Ensure(); }
 
     public bool isPlaying => playing && !paused;
 

@@ -11,10 +11,10 @@ namespace UnityEngine {
     void Tick();
   }
 
-  internal static class RenderLoop {
+  internal static class EngineTicks {
     static HashSet<Component> was = new HashSet<Component>(ReferenceEqualityComparer.Instance), now = new HashSet<Component>(ReferenceEqualityComparer.Instance);
 
-    static RenderLoop() {
+    static EngineTicks() {
       PlayerLoop.updated += Updated;
       PlayerLoop.fixedStepped += FixedStepped;
       PlayerLoop.reset += () => { was.Clear(); now.Clear(); Shader.globals.Clear(); AudioListener.volume = 1; AudioListener.pause = false; };
