@@ -28,10 +28,10 @@ public class CameraFocus : MonoBehaviour
 	/// </summary>
 	protected void Awake()
 	{
-		int num = PlaySession.current.LocalUserCount();
-		positions = new Vector3[num];
-		weights = new float[num];
-		for (int i = 0; i < num; i++)
+		int localUserCount = PlaySession.current.LocalUserCount();
+		positions = new Vector3[localUserCount];
+		weights = new float[localUserCount];
+		for (int i = 0; i < localUserCount; i++)
 		{
 			weights[i] = 1f;
 		}
@@ -39,18 +39,18 @@ public class CameraFocus : MonoBehaviour
 
 	public void UpdateWeights()
 	{
-		float num = 0f;
-		UserPlayer[] array = Level.current.users;
-		for (int i = 0; i < array.Length; i++)
+		float weightSum = 0f;
+		UserPlayer[] users = Level.current.users;
+		for (int i = 0; i < users.Length; i++)
 		{
 			// The weight is clamped to 0–1 after increasing, so every local user reaches full
 			// weight within 1/weightIncreaseRate seconds.
 			weights[i] += weightIncreaseRate * Time.deltaTime;
-			positions[i] = array[i].GetCameraFocusPoint();
+			positions[i] = users[i].GetCameraFocusPoint();
 			weights[i] = Mathf.Clamp01(weights[i]);
-			num += weights[i];
+			weightSum += weights[i];
 		}
-		totalWeight = num;
+		totalWeight = weightSum;
 	}
 
 	public void UpdateInterpolations()
@@ -59,25 +59,25 @@ public class CameraFocus : MonoBehaviour
 		if (!(totalWeight <= 0f))
 		{
 			Vector3 position = base.transform.position;
-			Vector3 zero = Vector3.zero;
-			Vector2 zero2 = Vector2.zero;
-			float num = 0f;
-			UserPlayer[] array = Level.current.users;
-			for (int i = 0; i < array.Length; i++)
+			Vector3 focusPoint = Vector3.zero;
+			Vector2 lookAhead = Vector2.zero;
+			float separation = 0f;
+			UserPlayer[] users = Level.current.users;
+			for (int i = 0; i < users.Length; i++)
 			{
-				float num2 = weights[i] / totalWeight;
-				zero += positions[i] * num2;
-				zero2 += array[i].inputController.GetLookAheadOffset() * num2;
+				float share = weights[i] / totalWeight;
+				focusPoint += positions[i] * share;
+				lookAhead += users[i].inputController.GetLookAheadOffset() * share;
 				// Separation is the weighted average distance of each focus point from the camera.
 				// It drives zoom only in local co-op.
-				num += Vector3.Distance(position, positions[i]) * num2;
+				separation += Vector3.Distance(position, positions[i]) * share;
 			}
-			bool flag = PlaySession.current.IsLocalCoop();
-			zoomOutDistance = (flag ? zoomOutBySeperation.Evaluate(num) : 0f);
+			bool isLocalCoop = PlaySession.current.IsLocalCoop();
+			zoomOutDistance = (isLocalCoop ? zoomOutBySeperation.Evaluate(separation) : 0f);
 			// Look-ahead is turned off in local co-op so that one player's aim cannot pull the
 			// shared camera.
-			lookAheadOffset = (flag ? Vector2.zero : zero2);
-			destination = zero;
+			lookAheadOffset = (isLocalCoop ? Vector2.zero : lookAhead);
+			destination = focusPoint;
 		}
 	}
 
