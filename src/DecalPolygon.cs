@@ -7,22 +7,22 @@ using UnityEngine;
 /// </summary>
 public class DecalPolygon
 {
-	private List<Vector3> vertices1;
-	private List<Vector3> vertices2;
+	private List<Vector3> vertices;
+	private List<Vector3> nextVertices;
 
 	public DecalPolygon ()
 	{
-		vertices1 = new List<Vector3> (9);
-		vertices2 = new List<Vector3> (9);
+		vertices = new List<Vector3> (9);
+		nextVertices = new List<Vector3> (9);
 	}
 
 	public void Initialize (Vector3 v1, Vector3 v2, Vector3 v3)
 	{
-		vertices1.Clear ();
-		vertices2.Clear ();
-		vertices1.Add (v1);
-		vertices1.Add (v2);
-		vertices1.Add (v3);
+		vertices.Clear ();
+		nextVertices.Clear ();
+		vertices.Add (v1);
+		vertices.Add (v2);
+		vertices.Add (v3);
 	}
 
 	public bool Clip (Plane plane)
@@ -33,9 +33,9 @@ public class DecalPolygon
 		int insideCount = 0;
 
 		//determine vertices inside and outside the plane
-		for (int i = 0; i < vertices1.Count; i++) {
+		for (int i = 0; i < vertices.Count; i++) {
 			// GetSide is true on the normal's side, so "inside" means behind the plane.
-			isInside [i] = !plane.GetSide (vertices1 [i]);
+			isInside [i] = !plane.GetSide (vertices [i]);
 			if (isInside [i])
 				insideCount++;
 		}
@@ -45,48 +45,48 @@ public class DecalPolygon
 			return false;
 
 		//no clamping necessary
-		if (insideCount == vertices1.Count)
+		if (insideCount == vertices.Count)
 			return true;
 
-		vertices2.Clear ();
+		nextVertices.Clear ();
 
-		for (int i = 0; i < vertices1.Count; i++) {
+		for (int i = 0; i < vertices.Count; i++) {
 			//this vertex should stay in the polygon after clamping
 			if (isInside [i])
-				vertices2.Add (vertices1 [i]);
+				nextVertices.Add (vertices [i]);
 
-			int nextIndex = (i + 1) % vertices1.Count;
+			int nextIndex = (i + 1) % vertices.Count;
 
 			//clamping needed here
 			if (isInside [i] != isInside [nextIndex]) {
-				Vector3 a = vertices1 [nextIndex];
-				Vector3 b = vertices1 [i];
+				Vector3 a = vertices [nextIndex];
+				Vector3 b = vertices [i];
 				// This edge crosses the plane, so the ray from one end toward the other meets it
 				// between the two vertices.
 				Vector3 point = LineCast (plane, a, b);
-				vertices2.Add (point);
+				nextVertices.Add (point);
 			}
 		}
 
-		//swap vertices1 and vertices2 efficiently
-		List<Vector3> temp = vertices1;
-		// After the swap vertices2 holds stale points, which the next clip clears before use.
-		vertices1 = vertices2;
-		vertices2 = temp;
+		//swap vertices and nextVertices efficiently
+		List<Vector3> temp = vertices;
+		// After the swap nextVertices holds stale points, which the next clip clears before use.
+		vertices = nextVertices;
+		nextVertices = temp;
 
 		return true;
 	}
 
 	public List<Vector3> GetVertices ()
 	{
-		return vertices1;
+		return vertices;
 	}
 
 	private static Vector3 LineCast (Plane plane, Vector3 a, Vector3 b)
 	{
-		float dir;
+		float distance;
 		Ray ray = new Ray (a, b - a);
-		plane.Raycast (ray, out dir);
-		return ray.GetPoint (dir);
+		plane.Raycast (ray, out distance);
+		return ray.GetPoint (distance);
 	}
 }
