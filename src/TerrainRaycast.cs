@@ -50,24 +50,24 @@ public class TerrainRaycast: MonoBehaviour
 		var e = 1.0f;
 		do{
 			iterationsDone++;
-		var p = 0.0f;
+		var aboveFraction = 0.0f;
 		var distToTarget = e - d;
 		// count is fixed at the round's start while iterationCount shrinks per sample, so later
 		// rounds get the unused budget. Example: 4 iterations sample at 0.2, 0.4, 0.6 and 0.8.
 		for (int count = iterationCount, i = 1; i <= count; i++)
 		{
 			iterationCount--;
-			var p2 = (float)i/(count+1);
-			var d2 = d + distToTarget * p2;
-			var x = from + direction * d2;
-			if (!terrain.IsAboveTerrain(x))
+			var sampleFraction = (float)i/(count+1);
+			var sampleDistance = d + distToTarget * sampleFraction;
+			var samplePoint = from + direction * sampleDistance;
+			if (!terrain.IsAboveTerrain(samplePoint))
 			{
 				// e is set before d moves because both read the old d.
-				e = d + distToTarget*p2;
-				d += distToTarget * p;
+				e = d + distToTarget*sampleFraction;
+				d += distToTarget * aboveFraction;
 				break;
 			}else{
-				p = p2;
+				aboveFraction = sampleFraction;
 			}
 		}
 		}while(useAllIterations && iterationCount > 0);
