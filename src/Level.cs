@@ -338,7 +338,7 @@ public class Level : MonoBehaviour
 
 		// Enemies are grouped by their exact float drop chance, so only identical values share a
 		// group and get spread together.
-		var chancesByEnemy = new Dictionary<float, List<AIPlayer>>();
+		var enemiesByChance = new Dictionary<float, List<AIPlayer>>();
 
 		foreach (var enemy in allEnemies) {
 			// Nemesis and boss enemies keep their own drop chance and are left out of every group.
@@ -349,16 +349,16 @@ public class Level : MonoBehaviour
 
 			float dropChance = enemy.drops.ammoDropChance;
 
-			List<AIPlayer> enemyGroup = null;
-			if (!chancesByEnemy.TryGetValue(dropChance, out enemyGroup)) {
+			List<AIPlayer> enemyGroup;
+			if (!enemiesByChance.TryGetValue(dropChance, out enemyGroup)) {
 				enemyGroup = new List<AIPlayer>();
-				chancesByEnemy.Add(dropChance, enemyGroup);
+				enemiesByChance.Add(dropChance, enemyGroup);
 			}
 
 			enemyGroup.Add(enemy);
 		}
 
-		foreach (var pair in chancesByEnemy) {
+		foreach (var pair in enemiesByChance) {
 			float percent = pair.Key;
 			List<AIPlayer> enemyGroup = pair.Value;
 
@@ -511,14 +511,14 @@ public class Level : MonoBehaviour
 		UserPlayer[] usersToKeep = new UserPlayer[localUserCount];
 
 		for (int i = 0; i < this.users.Length; i++) {
-			int userToKeepCount = isCoop ? 1 : 0;
+			int firstKeptSlot = isCoop ? 1 : 0;
 
 			// In local coop the first scene user slot is skipped, so users 1..localUserCount are
 			// kept and renumbered from 0; every other slot is destroyed. Example: coop with 2
 			// local users keeps slots 1 and 2 as users 0 and 1.
-			if (i < localUserCount + userToKeepCount && i >= userToKeepCount) {
-				usersToKeep[i - userToKeepCount] = this.users[i];
-				this.users[i].InitializeNewUser(i - userToKeepCount);
+			if (i < localUserCount + firstKeptSlot && i >= firstKeptSlot) {
+				usersToKeep[i - firstKeptSlot] = this.users[i];
+				this.users[i].InitializeNewUser(i - firstKeptSlot);
 				this.users[i].SetActive(this.activateUsers);
 			}
 			else {
@@ -728,7 +728,7 @@ public class Level : MonoBehaviour
 		AIPlayer aiKiller = killer as AIPlayer;
 		if (aiKiller != null) {
 			// Assumes any AI killer has a MutantBody.
-			var bodyEnemy = aiKiller.GetCharacterBody() as MutantBody;
+			var bodyEnemy = aiKiller.GetCharacterBody();
 			bodyEnemy.PrepareToEvolve(evolvedEvent);
 		}
 		cameraControl.StartKillCam(victim, killer);
