@@ -82,7 +82,7 @@ public class LegacySpawner : Spawner {
         // The copies let spending remove items per call without changing the serialized arrays.
         var pool = new List<Transform>(anchors);
         var fabs = new List<Transform>(prefabs);
-        var obj = new List<Transform>();
+        var spawned = new List<Transform>();
 
         for(int i = 0; i < spawns; i++) {
 
@@ -122,12 +122,12 @@ public class LegacySpawner : Spawner {
                     spawn.parent = anchor;
                 }
 				
-                obj.Add(spawn);
+                spawned.Add(spawn);
             }
         }
 
-        spawnedTotal.AddRange(obj);
-        return obj;
+        spawnedTotal.AddRange(spawned);
+        return spawned;
     }
 
 
