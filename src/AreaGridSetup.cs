@@ -14,7 +14,7 @@ public class AreaGridSetup : AreaGridGenerator {
         foreach(var mod in modifications) {
             var offset = mod.offset;
             var node = generator.grid.GetNode(offset.x, offset.y);
-            if(mod.type != (AreaNode.NodeType)0) {
+            if(mod.type != AreaNode.NodeType.Unmodified) {
                 node.type = mod.type;
             }
             if(mod.height >= 0) {

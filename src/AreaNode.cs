@@ -86,7 +86,7 @@ public class AreaNode {
         /// </summary>
         public NodeType types {
             get {
-                NodeType t = (NodeType)0;
+                NodeType t = 0;
                 if(allowOpen)       t |= NodeType.Open;
                 if(allowPath)       t |= NodeType.Path;
                 if(allowBlocked)    t |= NodeType.Blocked;
@@ -95,7 +95,7 @@ public class AreaNode {
             }
         }
         public bool IsValidNode(AreaNode node) {
-            if(types != (NodeType)0) {
+            if(types != 0) {
                 bool valid = (node.type & types) != 0;
                 if(!valid) return false;
             }
@@ -111,15 +111,15 @@ public class AreaNode {
         /// skips it.
         /// </summary>
         public bool IsValidModification(Modification mod) {
-            bool r = types != (NodeType)0;
-            bool m = mod.type != (NodeType)0;
-            if(r && m) {
+            bool hasTypes = types != 0;
+            bool modHasType = mod.type != NodeType.Unmodified;
+            if(hasTypes && modHasType) {
                 bool valid = (mod.type & types) != 0;
                 if(!valid) return false;
             }
-            bool a = mod.height >= 0;
-            bool b = maxHeight >= 0;
-            if(a && b) {
+            bool modHasHeight = mod.height >= 0;
+            bool hasMaxHeight = maxHeight >= 0;
+            if(modHasHeight && hasMaxHeight) {
                 bool valid = mod.height <= maxHeight;
                 if(!valid) return false;
             }

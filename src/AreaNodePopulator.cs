@@ -23,7 +23,7 @@ public class AreaNodePopulator : AreaPopulator {
             Spawn(prefab, pos, rot);
         }
 
-        if(type != (AreaNode.NodeType)0) {
+        if(type != AreaNode.NodeType.Unmodified) {
             node.type = type;
         }
         if(height >= 0) {
