@@ -187,11 +187,11 @@ public class AreaBlockPopulator : AreaPopulator
 	/// </summary>
 	private bool IsFacingCamera(int direction)
 	{
-		Vector3 vec_1 = Camera.main.transform.forward;
+		Vector3 cameraForward = Camera.main.transform.forward;
 
 		Quaternion rotation = DirectionToRotation(direction);
-		Vector3 vec_2 = rotation*Vector3.right;
-		var dot = Vector3.Dot(vec_1, vec_2);
+		Vector3 blockRight = rotation*Vector3.right;
+		var dot = Vector3.Dot(cameraForward, blockRight);
 		return dot < 0;
 	}
 
