@@ -76,7 +76,7 @@ public class DecalManager : MonoBehaviour {
         List<Renderer> affected = fading ? fader.fadingRenderers : fader.opaqueRenderers;
 
         // Add faded decals to list of faded decals
-        Decal decal = (Decal) Object.Instantiate(prefab, position, rotation);
+        Decal decal = Object.Instantiate(prefab, position, rotation);
 
         decal.SetAffectedObjectsFiltered(affected, false);
         ScheduleDecal(decal, important);
@@ -92,7 +92,7 @@ public class DecalManager : MonoBehaviour {
         // visible those decals should be
     }
     private void SpawnDecalOnStatic(Decal prefab, Vector3 position, Quaternion rotation, bool important) {
-        Decal decal = (Decal)Object.Instantiate(prefab, position, rotation);
+        Decal decal = Object.Instantiate(prefab, position, rotation);
 
         // decalAffected comes from CacheDecalAffected, which must run before any decal is spawned.
         decal.SetAffectedObjectsFiltered(decalAffected, true);
@@ -192,14 +192,14 @@ public class DecalManager : MonoBehaviour {
         Vector3 moveDecalDir =
             new Vector3(direction.x, 0, direction.z);
         if (moveDecalDir != Vector3.zero) {
-            Vector3 dir = point;
-            dir += moveDecalDir * decalSpraySpeed;
+            Vector3 position = point;
+            position += moveDecalDir * decalSpraySpeed;
             // The decal is pushed along the spray direction and set to root's height.
-            dir.y = root.position.y;
+            position.y = root.position.y;
             Quaternion rot = Quaternion.LookRotation(moveDecalDir);
             float randz = Random.Range(-1.0f, 1.0f) * 18;
             rot = rot * Quaternion.Euler(30.0f, randz, 0.0f);
-            SpawnDecal(prefab, dir, rot, false);
+            SpawnDecal(prefab, position, rot, false);
         }
     }
 
@@ -223,21 +223,21 @@ public class DecalManager : MonoBehaviour {
 
     void CheckDecalWarnings(Decal decal) {
         if (!warnLargeDecals) return;
-        int decalCount = decal.affectedObjects.Count;
+        int affectedCount = decal.affectedObjects.Count;
 
-        if (decalCount > largeObjectCount) {
+        if (affectedCount > largeObjectCount) {
             Debug.LogWarning("Building decal for a large number of objects (" +
-                decalCount + ")", decal);
+                affectedCount + ")", decal);
         }
 
-        int largeTriCount = 0;
+        int triangleCount = 0;
         // The warning sums the triangles of all affected meshes.
         foreach (Decal.AffectedMeshInfo info in decal.affectedMeshInfo) {
-            largeTriCount += info.triangles;
+            triangleCount += info.triangles;
         }
-        if (largeTriCount > largeTriangleCount) {
+        if (triangleCount > largeTriangleCount) {
             Debug.LogWarning("Building decal with large number of triangles " +
-                "affected: " + largeTriCount, decal);
+                "affected: " + triangleCount, decal);
         }
     }
 }
