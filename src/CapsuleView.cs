@@ -12,14 +12,14 @@ public class CapsuleView : View
 	/// </summary>
 	public override bool IsWithinArea(Vector3 origin, Vector3 position, float rangeModifier = 1f, float rangeBonus = 0f)
 	{
-		float num = maxViewDistance * rangeModifier + rangeBonus;
+		float range = maxViewDistance * rangeModifier + rangeBonus;
 		Transform source = GetSource();
 		Vector3 forward = source.forward;
-		Vector3 point = origin + forward * radius;
-		Vector3 point2 = origin + forward * (num - radius);
-		Vector3 point3 = DamageUtil.ClosestPointOnLineSegment(point, point2, position);
-		float num2 = Vector3.Distance(point3, position);
-		return num2 <= radius;
+		Vector3 segmentStart = origin + forward * radius;
+		Vector3 segmentEnd = origin + forward * (range - radius);
+		Vector3 closestPoint = DamageUtil.ClosestPointOnLineSegment(segmentStart, segmentEnd, position);
+		float distance = Vector3.Distance(closestPoint, position);
+		return distance <= radius;
 	}
 
 	protected override void OnDrawGizmosSelected()
@@ -28,11 +28,11 @@ public class CapsuleView : View
 		Transform source = GetSource();
 		Vector3 position = source.position;
 		Vector3 forward = source.forward;
-		Vector3 position2 = position + forward * radius;
+		Vector3 segmentStart = position + forward * radius;
 		// The gizmo draws the unmodified maxViewDistance, without rangeModifier or rangeBonus.
-		Vector3 position3 = position + forward * (maxViewDistance - radius);
-		Gizmos.DrawWireSphere(position2, radius);
-		Gizmos.DrawWireSphere(position3, radius);
-		Gizmos.DrawLine(position2, position3);
+		Vector3 segmentEnd = position + forward * (maxViewDistance - radius);
+		Gizmos.DrawWireSphere(segmentStart, radius);
+		Gizmos.DrawWireSphere(segmentEnd, radius);
+		Gizmos.DrawLine(segmentStart, segmentEnd);
 	}
 }
