@@ -286,8 +286,8 @@ public class BossArea : MonoBehaviour
 			if (newDistance < oldDistance)
 			{
 				// new node is closer
-				var kvp2 = new KeyValuePair<PowerBall, PowerNode>(oldData.Key, newNode);
-				newConnectionsByDistance.Add(newDistance, kvp2);
+				var newConnection = new KeyValuePair<PowerBall, PowerNode>(oldData.Key, newNode);
+				newConnectionsByDistance.Add(newDistance, newConnection);
 			}
 			else
 			{
