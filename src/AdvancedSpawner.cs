@@ -78,14 +78,14 @@ public class AdvancedSpawner : Spawner {
             SpawnerDistributor distributor = SelectAtRandom(pool, spendDistributors);
 
             // Spawn prefab
-            var fab = distributor.Spawn(prefabs[i]);
+            var spawned = distributor.Spawn(prefabs[i]);
 
-            if (fab != null) {
-                objects.Add(fab);
+            if (spawned != null) {
+                objects.Add(spawned);
             }
 
             // Null entries from failed placements are added here too; UnspawnAll skips them.
-            spawnedTotal.Add(fab);
+            spawnedTotal.Add(spawned);
         }
 
         if (objects.Count != count && mustSpawnAll) {
@@ -104,9 +104,9 @@ public class AdvancedSpawner : Spawner {
         SpawnerDistributor distributor = SelectAtRandom(distributors, false);
 
         // Spawn prefab
-        var fab = distributor.Spawn(prefab);
-        spawnedTotal.Add(fab);
-        return fab;
+        var spawned = distributor.Spawn(prefab);
+        spawnedTotal.Add(spawned);
+        return spawned;
     }
 
     public override void UnspawnAll() {

@@ -79,11 +79,11 @@ public class MutantSpawner : Spawner {
 
             // Spawn prefab
 
-            var fab = distributor.Spawn(poolPrefabs[i]);
+            var spawned = distributor.Spawn(poolPrefabs[i]);
             
-            if (fab != null) {
-                entities.Add(fab);
-                spawnedTotal.Add(fab);
+            if (spawned != null) {
+                entities.Add(spawned);
+                spawnedTotal.Add(spawned);
             }
             
         }
