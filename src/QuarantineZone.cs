@@ -78,20 +78,20 @@ public class QuarantineZone : MonoBehaviour
 	bool IsQuarentineOver()
 	{
 		// check quarentined colliders
-		foreach (var collider in quarentinedObjects)
+		foreach (var entry in quarentinedObjects)
 		{
 			// Destroyed Unity objects compare equal to null, so an entry counts as cleared once it
 			// is destroyed.
-			if (collider != null)
+			if (entry != null)
 			{
 				return false;
 			}
 		}
 
 		// check spawners
-		foreach (var spawned in quarentinedSpawner)
+		foreach (var spawner in quarentinedSpawner)
 		{
-			var objects = spawned.GetSpawned();
+			var objects = spawner.GetSpawned();
 			foreach (var obj in objects)
 			{
 				if (obj != null)
