@@ -65,13 +65,13 @@ public class AnimatedTextureExtendedUV : MonoBehaviour {
         Vector2 size = new Vector2(sizeX, sizeY);
 
         // Split into horizontal and vertical index
-        int sheetIdx = index % colCount;
-        int offIdx = index / colCount;
+        int columnIndex = index % colCount;
+        int rowIndex = index / colCount;
 
         // Build offset
         // v coordinate is the bottom of the image in opengl so we need to invert.
-        float u = (sheetIdx + colNumber) * size.x;
-        float v = 1.0f - size.y - (offIdx + rowNumber) * size.y;
+        float u = (columnIndex + colNumber) * size.x;
+        float v = 1.0f - size.y - (rowIndex + rowNumber) * size.y;
         Vector2 offset = new Vector2(u, v);
 
         // Accessing .material makes this renderer use its own copy of the material.
