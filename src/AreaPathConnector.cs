@@ -130,14 +130,12 @@ public class AreaPathConnector : AreaPathGenerator {
         int nodeY = generator.grid.GetNodeY(node.index);
         // Rejects a step when the rows still left plus the current length already exceed
         // maximumLength; with 5 rows left and 8 nodes at maximum 12, 13 exceeds it.
-        int targY = reversed
+        int rowsLeft = reversed
                   ? TopRow()    - nodeY
                   : BottomRow() + nodeY;
 
-        int offsetY = targY;
-        int shorter = path.Count;
-        int spacing = offsetY + shorter;
-        if(spacing > maximumLength) {
+        int leastLength = rowsLeft + path.Count;
+        if(leastLength > maximumLength) {
             heuristicUses++;
             return false;
         }
