@@ -20,14 +20,14 @@ public class LineIntersection : MonoBehaviour
             return;
         }
 
-        Vector3 source_direction = source.position;
+        Vector3 source_position = source.position;
         Vector3 target_position = target.position;
 
-        Vector3 delta = target_position - source_direction;
+        Vector3 delta = target_position - source_position;
         Vector3 forward = delta.normalized;
         float totalDistance = delta.magnitude;
 
-        Ray ray = new Ray(source_direction, forward);
+        Ray ray = new Ray(source_position, forward);
         RaycastHit hit;
         // The ray stops at the target's distance, so objects beyond the target are ignored.
         if (Physics.Raycast(ray, out hit, totalDistance, viewMask))
@@ -63,9 +63,9 @@ public class LineIntersection : MonoBehaviour
             return;
         }
 
-        Vector3 source_direction = source.position;
+        Vector3 source_position = source.position;
         Vector3 target_position = target.position;
 
-        Gizmos.DrawLine(source_direction, target_position);
+        Gizmos.DrawLine(source_position, target_position);
     }
 }
