@@ -29,7 +29,7 @@ public class ObjectPoolController : MonoBehaviour
 		/// </summary>
 		public Queue<T> GetPool(T prototype)
 		{
-			Queue<T> pool = null;
+			Queue<T> pool;
 			if(this.poolsByPrototype.TryGetValue(prototype, out pool))
 			{
 				return pool;
