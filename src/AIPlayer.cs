@@ -146,8 +146,8 @@ public class AIPlayer : Player
 		// Mass is scaled linearly with size. For example, a scale of 2 with a body mass of 50
 		// gives 100.
 		mutantBody.SetTotalMass(characterScale * body.mass);
-		float f = UnityEngine.Random.Range(0f, 360f);
-		Quaternion rotation = Quaternion.Euler(0f, f, 0f);
+		float yaw = UnityEngine.Random.Range(0f, 360f);
+		Quaternion rotation = Quaternion.Euler(0f, yaw, 0f);
 		bodyFacing.transform.rotation = rotation;
 		voice.Initialize(mutantBody.voiceAnchor);
 		playerBody = mutantBody;
@@ -160,15 +160,15 @@ public class AIPlayer : Player
 
 	protected void Awake()
 	{
-		Level current = Level.current;
-		current.AddEnemy(this);
-		current.noiseEmitted += NoiseEmitted;
+		Level level = Level.current;
+		level.AddEnemy(this);
+		level.noiseEmitted += NoiseEmitted;
 		SpawnMutantBody();
 	}
 
 	protected void Start()
 	{
-		Level current = Level.current;
+		Level level = Level.current;
 		// The body is normally spawned in Awake, so this spawns it only if none exists yet.
 		if (playerBody == null)
 		{
@@ -178,19 +178,19 @@ public class AIPlayer : Player
 		visionCalm.source = mutantBody.characterView;
 		hearing.source = mutantBody.characterView;
 		movement.Initialize(mutantBody.animator);
-		cursor.parent = current.temporaryRoot;
+		cursor.parent = level.temporaryRoot;
 		nameText.enabled = nemesis || boss;
 		nameText.canvas.gameObject.SetActive(nameText.enabled);
 		destructible.onDamaged += HandleOnDamaged;
 		destructible.onDamaged += playerBody.OnDamageTaken;
 		destructible.bodies.Add(body);
-		int num = PlaySession.current.LocalUserCount();
+		int localUserCount = PlaySession.current.LocalUserCount();
 		if (scaleHealthByPlayers)
 		{
 			// Max and current value are both multiplied so the health ratio is kept. For example,
 			// 100/100 with 2 local users becomes 200/200.
-			destructible.health.max *= num;
-			destructible.health.value *= num;
+			destructible.health.max *= localUserCount;
+			destructible.health.value *= localUserCount;
 		}
 		stunManager.onBegun += behaviour.OnStunBegun;
 		stunManager.onEnded += behaviour.OnStunEnded;
@@ -220,24 +220,24 @@ public class AIPlayer : Player
 		else
 		{
 			MutantGear gear = gearSetup.AsMutantGear();
-			bool swapHeldItems2 = false;
-			SetupPlayer(gear, swapHeldItems2);
-			behaviour.Initialize(gear, voice, swapHeldItems2);
+			bool swapHeldItems = false;
+			SetupPlayer(gear, swapHeldItems);
+			behaviour.Initialize(gear, voice, swapHeldItems);
 		}
 		// The armor comes with the gear, so it is scaled once the gear is on.
 		ArmorItem activeArmor = equipment.GetActiveArmor();
 		if (scaleArmorByPlayers && activeArmor != null)
 		{
-			activeArmor.destructible.health.max *= num;
-			activeArmor.destructible.health.value *= num;
+			activeArmor.destructible.health.max *= localUserCount;
+			activeArmor.destructible.health.value *= localUserCount;
 		}
 		// This makes the enemy's own colliders ignore each other so the body does not push against
 		// itself. Every pair is visited, including each collider with itself, which is n² calls.
 		foreach (Collider aliveCollider in aliveColliders)
 		{
-			foreach (Collider aliveCollider2 in aliveColliders)
+			foreach (Collider otherCollider in aliveColliders)
 			{
-				Physics.IgnoreCollision(aliveCollider, aliveCollider2);
+				Physics.IgnoreCollision(aliveCollider, otherCollider);
 			}
 		}
 		if (nemesis || boss)
@@ -261,38 +261,38 @@ public class AIPlayer : Player
 
 	private MutantGear GetRandomSmallMutantGear()
 	{
-		PlaySession current = PlaySession.current;
-		GameSession current2 = GameSession.current;
+		PlaySession playSession = PlaySession.current;
+		GameSession gameSession = GameSession.current;
 		// The difficulty index moves forward by one for every area played. For example, group 0
 		// after 3 areas reads the setup at index 3.
-		int index = gearGroupIndex + current.progression.areasPlayed;
-		DifficultySetup difficultySetup = current.GetDifficultySetup(index);
-		GameSettings settings = current2.settings;
+		int index = gearGroupIndex + playSession.progression.areasPlayed;
+		DifficultySetup difficultySetup = playSession.GetDifficultySetup(index);
+		GameSettings settings = gameSession.settings;
 		List<HeldItem> heldItems = settings.heldItems;
-		Dictionary<Pickup, float> dictionary = new Dictionary<Pickup, float>();
-		Dictionary<Pickup, float> dictionary2 = new Dictionary<Pickup, float>();
+		Dictionary<Pickup, float> primaryWeights = new Dictionary<Pickup, float>();
+		Dictionary<Pickup, float> secondaryWeights = new Dictionary<Pickup, float>();
 		float[] levelFrequencies = difficultySetup.smallMutantItemLevelWeights;
 		// All five weapon types feed the same dictionary, so the primary can be any weapon type.
 		// The resource type is then taken from whichever item was drawn.
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsBullet), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsEnergy), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsExplosive), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsShell), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsMelee), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary2, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.Nothing), 1f);
-		RandomizedBag<Pickup> randomizedBag = new RandomizedBag<Pickup>(dictionary, false);
-		RandomizedBag<Pickup> randomizedBag2 = new RandomizedBag<Pickup>(dictionary2, false);
-		HeldItem primaryItem = (HeldItem)((ItemPickup)randomizedBag.Extract()).prefab;
-		HeldItem secondaryItem = (HeldItem)((ItemPickup)randomizedBag2.Extract()).prefab;
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsBullet), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsEnergy), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsExplosive), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsShell), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.WeaponsMelee), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, secondaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.Nothing), 1f);
+		RandomizedBag<Pickup> primaryBag = new RandomizedBag<Pickup>(primaryWeights, false);
+		RandomizedBag<Pickup> secondaryBag = new RandomizedBag<Pickup>(secondaryWeights, false);
+		HeldItem primaryItem = (HeldItem)((ItemPickup)primaryBag.Extract()).prefab;
+		HeldItem secondaryItem = (HeldItem)((ItemPickup)secondaryBag.Extract()).prefab;
 		AIBehaviour.ItemAction initialItemAction = AIBehaviour.ItemAction.None;
 		PlayerAttachment[] attachments = new PlayerAttachment[0];
-		float num = UnityEngine.Random.Range(0f, 1f);
+		float shieldRoll = UnityEngine.Random.Range(0f, 1f);
 		float smallMutantShieldChance = difficultySetup.smallMutantShieldChance;
 		// The secondary item (the shield slot) is kept only when the roll is at or below the
 		// chance. With a chance of 0.3, a roll of 0.25 keeps it and 0.4 drops it. Random.Range
 		// with floats can return exactly 0, so the second test is what stops a chance of 0 from
 		// ever keeping it.
-		if (num > smallMutantShieldChance || smallMutantShieldChance <= 0f)
+		if (shieldRoll > smallMutantShieldChance || smallMutantShieldChance <= 0f)
 		{
 			secondaryItem = null;
 		}
@@ -312,17 +312,17 @@ public class AIPlayer : Player
 
 	private MutantGear GetRandomMediumMutantGear()
 	{
-		PlaySession current = PlaySession.current;
-		GameSession current2 = GameSession.current;
-		DifficultySetup difficultySetup = current.GetDifficultySetup();
-		GameSettings settings = current2.settings;
+		PlaySession playSession = PlaySession.current;
+		GameSession gameSession = GameSession.current;
+		DifficultySetup difficultySetup = playSession.GetDifficultySetup();
+		GameSettings settings = gameSession.settings;
 		List<HeldItem> heldItems = settings.heldItems;
-		resourceType = current.GetCurrentAreaResource();
+		resourceType = playSession.GetCurrentAreaResource();
 		if (resourceType == ResourceType.Nothing)
 		{
 			// When the area has no resource, one of the five weapon types is picked uniformly. The
 			// chosen type then narrows both the primary pool and the armour.
-			ResourceType[] array = new ResourceType[5]
+			ResourceType[] weaponTypes = new ResourceType[]
 			{
 				ResourceType.WeaponsBullet,
 				ResourceType.WeaponsEnergy,
@@ -330,18 +330,18 @@ public class AIPlayer : Player
 				ResourceType.WeaponsMelee,
 				ResourceType.WeaponsShell
 			};
-			int num = UnityEngine.Random.Range(0, array.Length);
-			resourceType = array[num];
+			int weaponTypeIndex = UnityEngine.Random.Range(0, weaponTypes.Length);
+			resourceType = weaponTypes[weaponTypeIndex];
 		}
-		Dictionary<Pickup, float> dictionary = new Dictionary<Pickup, float>();
-		Dictionary<Pickup, float> dictionary2 = new Dictionary<Pickup, float>();
+		Dictionary<Pickup, float> primaryWeights = new Dictionary<Pickup, float>();
+		Dictionary<Pickup, float> secondaryWeights = new Dictionary<Pickup, float>();
 		float[] levelFrequencies = difficultySetup.mediumMutantItemLevelWeights;
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, resourceType), 1f);
-		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, dictionary2, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.Nothing), 1f);
-		RandomizedBag<Pickup> randomizedBag = new RandomizedBag<Pickup>(dictionary, false);
-		RandomizedBag<Pickup> randomizedBag2 = new RandomizedBag<Pickup>(dictionary2, false);
-		HeldItem primaryItem = (HeldItem)((ItemPickup)randomizedBag.Extract()).prefab;
-		HeldItem secondaryItem = (HeldItem)((ItemPickup)randomizedBag2.Extract()).prefab;
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, primaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, resourceType), 1f);
+		DifficultySetup.TryAddNormalizedPickupsWeights(heldItems, secondaryWeights, (Pickup pickup) => QuantifyWeapon(pickup, levelFrequencies, ResourceType.Nothing), 1f);
+		RandomizedBag<Pickup> primaryBag = new RandomizedBag<Pickup>(primaryWeights, false);
+		RandomizedBag<Pickup> secondaryBag = new RandomizedBag<Pickup>(secondaryWeights, false);
+		HeldItem primaryItem = (HeldItem)((ItemPickup)primaryBag.Extract()).prefab;
+		HeldItem secondaryItem = (HeldItem)((ItemPickup)secondaryBag.Extract()).prefab;
 		AIBehaviour.ItemAction initialItemAction = AIBehaviour.ItemAction.None;
 		PlayerAttachment[] attachments = new PlayerAttachment[0];
 		ArmorItem armorForResource = GetArmorForResource(difficultySetup.mediumMutantArmors, resourceType);
@@ -475,8 +475,8 @@ public class AIPlayer : Player
 	{
 		if (attachments != null && attachments.Length != 0)
 		{
-			int num = UnityEngine.Random.Range(0, attachments.Length);
-			TryEquipAttachment(attachments[num]);
+			int attachmentIndex = UnityEngine.Random.Range(0, attachments.Length);
+			TryEquipAttachment(attachments[attachmentIndex]);
 		}
 	}
 
@@ -509,9 +509,9 @@ public class AIPlayer : Player
 	protected void OnDestroy()
 	{
 		destructible.onDamaged -= HandleOnDamaged;
-		Level current = Level.current;
-		current.noiseEmitted -= NoiseEmitted;
-		current.RemoveEnemy(this);
+		Level level = Level.current;
+		level.noiseEmitted -= NoiseEmitted;
+		level.RemoveEnemy(this);
 		if (cursor != null)
 		{
 			UnityEngine.Object.Destroy(cursor.gameObject);
@@ -528,8 +528,8 @@ public class AIPlayer : Player
 	/// </summary>
 	private void Kill(Player attacker)
 	{
-		PlaySession current = PlaySession.current;
-		current.RegisterEnemyKill(this, attacker);
+		PlaySession playSession = PlaySession.current;
+		playSession.RegisterEnemyKill(this, attacker);
 		if (nemesis || boss)
 		{
 			Level.current.RemoveSpecialEnemy(this);
@@ -602,13 +602,13 @@ public class AIPlayer : Player
 	private void UpdateSimulationState()
 	{
 		Vector3 position = base.transform.position;
-		UserPlayer key = Level.current.MapDistanceToClosestUser(position).Key;
-		if (!(key == null))
+		UserPlayer closestUser = Level.current.MapDistanceToClosestUser(position).Key;
+		if (!(closestUser == null))
 		{
-			Vector3 position2 = key.transform.position;
-			Vector3 vector = position2 - position;
-			Vector2 vector2 = new Vector2(vector.x, vector.z);
-			float sqrMagnitude = vector2.sqrMagnitude;
+			Vector3 userPosition = closestUser.transform.position;
+			Vector3 offset = userPosition - position;
+			Vector2 flatOffset = new Vector2(offset.x, offset.z);
+			float sqrMagnitude = flatOffset.sqrMagnitude;
 			SetSimulationState(sqrMagnitude <= SimulationRange * SimulationRange);
 		}
 	}
@@ -672,9 +672,8 @@ public class AIPlayer : Player
 
 	private void UpdateMapMarker()
 	{
-		bool flag = false;
-		bool flag2 = alwaysShowMarker || flag || nemesis;
-		if (flag2)
+		bool showMarker = alwaysShowMarker || nemesis;
+		if (showMarker)
 		{
 			bool active = nemesis || boss;
 			mapMarkerNemesis.SetActive(active);
@@ -684,7 +683,7 @@ public class AIPlayer : Player
 			Quaternion rotation = mapController.mapCamera.transform.rotation;
 			mapMarkerRoot.transform.rotation = rotation;
 		}
-		mapMarkerRoot.SetActive(flag2);
+		mapMarkerRoot.SetActive(showMarker);
 	}
 
 	public bool HasReachedTrackLocation(float reachDistance)
@@ -716,27 +715,27 @@ public class AIPlayer : Player
 		{
 			while (enumerator.MoveNext())
 			{
-				UserPlayer current = enumerator.Current;
-				if (IsUserInRevealRange(current))
+				UserPlayer user = enumerator.Current;
+				if (IsUserInRevealRange(user))
 				{
-					RevealToUser(current);
+					RevealToUser(user);
 					return;
 				}
 			}
 		}
 		finally
 		{
-			((IDisposable)enumerator).Dispose();
+			enumerator.Dispose();
 		}
 	}
 
 	private bool IsUserInRevealRange(UserPlayer user)
 	{
 		Vector3 position = user.transform.position;
-		Vector3 position2 = base.transform.position;
-		float num = Vector3.Distance(position2, position);
+		Vector3 ownPosition = base.transform.position;
+		float distance = Vector3.Distance(ownPosition, position);
 		// The test is strict, so a user at exactly revealRange is not in range.
-		return num < revealRange;
+		return distance < revealRange;
 	}
 
 	private void RevealToUser(UserPlayer user)
@@ -806,12 +805,12 @@ public class AIPlayer : Player
 		// negative infinity and Max clamps growth to 0. After a start with rate 0.5 and 4 seconds
 		// elapsed, the scale is characterScale + 2.
 		evolveTimer += Time.deltaTime;
-		float val = Mathf.Max(0f, evolveTimer);
-		val = evolveGrowthRate * val;
+		float growth = Mathf.Max(0f, evolveTimer);
+		growth = evolveGrowthRate * growth;
 		// This sets the scale outright rather than multiplying it, so each tick replaces the
 		// previous growth instead of compounding it.
-		Vector3 b = Vector3.one * (characterScale + val);
-		bodyAnchor.localScale = b;
-		colliderRoot.localScale = b;
+		Vector3 scale = Vector3.one * (characterScale + growth);
+		bodyAnchor.localScale = scale;
+		colliderRoot.localScale = scale;
 	}
 }
