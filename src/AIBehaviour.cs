@@ -696,11 +696,11 @@ public class AIBehaviour : MonoBehaviour {
 	}
 
 	private void BehaveAim () {
-		float suppressDuration = GetAimDuration();
-		float timeRemaining = suppressDuration - stateTimer;
+		float aimDuration = GetAimDuration();
+		float timeRemaining = aimDuration - stateTimer;
 		// Charging ratio goes from 0 to 1 over the aim duration. Example: aim duration 2 and timer
 		// 0.5 gives 0.25. A NaN duration makes it NaN.
-		float ratio = stateTimer / suppressDuration;
+		float ratio = stateTimer / aimDuration;
 		scanning.UpdateScanning(true);
 		TryMoveCursorToTarget();
 		UpdateAiming(true);
