@@ -183,12 +183,12 @@ public class AITargetScanning : MonoBehaviour
 		// Users come nearest first, so the first visible one is the one chosen.
 		foreach (KeyValuePair<UserPlayer, float> item in Level.current.GetUsersByDistance(origin, maxDistance))
 		{
-			UserPlayer key = item.Key;
-			if (key == null || !key.gameObject.activeInHierarchy)
+			UserPlayer user = item.Key;
+			if (user == null || !user.gameObject.activeInHierarchy)
 			{
 				continue;
 			}
-			Target damageTarget = key.damageTarget;
+			Target damageTarget = user.damageTarget;
 			if (player.GetActiveVision().InView(damageTarget.transform, 1f, 0f))
 			{
 				AssignTarget(damageTarget);
@@ -203,9 +203,8 @@ public class AITargetScanning : MonoBehaviour
 	/// </summary>
 	private Vector3 TargetVelocity(Vector3 destination)
 	{
-		Vector3 vector = predictionPosition;
-		Vector3 vector2 = destination - vector;
-		return vector2 / Time.deltaTime;
+		Vector3 displacement = destination - predictionPosition;
+		return displacement / Time.deltaTime;
 	}
 
 	public void TryMoveCursorTowardsTarget()
@@ -230,11 +229,11 @@ public class AITargetScanning : MonoBehaviour
 	/// </summary>
 	private void UpdateDestination(Vector3 position)
 	{
-		Vector3 position2 = base.transform.position;
-		Vector3 vector = position - position2;
-		Vector3 vector2 = destination - position2;
-		vector2 = Vector3.Slerp(vector2, vector, tracking);
-		destination = vector2 + position2;
+		Vector3 origin = base.transform.position;
+		Vector3 targetOffset = position - origin;
+		Vector3 destinationOffset = destination - origin;
+		destinationOffset = Vector3.Slerp(destinationOffset, targetOffset, tracking);
+		destination = destinationOffset + origin;
 	}
 
 	/// <summary>
