@@ -558,8 +558,8 @@ public class ViewAttack : AttackAdapter {
             Vector3 contact = pair.Value.point;
             if (deflect.towardsCursor) {
                 Vector3 origin = GetOrigin();
-                Vector3 euler = cursorPosition - origin;
-                Quaternion rotation = Quaternion.LookRotation(euler);
+                Vector3 direction = cursorPosition - origin;
+                Quaternion rotation = Quaternion.LookRotation(direction);
                 if (deflect.changesOwner) {
                     projectile.Deflect(rotation, owner);
                 } else {
@@ -568,8 +568,8 @@ public class ViewAttack : AttackAdapter {
             } else {
                 Vector3 origin = GetOrigin();
                 Vector3 position = projectile.transform.position;
-                Vector3 euler = position - origin;
-                Quaternion rotation = Quaternion.LookRotation(euler);
+                Vector3 direction = position - origin;
+                Quaternion rotation = Quaternion.LookRotation(direction);
                 if (deflect.changesOwner) {
                     projectile.Deflect(rotation, owner);
                 } else {
