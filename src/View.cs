@@ -61,9 +61,6 @@ public class View : MonoBehaviour {
         for (int i = 0; i < nearby.Length; ++i) {
             Transform target = nearby[i].transform;
             Vector3 destination = target.position;
-            Vector3 difference = destination - origin;
-            float distance = difference.magnitude;
-            Vector3 direction = difference.normalized;
             if (IsWithinArea(origin, destination, rangeModififer)) {
                 found.Add(nearby[i]);
             }
