@@ -85,14 +85,14 @@ public class EvolvedEvent : EventLog.LogObject {
     } else {
       foreach (KeyValuePair<ItemSocket, ItemSocket> pair in
           itemsPickedupFromUser) {
-        ItemSocket key = pair.Key;
-        ItemSocket value = pair.Value;
+        ItemSocket ownSocket = pair.Key;
+        ItemSocket userSocket = pair.Value;
 
         // Only sockets from the first setup can be stored, because the event holds a single pair
         // of held items.
-        if (key.setupIndex == 0) {
-          HeldItem item = value.GetItem();
-          if (key.primaryItem) {
+        if (ownSocket.setupIndex == 0) {
+          HeldItem item = userSocket.GetItem();
+          if (ownSocket.primaryItem) {
             heldItem1 = item;
           } else {
             heldItem2 = item;
