@@ -32,7 +32,7 @@ public class SeekerCapability : MutationCapability
 
 	public Transform FindTarget(Player owner, Weapon weapon, bool userOwned, Vector3 origin, Vector3 direction)
 	{
-		Transform transform = null;
+		Transform target = null;
 		switch (mode)
 		{
 		case SeekerMode.WeaponMarker:
@@ -41,64 +41,64 @@ public class SeekerCapability : MutationCapability
 			Effect marker = weaponItem.GetMarker();
 			if (marker == null || !marker.isActiveAndEnabled)
 			{
-				transform = null;
+				target = null;
 			}
 			else
 			{
-				transform = marker.transform;
+				target = marker.transform;
 			}
 			break;
 		}
 		case SeekerMode.PlayerCursor:
-			transform = owner.cursor;
+			target = owner.cursor;
 			break;
 		case SeekerMode.DeviationScan:
 		{
 			LayerMask mask = (userOwned ? scanLayersUser : scanLayersAi);
 			LayerMask blockMask = scanBlockedLayers;
 			float distance = scanRadius;
-			transform = FindHomingTarget(origin, direction, mask, distance, blockMask);
+			target = FindHomingTarget(origin, direction, mask, distance, blockMask);
 			break;
 		}
 		}
 		// The sound plays only when some target was found.
-		if ((bool)transform && (bool)activateSound)
+		if ((bool)target && (bool)activateSound)
 		{
 			activateSound.Emit();
 		}
-		return transform;
+		return target;
 	}
 
 	private static Transform FindHomingTarget(Vector3 origin, Vector3 direction, LayerMask mask, float distance, LayerMask blockMask)
 	{
-		Dictionary<Target, DamageUtil.Hit> dictionary = new Dictionary<Target, DamageUtil.Hit>();
-		Collider[] array = Physics.OverlapSphere(origin, distance, mask);
-		foreach (Collider collider in array)
+		Dictionary<Target, DamageUtil.Hit> hits = new Dictionary<Target, DamageUtil.Hit>();
+		Collider[] colliders = Physics.OverlapSphere(origin, distance, mask);
+		foreach (Collider collider in colliders)
 		{
 			if (!collider.enabled)
 			{
 				continue;
 			}
-			Vector3 vector = DamageUtil.ColliderContact(origin, collider);
+			Vector3 contact = DamageUtil.ColliderContact(origin, collider);
 			// Colliders beyond the radius or behind blocking layers are skipped. The remaining
 			// ones are collected into the dictionary by CollectHitTarget.
-			if (Vector3.Distance(origin, vector) > distance || DamageUtil.IsRayBlocked(origin, vector, blockMask, collider) || DamageUtil.CollectHitTarget(dictionary, vector, collider, origin))
+			if (Vector3.Distance(origin, contact) > distance || DamageUtil.IsRayBlocked(origin, contact, blockMask, collider) || DamageUtil.CollectHitTarget(hits, contact, collider, origin))
 			{
 				continue;
 			}
 		}
-		if (dictionary.Count >= 1)
+		if (hits.Count >= 1)
 		{
-			List<Target> list = new List<Target>();
-			List<Target> list2 = new List<Target>();
-			foreach (Target key in dictionary.Keys)
+			List<Target> normalTargets = new List<Target>();
+			List<Target> priorityTargets = new List<Target>();
+			foreach (Target target in hits.Keys)
 			{
-				(key.destructible.highPriority ? list2 : list).Add(key);
+				(target.destructible.highPriority ? priorityTargets : normalTargets).Add(target);
 			}
 			// High-priority destructibles take precedence. The closest-angle choice considers them
 			// alone whenever any are present.
-			List<Target> targets = ((list2.Count <= 0) ? list : list2);
-			return FindClosestByDeviation(origin, direction, targets, dictionary).transform;
+			List<Target> targets = ((priorityTargets.Count <= 0) ? normalTargets : priorityTargets);
+			return FindClosestByDeviation(origin, direction, targets, hits).transform;
 		}
 		return null;
 	}
@@ -107,21 +107,21 @@ public class SeekerCapability : MutationCapability
 	{
 		// NaN starts as "none found". Comparing anything to NaN with > is false, so the first
 		// angle is always taken, and ties go to the later target.
-		float num = float.NaN;
+		float bestAngle = float.NaN;
 		T result = default(T);
 		foreach (T target in targets)
 		{
-			if (!hits.TryGetValue(target, out var value))
+			if (!hits.TryGetValue(target, out var hit))
 			{
 				continue;
 			}
-			float num2 = Vector3.Angle(value.point - origin, direction);
-			if (!(num2 > num))
+			float angle = Vector3.Angle(hit.point - origin, direction);
+			if (!(angle > bestAngle))
 			{
-				num = num2;
+				bestAngle = angle;
 				result = target;
 			}
 		}
-		return float.IsNaN(num) ? default(T) : result;
+		return float.IsNaN(bestAngle) ? default(T) : result;
 	}
 }
