@@ -28,24 +28,24 @@ public class BodyFacing : MonoBehaviour
 
 	public void UpdateRotation(Vector3 destination)
 	{
-		Vector3 vector = destination - base.transform.position;
-		if (!(vector == Vector3.zero))
+		Vector3 offset = destination - base.transform.position;
+		if (!(offset == Vector3.zero))
 		{
 			Quaternion rotation = base.transform.rotation;
-			Quaternion quaternion = Quaternion.LookRotation(vector);
+			Quaternion targetRotation = Quaternion.LookRotation(offset);
 			// Only yaw is kept, so the body turns about the vertical axis and never tilts toward a
 			// target above or below it.
-			quaternion = Quaternion.Euler(0f, quaternion.eulerAngles.y, 0f);
+			targetRotation = Quaternion.Euler(0f, targetRotation.eulerAngles.y, 0f);
 			// NaN or infinite quaternions are logged and skipped instead of being written to the
 			// transform.
-			if (CheckRotationValidity(rotation) && CheckRotationValidity(quaternion))
+			if (CheckRotationValidity(rotation) && CheckRotationValidity(targetRotation))
 			{
-				float angleDegrees = Quaternion.Angle(rotation, quaternion);
-				float num = UpdateRotationSpeed(angleDegrees) * Time.deltaTime;
-				Quaternion rotation2 = Quaternion.RotateTowards(rotation, quaternion, num);
-				if (CheckRotationValidity(rotation2))
+				float angleDegrees = Quaternion.Angle(rotation, targetRotation);
+				float maxDegrees = UpdateRotationSpeed(angleDegrees) * Time.deltaTime;
+				Quaternion newRotation = Quaternion.RotateTowards(rotation, targetRotation, maxDegrees);
+				if (CheckRotationValidity(newRotation))
 				{
-					base.transform.rotation = rotation2;
+					base.transform.rotation = newRotation;
 				}
 			}
 		}
@@ -68,14 +68,14 @@ public class BodyFacing : MonoBehaviour
 	/// </summary>
 	private float UpdateRotationSpeed(float angleDegrees)
 	{
-		float value = 1f;
+		float easeOut = 1f;
 		if (easeOutDistance > 0f)
 		{
-			value = Mathf.InverseLerp(0f, easeOutDistance, angleDegrees);
+			easeOut = Mathf.InverseLerp(0f, easeOutDistance, angleDegrees);
 		}
 		float maxDelta = maxAcceleration * Time.deltaTime;
 		speed = Mathf.MoveTowards(speed, maxSpeed, maxDelta);
-		return speed * value;
+		return speed * easeOut;
 	}
 
 	private bool IsRotationValid(Quaternion rotation)
