@@ -335,12 +335,12 @@ public class UserPickups : MonoBehaviour {
 	public bool AddAmmoAndRepair(float value, Vector3 origin) {
 		// Both distributions get the full value, so ammo and shield repair are each filled from
 		// the same amount.
-		float addedAmmo = DistributeAmmo(value, user.textOrigin);
-		float addedRepair = DistributeRepair(value, user.textOrigin);
+		float ammoLeftover = DistributeAmmo(value, user.textOrigin);
+		float repairLeftover = DistributeRepair(value, user.textOrigin);
 		// DistributeAmmo and DistributeRepair return the leftover value, so anything other than
 		// the input means at least part of it was taken.
-		bool hasAddedAmmo = addedAmmo != value;
-		bool hasAddedRepair = addedRepair != value;
+		bool hasAddedAmmo = ammoLeftover != value;
+		bool hasAddedRepair = repairLeftover != value;
 		bool hasPickedUp = hasAddedAmmo || hasAddedRepair;
 		if (hasPickedUp) {
 			Transform root = Level.current.temporaryRoot;
