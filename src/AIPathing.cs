@@ -150,8 +150,8 @@ public class AIPathing : MonoBehaviour
     /// </summary>
     float ComputeMoveFactor()
     {
-        int lastWaypointIndex = this.path.vectorPath.Count;
-        var destination = this.path.vectorPath[lastWaypointIndex - 1];
+        int waypointCount = this.path.vectorPath.Count;
+        var destination = this.path.vectorPath[waypointCount - 1];
         var pos = this.transform.position;
         var delta = destination - pos;
         delta.y = 0.0f;
