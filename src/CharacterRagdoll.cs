@@ -119,8 +119,8 @@ public class CharacterRagdoll : MonoBehaviour {
         Vector3 relativeVelocity = collision.relativeVelocity;
         float speed = relativeVelocity.magnitude;
 
-        float armor = 0;
-        float headArmor = 0;
+        float stun = 0;
+        float electrify = 0;
         float damageAmount = CollisionDamage.ComputeDamage(speed);
         if (damageAmount > 0) {
             // Collisions between bodies of the same ragdoll deal no damage.
@@ -131,7 +131,7 @@ public class CharacterRagdoll : MonoBehaviour {
                 float averageDamage = damageAmount / contactCount;
                 float ragdollDamage = averageDamage * collisionDamageMultiplier;
                 foreach (ContactPoint contact in collision.contacts) {
-                    DamageInfo damage = new DamageInfo(ragdollDamage, armor, headArmor, contact.point, direction, null, null);
+                    DamageInfo damage = new DamageInfo(ragdollDamage, stun, electrify, contact.point, direction, null, null);
                     destructible.DealDamage(damage);
                 }
             }
