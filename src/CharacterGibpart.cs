@@ -55,8 +55,8 @@ public class CharacterGibpart : MonoBehaviour {
         Vector3 relativeVelocity = collision.relativeVelocity;
         float speed = relativeVelocity.magnitude;
 
-        float armor = 0;
-        float headArmor = 0;
+        float stun = 0;
+        float electrify = 0;
         float damageAmount = CollisionDamage.ComputeDamage(speed);
         if (damageAmount > 0) {
             Vector3 direction = relativeVelocity.normalized;
@@ -66,7 +66,7 @@ public class CharacterGibpart : MonoBehaviour {
             float averageDamage = damageAmount / contactCount;
             foreach (ContactPoint contact in collision.contacts) {
                 float contactDamage = averageDamage * collisionDamageMultiplier;
-                destructible.DealDamage(new DamageInfo(contactDamage, armor, headArmor, contact.point, direction, null, null));
+                destructible.DealDamage(new DamageInfo(contactDamage, stun, electrify, contact.point, direction, null, null));
             }
         }
     }
