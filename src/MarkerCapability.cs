@@ -46,8 +46,8 @@ public class MarkerCapability : MutationCapability
 		}
 		// A marker counts only while it sits under a Player in the hierarchy. Markers on other
 		// objects return false.
-		Player componentInParent = marker.GetComponentInParent<Player>();
-		if (componentInParent == null)
+		Player markedPlayer = marker.GetComponentInParent<Player>();
+		if (markedPlayer == null)
 		{
 			return false;
 		}
