@@ -17,12 +17,12 @@ public class LineOfSight : MonoBehaviour
 
     public void LateUpdate()
     {
-        Vector3 source_direction = source.position;
+        Vector3 origin = source.position;
         // Aims along this object's forward direction from the source position; the target field is
         // not used.
-        Vector3 target_position = transform.forward;
+        Vector3 direction = transform.forward;
 
-        Ray ray = new Ray(source_direction, target_position);
+        Ray ray = new Ray(origin, direction);
         float distance = Mathf.Max(maxDotDistance, maxLineDistance);
         RaycastHit hit;
         bool hitSomething = Physics.Raycast(ray, out hit, distance, viewMask);
