@@ -788,9 +788,8 @@ public class AIPlayer : Player
 		Gizmos.DrawWireSphere(base.transform.position, SimulationRange);
 		Gizmos.matrix = bodyAnchor.localToWorldMatrix;
 		Vector3 position = bodyAnchor.InverseTransformPoint(base.transform.position + bodyOffset);
-		Quaternion identity = Quaternion.identity;
 		Vector3 localScale = Vector3.one * characterScale;
-		Gizmos.DrawWireMesh(bodyPrefab.defaultSkin.sharedMesh, position, identity, localScale);
+		Gizmos.DrawWireMesh(bodyPrefab.defaultSkin.sharedMesh, position, Quaternion.identity, localScale);
 	}
 
 	public void StartEvolveGrowth()
