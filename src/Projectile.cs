@@ -119,13 +119,13 @@ public class Projectile : MonoBehaviour {
 	public void FireAt(Transform source, Vector3 destination, float maxDeviation) {
 		Vector3 origin = source.position;
 		Vector3 relative = destination - origin;
-		Vector3 normal = relative.normalized;
+		Vector3 direction = relative.normalized;
 		// Deviation is multiplied on the right, so it yaws around the projectile's own up axis
 		// after it faces the destination. This is why spread stays horizontal relative to the aim.
-		Quaternion despreading = Quaternion.LookRotation(normal) * RandomDeviation(maxDeviation);
+		Quaternion rotation = Quaternion.LookRotation(direction) * RandomDeviation(maxDeviation);
 		transform.parent = source;
 		transform.position = origin;
-		transform.rotation = despreading;
+		transform.rotation = rotation;
 		transform.localScale = Vector3.one;
 
         float speed = Random.Range(minSpeed, maxSpeed);
@@ -151,17 +151,16 @@ public class Projectile : MonoBehaviour {
     /// rotates both the facing and the velocity, so the two stay aligned.
     /// </summary>
     public void FireTrajectory(Transform source, Vector3 destination, float maxDeviation, bool useHighArc) {
-        Vector3 dropped;
-        float angle;
-        CalculateTrajectory(source, destination, useHighArc, out dropped, out angle);
+        Vector3 velocity;
+        CalculateTrajectory(source, destination, useHighArc, out velocity, out _);
 
-        Quaternion directionControl = Quaternion.LookRotation(dropped);
+        Quaternion directionControl = Quaternion.LookRotation(velocity);
         Quaternion deviationControl = RandomDeviation(maxDeviation);
         transform.parent = source;
         transform.localPosition = Vector3.zero;
         transform.localScale = Vector3.one;
         transform.rotation = deviationControl * directionControl;
-        body.velocity = deviationControl * dropped;
+        body.velocity = deviationControl * velocity;
     }
 
     private bool CalculateTrajectory(Transform source, Vector3 destination, bool useHighArc, out Vector3 velocity, out float angle) {
@@ -190,9 +189,9 @@ public class Projectile : MonoBehaviour {
         float scaledSpeed = 0.01f * speed;
         float scaledGravity = 0.01f * gravity;
 
-        float alpha1 = scaledGravity * Mathf.Pow(projectedX, 2);
-        float alpha2 = -2f * projectedY * Mathf.Pow(scaledSpeed, 2);
-        float radical = Mathf.Pow(scaledSpeed, 4) - scaledGravity * (alpha1 + alpha2);
+        float gravityTerm = scaledGravity * Mathf.Pow(projectedX, 2);
+        float heightTerm = -2f * projectedY * Mathf.Pow(scaledSpeed, 2);
+        float radical = Mathf.Pow(scaledSpeed, 4) - scaledGravity * (gravityTerm + heightTerm);
 		// A negative radical means the destination is out of reach at this speed, so control falls
 		// through to the fixed fallback angle below and the method returns false.
 		if (radical >= 0f) {
@@ -578,15 +577,15 @@ public class Projectile : MonoBehaviour {
         Vector3 hitPosition = collider.transform.position;
         Vector3 position = transform.position;
         Vector3 relative = position - hitPosition;
-        Vector3 reflection = relative.normalized; 
-        field.HitForcefield(reflection);
-        Vector3 dropped = body.velocity;
-        float originalMagnitude = dropped.magnitude;
+        Vector3 hitDirection = relative.normalized; 
+        field.HitForcefield(hitDirection);
+        Vector3 velocity = body.velocity;
+        float originalMagnitude = velocity.magnitude;
         Vector3 normal = relative.normalized;
-        Vector3 spread = Vector3.Reflect(dropped, normal);
-        spread.y = 0.0f;
-        body.velocity = spread.normalized * originalMagnitude;
-        body.rotation = Quaternion.LookRotation(spread);
+        Vector3 reflection = Vector3.Reflect(velocity, normal);
+        reflection.y = 0.0f;
+        body.velocity = reflection.normalized * originalMagnitude;
+        body.rotation = Quaternion.LookRotation(reflection);
         SetCurrentOwner(field.GetOwner());
         return true;
     }
@@ -600,11 +599,11 @@ public class Projectile : MonoBehaviour {
         if (!bounce.TryUseCapability(collision.collider, originalOwner)) {
             return false;
         }
-        Vector3 dropped = body.velocity;
-        float originalMagnitude = dropped.magnitude;
-        Vector3 bounceNormal = new Vector3(dropped.x, 0.0f, dropped.z);
-        body.velocity = bounceNormal.normalized * originalMagnitude;
-        body.rotation = Quaternion.LookRotation(bounceNormal);
+        Vector3 velocity = body.velocity;
+        float originalMagnitude = velocity.magnitude;
+        Vector3 flattened = new Vector3(velocity.x, 0.0f, velocity.z);
+        body.velocity = flattened.normalized * originalMagnitude;
+        body.rotation = Quaternion.LookRotation(flattened);
         if (bounces < bounce.replenishingBounces) {
             lifeRemaining = lifeInitial;
         }
@@ -663,8 +662,8 @@ public class Projectile : MonoBehaviour {
     }
 
     private static Vector3 ReflectOnCollider(Collider target, Vector3 origin, Vector3 velocity) {
-        Vector3 normal = velocity.normalized;
-        Ray ray = new Ray(origin, normal);
+        Vector3 direction = velocity.normalized;
+        Ray ray = new Ray(origin, direction);
         RaycastHit hit;
         if (target.Raycast(ray, out hit, Mathf.Infinity)) {
             return Vector3.Reflect(velocity, hit.normal);
