@@ -473,7 +473,7 @@ public class Equipment : MonoBehaviour
 			return null;
 		}
 
-		T item = Instantiate(prefab) as T;
+		T item = Instantiate(prefab);
 		item.name = prefab.name;
 		return item;
 	}
@@ -510,22 +510,22 @@ public class Equipment : MonoBehaviour
 
 		// Each socket gets its own fallback instance. The instance is marked as a fallback before
 		// it is stored, so save, drop and backpack logic skip it.
-		HeldItem obj = (HeldItem)((UnityEngine.Object)Instantiate(this.fallbackHeldPrefab));
-		obj.name = fallbackHeldPrefab.name;
+		HeldItem fallback = Instantiate(this.fallbackHeldPrefab);
+		fallback.name = fallbackHeldPrefab.name;
 
-		obj.SetFallback(true);
+		fallback.SetFallback(true);
 
-		setup.SetFallback(obj, primary);
+		setup.SetFallback(fallback, primary);
 
 		this.EquipFallbackItem(socket);
 	}
 
 	void EquipFallbackArmorItem()
 	{
-		ArmorItem obj = (ArmorItem)((UnityEngine.Object)Instantiate(this.fallbackArmorPrefab));
-		obj.name = fallbackArmorPrefab.name;
+		ArmorItem fallback = Instantiate(this.fallbackArmorPrefab);
+		fallback.name = fallbackArmorPrefab.name;
 
-		this.EquipArmorItem(obj);
+		this.EquipArmorItem(fallback);
 	}
 
 	// intializes up a held item
@@ -1030,13 +1030,13 @@ public class Equipment : MonoBehaviour
 
 	public void CycleSetup(int offset)
 	{
-		int lastIndex = setups.Length;
+		int setupCount = setups.Length;
 		int nextIndex = activeSetupIndex;
 
 		// The setup count is added before the modulo so a negative offset stays non-negative. With
 		// 2 setups, index 0 and offset -1 give (0 - 1 + 2) % 2 = 1.
-		nextIndex += offset + lastIndex;
-		nextIndex %= lastIndex;
+		nextIndex += offset + setupCount;
+		nextIndex %= setupCount;
 		ChangeSetup(nextIndex);
 
 		if (itemSwapSound != null)
@@ -1198,15 +1198,15 @@ public class Equipment : MonoBehaviour
 
 			if (firstItem != null)
 			{
-				ItemSocket first_2 = this.GetActiveItemSocket(false);
-				InitializeHeldItem(firstItem, true, first_2);
+				ItemSocket firstItemSocket = this.GetActiveItemSocket(false);
+				InitializeHeldItem(firstItem, true, firstItemSocket);
 				this.owner.OnHeldItemUpdated(this.activeSetupIndex, false);
 			}
 
 			if (secondItem != null)
 			{
-				ItemSocket second = this.GetActiveItemSocket(true);
-				InitializeHeldItem(secondItem, true, second);
+				ItemSocket secondItemSocket = this.GetActiveItemSocket(true);
+				InitializeHeldItem(secondItem, true, secondItemSocket);
 				this.owner.OnHeldItemUpdated(this.activeSetupIndex, true);
 			}
 
@@ -1234,25 +1234,25 @@ public class Equipment : MonoBehaviour
 
 	public string ItemTypeNames()
 	{
-		var list = new List<string>();
+		var names = new List<string>();
 		foreach (var setup in this.setups)
 		{
-			list.Add(setup.GetItemName(true));
-			list.Add(setup.GetItemName(false));
+			names.Add(setup.GetItemName(true));
+			names.Add(setup.GetItemName(false));
 		}
 
 		if (this.activeArmor != null)
 		{
-			list.Add(this.activeArmor.name);
+			names.Add(this.activeArmor.name);
 		}
 		else
 		{
 			// A placeholder name keeps the list length fixed at two entries per setup plus one for
 			// armor.
-			list.Add("NullArmor");
+			names.Add("NullArmor");
 		}
 
-		return string.Join(",", list.ToArray());
+		return string.Join(",", names.ToArray());
 	}
 
 	public ItemSocket GetItemSocket(int setupIndex, bool primary)
@@ -1270,13 +1270,13 @@ public class Equipment : MonoBehaviour
 	/// </summary>
 	public List<ItemSocket> GetItemSockets()
 	{
-		var list = new List<ItemSocket>();
+		var sockets = new List<ItemSocket>();
 		for (int i = 0; i < this.setups.Length; i++)
 		{
-			list.Add(this.GetItemSocket(i, true));
-			list.Add(this.GetItemSocket(i, false));
+			sockets.Add(this.GetItemSocket(i, true));
+			sockets.Add(this.GetItemSocket(i, false));
 		}
-		return list;
+		return sockets;
 	}
 
 	public ItemSetup GetSetup(int setupIndex)
