@@ -812,8 +812,8 @@ public class Weapon : MonoBehaviour
         this.chargeTimer += Time.deltaTime * attackSpeed;
 
         // Not clamped, so the effect receives ratios above 1 when held past duration.
-        float charging = this.chargeTimer / charge.duration;
-        SetChargingEffectRatio(charging);
+        float chargeRatio = this.chargeTimer / charge.duration;
+        SetChargingEffectRatio(chargeRatio);
     }
 
     private float ComputeChargeAlpha()
