@@ -40,7 +40,7 @@ public class AmmoContainer : MonoBehaviour
 
 	public float GetRatio()
 	{
-		return ammoValue / (float)ammoMax;
+		return ammoValue / ammoMax;
 	}
 
 	public int GetCount()
@@ -85,14 +85,14 @@ public class AmmoContainer : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = (float)ammoMax - ammoValue;
-		float num2 = valueToAdd / worth;
-		if (num2 >= num)
+		float space = ammoMax - ammoValue;
+		float ammoToAdd = valueToAdd / worth;
+		if (ammoToAdd >= space)
 		{
 			ammoValue = ammoMax;
-			return num * worth;
+			return space * worth;
 		}
-		ammoValue += num2;
+		ammoValue += ammoToAdd;
 		return valueToAdd;
 	}
 }
