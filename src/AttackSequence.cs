@@ -166,7 +166,7 @@ public class AttackSequence : Attack
 		}
 		
 		// Average priority; an empty array divides zero by zero and gives NaN.
-		return priority / (float)attacks.Length;
+		return priority / attacks.Length;
 	}
 	
 	

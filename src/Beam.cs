@@ -48,7 +48,7 @@ public class Beam : MonoBehaviour {
         int pointCount = Mathf.Max(2, Mathf.RoundToInt(distanceBetweenPoints / nodeLength));
         Vector3[] points = new Vector3[pointCount];
         for (int i = 0; i < points.Length; i++) {
-            float alpha = (float)i / (float)(points.Length - 1);
+            float alpha = (float)i / (points.Length - 1);
             points[i] = Vector3.forward * alpha;
         }
         return points;
@@ -80,7 +80,7 @@ public class Beam : MonoBehaviour {
         // Only the first twistingLineCount lines twist. Their phases are spread evenly, so two
         // lines sit half a turn apart.
         if (lineIndex < twistingLineCount && twistWidth != 0) {
-            float lineAlpha = (float)lineIndex / (float)twistingLineCount;
+            float lineAlpha = (float)lineIndex / twistingLineCount;
             points = TwistNodes(points, lineAlpha, distanceBetweenPoints);
         }
         line.SetNodeOrigins(points);
@@ -93,7 +93,7 @@ public class Beam : MonoBehaviour {
         float twistWidthAdjusted = twistWidth / length;
         Vector3[] adjusted = new Vector3[points.Length];
         for (int i = 0; i < points.Length; i++) {
-            float alphaAlongBeam = (float)i / (float)(points.Length - 1);
+            float alphaAlongBeam = (float)i / (points.Length - 1);
             float x = Mathf.Cos((alphaAlongBeam * rotationsOverLength + lineAlpha + twistOffset) * Mathf.PI * 2);
             float y = Mathf.Sin((alphaAlongBeam * rotationsOverLength + lineAlpha + twistOffset) * Mathf.PI * 2);
             Vector3 position = Vector3.up * y + Vector3.right * x;
