@@ -345,7 +345,7 @@ public class BeamAttack : AttackAdapter {
     /// </summary>
     private bool GetAutoAimTarget(ref Vector3 origin) {
         var destructibleVictims = new Dictionary<Destructible, DamageUtil.Hit>();
-        var kinematicVictims = new Dictionary<Rigidbody, DamageUtil.Hit>();
+        var rigidbodyVictims = new Dictionary<Rigidbody, DamageUtil.Hit>();
 
         var distance = homing.distance;
         var targetMask = IsUserEquipped() ? homing.targetLayersUser : homing.targetLayersAi;
@@ -358,7 +358,7 @@ public class BeamAttack : AttackAdapter {
             if (DamageUtil.CollectHitDestructible(destructibleVictims, hitPoint, collider, origin)) {
                 continue;
             }
-            if (DamageUtil.CollectHitRigidbody(kinematicVictims, hitPoint, collider, origin)) {
+            if (DamageUtil.CollectHitRigidbody(rigidbodyVictims, hitPoint, collider, origin)) {
                 continue;
             }
         }
@@ -379,9 +379,9 @@ public class BeamAttack : AttackAdapter {
             return false;
         }
 
-        if (kinematicVictims.Count >= 1) {
+        if (rigidbodyVictims.Count >= 1) {
             if (TryUseAutoAim()) {
-                var victims = kinematicVictims;
+                var victims = rigidbodyVictims;
                 var closestTargets = victims.Keys;
                 var closest = ElectricAttack.FindClosest(origin, closestTargets, victims);
                 origin = victims[closest].point;
@@ -449,8 +449,8 @@ public class BeamAttack : AttackAdapter {
             // The last segment is shortened so the summed length never exceeds maxDistance. For
             // example, with maxDistance 10.5 and segmentLength 1, the eleventh step casts only
             // 0.5.
-            var maxSegment = maxDistance - dist;
-            var segmentDistance = maxSegment;
+            var remainingDistance = maxDistance - dist;
+            var segmentDistance = remainingDistance;
             if (segmentDistance > segmentLength) {
                 segmentDistance = segmentLength;
             }
@@ -470,7 +470,7 @@ public class BeamAttack : AttackAdapter {
             
             // Normal exit: the remaining budget fit into this segment. The ceil-based step count
             // should end the loop here, on the last iteration.
-            if (segmentDistance >= maxSegment) {
+            if (segmentDistance >= remainingDistance) {
                 // We've been traversing the max distance and didn't hit anything.
                 break;
             }
@@ -502,8 +502,8 @@ public class BeamAttack : AttackAdapter {
         for (int i = 0; i < steps; i++) {
             // origin is advanced each step, so each ray starts where the previous segment ended.
             var ray = new Ray(origin, direction);
-            var eps = maxDistance - distance;
-            var segmentDistance = eps;
+            var remainingDistance = maxDistance - distance;
+            var segmentDistance = remainingDistance;
             float radius = obstacleRayRadius;
             if (segmentDistance > segmentLength) {
                 segmentDistance = segmentLength;
@@ -520,7 +520,7 @@ public class BeamAttack : AttackAdapter {
             origin = ray.GetPoint(segmentDistance);
             points.Add(origin);
 
-            if (segmentDistance >= eps) {
+            if (segmentDistance >= remainingDistance) {
                 // We've been traversing the max distance and didn't hit anything.
                 break;
             }
@@ -538,11 +538,11 @@ public class BeamAttack : AttackAdapter {
     /// a victim struck by several segment casts is damaged once.
     /// </summary>
     private void ImpactVictimsAlongCurve(Curve curve, Vector3 origin, Vector3 direction) {
-        var milestones = FindCurveVictimIntersections(curve);
+        var victimHits = FindCurveVictimIntersections(curve);
         var destrucibleVictims = new Dictionary<Destructible, DamageUtil.Hit>();
         var rigidbodyVictims = new Dictionary<Rigidbody, DamageUtil.Hit>();
         
-        foreach (var hit in milestones) {
+        foreach (var hit in victimHits) {
             // Straight-line distance from the origin is compared to the path length; on a curve
             // this is shorter than the path distance, so the filter is lenient there.
             var distance = Vector3.Distance(origin, hit.point);
@@ -560,24 +560,24 @@ public class BeamAttack : AttackAdapter {
         }
 
         foreach (var victim in destrucibleVictims) {
-            var d = victim.Key;
+            var destructible = victim.Key;
             var hitPoint = victim.Value.point;
             
             // An evading destructible takes no damage and no hit effects, only the evade text.
-            if (d.evading) {
+            if (destructible.evading) {
                 Level.current.DisplayEvadedText(hitPoint);
                 continue;
             }
 
-            ImpactDestructible(d, hitPoint, direction, damageProperties, owner, weapon);
+            ImpactDestructible(destructible, hitPoint, direction, damageProperties, owner, weapon);
             CreateVictimHitEffects(hitPoint, direction);
         }
 
         foreach (var victim in rigidbodyVictims) {
-            var r = victim.Key;
+            var rigidbody = victim.Key;
             var hitPoint = victim.Value.point;
             
-            ImpactRigidbody(r, hitPoint, direction, damageProperties);
+            ImpactRigidbody(rigidbody, hitPoint, direction, damageProperties);
             CreateVictimHitEffects(hitPoint, direction);
         }
     }
@@ -594,9 +594,9 @@ public class BeamAttack : AttackAdapter {
         var aimRadius = victimRayRadius;
         var ourVictimLayers = IsUserEquipped() ? victimLayersUser : victimLayersAi;
         if (hitsMultiple) {
-            var colliders = Physics.SphereCastAll(ray, aimRadius, aimDistance, ourVictimLayers);
-            hits.AddRange(colliders);
-            return colliders.Length != 0;
+            var castHits = Physics.SphereCastAll(ray, aimRadius, aimDistance, ourVictimLayers);
+            hits.AddRange(castHits);
+            return castHits.Length != 0;
         }
         RaycastHit hitInfo;
         if (Physics.SphereCast(ray, aimRadius, out hitInfo, aimDistance, ourVictimLayers)) {
@@ -644,9 +644,9 @@ public class BeamAttack : AttackAdapter {
     /// kinematic one only logs a warning, and a collider with neither is ignored.
     /// </summary>
     protected void Impact(Collider collider, Vector3 hitPoint, Vector3 direction) {
-        var health = collider.GetComponentInParent<Target>();
-        if (health != null) {
-            ImpactDestructible(health.destructible, hitPoint, direction, damageProperties, owner, weapon);
+        var target = collider.GetComponentInParent<Target>();
+        if (target != null) {
+            ImpactDestructible(target.destructible, hitPoint, direction, damageProperties, owner, weapon);
             return;
         }
 
