@@ -200,8 +200,8 @@ public class ExplosionAttack : AttackAdapter {
     void SpawnBurn(Transform source) {
         // The offset is zero, so the zone, decal and effects all spawn at the source position.
         float forwardOffset = 0f;
-        Vector3 upperOffset = source.forward * forwardOffset;
-        Vector3 spawnPosition = source.position + upperOffset;
+        Vector3 offset = source.forward * forwardOffset;
+        Vector3 spawnPosition = source.position + offset;
         
         Level level = Level.current;
         Transform root = level.temporaryRoot;
@@ -217,10 +217,10 @@ public class ExplosionAttack : AttackAdapter {
         DamageZone zone = Object.Instantiate<DamageZone>(burn.prefab);
         zone.owner = owner;
         zone.weapon = weapon;
-        Transform transform = zone.transform;
-        transform.position = spawnPosition;
-        transform.rotation = source.rotation;
-        transform.parent = Level.current.temporaryRoot;
+        Transform zoneTransform = zone.transform;
+        zoneTransform.position = spawnPosition;
+        zoneTransform.rotation = source.rotation;
+        zoneTransform.parent = Level.current.temporaryRoot;
     }
 
     /// <summary>
