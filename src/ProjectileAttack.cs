@@ -234,8 +234,8 @@ public class ProjectileAttack : AttackAdapter {
         if (launchMode == LaunchMode.Forward || launchMode == LaunchMode.TowardsCrosshair || launchMode == LaunchMode.AsMeleeAttack) {
             return projectileSpeed * lifetime;
         } else {
-            float abs = Mathf.Abs(Physics.gravity.y);
-            return projectileSpeed * projectileSpeed / abs;
+            float gravity = Mathf.Abs(Physics.gravity.y);
+            return projectileSpeed * projectileSpeed / gravity;
         }
     }
 
@@ -324,8 +324,8 @@ public class ProjectileAttack : AttackAdapter {
     void DeactivateProjectile(Projectile projectile) {
         // OfferObject returning false means the pool did not take the projectile, so it is
         // destroyed instead of leaked.
-        bool poolEmpty = !projectiles.OfferObject(projectile);
-        if (poolEmpty) {
+        bool refused = !projectiles.OfferObject(projectile);
+        if (refused) {
 			Destroy(projectile.gameObject);
         }
     }
@@ -376,8 +376,8 @@ public class ProjectileAttack : AttackAdapter {
             bool occupied = Level.current.buildingControl.IsOccupyingBuilding();
             // With no clear line to the cursor and the user not inside a building, the true flag
             // goes to FireTrajectory's useHighArc, arcing over the cover.
-            bool lowArc = !CanSeeTarget() && !occupied;
-            FireTrajectory(projectile, lowArc);
+            bool useHighArc = !CanSeeTarget() && !occupied;
+            FireTrajectory(projectile, useHighArc);
         } else {
             throw new UnityException("Unsupported launch mode: " + launchMode);
         }
