@@ -110,9 +110,9 @@ public class ElectricAttack : AttackAdapter {
 
         var blockingLayers = IsUserEquipped() ? userBlockingLayers : aiBlockingLayers;
 
-        var colliders = Physics.SphereCastAll(ray, radius, distance, mask);
+        var castHits = Physics.SphereCastAll(ray, radius, distance, mask);
 
-        foreach (var hit in colliders) {
+        foreach (var hit in castHits) {
             var collider = hit.collider;
             if (!collider.enabled) {
                 continue;
@@ -138,7 +138,7 @@ public class ElectricAttack : AttackAdapter {
     protected override void CompleteAttack() {
         var origin = GetOrigin();
         var direction = GetDirection();
-        var fromCamera = muzzleFlashes.root;
+        var muzzle = muzzleFlashes.root;
 
         // It's not enough to be pointed on the path (or close to), it must be on it.
         direction.y = Mathf.Clamp(direction.y, -0.1f, 0.1f);
@@ -155,11 +155,11 @@ public class ElectricAttack : AttackAdapter {
             var priority = new List<Destructible>();
             Destructible.AssignPriority(hits.Keys, normal, priority);
             var closestTargets = priority.Count > 0 ? priority : normal;
-            ImpactClosestDestructible(closestTargets, origin, fromCamera, hits, direction, damage, true);
+            ImpactClosestDestructible(closestTargets, origin, muzzle, hits, direction, damage, true);
         } else if (rigidbodyHits.Count >= 1) {
             var hits = rigidbodyHits;
             var closestTargets = hits.Keys;
-            ImpactClosestRigidbody(closestTargets, origin, fromCamera, hits, direction, damage, true);
+            ImpactClosestRigidbody(closestTargets, origin, muzzle, hits, direction, damage, true);
         }
     }
 
@@ -212,8 +212,8 @@ public class ElectricAttack : AttackAdapter {
             var beamIndex = i + (firstHit ? 0 : maxHits);
             var beam = beams[beamIndex];
 
-            var halted = DamageUtil.IsSoftHit(hit.collider);
-            beam.ActivateBeam(origin, source, destTransform, hit.point, halted);
+            var softHit = DamageUtil.IsSoftHit(hit.collider);
+            beam.ActivateBeam(origin, source, destTransform, hit.point, softHit);
             ImpactDestructible(destructible, hit.point, direction, damage, owner, weapon);
 
             // Removing the hit from the map stops FindClosest from picking it again, both in this
@@ -223,8 +223,7 @@ public class ElectricAttack : AttackAdapter {
             // deep. Each bounce may consume a mutation.
             if (firstHit && TryUseBounce()) {
                 var hitPoint = destTransform.position;
-                var parentHit = destTransform;
-                ImpactClosestDestructible(targets, hitPoint, parentHit, hits, direction, damage, false);
+                ImpactClosestDestructible(targets, hitPoint, destTransform, hits, direction, damage, false);
             }
         }
     }
@@ -242,15 +241,14 @@ public class ElectricAttack : AttackAdapter {
             var beamIndex = i + (firstHit ? 0 : maxHits);
             var beam = beams[beamIndex];
 
-            bool halted = DamageUtil.IsSoftHit(hit.collider);
+            bool softHit = DamageUtil.IsSoftHit(hit.collider);
             ImpactRigidbody(victim, hit.point, direction, damage);
-            beam.ActivateBeam(origin, source, destTransform, hit.point, halted);
+            beam.ActivateBeam(origin, source, destTransform, hit.point, softHit);
 
             hits.Remove(victim);
             if (firstHit && TryUseBounce()) {
                 var hitPoint = victim.transform.position;
-                var sourceHit = destTransform;
-                ImpactClosestRigidbody(targets, hitPoint, sourceHit, hits, direction, damage, false);
+                ImpactClosestRigidbody(targets, hitPoint, destTransform, hits, direction, damage, false);
             }
         }
         
