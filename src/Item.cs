@@ -160,9 +160,9 @@ public abstract class Item : MonoBehaviour
     /// </summary>
     public ItemPickup ExtractPickup()
     {
-        ItemPickup ret = GetPickup();
+        ItemPickup extracted = GetPickup();
         pickup = null;
-        return ret;
+        return extracted;
     }
 
     private ItemPickup InstantiatePickup()
@@ -227,23 +227,21 @@ public abstract class Item : MonoBehaviour
 
     public string BuildItemTooltip()
     {
-        string ret = string.Empty;
-
-        ret = "<b>" + shortName + "</b>\n";
+        string tooltip = "<b>" + shortName + "</b>\n";
 
         // Assumes flavor is never null; an empty string just skips the italic line.
         if (flavor.Length > 0)
         {
-            ret += "\n<i>" + flavor + "</i>";
+            tooltip += "\n<i>" + flavor + "</i>";
         }
 
         string descriptionString = BuildItemDescriptionString();
         if (descriptionString.Length > 0)
         {
-            ret += descriptionString;
+            tooltip += descriptionString;
         }
 
-        return ret;
+        return tooltip;
     }
 
     public string BuildItemDescriptionString()
