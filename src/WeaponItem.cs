@@ -179,9 +179,9 @@ public class WeaponItem : HeldItem
             }
 
             bool hasAmmo = !weapon.IsOutOfAmmo();
-            float minCooldown = fallbackWeapon.AdjustedCooldownDuration();
-            bool hasCooldownRemaining = weapon.GetCooldownRemaining() < minCooldown;
-            if (hasAmmo && hasCooldownRemaining)
+            float fallbackCooldown = fallbackWeapon.AdjustedCooldownDuration();
+            bool readyBeforeFallback = weapon.GetCooldownRemaining() < fallbackCooldown;
+            if (hasAmmo && readyBeforeFallback)
             {
                 fallbackActive = false;
                 return true;
@@ -398,12 +398,12 @@ public class WeaponItem : HeldItem
 
     public override bool TryReload()
     {
-        bool retval = false;
+        bool reloadStarted = false;
         foreach(Weapon weapon in IterateWeapons(true))
         {
-            retval |= weapon.TryReload();
+            reloadStarted |= weapon.TryReload();
         }
-        return retval;
+        return reloadStarted;
     }
 
     public override bool TryUseItem(bool primaryUse)
@@ -509,16 +509,16 @@ public class WeaponItem : HeldItem
 
     public override bool IsReloading()
     {
-        bool retval = false;
+        bool reloading = false;
         if (weaponPrimary != null)
         {
-            retval |= weaponPrimary.IsReloading();
+            reloading |= weaponPrimary.IsReloading();
         }
         if (weaponSecondary != null)
         {
-            retval |= weaponSecondary.IsReloading();
+            reloading |= weaponSecondary.IsReloading();
         }
-        return retval;
+        return reloading;
     }
 
     public override bool CanUse(bool primary)
