@@ -187,15 +187,15 @@ public class ArmorItem : Item {
     if(materials == null || materials.Length == 0) return null;
 
     // NaN arises when the durability max is zero; the least-worn material is used then.
-    float value = GetDurabilityRatio();
-    if(float.IsNaN(value)) return materials[0];
+    float durability = GetDurabilityRatio();
+    if(float.IsNaN(durability)) return materials[0];
 
-    float damaged = 1f - value;
+    float wear = 1f - durability;
     int highest = materials.Length - 1;
 
     // Maps wear onto the array from least to most worn. With 4 materials at 40% durability, wear
     // is 0.6 and 0.6 * 3 rounds to index 2.
-    int index = Mathf.RoundToInt(damaged * highest);
+    int index = Mathf.RoundToInt(wear * highest);
     return materials[index];
   }
 
@@ -318,10 +318,10 @@ public class ArmorItem : Item {
   /// 5 on the armour; if only 3 health remained, the player still takes 47.
   /// </summary>
   private void ReducePlayerDamage(DamageInfo damage) {
-    DamageInfo own = new DamageInfo(damage);
-    own.amount *= effectiveness;
+    DamageInfo armorDamage = new DamageInfo(damage);
+    armorDamage.amount *= effectiveness;
 
-    float absorbed = destructible.DealDamage(own);
+    float absorbed = destructible.DealDamage(armorDamage);
     damage.amount -= absorbed;
   }
 
