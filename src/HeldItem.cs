@@ -211,26 +211,26 @@ public abstract class HeldItem : Item {
       collider.gameObject.layer = equipment.itemLayer.Index;
       collider.enabled = true;
 
-      Collider useCollider = null;
+      Collider ancestorCollider = null;
 
       // The search starts at the parent, so the collider's own object is never matched.
       for(Transform ancestor = collider.transform.parent; ancestor != null; ancestor = ancestor.parent) {
-        useCollider = ancestor.GetComponent<Collider>();
+        ancestorCollider = ancestor.GetComponent<Collider>();
         
-        if(useCollider != null) {
+        if(ancestorCollider != null) {
           break;
         }
       }
 
-      if(useCollider == null) {
+      if(ancestorCollider == null) {
         Debug.LogError("No ancestor collider found", this);
       }
-      else if(useCollider != collider) { 
-        if(useCollider.enabled && useCollider.gameObject.activeInHierarchy) {
-          Physics.IgnoreCollision(useCollider, collider);
+      else if(ancestorCollider != collider) { 
+        if(ancestorCollider.enabled && ancestorCollider.gameObject.activeInHierarchy) {
+          Physics.IgnoreCollision(ancestorCollider, collider);
         }
         else {
-          Debug.LogWarning("Collider not enabled and active", useCollider);
+          Debug.LogWarning("Collider not enabled and active", ancestorCollider);
         }
       }
       else {
