@@ -188,9 +188,9 @@ public class InputController : MonoBehaviour
 	}
 
 	public bool IsUsingJoystickAiming() {
-		int num = user.GetUserIndex();
+		int userIndex = user.GetUserIndex();
 
-		if(!IsLocalCoop() || num == 0) {
+		if(!IsLocalCoop() || userIndex == 0) {
 			return !mouseAiming;
 		}
 
@@ -210,16 +210,16 @@ public class InputController : MonoBehaviour
 			return inputSetup.GetInputState(inputType);
 		}
 
-		int num = user.GetUserIndex();
+		int userIndex = user.GetUserIndex();
 
-		if(num == 0) {
+		if(userIndex == 0) {
 			// Player 0 reads slots 0 and 1 together, while every other coop user reads its own
 			// index plus one, so user 1 reads slot 2.
-			return inputSetup.GetInputState(inputType, num)
-				|| inputSetup.GetInputState(inputType, num+1);
+			return inputSetup.GetInputState(inputType, userIndex)
+				|| inputSetup.GetInputState(inputType, userIndex+1);
 		}
 
-		return inputSetup.GetInputState(inputType, num+1);
+		return inputSetup.GetInputState(inputType, userIndex+1);
 	}
 
 	private float GetInputValuePositive(InputType inputType) {
@@ -227,15 +227,15 @@ public class InputController : MonoBehaviour
 			return inputSetup.GetInputValuePositive(inputType);
 		}
 
-		int num = user.GetUserIndex();
+		int userIndex = user.GetUserIndex();
 		
-		if(num == 0) {
+		if(userIndex == 0) {
 			// Summed, so player 0 can get values above 1 when both slots press the same direction.
-			return inputSetup.GetInputValuePositive(inputType, num)
-				+  inputSetup.GetInputValuePositive(inputType, num+1);
+			return inputSetup.GetInputValuePositive(inputType, userIndex)
+				+  inputSetup.GetInputValuePositive(inputType, userIndex+1);
 		}
 		
-		return inputSetup.GetInputValuePositive(inputType, num+1);
+		return inputSetup.GetInputValuePositive(inputType, userIndex+1);
 	}
 
 	public string GetInputName(InputType inputType) {
@@ -243,14 +243,14 @@ public class InputController : MonoBehaviour
 			return inputSetup.GetInputName(inputType, 0);
 		}
 		
-		int num = user.GetUserIndex();
+		int userIndex = user.GetUserIndex();
 		
-		if(num == 0) {
+		if(userIndex == 0) {
 			// Unlike the input state, player 0's name comes only from slot 0.
-			return inputSetup.GetInputName(inputType, num);
+			return inputSetup.GetInputName(inputType, userIndex);
 		}
 		
-		return inputSetup.GetInputName(inputType, num+1);
+		return inputSetup.GetInputName(inputType, userIndex+1);
 	}
 
 	private Vector2 GetJoystickAimPosition() {
@@ -258,14 +258,14 @@ public class InputController : MonoBehaviour
 			return inputSetup.JoystickAimPosition();
 		}
 		
-		int num = user.GetUserIndex();
+		int userIndex = user.GetUserIndex();
 		
-		if(num == 0) {
-			return inputSetup.JoystickAimPosition(num)
-				+  inputSetup.JoystickAimPosition(num+1);
+		if(userIndex == 0) {
+			return inputSetup.JoystickAimPosition(userIndex)
+				+  inputSetup.JoystickAimPosition(userIndex+1);
 		}
 		
-		return inputSetup.JoystickAimPosition(num+1);
+		return inputSetup.JoystickAimPosition(userIndex+1);
 	}
 
 	public bool IsLocalCoop() {
