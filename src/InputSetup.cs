@@ -336,21 +336,21 @@ public class InputSetup : MonoBehaviour
     /// </summary>
     private void AddUnassignedInput(int inputIndex)
     {
-        AddPersistentKey(InputType.AttackPrimary, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.AttackSecondary, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.EquipPrimary, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.EquipSecondary, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.SwapHands, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.SwapSets, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.MoveLeft, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.MoveRight, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.MoveUp, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.MoveDown, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.Jump, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.Mutate, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.Escape, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.JoystickAimLeft, inputIndex, (KeyCode)0);
-        AddPersistentKey(InputType.JoystickAimUp, inputIndex, (KeyCode)0);
+        AddPersistentKey(InputType.AttackPrimary, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.AttackSecondary, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.EquipPrimary, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.EquipSecondary, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.SwapHands, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.SwapSets, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.MoveLeft, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.MoveRight, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.MoveUp, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.MoveDown, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.Jump, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.Mutate, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.Escape, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.JoystickAimLeft, inputIndex, KeyCode.None);
+        AddPersistentKey(InputType.JoystickAimUp, inputIndex, KeyCode.None);
     }
 	
 	/// <summary>
@@ -373,8 +373,8 @@ public class InputSetup : MonoBehaviour
 		AddPersistentKey(InputType.Jump, i, KeyCode.Space);
 		AddPersistentKey(InputType.Mutate, i, KeyCode.M);
         AddPersistentKey(InputType.Escape, i, KeyCode.Escape);
-        AddPersistentKey(InputType.JoystickAimLeft, i, (KeyCode) 0); // Unassigned
-        AddPersistentKey(InputType.JoystickAimUp, i, (KeyCode)0);
+        AddPersistentKey(InputType.JoystickAimLeft, i, KeyCode.None); // Unassigned
+        AddPersistentKey(InputType.JoystickAimUp, i, KeyCode.None);
 	}
 	
 	private void SetFrenchKeyboardControls()
@@ -394,8 +394,8 @@ public class InputSetup : MonoBehaviour
 		AddPersistentKey(InputType.Jump, i, KeyCode.Space);
 		AddPersistentKey(InputType.Mutate, i, KeyCode.M);
         AddPersistentKey(InputType.Escape, i, KeyCode.Escape);
-        AddPersistentKey(InputType.JoystickAimLeft, i, (KeyCode) 0); // Unassigned
-        AddPersistentKey(InputType.JoystickAimUp, i, (KeyCode)0);
+        AddPersistentKey(InputType.JoystickAimLeft, i, KeyCode.None); // Unassigned
+        AddPersistentKey(InputType.JoystickAimUp, i, KeyCode.None);
 	}
 	
 
@@ -446,7 +446,7 @@ public class InputSetup : MonoBehaviour
         string joystickXPrefix = AxisPrefix + "+" + "Joystick";
         string joystickYPrefix = AxisPrefix + "-" + "Joystick";
         string mouseKeyCodePrefix = KeyCodePrefix + "Mouse";
-        string noKey = KeyCodePrefix + (KeyCode)0;
+        string noKey = KeyCodePrefix + KeyCode.None;
 
         foreach (var pair in persistentInputs[inputIndex])
         {
@@ -609,7 +609,7 @@ public class InputSetup : MonoBehaviour
     {
         // Translate escape to 0
         if(keyCode == KeyCode.Escape)
-            keyCode = (KeyCode)0;
+            keyCode = KeyCode.None;
 
         string value = KeyCodeInput.GetValueAsString(keyCode);        
         GetPersistentInput(inputType, inputIndex).value = value;
@@ -672,7 +672,7 @@ public class InputSetup : MonoBehaviour
 		string inputKeyCode = inputAdapter.ToString();
 		
 		// Abort if this input is assigned to KeyCode:0 -- unassigned
-		if(inputKeyCode == KeyCodeInput.GetValueAsString(0))
+		if(inputKeyCode == KeyCodeInput.GetValueAsString(KeyCode.None))
 			return false;
 
         // Go over each specific input assignment
@@ -905,7 +905,7 @@ public class InputSetup : MonoBehaviour
 
         public bool IsUnassigned()
         {
-            return keyCode == ((KeyCode)0);
+            return keyCode == KeyCode.None;
         }
 
         public override string ToString()
