@@ -243,13 +243,13 @@ public class InputSetup : MonoBehaviour
 		string directedAxisName = (positive ? "+" : "-")+axisName;
 		if(usingAliases)
 		{
-			foreach(JoystickRecognition pair in recognizedJoysticks.Values)
+			foreach(JoystickRecognition recognition in recognizedJoysticks.Values)
 			{
-				foreach (AxisAlias alias in pair.setup.axisAliases)
+				foreach (AxisAlias alias in recognition.setup.axisAliases)
 				{
 					string aliasedAxis = alias.axis;
 
-					string convertedAxis = JoystickSetup.ConvertAxisName(aliasedAxis, pair.index);
+					string convertedAxis = JoystickSetup.ConvertAxisName(aliasedAxis, recognition.index);
 
 					if(convertedAxis == directedAxisName)
 						return alias.alias;
@@ -521,11 +521,11 @@ public class InputSetup : MonoBehaviour
 
     private void ParseInputAdapter(InputType inputType, int inputIndex)
     {
-        Dictionary<InputType, InputAdapter> dictionary = inputAdapters[inputIndex];
+        Dictionary<InputType, InputAdapter> slotAdapters = inputAdapters[inputIndex];
 
         // Parse the persistent input into the input adapter dictionary
         string value = GetPersistentInput(inputType, inputIndex).value;
-        dictionary[inputType] = ParseInputAdapter(this, value);
+        slotAdapters[inputType] = ParseInputAdapter(this, value);
     }
 	
 	
@@ -676,9 +676,9 @@ public class InputSetup : MonoBehaviour
 			return false;
 
         // Go over each specific input assignment
-        foreach (Dictionary<InputType, InputAdapter> adapter in inputAdapters)
+        foreach (Dictionary<InputType, InputAdapter> slotAdapters in inputAdapters)
         {
-            foreach (KeyValuePair<InputType, InputAdapter> pair in adapter)
+            foreach (KeyValuePair<InputType, InputAdapter> pair in slotAdapters)
             {
                 InputAdapter adapterToCompare = pair.Value;
 
@@ -706,8 +706,8 @@ public class InputSetup : MonoBehaviour
 
     public InputAdapter GetInputAdapter(InputType inputType, int inputIndex)
     {
-        Dictionary<InputType, InputAdapter> inputAdapter = inputAdapters[inputIndex];
-        return inputAdapter[inputType];
+        Dictionary<InputType, InputAdapter> slotAdapters = inputAdapters[inputIndex];
+        return slotAdapters[inputType];
     }
 
     /// <summary>
@@ -727,8 +727,8 @@ public class InputSetup : MonoBehaviour
 
     public bool GetInputState(InputType inputType, int inputIndex)
     {
-        Dictionary<InputType,InputAdapter> dictionary = inputAdapters[inputIndex];
-        InputAdapter inputAdapter = dictionary[inputType];
+        Dictionary<InputType,InputAdapter> slotAdapters = inputAdapters[inputIndex];
+        InputAdapter inputAdapter = slotAdapters[inputType];
         return inputAdapter.GetInputState();
     }
 
