@@ -59,20 +59,20 @@ public class CharacterInfoUI : WorldInfoUI {
 
 	public override void UpdateUI () {
 
-		int inputCount = Input.GetJoystickNames().Length;
+		int joystickCount = Input.GetJoystickNames().Length;
 		int userCount = Persistency.LocalUserCount.value;
 		// A slot is active only if it lies within the configured local user count.
-		bool firstAvailable = userIndex < userCount;
+		bool userActive = userIndex < userCount;
 		// Slots up to the joystick count are usable, one more than the number of joysticks. With 2
 		// joysticks, slots 0 to 2 pass and slot 0 always passes.
-		bool secondAvailable = userIndex < inputCount + 1;
+		bool userAvailable = userIndex < joystickCount + 1;
 
 		if (character == null ) {
 			return;
 		}
 
 		// The unavailable state takes precedence over the inactive one when both apply.
-		if (!secondAvailable) {
+		if (!userAvailable) {
 
 			portrait.gameObject.SetActive(false);
 			portraitPlaceholder.gameObject.SetActive(true);
@@ -89,7 +89,7 @@ public class CharacterInfoUI : WorldInfoUI {
 				modifierLines[i].ClearModifier();
 			}
 
-		} else if (!firstAvailable) {
+		} else if (!userActive) {
 
 			portrait.gameObject.SetActive(false);
 			portraitPlaceholder.gameObject.SetActive(true);
