@@ -44,10 +44,10 @@ public class CheatDialogUI : DialogUI
         pickupLevels = new List<int>(pickupsByLevel.Keys);
         pickupLevels.Sort();
 
-        int level = Persistency.CheatItemLevel.value;
+        int levelIndex = Persistency.CheatItemLevel.value;
         // A stored index is reset when it no longer fits the sorted level list. If no pickup
         // matches the filter, the list is empty and the lookup in UpdatePickups fails.
-        if (level >= pickupLevels.Count || level < 0)
+        if (levelIndex >= pickupLevels.Count || levelIndex < 0)
         {
             Persistency.CheatItemLevel.value = 0;
             Persistency.CheatItemId.value = 0;
@@ -153,10 +153,10 @@ public class CheatDialogUI : DialogUI
 
     private void UpdatePickups()
     {
-        int level = Persistency.CheatItemLevel.value;
+        int levelIndex = Persistency.CheatItemLevel.value;
         // The level value is an index into the sorted level list, not the level itself. For
         // example, with levels {1, 3, 4} an index of 1 means level 3.
-        int actualLevel = pickupLevels[level];
+        int actualLevel = pickupLevels[levelIndex];
         pickupPrefabs = new List<Pickup>();
         foreach (var pickup in pickupsByLevel[actualLevel])
         {
@@ -306,8 +306,8 @@ public class CheatDialogUI : DialogUI
 
     public void UpdateUI()
     {
-        int level = Persistency.CheatItemLevel.value;
-        int actualLevel = pickupLevels[level];
+        int levelIndex = Persistency.CheatItemLevel.value;
+        int actualLevel = pickupLevels[levelIndex];
 
         int itemId = Persistency.CheatItemId.value;
         Pickup pickup = pickupPrefabs[itemId];
@@ -330,8 +330,8 @@ public class CheatDialogUI : DialogUI
         // PreviousItem themselves add or subtract 1 without checking.
         nextItemButton.interactable = itemId < pickupPrefabs.Count - 1;
         previousItemButton.interactable = itemId > 0;
-        nextItemLevelButton.interactable = level < pickupLevels.Count - 1;
-        previousItemLevelButton.interactable = level > 0;
+        nextItemLevelButton.interactable = levelIndex < pickupLevels.Count - 1;
+        previousItemLevelButton.interactable = levelIndex > 0;
 
         // Setting isOn here may fire the toggle callbacks again; they store the same value, so the
         // result is unchanged.
