@@ -79,8 +79,8 @@ public class UILineRenderer2 : MaskableGraphic
             height = 1;
         }
 
-        List<Vector2> p = new List<Vector2>();
-        p.Add(Points[0]);
+        List<Vector2> expanded = new List<Vector2>();
+        expanded.Add(Points[0]);
 
         // Cap start
         {
@@ -88,24 +88,24 @@ public class UILineRenderer2 : MaskableGraphic
             // Points, before any scaling. With relativeSize on and CapSize 24, the cap lands 24
             // rect widths away.
             Vector2 capPoint = Points[0] + (Points[1] - Points[0]).normalized * CapSize;
-            p.Add(capPoint);
+            expanded.Add(capPoint);
         }
         for (int i = 1; i < Points.Length - 1; i++)
         {
-            p.Add(Points[i]);
+            expanded.Add(Points[i]);
         }
         // Cap end
         {
             Vector2 capPoint = Points[Points.Length - 1] - (Points[Points.Length - 1] - Points[Points.Length - 2]).normalized * CapSize;
-            p.Add(capPoint);
+            expanded.Add(capPoint);
         }
-        p.Add(Points[Points.Length - 1]);
+        expanded.Add(Points[Points.Length - 1]);
 
 
 
         // The expanded list is start, start cap, interior points, end cap, end. For 2 input points
         // that gives 4 points and 3 quads.
-        Vector2[] points = p.ToArray();
+        Vector2[] points = expanded.ToArray();
         if (UseMargins)
         {
             // The margin shrinks the drawable area by Margin in total and shifts it inward by half
@@ -177,11 +177,11 @@ public class UILineRenderer2 : MaskableGraphic
                 uv.Add(cend);
             }
 
-            // Indices address the previous pair (color0, color0+1) and this segment's new pair
-            // (color0+2, color0+3). The vertex, uv and color lists must stay in that add order.
-            int color0 = 2 * (i - 1);
-            indices.AddRange(new int[] { color0 + 2, color0 + 3, color0 + 1 });
-            indices.AddRange(new int[] { color0 + 2, color0 + 1, color0 });
+            // Indices address the previous pair (vertex0, vertex0+1) and this segment's new pair
+            // (vertex0+2, vertex0+3). The vertex, uv and color lists must stay in that add order.
+            int vertex0 = 2 * (i - 1);
+            indices.AddRange(new int[] { vertex0 + 2, vertex0 + 3, vertex0 + 1 });
+            indices.AddRange(new int[] { vertex0 + 2, vertex0 + 1, vertex0 });
 
             verts.Add(v4);
             verts.Add(v3);
