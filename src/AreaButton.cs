@@ -76,10 +76,10 @@ public class AreaButton : MonoBehaviour
         EventTrigger eventTrigger = button.GetComponent<EventTrigger>();
         if (eventTrigger == null) eventTrigger = button.gameObject.AddComponent<EventTrigger>();
 
-        EventTrigger.Entry PointerEnterEntry = new EventTrigger.Entry();
-        PointerEnterEntry.eventID = EventTriggerType.PointerEnter;
-        PointerEnterEntry.callback.AddListener(OnPointerEnter);
-        eventTrigger.triggers.Add(PointerEnterEntry);
+        EventTrigger.Entry pointerEnterEntry = new EventTrigger.Entry();
+        pointerEnterEntry.eventID = EventTriggerType.PointerEnter;
+        pointerEnterEntry.callback.AddListener(OnPointerEnter);
+        eventTrigger.triggers.Add(pointerEnterEntry);
 
         EventTrigger.Entry pointerExitEntry = new EventTrigger.Entry();
         pointerExitEntry.eventID = EventTriggerType.PointerExit;
@@ -369,9 +369,9 @@ public class AreaButton : MonoBehaviour
         }
         else
         {
-            EvolvedEvent evil = persistency.GetNemesis(areaId);
-            var item1 = evil.heldItem1;
-            var item2 = evil.heldItem2;
+            EvolvedEvent nemesis = persistency.GetNemesis(areaId);
+            var item1 = nemesis.heldItem1;
+            var item2 = nemesis.heldItem2;
 
             string itemDescription = string.Empty;
 
@@ -388,7 +388,7 @@ public class AreaButton : MonoBehaviour
                 {
                     itemDescription += "<i>" + GetRichItemName(item1) + "</i>";
                 }
-                if (evil.heldItem1 != null && evil.heldItem2 != null)
+                if (nemesis.heldItem1 != null && nemesis.heldItem2 != null)
                 {
                     itemDescription += " & ";
                 }
