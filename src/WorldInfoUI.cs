@@ -91,9 +91,9 @@ public abstract class WorldInfoUI : MonoBehaviour {
         return !IsOnScreen(screen);
     }
     private Vector3 ToScreen(Vector3 destination) {
-        Camera wc = worldCamera;
-        if (worldCamera == null) wc = Camera.main;
-        return wc.WorldToScreenPoint(destination);
+        Camera camera = worldCamera;
+        if (worldCamera == null) camera = Camera.main;
+        return camera.WorldToScreenPoint(destination);
     }
 
     private bool IsOnScreen(Vector3 screenDestination) {
@@ -109,12 +109,12 @@ public abstract class WorldInfoUI : MonoBehaviour {
         RectTransform closest = null;
         float distance = Mathf.Infinity;
         // nodes must be non-empty, or closest stays null and the line below throws.
-        foreach (RectTransform p in nodes) {
-            Vector3 pos = p.position;
+        foreach (RectTransform node in nodes) {
+            Vector3 pos = node.position;
             float dist = Vector3.Distance(pos, destination);
             if (dist < distance) {
                 distance = dist;
-                closest = p;
+                closest = node;
             }
         }
 
