@@ -248,7 +248,7 @@ public class Persistency : MonoBehaviour
         offhands.Add(gear.primaryItem);
         offhands.Add(gear.secondaryItem);
 
-        float minWorth = float.NaN;
+        float bestWorth = float.NaN;
         HeldItem[] optimalWeapons = null;
         // Every unordered pair of the four candidates is scored, which is six pairs. The first
         // pair is always taken because optimalWeapons starts null.
@@ -263,10 +263,10 @@ public class Persistency : MonoBehaviour
                 float worth = MutantBody.ComputeItemsWorth(weapons);
                 // A pair is skipped only when the stored worth is strictly greater. The kept pair
                 // is therefore the highest-worth one, and on a tie the later pair wins.
-                if (optimalWeapons != null && minWorth > worth)
+                if (optimalWeapons != null && bestWorth > worth)
                     continue;
 
-                minWorth = worth;
+                bestWorth = worth;
                 optimalWeapons = weapons;
             }
         }
@@ -568,8 +568,8 @@ public class Persistency : MonoBehaviour
 
         // The list is copied so the caller's list keeps its order (each nemesis takes its mutant's
         // place there). The shuffle spreads the nemeses over random spawned mutants.
-        List<AIPlayer> copyEnemies = new List<AIPlayer>(enemies);
-        ShuffleList(copyEnemies);
+        List<AIPlayer> shuffledEnemies = new List<AIPlayer>(enemies);
+        ShuffleList(shuffledEnemies);
 
         int mutantIndex = 0;
         foreach (EventLog.LogObject logObject in ReadEventLogObjects())
@@ -580,13 +580,13 @@ public class Persistency : MonoBehaviour
 
             // When an area has more evolved events than spawned enemies, the extra events are
             // logged and skipped.
-            if (mutantIndex < 0 || mutantIndex >= copyEnemies.Count)
+            if (mutantIndex < 0 || mutantIndex >= shuffledEnemies.Count)
             {
                 Debug.LogWarning("Could not find mutant to evolve: " + evolvedEvent);
                 continue;
             }
 
-            AIPlayer mutant = copyEnemies[mutantIndex];
+            AIPlayer mutant = shuffledEnemies[mutantIndex];
 
             enemies[enemies.IndexOf(mutant)] = mutant.ReplaceWithNemesis(evolvedEvent);
             mutantIndex++;
