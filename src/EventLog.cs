@@ -33,8 +33,7 @@ public class EventLog : MonoBehaviour {
 		for (int i = 0; i < lines.Length - 1; ++i) {
 			string jsonLine = lines[i];
 			try {
-				System.Object obj = Json.Deserialize(jsonLine);
-				var dict = obj as Dictionary<string, object>;
+				var dict = Json.Deserialize(jsonLine) as Dictionary<string, object>;
 				// A line that is not a JSON object with a string TypeId throws here and is only
 				// logged, so one bad line does not stop the rest.
 				string typeId = (string)dict["TypeId"];
