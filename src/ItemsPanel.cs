@@ -112,7 +112,7 @@ public class ItemsPanel : MonoBehaviour
         ResourceType resourceType = resourceTypes[resourceTypeIndex];
 
         // Holds, for each tier, how many of its slots have been filled so far.
-        int[] tierReferences = new int[itemTiers.Count];
+        int[] filledSlots = new int[itemTiers.Count];
 
         // Every slot is reset first so that slots left over from the previous tab come up empty.
         foreach (var tier in itemTiers)
@@ -138,22 +138,22 @@ public class ItemsPanel : MonoBehaviour
                 if (pickup.resourceType != resourceType)
                     continue;
 
-                ItemPickup item = pickup as ItemPickup;
-                if (item == null)
+                ItemPickup itemPickup = pickup as ItemPickup;
+                if (itemPickup == null)
                     continue;
 
                 ItemTier tier = itemTiers[tierIndex];
 
-                int referenceIndex = tierReferences[tierIndex];
+                int slotIndex = filledSlots[tierIndex];
 
                 // Once a tier's slots run out, further items are dropped with a warning instead of
                 // overflowing the array.
-                if (referenceIndex < tier.itemInfos.Length)
+                if (slotIndex < tier.itemInfos.Length)
                 {
-                    ItemInfo2 itemInfo = tier.itemInfos[referenceIndex];
+                    ItemInfo2 itemInfo = tier.itemInfos[slotIndex];
 
-                    itemInfo.Initialize(item.prefab);
-                    tierReferences[tierIndex] += 1;
+                    itemInfo.Initialize(itemPickup.prefab);
+                    filledSlots[tierIndex] += 1;
                 }
                 else
                 {
@@ -185,17 +185,17 @@ public class ItemsPanel : MonoBehaviour
         if (this.selectedItem != null)
         {
             string unlockId = this.selectedItem.unlockId;
-            bool unlockItem = Persistency.IsItemUnlocked(unlockId);
+            bool unlocked = Persistency.IsItemUnlocked(unlockId);
 
-            unlockedRoot.SetActive(unlockItem);
-            lockedRoot.SetActive(!unlockItem);
+            unlockedRoot.SetActive(unlocked);
+            lockedRoot.SetActive(!unlocked);
 
             // A locked item shows the locked title and the concealed sprite, but its
             // classification and flavor still show.
-            itemTitle.text = unlockItem ? this.selectedItem.shortName : itemTitleLocked;
+            itemTitle.text = unlocked ? this.selectedItem.shortName : itemTitleLocked;
             itemClassification.text = this.selectedItem.GetClassification();
-            itemImage.sprite = unlockItem ? this.selectedItem.codexSpriteRevealed : this.selectedItem.codexSpriteConcealed;
-            itemBackground.sprite = unlockItem ? selectedItem.codexBackground : null;
+            itemImage.sprite = unlocked ? this.selectedItem.codexSpriteRevealed : this.selectedItem.codexSpriteConcealed;
+            itemBackground.sprite = unlocked ? selectedItem.codexBackground : null;
             itemFlavor.text = this.selectedItem.flavor;
             UpdateItemDescription();
         }
@@ -218,22 +218,21 @@ public class ItemsPanel : MonoBehaviour
 
     private void UpdateItemDescription()
     {
-        List<object> objectList = new List<object>();
-        selectedItem.BuildItemDescription(objectList);
+        List<object> descriptions = new List<object>();
+        selectedItem.BuildItemDescription(descriptions);
 
         for (int i = 0; i < itemDescriptionRows.Length; i++)
         {
             DescriptionRow row = itemDescriptionRows[i];
             // Rows beyond the number of description entries are cleared so stale lines from the
             // previous item don't remain.
-            if (i >= objectList.Count)
+            if (i >= descriptions.Count)
             {
                 row.Clear();
                 continue;
             }
 
-            object obj = objectList[i];
-            row.Initialize(obj);
+            row.Initialize(descriptions[i]);
         }
     }
 }
