@@ -142,15 +142,15 @@ public class GraphicsDialog : DialogUI
 		// it is used.
 		UpdateResolutions();
 
-		Resolution before = resolutions[resolutionIndex];
-		resolutionNameLabel.text = before.width + "x" + before.height;
+		Resolution resolution = resolutions[resolutionIndex];
+		resolutionNameLabel.text = resolution.width + "x" + resolution.height;
 
         int qualityIndex = QualitySettings.GetQualityLevel();
         string[] qualityNames = QualitySettings.names;
         // Shown one-based: quality index 2 of 5 names reads "( 3 / 5 )".
-        int indexString = (qualityIndex + 1);
-        int countString = qualityNames.Length;
-        string countAndIndexString = "( " + indexString + " / " + countString + " )";
+        int qualityNumber = (qualityIndex + 1);
+        int qualityCount = qualityNames.Length;
+        string countAndIndexString = "( " + qualityNumber + " / " + qualityCount + " )";
         qualityNameLabel.text = qualityNames[qualityIndex] + " " + countAndIndexString;
         
 
