@@ -21,10 +21,10 @@ public class ComboUI : MonoBehaviour
 	/// </summary>
 	protected void SetBar(Image barImage, float alpha)
 	{
-		float stretch = 0.5f - 0.5f*alpha;
-		float offset = 0.5f + 0.5f*alpha;
-		barImage.rectTransform.anchorMin = new Vector2(stretch, 0f);
-		barImage.rectTransform.anchorMax = new Vector2(offset, 1f);
+		float left = 0.5f - 0.5f*alpha;
+		float right = 0.5f + 0.5f*alpha;
+		barImage.rectTransform.anchorMin = new Vector2(left, 0f);
+		barImage.rectTransform.anchorMax = new Vector2(right, 1f);
 	}
 
 	public void HideUI()
