@@ -48,10 +48,10 @@ public class ItemIcon : MonoBehaviour {
 		entryDeselect.callback.AddListener(this.OnDeselected);
 		trigger.triggers.Add(entryDeselect);
 
-		var entryClick = new EventTrigger.Entry();
-		entryClick.eventID = EventTriggerType.Select;
-		entryClick.callback.AddListener(this.OnSelected);
-		trigger.triggers.Add(entryClick);
+		var entrySelect = new EventTrigger.Entry();
+		entrySelect.eventID = EventTriggerType.Select;
+		entrySelect.callback.AddListener(this.OnSelected);
+		trigger.triggers.Add(entrySelect);
 	}
 
 	private void OnPointerEnter(BaseEventData eventData) {
@@ -121,8 +121,8 @@ public class ItemIcon : MonoBehaviour {
 	public static void FitItemIcons(System.Collections.Generic.ICollection<ItemIcon> icons, float totalHeight) {
 		int numberActive = 0;
 
-		foreach (ItemIcon i in icons) {
-			if (i.gameObject.activeSelf) {
+		foreach (ItemIcon icon in icons) {
+			if (icon.gameObject.activeSelf) {
 				numberActive++;
 			}
 		}
