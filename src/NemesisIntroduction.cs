@@ -12,8 +12,8 @@ public class NemesisIntroduction : MonoBehaviour
 	{
 		// update camera
 		var userTransform = Level.current.cameraControl.target;
-		var bossTransform = player.transform;
-		Level.current.cameraControl.StartCutscene(userTransform, bossTransform, null);
+		var nemesisTransform = player.transform;
+		Level.current.cameraControl.StartCutscene(userTransform, nemesisTransform, null);
 
 		// start cutscene
 		cutsceneAnimator.SetTrigger(cutsceneTriggerName);
