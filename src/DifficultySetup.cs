@@ -66,7 +66,7 @@ public class DifficultySetup : MonoBehaviour
 	public Pickup GetResourcePickupPrefab(ResourceType resourceType, bool user)
 	{
 		GameSettings settings = GameSession.current.settings;
-		IEnumerable<Item> items = resourceType == ResourceType.Armors ? (IEnumerable<Item>)settings.armorItems : settings.heldItems;
+		IEnumerable<Item> items = resourceType == ResourceType.Armors ? settings.armorItems : settings.heldItems;
 		float[] levelWeights = user ? userItemLevelWeights : mediumMutantItemLevelWeights;
 
 		var weights = new Dictionary<Pickup, float>();
