@@ -397,18 +397,18 @@ public class MainMenu : MonoBehaviour {
 	public void RequestJoystickSetup() {
 		var names = Input.GetJoystickNames();
 		// Needs at least one joystick name; this is only reached after a joystick was detected.
-		var joystick = names[0];
+		var joystickList = names[0];
 		int length = names.Length;
 		// The listed names are capped at InputSetup.MaxJoysticks.
 		length = Math.Min(length, InputSetup.MaxJoysticks);
 		for (int i = 1; i < length; i++) {
-			joystick += ", " + names[i];
+			joystickList += ", " + names[i];
 		}
 
 		var title = "Unknown Joystick";
 		var yesLabel = "Yes";
 		var noLabel = "No";
-		var content = String.Format("Unknown joystick(s) registered: \n{0}.\n\nSet up joystick controls?", joystick);
+		var content = String.Format("Unknown joystick(s) registered: \n{0}.\n\nSet up joystick controls?", joystickList);
 		this.confirmDialog.Initialize(title, yesLabel, noLabel, content, () => {
 			// Either answer marks the request as done so the prompt is not shown again.
 			Persistency.JoystickRequested.value = true;
@@ -429,9 +429,9 @@ public class MainMenu : MonoBehaviour {
 		string title = "Start New Game";
 		string okLabel = "Ok";
 		string cancelLabel = "Cancel";
-		string text = "Start new game deleting saved session?";
+		string content = "Start new game deleting saved session?";
 		// Confirming starts a new game, and StartGame then resets the saved game.
-		this.confirmDialog.Initialize(title, okLabel, cancelLabel, text, () => {
+		this.confirmDialog.Initialize(title, okLabel, cancelLabel, content, () => {
 			this.StartGame(true);
 		}, () => {
 			// Just close on cancel
