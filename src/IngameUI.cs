@@ -166,12 +166,12 @@ public class IngameUI : MonoBehaviour
 	{
 		if (Level.current != null) {
 			// delete unneeded huds
-			bool local = PlaySession.current.IsLocalCoop ();
+			bool localCoop = PlaySession.current.IsLocalCoop ();
 			UserPlayer[] levelUsers = Level.current.users;
 			HeadsUpDisplay[] newHuds = new HeadsUpDisplay[levelUsers.Length];
 
 			for (int i = 0; i < huds.Length; i++) {
-				int startIndex = local ? 1 : 0; // ignore hud slot of player1 if local coop
+				int startIndex = localCoop ? 1 : 0; // ignore hud slot of player1 if local coop
 				// Assumes huds.Length is at least users plus startIndex; with fewer slots newHuds
 				// keeps null entries that later loops will hit.
 				if (i < levelUsers.Length + startIndex && i >= startIndex) {
