@@ -34,12 +34,12 @@ public class CharacterSelectionUI : MonoBehaviour {
 		GameSettings settings = GameSession.current.settings;
 		CharacterClassSetup[] playerCharacters = settings.playableCharacters;
 		int userIndex = characterInfo.userIndex;
-		Persistency.PersistentInt persistentInt = Persistency.characterIndices[userIndex];
-		int characterIndex = persistentInt.value;
+		Persistency.PersistentInt storedIndex = Persistency.characterIndices[userIndex];
+		int characterIndex = storedIndex.value;
 		int characterCount = playerCharacters.Length;
 		characterIndex = (characterIndex + characterCount + offset) % characterCount;
 		// The selection is stored per user, so it lasts beyond this screen.
-		persistentInt.value = characterIndex;
+		storedIndex.value = characterIndex;
 
 		// Called after the new index is stored, so the main menu reads the updated selection.
 		mainMenu.OnCharacterSelectionChanged(this);
