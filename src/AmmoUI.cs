@@ -18,8 +18,7 @@ public class AmmoUI : MonoBehaviour
 		countText.text = count.ToString();
 
 		// Zero or negative counts show the empty colour.
-		var color = count > 0 ? countColorFull : countColorEmpty;
-		countText.color = color;
+		countText.color = count > 0 ? countColorFull : countColorEmpty;
 	}
 
 	public void HideUI()

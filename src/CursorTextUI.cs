@@ -51,7 +51,6 @@ public class CursorTextUI : MonoBehaviour {
 		Camera camera = Camera.main;
 		Vector2 screenCoordinates = Input.mousePosition;
 		Ray ray = camera.ScreenPointToRay((Vector3) screenCoordinates);
-		LayerMask mask = this.pickupLayers;
-		return Physics.RaycastAll(ray, this.rayDistance, (int) mask);
+		return Physics.RaycastAll(ray, this.rayDistance, (int) this.pickupLayers);
 	}
 }

@@ -141,7 +141,6 @@ public class DamageOverlay : MonoBehaviour
 		// With the multiplier curve at 1 and intensity 1 the tint reaches highIntensityTint; 0
 		// gives lowIntensityTint.
 		float mixRatio = multiplier * smoothIntensity;
-		var color = Color.Lerp(lowIntensityTint, highIntensityTint, mixRatio);
-		image.color = color;
+		image.color = Color.Lerp(lowIntensityTint, highIntensityTint, mixRatio);
 	}
 }
