@@ -265,7 +265,7 @@ public class AreaButton : MonoBehaviour
     /// current play session. Only the first argument decides whether the reachable marker shows.
     /// onPath picks the default or the disabled sprite for each icon.
     /// </summary>
-    public void Set(bool active, string tooltip, bool onPath)
+    public void Set(bool active, string header, bool onPath)
     {
         foreach (var animator in animators)
         {
@@ -280,7 +280,7 @@ public class AreaButton : MonoBehaviour
         PlaySession.GenericType[] genericTypes = play.GetAreaGenericTypes(areaId);
         // The text follows the visibility flags as they stand now, so SetResourcesVisible and
         // SetGenericTypesVisible should run before Set, or the tooltip keeps the old contents.
-        tooltipText.text = CreateTooltipText(tooltip, areaInfo, resourceType, genericTypes);
+        tooltipText.text = CreateTooltipText(header, areaInfo, resourceType, genericTypes);
 
         GameSettings.ResourceTypeInfo resourceInfo = settings.FindResourceTypeInfo(resourceType);
         resourceIcon.sprite = onPath ? resourceInfo.iconDefault : resourceInfo.iconDisabled;
