@@ -177,7 +177,7 @@ public class Persistency : MonoBehaviour
                 supportedAreas.Add(a);
         }
 
-        int count = 0;
+        int evolvedCount = 0;
 
         foreach (EventLog.LogObject logObject in objects)
         {
@@ -185,7 +185,7 @@ public class Persistency : MonoBehaviour
             if (evolvedEvent == null)
                 continue;
 
-            count++;
+            evolvedCount++;
             // An area that already has an evolved event is dropped from the candidates, so
             // generation adds at most one event per area.
             supportedAreas.Remove(evolvedEvent.areaId);
@@ -194,7 +194,7 @@ public class Persistency : MonoBehaviour
         // New nemeses only fill the gap up to maxEvolved, and only in areas that have none yet.
         // With maxEvolved 3, one logged event and five free areas, two are generated. If the log
         // already holds more than maxEvolved, the bound is negative and the loop does not run.
-        for (int a = 0, spawnCount = Mathf.Min(maxEvolved - count, supportedAreas.Count); a < spawnCount; a++)
+        for (int a = 0, spawnCount = Mathf.Min(maxEvolved - evolvedCount, supportedAreas.Count); a < spawnCount; a++)
         {
             int supportedAreaIndex = UnityEngine.Random.Range(0, supportedAreas.Count);
             int areaId = supportedAreas[supportedAreaIndex];
@@ -901,9 +901,9 @@ public class Persistency : MonoBehaviour
 
             // The item is added to a fresh copy. The fallback list returned by value is never
             // modified, and the setter then writes the whole list.
-            IList<T> local = new List<T>(value);
-            local.Add(item);
-            value = local;
+            IList<T> updated = new List<T>(value);
+            updated.Add(item);
+            value = updated;
             return true;
         }
 
