@@ -39,8 +39,8 @@ public class JoystickSetup : MonoBehaviour {
             return keyCode;
 
         // The amount of KeyCodes for each joystick
-        int joystickOffset = 20;
-        int keyCodeOffset = (joystickIndex + 1)*joystickOffset;
+        int keyCodesPerJoystick = 20;
+        int keyCodeOffset = (joystickIndex + 1)*keyCodesPerJoystick;
 			     
         return (KeyCode)((int)keyCode + keyCodeOffset);
     }
