@@ -28,9 +28,9 @@ public class FadeOverlay : MonoBehaviour
 
 	public void Fadein(float duration, Completed onCompletion)
 	{
-		var to = previousColor;
-		var from = new Color(to.r, to.g, to.b, 0f);
-		StartCoroutine(FadeoutDelayed(to, from, duration, onCompletion));
+		var tint = previousColor;
+		var clear = new Color(tint.r, tint.g, tint.b, 0f);
+		StartCoroutine(FadeoutDelayed(tint, clear, duration, onCompletion));
 	}
 
 	public IEnumerator FadeoutDelayed(Color from, Color to, float duration, Completed onCompletion)
