@@ -150,10 +150,10 @@ public class UILineRenderer2 : MaskableGraphic
             {
                 // The first segment also emits the two starting vertices at u = 0. Later segments
                 // reuse the previous segment's end pair, so there are 2 vertices per point.
-                Vector2 cstart = new Vector2(0,0);
-                Vector2 cend = new Vector2(0, 1);
-                uv.Add(cend);
-                uv.Add(cstart);
+                Vector2 uvBottom = new Vector2(0,0);
+                Vector2 uvTop = new Vector2(0, 1);
+                uv.Add(uvTop);
+                uv.Add(uvBottom);
 
                 colors.Add(color);
                 colors.Add(color);
@@ -164,17 +164,17 @@ public class UILineRenderer2 : MaskableGraphic
             // Set uvs
             if (i == points.Length - 1)
             {
-                Vector2 cend = new Vector2(1, 0);
-                Vector2 cstart = new Vector2(1, 1);
-                uv.Add(cstart);
-                uv.Add(cend);
+                Vector2 uvBottom = new Vector2(1, 0);
+                Vector2 uvTop = new Vector2(1, 1);
+                uv.Add(uvTop);
+                uv.Add(uvBottom);
             }
             else
             {
-                Vector2 cend = new Vector2(0.5f, 0);
-                Vector2 cstart = new Vector2(0.5f,1);
-                uv.Add(cstart);
-                uv.Add(cend);
+                Vector2 uvBottom = new Vector2(0.5f, 0);
+                Vector2 uvTop = new Vector2(0.5f,1);
+                uv.Add(uvTop);
+                uv.Add(uvBottom);
             }
 
             // Indices address the previous pair (vertex0, vertex0+1) and this segment's new pair
