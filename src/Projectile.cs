@@ -577,11 +577,10 @@ public class Projectile : MonoBehaviour {
         Vector3 hitPosition = collider.transform.position;
         Vector3 position = transform.position;
         Vector3 relative = position - hitPosition;
-        Vector3 hitDirection = relative.normalized; 
-        field.HitForcefield(hitDirection);
+        Vector3 normal = relative.normalized; 
+        field.HitForcefield(normal);
         Vector3 velocity = body.velocity;
         float originalMagnitude = velocity.magnitude;
-        Vector3 normal = relative.normalized;
         Vector3 reflection = Vector3.Reflect(velocity, normal);
         reflection.y = 0.0f;
         body.velocity = reflection.normalized * originalMagnitude;
