@@ -134,8 +134,8 @@ public class AreaNode {
     }
 
     /// <summary>
-    /// Single-bit flags so requirements can combine several types in one mask; 0 is not a member
-    /// and means unset.
+    /// Single-bit flags so requirements can combine several types in one mask; 0 (Unmodified)
+    /// means unset.
     /// </summary>
     [System.Flags]
     public enum NodeType {
