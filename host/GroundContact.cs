@@ -1,8 +1,8 @@
 // Stands in for the contact of Unity's physics solver that the characters stand on: the engine stand-in moves a body by
 // its velocity and gravity and stops it only at what stands in its way, so a body with this component that would fall
-// onto a collider below it within the next physics step stops on it and loses its downward velocity, as the solver's
-// contact would do; there the friction of the default material (0.6) slows the sliding of a body that gravity holds
-// to the ground by 0.6 g, so one that nothing steers comes to rest.
+// onto a collider below it (not one of its own parts) within the next physics step stops on it and loses its downward
+// velocity, as the solver's contact would do; there the friction of the default material (0.6) slows the sliding of a
+// body that gravity holds to the ground by 0.6 g, so one that nothing steers comes to rest.
 using UnityEngine;
 
 public class GroundContact : MonoBehaviour {
@@ -17,7 +17,7 @@ public class GroundContact : MonoBehaviour {
     float dt = Time.fixedDeltaTime, reach = Lift + (-v.y - (body.useGravity ? Physics.gravity.y * dt : 0)) * dt;
     float? ground = null;
     foreach (var hit in Physics.RaycastAll(new Ray(transform.position + Vector3.up * Lift, Vector3.down), reach)) {
-      if (hit.collider.isTrigger || hit.collider.attachedRigidbody == body || hit.point.y < ground) continue;
+      if (hit.collider.isTrigger || hit.collider.transform.IsChildOf(transform) || hit.point.y < ground) continue;
       ground = hit.point.y;
     }
     if (ground == null) return;

@@ -52,8 +52,16 @@ public class PlayersTests : EngineTest {
     Assert.True(PlaySession.current.IsGameOver() && !user.enabled);
     Assert.False(user.terrainAim.gameObject.activeSelf);
     Assert.True(Level.current.cameraControl.IsInCutscene());
+    // A part of its own (a ragdoll bone with its own kinematic Rigidbody) lies just above its feet: it stands on none.
+    var bone = new GameObject("Spine", typeof(SphereCollider), typeof(Rigidbody));
+    bone.GetComponent<Rigidbody>().isKinematic = true;
+    bone.GetComponent<SphereCollider>().radius = 0.1f;
+    bone.transform.SetParent(user.transform, false);
+    bone.transform.localPosition = Vector3.up * 0.2f;
+    float ground = user.transform.position.y;
     PlayerLoop.RunFrames(60); // nothing steers the body any more: it slides to rest on the ground
     Assert.Equal(0, new Vector2(user.body.velocity.x, user.body.velocity.z).magnitude, 3);
+    Assert.True(user.transform.position.y <= ground, "rose from " + ground + " to " + user.transform.position.y);
   }
 
   /// <summary>After the menu (GameSession), a plain stage with the users from the host's prefab, set up as Level sets
